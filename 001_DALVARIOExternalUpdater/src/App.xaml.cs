@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DALVARIO.ExternalUpdater
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ixbenix.Common.MessengerClasses
+{
+    internal class ChangeToSaleTabMessage
+    {
+    }
+}

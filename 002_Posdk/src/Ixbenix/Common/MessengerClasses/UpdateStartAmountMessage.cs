@@ -1,0 +1,7 @@
+namespace Ixbenix.Common.MessengerClasses
+{
+    public class UpdateStartAmountMessage
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Common.MobilePay
+{
+    public enum SupportedMobilePayPaymentMethods
+    {
+        WALLET = 1,
+        CARD = 2
+    }
+}

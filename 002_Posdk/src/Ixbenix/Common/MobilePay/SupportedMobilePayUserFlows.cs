@@ -1,0 +1,8 @@
+namespace Ixbenix.Common.MobilePay
+{
+    public enum SupportedMobilePayUserFlows
+    {
+        QR = 1,
+        WEB_REDIRECT = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Common
+{
+    public enum SupportedGermanyTaxes
+    {
+        Steuer7 = 1,
+        Steuer19 = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Common
+{
+    public enum SupportedTerminalTransactions
+    {
+        Succeed = 1,
+        Failed = 2
+    }
+}

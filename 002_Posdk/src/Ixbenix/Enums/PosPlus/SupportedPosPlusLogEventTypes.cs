@@ -1,0 +1,9 @@
+namespace Ixbenix.Enums.PosPlus
+{
+    public enum SupportedPosPlusLogEventTypes
+    {
+        Success = 1,
+        Warning = 2,
+        Error = 3
+    }
+}

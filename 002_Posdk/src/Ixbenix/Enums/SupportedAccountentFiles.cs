@@ -1,0 +1,12 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Ixbenix.Enums
+{
+    public enum SupportedAccountentFiles
+    {
+        [Display(Name = "Si File")] SiFile = 1,
+        [Display(Name = "CSV")] CSV = 2,
+        [Display(Name = "CSV with balance")] CSVWithBalance = 3,
+        [Display(Name = "PDF")] PDF = 4
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedCashMachines
+    {
+        CashDro = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedDailyReportStatus
+    {
+        DailyReportCreated = 1,
+        DailyReportNotCreated = 2
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedFlatPayEndPoints
+    {
+        transactionlistener = 1,
+        cancel = 2,
+        guid = 3,
+        xreport = 4,
+        zreport = 5
+    }
+}

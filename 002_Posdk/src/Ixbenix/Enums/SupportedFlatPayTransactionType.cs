@@ -1,0 +1,8 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedFlatPayTransactionType
+    {
+        SALE = 1,
+        REFUND = 2
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Ixbenix.Enums
+{
+    public enum SupportedLogEvents
+    {
+        [Display(Name = "")]DeleteLine = 1,
+        DeleteMultiLines = 2,
+        OpenTableClick = 3,
+        CloseTableClick = 4,
+        OpenEditItem = 5,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedPrint
+    {
+        Invoice = 1,
+        Order = 2,
+        LastSaved = 3
+    }
+}

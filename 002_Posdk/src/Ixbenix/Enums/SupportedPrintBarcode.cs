@@ -1,0 +1,8 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedPrintBarcode
+    {
+        invoice = 1,
+        order = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedPrinters
+    {
+        BlueTooth_printer = 0
+    }
+}

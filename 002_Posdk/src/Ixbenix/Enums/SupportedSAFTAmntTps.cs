@@ -1,0 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Ixbenix.Enums
+{
+    public enum SupportedSAFTAmntTps
+    {
+        [Display(Name = "C – Credit")] C = 1,
+        [Display(Name = "D - Debit")] D = 2
+    }
+}

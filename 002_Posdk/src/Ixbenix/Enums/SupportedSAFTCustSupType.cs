@@ -1,0 +1,8 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedSAFTCustSupType
+    {
+        Customer = 1,
+        Supplier = 2
+    }
+}

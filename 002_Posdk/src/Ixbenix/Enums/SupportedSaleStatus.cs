@@ -1,0 +1,8 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedSaleStatus
+    {
+        SaleStarted = 1,
+        SaleEnded = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Enums
+{
+    public enum SupportedTouchHeader
+    {
+        TouchTable = 7,
+        NotTouchTable = 10
+    }
+}

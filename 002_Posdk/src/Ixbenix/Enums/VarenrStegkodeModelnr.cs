@@ -1,0 +1,9 @@
+namespace Ixbenix.Enums
+{
+    public enum VarenrStegkodeModelnr
+    {
+        Varenr = 0,
+        Modelnr = 1,
+        Stregkode = 2
+    }
+}

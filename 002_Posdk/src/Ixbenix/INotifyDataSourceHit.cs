@@ -1,0 +1,7 @@
+namespace Ixbenix
+{
+    interface INotifyDataSourceHit
+    {
+        void QueryInProgress(bool inProgress);
+    }
+}

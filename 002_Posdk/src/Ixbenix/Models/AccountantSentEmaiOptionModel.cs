@@ -1,0 +1,12 @@
+namespace Ixbenix.Models
+{
+
+    public class AccountantSentEmaiOptionModel 
+    {
+        public int Id { get; set; }
+        public int MonthValue { get; set; }
+        public string Name { get; set; }
+    }
+
+
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Ixbenix.Models
+{
+    public class AccountantSentEmailModel
+    {
+        public int Id { get; set; }
+        public DateTime QuarterStart { get; set; }
+        public DateTime QuarterEnd { get; set; }
+
+        public DateTime Created { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+    public class CountryLanguageModel
+    {
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+	public class CurrencyModel
+	{
+		public int Id { get; set; }
+		public string CurrencyCode { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Ixbenix.Models.FlatPay
+{
+    public enum ErrorCodeEnum
+    {
+        NO_ERROR,
+        INVALID_ARG,
+        TRANSACTION_NOT_FOUND
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixbenix.Models.Item
+{
+    public class OfferTierModel
+    {
+        public int MinQuantity {  get; set; } 
+
+        public decimal TotalPrice { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixbenix.Models
+{
+    public class ItemColorModel
+    {
+        public int Id { get; set; }
+        public int ItemId { get; set; }
+        public int ColorId { get; set; }
+    }
+}

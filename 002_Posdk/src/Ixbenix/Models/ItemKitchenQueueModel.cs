@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+    public class ItemKitchenQueueModel
+    {
+        public int LevelOrder { get; set; }
+        public string LevelName { get; set; }
+    }
+}

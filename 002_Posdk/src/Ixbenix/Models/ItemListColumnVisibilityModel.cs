@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+    public class ItemListColumnVisibilityModel
+    {
+        public string ColumnName { get; set; }
+        public bool IsVisible { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+    public class LagerStatusStartEndModel
+    {
+        public int Id { get; set; }
+        public bool IsOpen { get; set; }
+    }
+}

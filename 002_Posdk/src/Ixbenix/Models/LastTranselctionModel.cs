@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+    public class LastTranselctionModel
+    {
+        public string Id { get; set; } = null!;
+        public bool IsCompleted { get; set; } = false;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixbenix.Models
+{
+    public class ScaleModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}

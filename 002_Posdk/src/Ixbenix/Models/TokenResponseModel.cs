@@ -1,0 +1,7 @@
+namespace Ixbenix.Models
+{
+    public class TokenResponseModel
+    {
+        public string Token { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixbenix.Models
+{
+    public class VerifoneP400AdminFunctionModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public bool IsActive { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using MaterialDesignThemes.Wpf;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Ixbenix.ViewModel;
+
+namespace Ixbenix.View.HelperView
+{
+    /// <summary>
+    /// Interaction logic for ColorView.xaml
+    /// </summary>
+    public partial class ColorView : UserControl
+    {
+        public event RoutedEventHandler ColorSelected;
+
+        public SolidColorBrush SelectedBrush { get; private set; }
+
+        public ColorView()
+        {
+            InitializeComponent();
+        }
+
+        private void ButtonCleare_Click(object sender, RoutedEventArgs e)
+        {
+            ColorPicker.Color = System.Windows.Media.Colors.Transparent;
+        }
+
+        private void BtnSave_Click(object sender, RoutedEventArgs e)
+        {
+            ColorSelected?.Invoke(this.ColorPicker, new RoutedEventArgs());
+        }
+
+        private void ContentPaste_Click(object sender, RoutedEventArgs e)
+        {
+            ColorPicker.Color = (Color)ColorConverter.ConvertFromString(Clipboard.GetText());
+        }
+
+        private void ContentCopy_Click(object sender, RoutedEventArgs e)
+        {
+            Clipboard.SetText(ColorPicker.Color.ToString(), TextDataFormat.UnicodeText);
+        }
+    }
+}

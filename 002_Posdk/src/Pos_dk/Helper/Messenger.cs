@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Controls;
+using Pos_dk.Models;
+
+namespace Pos_dk.Helper
+{
+    public static class Messenger
+    {
+        private static readonly ConcurrentDictionary<SubscriptionKey, List<WeakAction>> _handlers = new ConcurrentDictionary<SubscriptionKey, List<WeakAction>>();
+
+        public static void Register<TMessage>(object subscriber, Action<TMessage> handler, string channel = null)
+        {
+            if (subscriber == null) throw new ArgumentNullException(nameof(subscriber));
+            if (handler == null) throw new ArgumentNullException(nameof(handler));
+
+            var key = new SubscriptionKey(typeof(TMessage), channel);
+            var list = _handlers.GetOrAdd(key, _ => new List<WeakAction>());
+
+            lock (list)
+            {
+                list.RemoveAll(x => !x.IsAlive);
+
+                // Sprječava duple subscribeove samog istog handlera/targeta.
+                if (!list.Any(x => x.IsSame(handler)))
+                    list.Add(new WeakAction(handler));
+            }
+        }
+
+        public static void Unregister(object subscriber)
+        {
+            if (subscriber == null) return;
+
+            foreach (var pair in _handlers.ToList())
+            {
+                List<WeakAction> list = pair.Value;
+
+                lock (list)
+                {
+                    list.RemoveAll(x => !x.IsAlive || x.IsFor(subscriber));
+                }
+
+                if (list.Count == 0)
+                    _handlers.TryRemove(pair.Key, out _);
+            }
+        }
+
+        public static void Unregister<TMessage>(object subscriber, string channel = null)
+        {
+            if (subscriber == null) return;
+
+            var key = new SubscriptionKey(typeof(TMessage), channel);
+
+            if (_handlers.TryGetValue(key, out var list))
+            {
+                lock (list)
+                {
+                    list.RemoveAll(x => !x.IsAlive || x.IsFor(subscriber));
+                }
+
+                if (list.Count == 0)
+                    _handlers.TryRemove(key, out _);
+            }
+        }
+
+        public static void Send<TMessage>(TMessage message, string channel = null)
+        {
+            var key = new SubscriptionKey(typeof(TMessage), channel);
+
+            if (!_handlers.TryGetValue(key, out var list))
+                return;
+
+            WeakAction[] snapshot;
+
+            lock (list)
+            {
+                list.RemoveAll(x => !x.IsAlive);
+                snapshot = list.ToArray();
+            }
+
+            foreach (var handler in snapshot)
+                handler.Invoke(message);
+        }
+
+        public static void CleanUp()
+        {
+            foreach (var pair in _handlers.ToList())
+            {
+                List<WeakAction> list = pair.Value;
+
+                lock (list)
+                {
+                    list.RemoveAll(x => !x.IsAlive);
+                }
+
+                if (list.Count == 0)
+                    _handlers.TryRemove(pair.Key, out _);
+            }
+        }
+
+        public static void Reset()
+        {
+            _handlers.Clear();
+        }
+
+        public static void UnregisterUserControl(string UserControlName)
+        {
+            // unsubscribe stari user control da se ne trigera više pri svakom paymentu
+            var oldUC = GlobalInfo.UserControlsCache.FirstOrDefault(x => x.Uri.EndsWith(UserControlName));
+            if (oldUC?.UserControl != null)
+            {
+                Messenger.Unregister(oldUC.UserControl);
+            }
+
+        }
+
+        private struct SubscriptionKey : IEquatable<SubscriptionKey>
+        {
+            public readonly Type MessageType;
+            public readonly string Channel;
+
+            public SubscriptionKey(Type messageType, string channel)
+            {
+                MessageType = messageType;
+                Channel = channel;
+            }
+
+            public bool Equals(SubscriptionKey other)
+            {
+                return MessageType == other.MessageType
+                       && string.Equals(Channel, other.Channel);
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is SubscriptionKey key && Equals(key);
+            }
+
+            public override int GetHashCode()
+            {
+                unchecked
+                {
+                    return ((MessageType != null ? MessageType.GetHashCode() : 0) * 397)
+                           ^ (Channel != null ? Channel.GetHashCode() : 0);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ne drži strong referencu na subscriber.
+        /// To sprječava memory leakove.
+        /// </summary>
+        private sealed class WeakAction
+        {
+            private readonly WeakReference _targetRef;
+            private readonly MethodInfo _method;
+
+            public WeakAction(Delegate action)
+            {
+                if (action == null) throw new ArgumentNullException(nameof(action));
+
+                if (action.Target != null)
+                    _targetRef = new WeakReference(action.Target);
+
+                _method = action.Method;
+            }
+
+            public bool IsAlive
+            {
+                get
+                {
+                    if (_targetRef == null)
+                        return true;
+
+                    return _targetRef.IsAlive;
+                }
+            }
+
+            public bool IsFor(object subscriber)
+            {
+                return _targetRef != null
+                       && _targetRef.IsAlive
+                       && ReferenceEquals(_targetRef.Target, subscriber);
+            }
+
+            public bool IsSame(Delegate action)
+            {
+                if (action == null)
+                    return false;
+
+                var target = _targetRef?.Target;
+                return ReferenceEquals(target, action.Target) && _method == action.Method;
+            }
+
+            public void Invoke(object parameter)
+            {
+                if (_targetRef == null)
+                {
+                    _method.Invoke(null, new[] { parameter });
+                    return;
+                }
+
+                var target = _targetRef.Target;
+                if (target != null)
+                {
+                    _method.Invoke(target, new[] { parameter });
+                }
+            }
+        }
+    }
+}

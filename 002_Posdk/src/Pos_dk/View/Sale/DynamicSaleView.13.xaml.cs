@@ -1,0 +1,337 @@
+#pragma warning disable
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using MiroTec.Helper.IpHelper;
+using MaterialDesignThemes.Wpf;
+using MaterialDesignThemes.Wpf.Internal;
+using Microsoft.Web.WebView2.Wpf;
+using Newtonsoft.Json;
+using Pos_dk.Behavior.PosBehavior;
+using Pos_dk.Controls;
+using Pos_dk.Controls.PopupDialogs;
+using Pos_dk.Datecs;
+using Pos_dk.Datecs.Pow;
+using Pos_dk.Enums;
+using Pos_dk.Enums.H24Assist;
+using Pos_dk.Services;
+using Pos_dk.Services.EpassPortC;
+using Pos_dk.Services.News;
+using Pos_dk.Services.DALVARIO;
+using Pos_dk.Template;
+using Pos_dk.View;
+using Pos_dk.View.Print;
+using Pos_dk.View.Sale;
+using Pos_dk.View.Sale.ProductColumn;
+using Verifone.Vim.Common;
+using Pos_dk.VM;
+using Pos_dk.ActivityLog;
+using Pos_dk.Client;
+using Pos_dk.Data;
+using Pos_dk.Datecs.Print;
+using Pos_dk.Datecs.Reports;
+using Pos_dk.DK;
+using Pos_dk.EpassPortC;
+using Pos_dk.EpassPortC.Response;
+using Pos_dk.Extensions;
+using Pos_dk.Fiskaly;
+using Pos_dk.Global;
+using Pos_dk.H24Assist;
+using Pos_dk.Helper;
+using Pos_dk.Helper.AnyDesk;
+using Pos_dk.Helpers;
+using Pos_dk.License;
+using Pos_dk.Models;
+using Pos_dk.Models.ApiResponse;
+using Pos_dk.Models.Fiskaly;
+using Pos_dk.Models.OcrModel;
+using Pos_dk.Models.VexelPay;
+using Pos_dk.New.Controls.CreateProduct;
+using Pos_dk.News;
+using Pos_dk.News.Model;
+using Pos_dk.News.PraticalInformation;
+using Pos_dk.News.UnitProducts.Model;
+using Pos_dk.New.ProductControl;
+using Pos_dk.New.ProductControl.BotomNavigationButton;
+using Pos_dk.New.ProductControl.BottombarTilekassen;
+using Pos_dk.New.ProductControl.BottomNavigation;
+using Pos_dk.New.ProductControl.ChosedProduct;
+using Pos_dk.Pdf;
+using Pos_dk.Print;
+using Pos_dk.Print.PdfGenerator;
+using Pos_dk.Printing;
+using Pos_dk.Printing.ClousureReport;
+using Pos_dk.Printing.Lsv;
+using Pos_dk.QuickPay;
+using Pos_dk.Rapport;
+using Pos_dk.Resources.Localization;
+using Pos_dk.Services.Print.Label;
+using Pos_dk.Services.Printer;
+using Pos_dk.Settings;
+using Pos_dk.SKAT.Reports;
+using Pos_dk.VexelPay;
+using Pos_dk.View.Calculators;
+using Pos_dk.View.Controls;
+using Pos_dk.View.Customers;
+using Pos_dk.View.Customers.Invoice;
+using Pos_dk.View.H24;
+using Pos_dk.View.Products;
+using Pos_dk.View.Products.ordering;
+using Pos_dk.View.Reports;
+using Pos_dk.VM.Sale;
+using SQLite;
+
+namespace Pos_dk.View.Sale
+{
+	public partial class DynamicSaleView : UserControl, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	{
+		private async Task PayWithDALVARIO(object sender, RoutedEventArgs e)
+		{
+            Guid guid = Guid.NewGuid();
+            string reference = guid.ToString();
+			try
+			{
+				Dispatcher.Invoke(delegate()
+				{
+					this.vexelPayDialogBox.Status = "Start transaction...";
+					this.vexelPayDialogBox.StackPanelCancelAndProgressBarVisibility = Visibility.Visible;
+					this.vexelPayDialogBox.CardAnimationContainer.Visibility = Visibility.Collapsed;
+					this.vexelPayDialogBox.CancelButtonVisibility = Visibility.Visible;
+					this.vexelPayDialogBox.DialogHost.IsOpen = true;
+					this.vexelPayDialogBox.IsBtnClicked = false;
+					this.vexelPayDialogBox.TransactionType = ((this.DankortProperty > 0m) ? "SALE" : "REFUND");
+				});
+				DateTime dateTime = DateTime.Now;
+				TimeSpan timeSpan = TimeSpan.FromSeconds(125.0);
+				VexelPayTransactionRequestModel vexelPayTransactionRequestModel = new VexelPayTransactionRequestModel();
+				DALVARIOPaxTerminalApi dalvaRioPaxTerminalApi = new DALVARIOPaxTerminalApi();
+				vexelPayTransactionRequestModel.reference = reference;
+				vexelPayTransactionRequestModel.amountTrans = TryParse.ReturnIntFromText(Math.Abs(this.DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+				vexelPayTransactionRequestModel.transType = ((this.DankortProperty > 0m) ? "SALE" : "REFUND");
+				ValueTuple<VexelPayTransactionResponsModel, string> valueTuple = new ValueTuple<VexelPayTransactionResponsModel, string>(new VexelPayTransactionResponsModel(), string.Empty);
+				DALVARIOTerminalLogModel dalvaRioTerminalLogModel = await this._getData.TerminalLogByComputerIdAsync();
+				if (dalvaRioTerminalLogModel == null || (dalvaRioTerminalLogModel.Status?.EndsWith("Done") ?? false) 
+					|| (dalvaRioTerminalLogModel.Status?.EndsWith("Cancel") ?? false) 
+					|| dalvaRioTerminalLogModel.Date < DateTime.Now.AddMinutes(-10.0))
+				{
+					valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+					if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+					{
+						this.StopSale(valueTuple.Item2);
+						await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+						{
+							Reference = reference,
+							Amount = 0m,
+							Title = "PayWithDALVARIO",
+							Description = "StopSale",
+							Status = "transaction Cancel"
+						});
+						return;
+					}
+				}
+				else if (dalvaRioTerminalLogModel != null)
+				{
+					valueTuple.Item1.uti = dalvaRioTerminalLogModel.Uti ?? "";
+					reference = (dalvaRioTerminalLogModel.Reference ?? "");
+				}
+				if (valueTuple.Item1 == null || string.IsNullOrWhiteSpace(valueTuple.Item1.uti))
+				{
+					if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
+					{
+						valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+						if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+						{
+							this.StopSale(valueTuple.Item2);
+							await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+							{
+								Reference = reference,
+								Amount = 0m,
+								Title = "PayWithDALVARIO",
+								Description = "StopSale",
+								Status = "transaction Cancel"
+							});
+							return;
+						}
+					}
+					else
+					{
+						await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+						{
+							Reference = reference,
+							Amount = 0m,
+							Title = "PayWithDALVARIO",
+							Description = "StopSale",
+							Status = "transaction Cancel"
+						});
+						return;
+					}
+				}
+				if (valueTuple.Item1 == null || string.IsNullOrWhiteSpace(valueTuple.Item1.uti))
+				{
+					this.StopSale(string.Empty);
+					await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+					{
+						Reference = reference,
+						Amount = 0m,
+						Title = "PayWithDALVARIO",
+						Description = "StopSale",
+						Status = "Empty uti"
+					});
+				}
+				else
+				{
+					this.vexelPayDialogBox.Uti = valueTuple.Item1.uti;
+					this.vexelPayDialogBox.Amount = this.DankortProperty.ToString("N2");
+					Dispatcher.Invoke(delegate()
+					{
+						if (GlobalInfo.CompanyInfo.EnableCancelButtonInDALVARIOPayement)
+						{
+							this.vexelPayDialogBox.CancelButtonVisibility = Visibility.Visible;
+						}
+					});
+					ValueTuple<DALVARIOResponseModel, bool?> valueTuple2 = await this.GetTransaction(valueTuple.Item1.uti, reference);
+					DALVARIOResponseModel item = valueTuple2.Item1;
+					bool? item2 = valueTuple2.Item2;
+					if (item2 == null)
+					{
+						this.StopSale(string.Empty);
+						await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+						{
+							Reference = reference,
+							Amount = 0m,
+							Title = "PayWithDALVARIO",
+							Description = "StopSale",
+							Status = "transaction Cancel"
+						});
+						await Task.Delay(2000);
+					}
+					else
+					{
+						bool? flag = item2;
+						if (flag.GetValueOrDefault())
+						{
+							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
+							{
+								valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+								if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+								{
+									this.StopSale(valueTuple.Item2);
+									await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+									{
+										Reference = reference,
+										Amount = 0m,
+										Title = "PayWithDALVARIO",
+										Description = "StopSale",
+										Status = "transaction Cancel"
+									});
+									return;
+								}
+								valueTuple2 = await this.GetTransaction(valueTuple.Item1.uti, reference);
+								item = valueTuple2.Item1;
+								item2 = valueTuple2.Item2;
+							}
+							else
+							{
+								return;
+							}
+						}
+						if (item == null && DateTime.Now - dateTime < timeSpan)
+						{
+							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
+							{
+								valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+								if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+								{
+									this.StopSale(valueTuple.Item2);
+									await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+									{
+										Reference = reference,
+										Amount = 0m,
+										Title = "PayWithDALVARIO",
+										Description = "StopSale",
+										Status = "transaction Cancel"
+									});
+									return;
+								}
+								valueTuple2 = await this.GetTransaction(valueTuple.Item1.uti, reference);
+								item = valueTuple2.Item1;
+								item2 = valueTuple2.Item2;
+							}
+							else
+							{
+								return;
+							}
+						}
+						if (item == null)
+						{
+							this.StopSale(string.Empty);
+							await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+							{
+								Reference = reference,
+								Amount = 0m,
+								Title = "PayWithDALVARIO",
+								Description = "StopSale",
+								Status = "Object is null"
+							});
+						}
+						else
+						{
+							ValueTuple<bool, string> valueTuple3 = await this.IsTransactionApproved(item);
+							if (valueTuple3.Item1)
+							{
+								await this.SaveInvoice(false, JsonConvert.SerializeObject(item), item.CardScheme, item.Uti, JsonConvert.SerializeObject(vexelPayTransactionRequestModel));
+								await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+								{
+									Reference = item.MerchantReference,
+									Uti = item.Uti,
+									Amount = (decimal)vexelPayTransactionRequestModel.amountTrans / 100m,
+									Title = "PayWithDALVARIO",
+									Description = JsonConvert.SerializeObject(vexelPayTransactionRequestModel),
+									Status = "Done"
+								});
+							}
+							else
+							{
+								await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+								{
+									Reference = item.MerchantReference,
+									Uti = item.Uti,
+									Amount = (decimal)item.AmountTrans / 100m,
+									Title = "PayWithDALVARIO",
+									Description = "StopSale",
+									Status = "Cancel"
+								});
+								this.StopSale(valueTuple3.Item2);
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				GlobalInfo.WriteLog("PayWithDALVARIO", "DynamicSaleView", ex.Message);
+				this.WriteLog(string.Format("{0};{1}", DateTime.Now, JsonConvert.SerializeObject(ex)));
+				this.StopSale(string.Empty);
+				await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
+				{
+					Reference = reference,
+					Amount = 0m,
+					Title = "PayWithDALVARIO",
+					Description = "StopSale",
+					Status = "Exception"
+				});
+				string terminalStatus = IpScanner.GetTerminalStatus();
+				if (!string.IsNullOrEmpty(terminalStatus))
+				{
+					new MessageBoxCustom(terminalStatus, MessageType.Error, MessageButtons.Ok).ShowDialog();
+				}
+				new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+			}
+		}
+	}
+}
