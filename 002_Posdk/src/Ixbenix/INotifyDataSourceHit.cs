@@ -1,4 +1,4 @@
-namespace Ixbenix
+namespace Pos_dk
 {
     interface INotifyDataSourceHit
     {

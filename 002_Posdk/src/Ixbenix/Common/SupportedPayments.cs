@@ -1,4 +1,4 @@
-namespace Ixbenix.Common
+namespace Pos_dk.Common
 {
     public enum SupportedPayments
     {

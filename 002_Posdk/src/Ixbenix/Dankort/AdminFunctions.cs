@@ -1,4 +1,4 @@
-using Ixbenix.Services.Print;
+using Pos_dk.Services.Print;
 using Verifone.Vim.Api;
 using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.DeviceRequests.Display;
@@ -8,9 +8,9 @@ using Verifone.Vim.Api.Listeners;
 using Verifone.Vim.Api.Common.TransactionTotals;
 using Verifone.Vim.Api.Results;
 using Verifone.Vim.Api.Parameters;
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     public class AdminFunctions : IAdminResultListener 
     {

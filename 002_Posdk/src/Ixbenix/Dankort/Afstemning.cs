@@ -7,9 +7,9 @@ using Verifone.Vim.Api.DeviceRequests.Print;
 using Verifone.Vim.Api.Listeners;
 using Verifone.Vim.Api.Results;
 using Verifone.Vim.Api.Parameters;
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     public class Afstemning : IReconciliationResultListener
     {

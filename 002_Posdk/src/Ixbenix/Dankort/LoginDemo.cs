@@ -6,9 +6,9 @@ using Verifone.Vim.Api.Common.Credentials;
 using Verifone.Vim.Api.Parameters;
 using Verifone.Vim.Api.Results;
 using System.Windows;
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     public class LoginDemo : ILoginResultListener
     {

@@ -4,7 +4,7 @@ using Verifone.Vim.Api.Parameters;
 using Verifone.Vim.Api.Results;
 using Verifone.Vim.Api.Common;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     public class LogoutDemo : ILogoutResultListener
     {

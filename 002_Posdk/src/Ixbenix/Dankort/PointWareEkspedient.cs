@@ -3,9 +3,9 @@ using System.IO;
 using System.Text;
 using System.Windows.Threading;
 using System.Windows.Forms;
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     class PointWareEkspedient
     {

@@ -6,9 +6,9 @@ using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;
 using Verifone.Vim.Api.Parameters;
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     public class ResetContextDemo : IResetContextResultListener
     {

@@ -1,9 +1,9 @@
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 using System;
 using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.Parameters;
 
-namespace Ixbenix.Dankort
+namespace Pos_dk.Dankort
 {
     public class ReversalParametersDemo
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace Ixbenix.Enums
+namespace Pos_dk.Enums
 {
     public enum SupportedSAFTEventTypes
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Enums
+namespace Pos_dk.Enums
 {
     public enum SupportedSAFTLineType
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixbenix.Enums
+namespace Pos_dk.Enums
 {
     public enum SupportedUnits
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Fiskaly
+namespace Pos_dk.Fiskaly
 {
     using System = global::System;
 

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.Serialization;
 
-namespace Ixbenix.Fiskaly
+namespace Pos_dk.Fiskaly
 {
   #pragma warning disable // Disable all warnings
 

@@ -1,11 +1,11 @@
 using Fiskaly.Client.Models;
 using Newtonsoft.Json;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.Fiskaly;
-using Ixbenix.Repository;
-using Ixbenix.Services;
-using Ixbenix.View;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.Fiskaly;
+using Pos_dk.Repository;
+using Pos_dk.Services;
+using Pos_dk.View;
 using RestSharp;
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Ixbenix.Fiskaly
+namespace Pos_dk.Fiskaly
 {
     public static class FiskalyAPI
     {

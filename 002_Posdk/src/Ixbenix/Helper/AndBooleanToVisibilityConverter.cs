@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public class AndBooleanToVisibilityConverter : IMultiValueConverter
     {

@@ -1,20 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ixbenix.DBModels;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.Services.Accountant;
-using Ixbenix.View;
+using Pos_dk.DBModels;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.Services.Accountant;
+using Pos_dk.View;
 using static System.Collections.Specialized.BitVector32;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Runtime.CompilerServices;
-using Ixbenix.Models.WordPress;
-using Ixbenix.Services.WordPress_3_0;
-using Ixbenix.Models.SAFT;
+using Pos_dk.Models.WordPress;
+using Pos_dk.Services.WordPress_3_0;
+using Pos_dk.Models.SAFT;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public class BackGroundFunctions
     {

@@ -1,12 +1,12 @@
-using Ixbenix.Models;
-using Ixbenix.Models.SAFT;
-using Ixbenix.Repository;
-using Ixbenix.View;
+using Pos_dk.Models;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Repository;
+using Pos_dk.View;
 using System;
 using System.IO.Ports;
 using System.Timers;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public static class CashDrawerHelper
     {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows.Data;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public class DecimalConverter : IValueConverter
     {

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public static class EnumExtensions
     {

@@ -1,8 +1,8 @@
-using Ixbenix.DBModels;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.View;
+using Pos_dk.DBModels;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.View;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -12,7 +12,7 @@ using static System.Collections.Specialized.BitVector32;
 using System.Drawing.Printing;
 using System.Windows.Threading;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public static class ObservableCollectionExtensions
     {

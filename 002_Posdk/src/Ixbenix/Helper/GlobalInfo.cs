@@ -6,31 +6,31 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Ixbenix.DAL;
+using Pos_dk.DAL;
 using System.ComponentModel;
-using Ixbenix.Models;
-using Ixbenix.Models.PosCloud;
+using Pos_dk.Models;
+using Pos_dk.Models.PosCloud;
 using System.IO;
 using System.IO.Ports;
 using System.ServiceProcess;
-using Ixbenix.DBModels;
-using Ixbenix.Fiskaly;
-using Ixbenix.Helper.Api;
+using Pos_dk.DBModels;
+using Pos_dk.Fiskaly;
+using Pos_dk.Helper.Api;
 using System.Data;
-using Ixbenix.Models.FlatPay;
-using Ixbenix.Models.Mobilepay;
+using Pos_dk.Models.FlatPay;
+using Pos_dk.Models.Mobilepay;
 using System.Printing;
 using System.Windows.Threading;
 using System.Timers;
-using Ixbenix.Models.User;
-using Ixbenix.Models.VexelPay;
-using Ixbenix.Models.PosPlus;
-using Ixbenix.Models.SAFT;
+using Pos_dk.Models.User;
+using Pos_dk.Models.VexelPay;
+using Pos_dk.Models.PosPlus;
+using Pos_dk.Models.SAFT;
 using System.Data.SqlTypes;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using Ixbenix.Models.BI;
+using Pos_dk.Models.BI;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     public static class GlobalInfo
     {
@@ -642,7 +642,7 @@ namespace Ixbenix.Helper
         /// </summary>
         public static Models.WordPress.WordPress_Info WordPressInfo { get; set; }
 
-        public static Ixbenix.Models.Mobilepay.MobilePayBasInfo_Model MobilePayInfo { get; set; }
+        public static Pos_dk.Models.Mobilepay.MobilePayBasInfo_Model MobilePayInfo { get; set; }
 
         public static List<WebServiceDBModel> WordPressWebService { get; set; }
 

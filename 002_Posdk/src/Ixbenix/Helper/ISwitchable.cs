@@ -1,4 +1,4 @@
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     /// <summary>
     /// Mainly to catch what state object we are going to switch to.

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
     [System.Diagnostics.DebuggerStepThrough]
     public static class MessengerOld

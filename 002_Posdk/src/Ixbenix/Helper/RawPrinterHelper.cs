@@ -1,12 +1,12 @@
-using Ixbenix.Models.SAFT;
-using Ixbenix.Repository;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Repository;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
 	public class RawPrinterHelper
 	{

@@ -1,4 +1,4 @@
-namespace Ixbenix.Helper
+namespace Pos_dk.Helper
 {
 	public static class Switcher
 	{

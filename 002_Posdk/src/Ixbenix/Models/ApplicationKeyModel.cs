@@ -2,9 +2,9 @@
  * Plain property bag for one activation key: its text, File-prefixed identifier strings,
  * activation type, expiry text and the hardware it belongs to.
  */
-using Ixbenix.Enums;
+using Pos_dk.Enums;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class ApplicationKeyModel
     {

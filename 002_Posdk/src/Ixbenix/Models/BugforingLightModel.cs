@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Ixbenix.Models;
+namespace Pos_dk.Models;
 
 #region Designer stuff
 public class BugforingLightModel

@@ -1,7 +1,7 @@
-using Ixbenix.Models.CashDro;
+using Pos_dk.Models.CashDro;
 using System;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class ComputerModel
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection.Emit;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class DalModel
     {

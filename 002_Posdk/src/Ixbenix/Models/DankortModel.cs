@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class DankortModel
     {

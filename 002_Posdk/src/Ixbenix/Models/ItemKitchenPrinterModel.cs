@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class ItemKitchenPrinterModel : INotifyPropertyChanged
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class ItemListColumnVisibilityModel
     {

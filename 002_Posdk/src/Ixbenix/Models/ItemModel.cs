@@ -7,12 +7,12 @@
  * IsChanged compares it with a snapshot that AcceptChanges refreshes, so callers load an item,
  * call AcceptChanges, and only then read IsChanged after edits.
  */
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class ItemModel : INotifyPropertyChanged, IChangeTracking
     {

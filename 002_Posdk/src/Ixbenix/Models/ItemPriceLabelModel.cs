@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class ItemPriceLabelModel : INotifyPropertyChanged
     {

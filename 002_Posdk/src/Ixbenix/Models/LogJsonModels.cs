@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-namespace Ixbenix.Models;
+namespace Pos_dk.Models;
 
 /// <summary>
 /// A single node in the log JSON tree.

@@ -1,7 +1,7 @@
 using MaterialDesignThemes.Wpf;
 using System.ComponentModel;
 
-namespace Ixbenix.Models;
+namespace Pos_dk.Models;
 
 public class MenuItemModel : INotifyPropertyChanged
 {

@@ -1,7 +1,7 @@
-using Ixbenix.Models.FlatPay;
+using Pos_dk.Models.FlatPay;
 using System.Collections.Generic;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class PrintInvoiceModel
     {

@@ -9,7 +9,7 @@
 using System;
 using System.Windows;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     /// <summary>
     /// A Class For Sale Header

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace Ixbenix.Models;
+namespace Pos_dk.Models;
 
 public class SaleHeaderPaymentModel : INotifyPropertyChanged
 {

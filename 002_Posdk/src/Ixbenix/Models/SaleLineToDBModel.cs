@@ -5,11 +5,11 @@
  * and completion state from the parent line. All properties raise PropertyChanged through one
  * shared helper, so the record can also be bound in a WPF view.
  */
-using Ixbenix.Helper;
-using Ixbenix.View.HelperView.Restaurant;
+using Pos_dk.Helper;
+using Pos_dk.View.HelperView.Restaurant;
 using System.ComponentModel;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class SaleLineToDBModel : INotifyPropertyChanged
     {

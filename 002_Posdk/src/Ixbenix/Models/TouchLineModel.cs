@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class TouchLineModel
     {

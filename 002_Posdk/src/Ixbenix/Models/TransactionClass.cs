@@ -3,7 +3,7 @@
  * bindings through PropertyChanged, while Text is a plain auto-property that raises nothing when
  * set.
  */
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class TransactionClass : System.ComponentModel.INotifyPropertyChanged
     {

@@ -7,7 +7,7 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class UserListClass : System.ComponentModel.INotifyPropertyChanged
     {

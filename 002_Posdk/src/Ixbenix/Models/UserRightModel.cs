@@ -6,7 +6,7 @@
  */
 using System.ComponentModel;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public  class UserRightModel : INotifyPropertyChanged
     {

@@ -3,7 +3,7 @@
  * as text. Each setter compares with the stored value first, so only a real change is stored and
  * announced through PropertyChanged. Setting the same value again does nothing.
  */
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     public class Vare : System.ComponentModel.INotifyPropertyChanged
     {

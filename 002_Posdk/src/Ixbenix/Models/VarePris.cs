@@ -2,7 +2,7 @@
  * A plain price and offer record for one item. It raises no change events, so bound views will not
  * see later edits.
  */
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     /// <summary>
     /// A Class For Item Price

@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace Ixbenix.Models
+namespace Pos_dk.Models
 {
     /// <summary>
     /// A Class for Website Order

@@ -9,10 +9,10 @@
  * ButtonUdfore_Click sends and clears it on a worker thread. User-facing texts come from the
  * messageName dictionary, keyed "m1" to "m10".
  */
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.View;
-using Ixbenix.View.HelpPages;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.View;
+using Pos_dk.View.HelpPages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -42,7 +42,7 @@ using Microsoft.Win32;
 using Brushes = System.Drawing.Brushes;
 using Pen = System.Drawing.Pen;
 
-namespace Ixbenix.Pages
+namespace Pos_dk.Pages
 {
     public partial class Bestilling : UserControl, INotifyPropertyChanged
     {
@@ -183,7 +183,7 @@ namespace Ixbenix.Pages
             {
                 Dispatcher.Invoke(async () =>
                 {
-                    messageName = await Ixbenix.Helper.Language.GetUserLanguage(this, this.GetType().Name, "");
+                    messageName = await Pos_dk.Helper.Language.GetUserLanguage(this, this.GetType().Name, "");
                 });
             });
             thread.Start();

@@ -6,22 +6,22 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Ixbenix.Enums;
-using Ixbenix.Helper;
-using Ixbenix.Helper.Data;
-using Ixbenix.Models;
-using Ixbenix.Models.FlatPay;
-using Ixbenix.Models.PosPlus;
-using Ixbenix.Models.SaleItem;
-using Ixbenix.Models.SAFT;
-using Ixbenix.Models.SwitchIo;
-using Ixbenix.Models.VexelPay;
-using Ixbenix.Models.WebPortal;
-using Ixbenix.Models.WebPortal.AddItemToMenu;
-using Ixbenix.ViewModels.Administration.MenuViews.ItemViews.AddItem;
-using PaymentModel = Ixbenix.Models.PaymentModel;
+using Pos_dk.Enums;
+using Pos_dk.Helper;
+using Pos_dk.Helper.Data;
+using Pos_dk.Models;
+using Pos_dk.Models.FlatPay;
+using Pos_dk.Models.PosPlus;
+using Pos_dk.Models.SaleItem;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Models.SwitchIo;
+using Pos_dk.Models.VexelPay;
+using Pos_dk.Models.WebPortal;
+using Pos_dk.Models.WebPortal.AddItemToMenu;
+using Pos_dk.ViewModels.Administration.MenuViews.ItemViews.AddItem;
+using PaymentModel = Pos_dk.Models.PaymentModel;
 
-namespace Ixbenix.Repository
+namespace Pos_dk.Repository
 {
     public class AddData
     {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using Ixbenix.Db;
-using Ixbenix.Db.DapperDbContext;
-using Ixbenix.Helper;
+using Pos_dk.Db;
+using Pos_dk.Db.DapperDbContext;
+using Pos_dk.Helper;
 
-namespace Ixbenix.Repository
+namespace Pos_dk.Repository
 {
     public class DeleteData
     {

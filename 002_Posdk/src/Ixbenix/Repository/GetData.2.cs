@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Ixbenix.Repository
+namespace Pos_dk.Repository
 {
     public partial class GetData
     {

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Ixbenix.Repository
+namespace Pos_dk.Repository
 {
     public class GetData
     {

@@ -1,16 +1,16 @@
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.CashDro;
-using Ixbenix.Models.User;
-using Ixbenix.Models.VexelPay;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.CashDro;
+using Pos_dk.Models.User;
+using Pos_dk.Models.VexelPay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixbenix.Models.SwitchIo;
-using Ixbenix.View.HelperView.Table;
+using Pos_dk.Models.SwitchIo;
+using Pos_dk.View.HelperView.Table;
 
-namespace Ixbenix.Repository
+namespace Pos_dk.Repository
 {
     public partial class GetData
     {

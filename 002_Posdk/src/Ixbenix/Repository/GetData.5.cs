@@ -1,11 +1,11 @@
 using Dapper;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.Item;
-using Ixbenix.Models.PosCloud;
-using Ixbenix.Models.Restaurant;
-using Ixbenix.Services;
-using Ixbenix.View.HelperView.Table;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.Item;
+using Pos_dk.Models.PosCloud;
+using Pos_dk.Models.Restaurant;
+using Pos_dk.Services;
+using Pos_dk.View.HelperView.Table;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +13,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
-namespace Ixbenix.Repository
+namespace Pos_dk.Repository
 {
     public partial class GetData
     {

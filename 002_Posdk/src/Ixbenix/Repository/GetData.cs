@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.SAFT;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.SAFT;
 
-namespace Ixbenix.Repository;
+namespace Pos_dk.Repository;
 
 public partial class GetData
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-namespace Ixbenix.View
+namespace Pos_dk.View
 {
     public partial class DialogBoxDelete : UserControl
     {

@@ -1,6 +1,6 @@
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,9 +10,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static Ixbenix.ApiServices.FileAPIService;
+using static Pos_dk.ApiServices.FileAPIService;
 
-namespace Ixbenix.View
+namespace Pos_dk.View
 {
 
     public partial class GiftCardView : UserControl, INotifyPropertyChanged

@@ -1,6 +1,6 @@
 using MaterialDesignThemes.Wpf;
-using Ixbenix.Helper;
-using Ixbenix.Models;
+using Pos_dk.Helper;
+using Pos_dk.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace Ixbenix.View
+namespace Pos_dk.View
 {
     public partial class PaymentWindow : Window
     {

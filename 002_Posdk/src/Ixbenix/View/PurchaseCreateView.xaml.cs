@@ -9,10 +9,10 @@
  */
 using ClosedXML.Excel;
 using iTextSharp.text.pdf.parser;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.View.Item;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.View.Item;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -29,7 +29,7 @@ using DataGrid = System.Windows.Controls.DataGrid;
 using Path = System.IO.Path;
 using TextBox = System.Windows.Controls.TextBox;
 
-namespace Ixbenix.View
+namespace Pos_dk.View
 {
     /// <summary>
     /// PurchaseCreateView interaction logic

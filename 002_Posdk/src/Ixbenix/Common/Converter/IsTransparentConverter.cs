@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 
-namespace Ixbenix.Common.Converter
+namespace Pos_dk.Common.Converter
 {
     /// <summary>
     /// Determines if Color is set to Transparent

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 
-namespace Ixbenix.Common.Converter
+namespace Pos_dk.Common.Converter
 {
     /// <summary>
     /// Checks equally for all values

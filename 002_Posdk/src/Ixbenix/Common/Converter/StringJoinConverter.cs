@@ -4,7 +4,7 @@ using System.Linq;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace Ixbenix.Common.Converter
+namespace Pos_dk.Common.Converter
 {
     /// <summary>
     /// Joins all values from All values from valueitem in binding with Separator, value of Separator must be set from xaml.

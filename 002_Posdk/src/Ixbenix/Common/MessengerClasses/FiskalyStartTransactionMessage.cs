@@ -1,4 +1,4 @@
-namespace Ixbenix.Common.MessengerClasses
+namespace Pos_dk.Common.MessengerClasses
 {
     internal class FiskalyStartTransactionMessage
     {

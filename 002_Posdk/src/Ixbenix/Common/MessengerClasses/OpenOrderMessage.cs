@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Ixbenix.Models;
+using Pos_dk.Models;
 
-namespace Ixbenix.Common.MessengerClasses
+namespace Pos_dk.Common.MessengerClasses
 {
     public class OpenOrderMessage
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Common.MobilePay
+namespace Pos_dk.Common.MobilePay
 {
     public enum SupportedMobilePayPaymentStates
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Enums.PosPlus
+namespace Pos_dk.Enums.PosPlus
 {
     public enum SupportedPosPlusLogEventTypes
     {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace Ixbenix.Helper.DataGridHelper
+namespace Pos_dk.Helper.DataGridHelper
 {
     public static class DataGridCopyBehavior
     {

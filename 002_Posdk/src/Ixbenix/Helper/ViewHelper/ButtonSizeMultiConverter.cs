@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 
-namespace Ixbenix.Helper.ViewHelper
+namespace Pos_dk.Helper.ViewHelper
 {
     public class ButtonSizeMultiConverter : IMultiValueConverter
     {

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace Ixbenix.Helper.ViewHelper
+namespace Pos_dk.Helper.ViewHelper
 {
     public class DecimalAcceptConverter : IValueConverter
     {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-namespace Ixbenix.Helper.ViewHelper
+namespace Pos_dk.Helper.ViewHelper
 {
     public class DynamicDecimalFormatConverter : IValueConverter
     {

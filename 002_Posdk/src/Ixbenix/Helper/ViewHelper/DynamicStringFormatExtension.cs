@@ -1,6 +1,6 @@
 using System.Windows.Markup;
 
-namespace Ixbenix.Helper.ViewHelper
+namespace Pos_dk.Helper.ViewHelper
 {
     public class DynamicStringFormatExtension : MarkupExtension
     {

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
-namespace Ixbenix.Models.CashDro
+namespace Pos_dk.Models.CashDro
 {
     public class CashDroPaymentResultModel
     {

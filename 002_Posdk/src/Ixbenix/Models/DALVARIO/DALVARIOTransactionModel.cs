@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixbenix.Models.DALVARIO
+namespace Pos_dk.Models.DALVARIO
 {
     public class DALVARIOTransactionModel 
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixbenix.Models.E_conomic
+namespace Pos_dk.Models.E_conomic
 {
     public class EconomicAccountingYearsResponseModel
     {

@@ -1,6 +1,6 @@
-using Ixbenix.Fiskaly;
+using Pos_dk.Fiskaly;
 
-namespace Ixbenix.Models.Fiskaly
+namespace Pos_dk.Models.Fiskaly
 {
     public class FiskalyModel
     {

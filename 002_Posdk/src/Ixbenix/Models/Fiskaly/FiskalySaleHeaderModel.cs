@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixbenix.Models.Fiskaly
+namespace Pos_dk.Models.Fiskaly
 {
     public class FiskalySaleHeaderModel
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.Fiskaly
+namespace Pos_dk.Models.Fiskaly
 {
     public class FiskalySettingModel
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixbenix.Models.FlatPay
+namespace Pos_dk.Models.FlatPay
 {
 
     public class FlatPayConnectTransactionResponseModel

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.FlatPay
+namespace Pos_dk.Models.FlatPay
 {
     public class FlatPaySaleHeaderModel
     {

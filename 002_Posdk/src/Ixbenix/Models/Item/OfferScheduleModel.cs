@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixbenix.Models.Item
+namespace Pos_dk.Models.Item
 {
     public class OfferScheduleModel
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.Item
+namespace Pos_dk.Models.Item
 {
     public class OfferTierModel
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.PosCloud
+namespace Pos_dk.Models.PosCloud
 {
     public class ResponseModel
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixbenix.Models.PosCloud
+namespace Pos_dk.Models.PosCloud
 {
     public class UploadDataModel
     {        

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.PosPlus
+namespace Pos_dk.Models.PosPlus
 {
     public class PosPlusLogModel
     {

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Ixbenix.Models.PosPlus
+namespace Pos_dk.Models.PosPlus
 {
     public class PosPlusRequestModel
     {

@@ -1,7 +1,7 @@
-using Ixbenix.Db.Models;
+using Pos_dk.Db.Models;
 using System.Collections.ObjectModel;
 
-namespace Ixbenix.Models.Restaurant
+namespace Pos_dk.Models.Restaurant
 {
     public class ContainerDto : ObservableObject
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.Restaurant
+namespace Pos_dk.Models.Restaurant
 {    
     public class ContainerItemDto : ObservableObject
     {

@@ -1,8 +1,8 @@
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace Ixbenix.Models.Restaurant
+namespace Pos_dk.Models.Restaurant
 {
     public class ContainerItemPriceDto : INotifyPropertyChanged
     {

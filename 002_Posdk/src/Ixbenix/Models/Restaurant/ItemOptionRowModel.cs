@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixbenix.Models.Restaurant
+namespace Pos_dk.Models.Restaurant
 {
     public class ItemOptionRowModel
     {

@@ -1,10 +1,10 @@
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 
-namespace Ixbenix.Models.Restaurant
+namespace Pos_dk.Models.Restaurant
 {
     public class SaleContainerViewModel : ObservableObject
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixbenix.Models.SwitchIo
+namespace Pos_dk.Models.SwitchIo
 {
     public class TerminalTransactionModel
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.User
+namespace Pos_dk.Models.User
 {
     public class UserFunctionRightModel
     {

@@ -1,4 +1,4 @@
-namespace Ixbenix.Models.WordPress
+namespace Pos_dk.Models.WordPress
 {
     /// <summary>
     /// A Class Named WP_DB_WebServiceModel

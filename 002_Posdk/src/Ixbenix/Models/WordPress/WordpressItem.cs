@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Ixbenix.Models.WordPress
+namespace Pos_dk.Models.WordPress
 {
     #region Web Shop Product Detailss
     /// <summary>

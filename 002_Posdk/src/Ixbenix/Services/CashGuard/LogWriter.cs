@@ -11,7 +11,7 @@ using System.Collections;
 using System.IO;
 using System.Threading;
 
-namespace Ixbenix.Services.CashGuard
+namespace Pos_dk.Services.CashGuard
 {
 	internal class LogWriter
 	{

@@ -1,6 +1,6 @@
-using Ixbenix.Helper;
-using Ixbenix.Models.VexelPay;
-using Ixbenix.View;
+using Pos_dk.Helper;
+using Pos_dk.Models.VexelPay;
+using Pos_dk.View;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.Windows;
 
-namespace Ixbenix.Services.DALVARIO
+namespace Pos_dk.Services.DALVARIO
 {
     public class DALVARIOPaxTerminalApi
     {

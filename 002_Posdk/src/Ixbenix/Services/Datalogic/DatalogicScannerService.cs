@@ -1,4 +1,4 @@
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 using System;
 using System.IO.Ports;
 using System.Threading;
@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 
-namespace Ixbenix.Services.Datalogic
+namespace Pos_dk.Services.Datalogic
 {
     public class DatalogicScannerService
     {

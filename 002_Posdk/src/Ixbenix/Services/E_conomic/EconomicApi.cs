@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.E_conomic;
-using Ixbenix.Repository;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.E_conomic;
+using Pos_dk.Repository;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace Ixbenix.Services.E_conomic
+namespace Pos_dk.Services.E_conomic
 {
     public class EconomicApi
     {

@@ -1,10 +1,10 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.PosCloud;
-using Ixbenix.Repository;
-using Ixbenix.Services.DALVARIO;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.PosCloud;
+using Pos_dk.Repository;
+using Pos_dk.Services.DALVARIO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace Ixbenix.Services.PosCloud
+namespace Pos_dk.Services.PosCloud
 {
     public class DataSync
     {

@@ -1,8 +1,8 @@
 using Caliburn.Micro;
 using Newtonsoft.Json;
-using Ixbenix.Models;
-using Ixbenix.Models.PosPlus;
-using Ixbenix.Repository;
+using Pos_dk.Models;
+using Pos_dk.Models.PosPlus;
+using Pos_dk.Repository;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 
-namespace Ixbenix.Services.PosPlus
+namespace Pos_dk.Services.PosPlus
 {
     public class PosPlusApi
     {

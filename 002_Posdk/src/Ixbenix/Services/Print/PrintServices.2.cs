@@ -1,6 +1,6 @@
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.View;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.View;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Ixbenix.Services.Print
+namespace Pos_dk.Services.Print
 {
     public partial class PrintServices
     {

@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Ixbenix.Enums;
-using Ixbenix.Models;
-using Ixbenix.Services.Utilities;
-using static Ixbenix.Services.Operations.StoreServices;
-using static Ixbenix.Services.Operations.InvoiceServices;
+using Pos_dk.Enums;
+using Pos_dk.Models;
+using Pos_dk.Services.Utilities;
+using static Pos_dk.Services.Operations.StoreServices;
+using static Pos_dk.Services.Operations.InvoiceServices;
 using System.Linq;
 using System.Drawing.Printing;
 using Verifone.Vim.Model.Response;
 using System.Printing;
 using System.Windows;
 using Microsoft.Win32;
-using Ixbenix.Data;
+using Pos_dk.Data;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Data;
@@ -31,11 +31,11 @@ using QRCoder;
 using PointF = System.Drawing.PointF;
 using PdfSharpPageOrientation = PdfSharp.PageOrientation;
 using System.Text.RegularExpressions;
-using Ixbenix.Extensions;
+using Pos_dk.Extensions;
 using System.Windows.Interop;
 
 
-namespace Ixbenix.Services.Print
+namespace Pos_dk.Services.Print
 {
     public partial class PrintServices
     {

@@ -4,25 +4,25 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using System.Windows;
 using Dapper;
-using Ixbenix.Models;
+using Pos_dk.Models;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixbenix.Helper;
-using Ixbenix.View;
+using Pos_dk.Helper;
+using Pos_dk.View;
 using Caliburn.Micro;
 using System.Threading;
 using System.Drawing.Printing;
-using Ixbenix.Repository;
-using Ixbenix.Models.SAFT;
+using Pos_dk.Repository;
+using Pos_dk.Models.SAFT;
 using System.Text.RegularExpressions;
 using System.Printing;
-using Ixbenix.ViewModels;
+using Pos_dk.ViewModels;
 using QRCoder;
 
-namespace Ixbenix.Services.Print
+namespace Pos_dk.Services.Print
 {
     public partial class PrintServices
     {

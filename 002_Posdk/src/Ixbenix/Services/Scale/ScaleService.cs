@@ -1,6 +1,6 @@
-using Ixbenix.Enums;
-using Ixbenix.Helper;
-using Ixbenix.View;
+using Pos_dk.Enums;
+using Pos_dk.Helper;
+using Pos_dk.View;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace Ixbenix.Services.Scale
+namespace Pos_dk.Services.Scale
 {
     public class ScaleService
     {

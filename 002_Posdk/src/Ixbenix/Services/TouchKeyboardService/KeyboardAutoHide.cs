@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Ixbenix.Services.TouchKeyboardService
+namespace Pos_dk.Services.TouchKeyboardService
 {
     public static class KeyboardAutoHide
     {

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Ixbenix.Services.TouchKeyboardService
+namespace Pos_dk.Services.TouchKeyboardService
 {
     public static class TouchKeyboardService
     {

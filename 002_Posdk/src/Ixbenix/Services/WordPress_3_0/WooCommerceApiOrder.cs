@@ -1,10 +1,10 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.WordPress;
-using Ixbenix.Repository;
-using Ixbenix.SAFT;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.WordPress;
+using Pos_dk.Repository;
+using Pos_dk.SAFT;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,7 +15,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
-namespace Ixbenix.Services.WordPress_3_0
+namespace Pos_dk.Services.WordPress_3_0
 {
     public class WooCommerceApiOrder
     {
@@ -49,7 +49,7 @@ namespace Ixbenix.Services.WordPress_3_0
                     timer.Interval = TimeSpan.FromSeconds(GlobalInfo.WordPressInfo.WpApiRunsInSeconds);
                     timer.Tick += async (s, e) =>
                     {
-                        bool signOK = Ixbenix.SAFT.DigitalSignature.ValidateCertificate();
+                        bool signOK = Pos_dk.SAFT.DigitalSignature.ValidateCertificate();
                         if (!signOK) return;
 
                         KasseAfstemningStatus ksm = await _getData.KasseAfstemningStatusAsync();

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
 
-namespace Ixbenix.View.HelperView
+namespace Pos_dk.View.HelperView
 {
     /// <summary>
     /// Interaction logic for AgeCheckNotification.xaml

@@ -2,9 +2,9 @@ using MaterialDesignThemes.Wpf;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Ixbenix.ViewModel;
+using Pos_dk.ViewModel;
 
-namespace Ixbenix.View.HelperView
+namespace Pos_dk.View.HelperView
 {
     /// <summary>
     /// Interaction logic for ColorView.xaml

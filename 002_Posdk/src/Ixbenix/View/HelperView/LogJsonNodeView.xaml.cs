@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Windows;
-using Ixbenix.Models;
+using Pos_dk.Models;
 
-namespace Ixbenix.View.HelperView
+namespace Pos_dk.View.HelperView
 {
     /// <summary>
     /// Shows log entries together with the JSON payload as an expandable tree.

@@ -1,11 +1,11 @@
 using Microsoft.Win32;
-using Ixbenix.Enums;
-using Ixbenix.Helper;
-using Ixbenix.Interface;
-using Ixbenix.Models;
-using Ixbenix.Models.Restaurant;
-using Ixbenix.Models.SAFT;
-using Ixbenix.Repository;
+using Pos_dk.Enums;
+using Pos_dk.Helper;
+using Pos_dk.Interface;
+using Pos_dk.Models;
+using Pos_dk.Models.Restaurant;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Repository;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,7 +26,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 
-namespace Ixbenix.View.Item
+namespace Pos_dk.View.Item
 {
     /// <summary>
     /// Interaction logic for ItemCreateView.xaml
@@ -1617,7 +1617,7 @@ namespace Ixbenix.View.Item
                 Items.Clear();
             }
 
-            await Task.Delay(Ixbenix.Helper.GlobalInfo.KeyUpWaitingTime);
+            await Task.Delay(Pos_dk.Helper.GlobalInfo.KeyUpWaitingTime);
 
             Thread loaderThread = new Thread(() =>
             {

@@ -11,11 +11,11 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
 using System.Windows.Controls.Primitives;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
 
-namespace Ixbenix.View.Item
+namespace Pos_dk.View.Item
 {
     public partial class ItemListView : UserControl, INotifyPropertyChanged
     {
@@ -152,7 +152,7 @@ namespace Ixbenix.View.Item
             try
             {
                 // debounce: wait; if cancelled in meantime, exit
-                await Task.Delay(Ixbenix.Helper.GlobalInfo.KeyUpWaitingTime, token);
+                await Task.Delay(Pos_dk.Helper.GlobalInfo.KeyUpWaitingTime, token);
 
                 IsSearching   = true;
                 var stopwatch = Stopwatch.StartNew();
@@ -304,7 +304,7 @@ namespace Ixbenix.View.Item
 
             try
             {
-                await Task.Delay(Ixbenix.Helper.GlobalInfo.KeyUpWaitingTime, token);
+                await Task.Delay(Pos_dk.Helper.GlobalInfo.KeyUpWaitingTime, token);
 
                 Items.Clear();
 

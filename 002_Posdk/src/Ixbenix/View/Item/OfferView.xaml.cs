@@ -8,13 +8,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ixbenix.Enums;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.Item;
-using Ixbenix.Repository;
+using Pos_dk.Enums;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.Item;
+using Pos_dk.Repository;
 
-namespace Ixbenix.View.Item
+namespace Pos_dk.View.Item
 {
     /// <summary>
     /// Interaction logic for OfferView.xaml

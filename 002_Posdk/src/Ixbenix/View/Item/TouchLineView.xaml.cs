@@ -11,14 +11,14 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Ixbenix.Repository;
-using Ixbenix.Models;
-using Ixbenix.Helper;
+using Pos_dk.Repository;
+using Pos_dk.Models;
+using Pos_dk.Helper;
 using System.Windows.Media;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Media.Animation;
 
-namespace Ixbenix.View.Item
+namespace Pos_dk.View.Item
 {
     /// <summary>
     /// Interaction logic for TouchLineView.xaml
@@ -169,7 +169,7 @@ namespace Ixbenix.View.Item
             try
             {
                 this.IsEnabled = false;
-                messageName = await Ixbenix.Helper.Language.GetUserLanguage(this, "VareOpretning", "");
+                messageName = await Pos_dk.Helper.Language.GetUserLanguage(this, "VareOpretning", "");
                 await GetTouchHeaders();
             }
             finally

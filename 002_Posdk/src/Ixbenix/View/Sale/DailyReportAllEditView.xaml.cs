@@ -3,15 +3,15 @@ using Dapper;
 using DocumentFormat.OpenXml.EMMA;
 using MaterialDesignThemes.Wpf;
 using Notifications.Wpf;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.SAFT;
-using Ixbenix.Repository;
-using Ixbenix.Services.Print;
-using Ixbenix.Services.SAF_T;
-using Ixbenix.View;
-using Ixbenix.View.Product;
-using Ixbenix.ViewModel;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Repository;
+using Pos_dk.Services.Print;
+using Pos_dk.Services.SAF_T;
+using Pos_dk.View;
+using Pos_dk.View.Product;
+using Pos_dk.ViewModel;
 using QRCoder;
 using System;
 using System.Collections.Generic;
@@ -30,9 +30,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using ZXing;
-using static Ixbenix.Helper.GlobalInfo;
+using static Pos_dk.Helper.GlobalInfo;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     public partial class DailyReportAllEditView : UserControl
     {
@@ -571,7 +571,7 @@ namespace Ixbenix.View.Sale
                         && !string.IsNullOrWhiteSpace(GlobalInfo.CompanyInfo?.AccountingIntegration?.AgreementGrantToken))
                     {
                         DateTime openDate = DateTime.Parse(TextBlockDatoFrae.Text);
-                        Ixbenix.Services.E_conomic.EconomicApi economicApi = new Ixbenix.Services.E_conomic.EconomicApi();
+                        Pos_dk.Services.E_conomic.EconomicApi economicApi = new Pos_dk.Services.E_conomic.EconomicApi();
                         if (await economicApi.GetAccountingDaily(openDate.Date.Year.ToString() + "-" + TbVoucherNumber.Text))
                         {
                             new MessageBoxCustom("Changes not saved.\r\nVoucher #123 already exists in e-conomic. Please ask your accountant to delete it and try again.", MessageType.Error, MessageButtons.Ok).ShowDialog();
@@ -608,7 +608,7 @@ namespace Ixbenix.View.Sale
                         && !string.IsNullOrWhiteSpace(GlobalInfo.CompanyInfo?.AccountingIntegration?.AgreementGrantToken))
                     {
                         DateTime openDate = DateTime.Parse(TextBlockDatoFrae.Text);
-                        await new Ixbenix.Services.E_conomic.EconomicApi().AddAccountingDaily(openDate.Date, TryParse.ReturnIntFromText(TbVoucherNumber.Text));
+                        await new Pos_dk.Services.E_conomic.EconomicApi().AddAccountingDaily(openDate.Date, TryParse.ReturnIntFromText(TbVoucherNumber.Text));
                     }
 
                     textBoxDateFrom.Focus();

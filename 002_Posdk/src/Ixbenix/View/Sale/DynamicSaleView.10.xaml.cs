@@ -8,17 +8,17 @@ using System.Windows.Controls.Primitives;
 using MaterialDesignThemes;
 using MaterialDesignThemes.Wpf;
 using System.Windows.Threading;
-using Ixbenix.Helper;
-using Ixbenix.Models;
+using Pos_dk.Helper;
+using Pos_dk.Models;
 using static System.Net.Mime.MediaTypeNames;
 using Path = System.IO.Path;
-using Ixbenix.DB;
+using Pos_dk.DB;
 using System.Timers;
 using System.ServiceModel;
 using Caliburn.Micro;
 using System.ComponentModel;
 using System.Windows.Interop;
-using Ixbenix.Cinema;
+using Pos_dk.Cinema;
 using Dapper;
 using System.Net.Http;
 using System.Web;
@@ -27,20 +27,20 @@ using System.Printing;
 using DocumentFormat.OpenXml.InkML;
 using DocumentFormat.OpenXml.Drawing;
 using ZXing;
-using Ixbenix.Models.User;
-using Ixbenix.Models.Restaurant;
-using Ixbenix.View.Restaurant;
-using Ixbenix.View.HelperView.PopUps;
-using Ixbenix.View.HelperView.Restaurant;
-using Ixbenix.View.Terminals;
-using Ixbenix.View.HelperView.PopUps.CustomDialog;
+using Pos_dk.Models.User;
+using Pos_dk.Models.Restaurant;
+using Pos_dk.View.Restaurant;
+using Pos_dk.View.HelperView.PopUps;
+using Pos_dk.View.HelperView.Restaurant;
+using Pos_dk.View.Terminals;
+using Pos_dk.View.HelperView.PopUps.CustomDialog;
 using Microsoft.Web.WebView2.Core;
-using Ixbenix.View.Account;
+using Pos_dk.View.Account;
 using DocumentFormat.OpenXml.Office2010.Excel;
 using Microsoft.Web.WebView2.Wpf;
-using Ixbenix.Cinema.Models;
+using Pos_dk.Cinema.Models;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     /// <summary>
     /// Interaction logic for DynamicSaleView.xaml

@@ -1,7 +1,7 @@
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.CashDro;
-using Ixbenix.View.CashView;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.CashDro;
+using Pos_dk.View.CashView;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
 	/// <summary>
 	/// Interaction logic for DynamicSaleView.xaml

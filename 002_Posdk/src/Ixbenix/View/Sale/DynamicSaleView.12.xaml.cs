@@ -1,10 +1,10 @@
 using Dapper;
-using Ixbenix.Attributes;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.PopUps;
-using Ixbenix.Repositories;
-using Ixbenix.VexelPayHelper;
+using Pos_dk.Attributes;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.PopUps;
+using Pos_dk.Repositories;
+using Pos_dk.VexelPayHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,9 +14,9 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Ixbenix.Enums;
+using Pos_dk.Enums;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
     {

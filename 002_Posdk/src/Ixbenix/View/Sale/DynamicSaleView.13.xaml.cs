@@ -1,4 +1,4 @@
-using Ixbenix.Models;
+using Pos_dk.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,27 +8,27 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using MaterialDesignThemes.Wpf;
-using Ixbenix.Helper;
-using Ixbenix.Models.Common;
-using Ixbenix.Services.Hardware.PedHelper;
-using Ixbenix.View.HelperView;
-using Ixbenix.ViewModels;
-using Ixbenix.Helper.Popup;
-using Ixbenix.Models.Company;
-using Ixbenix.ViewModels.Sale;
-using Ixbenix.Services.Hardware.PrinterHelper;
+using Pos_dk.Helper;
+using Pos_dk.Models.Common;
+using Pos_dk.Services.Hardware.PedHelper;
+using Pos_dk.View.HelperView;
+using Pos_dk.ViewModels;
+using Pos_dk.Helper.Popup;
+using Pos_dk.Models.Company;
+using Pos_dk.ViewModels.Sale;
+using Pos_dk.Services.Hardware.PrinterHelper;
 using System.Windows.Threading;
 using System.Diagnostics;
-using Ixbenix.ViewModels.Pay;
+using Pos_dk.ViewModels.Pay;
 using System.ServiceProcess;
 using System.ComponentModel;
-using Ixbenix.Services;
+using Pos_dk.Services;
 using Point = System.Windows.Point;
 using Color = System.Windows.Media.Color;
 using FontWeight = System.Windows.FontWeight;
 using FontStyle = System.Windows.FontStyle;
-using Ixbenix.ViewModels.Button;
-using Ixbenix.Models.Setting;
+using Pos_dk.ViewModels.Button;
+using Pos_dk.Models.Setting;
 using Button = System.Windows.Controls.Button;
 using TextBox = System.Windows.Controls.TextBox;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -38,33 +38,33 @@ using System.Printing;
 using System.Windows.Shapes;
 using System.Net.NetworkInformation;
 using System.Windows.Documents;
-using Ixbenix.Services.Database.SqlServer;
+using Pos_dk.Services.Database.SqlServer;
 using Microsoft.Web.WebView2.Core;
-using Ixbenix.Services.Hardware.Scale;
-using Ixbenix.Services.Hardware.Peripheral;
-using IxbeNix.Services;
-using Ixbenix.Models.Board;
+using Pos_dk.Services.Hardware.Scale;
+using Pos_dk.Services.Hardware.Peripheral;
+using Pos_dk.Services;
+using Pos_dk.Models.Board;
 using System.IO;
 using Path = System.IO.Path;
 using System.Windows.Media.Effects;
-using Ixbenix.Models.Product;
+using Pos_dk.Models.Product;
 using System.Diagnostics.Eventing.Reader;
-using Ixbenix.Models.Product.Vending;
+using Pos_dk.Models.Product.Vending;
 using QRCoder;
-using Ixbenix.Models.User;
-using Ixbenix.Models.SignalR;
-using Ixbenix.Models.User.Admin;
+using Pos_dk.Models.User;
+using Pos_dk.Models.SignalR;
+using Pos_dk.Models.User.Admin;
 using System.IO.Compression;
 using Newtonsoft.Json;
-using Ixbenix.Services.SignalRHelper;
-using Ixbenix.Services.RestApiTicketHelper;
+using Pos_dk.Services.SignalRHelper;
+using Pos_dk.Services.RestApiTicketHelper;
 using MessageBox = System.Windows.MessageBox;
-using Ixbenix.Helper.Manager;
-using Ixbenix.ViewModels.OrderTable;
+using Pos_dk.Helper.Manager;
+using Pos_dk.ViewModels.OrderTable;
 using Cwd = System.Diagnostics.Process;
-using Ixbenix.View.Menu;
+using Pos_dk.View.Menu;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     /// <summary>
     /// Interaction logic for DynamicSaleView.xaml
@@ -95,7 +95,7 @@ namespace Ixbenix.View.Sale
                 if (parentChildItems.Any())
                 {
                     var rootData = await _getData.ItemByIdAsync(clickedItemId);
-                    var dialog = new Ixbenix.View.HelperView.Restaurant.RelatedItemsPopup
+                    var dialog = new Pos_dk.View.HelperView.Restaurant.RelatedItemsPopup
                     {
                         RootName = rootData.Modelnr,
                         RootId = clickedItemId

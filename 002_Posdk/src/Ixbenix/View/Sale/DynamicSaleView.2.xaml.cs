@@ -1,12 +1,12 @@
 using Microsoft.Web.WebView2.Wpf;
 using Notifications.Wpf;
-using Ixbenix.Common.MessengerClasses;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.Fiskaly;
-using Ixbenix.Service.Printing;
-using Ixbenix.Services.Interfaces;
-using Ixbenix.View.HelperView.Restaurant;
+using Pos_dk.Common.MessengerClasses;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.Fiskaly;
+using Pos_dk.Service.Printing;
+using Pos_dk.Services.Interfaces;
+using Pos_dk.View.HelperView.Restaurant;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,10 +21,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using Ixbenix.Enums;
-using Ixbenix.Models.User;
+using Pos_dk.Enums;
+using Pos_dk.Models.User;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
     {

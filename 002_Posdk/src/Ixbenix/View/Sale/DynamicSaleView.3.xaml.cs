@@ -2,23 +2,23 @@ using Caliburn.Micro;
 using Dapper;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.MobilePay;
-using Ixbenix.Models.Qrcode_Reports;
-using Ixbenix.Models.SAFT;
-using Ixbenix.Models.Vipps;
-using Ixbenix.Repository;
-using Ixbenix.Services;
-using Ixbenix.Services.Print;
-using Ixbenix.View.Database;
-using Ixbenix.View.HelperView.Restaurant;
-using Ixbenix.View.Sale.BasketView;
-using Ixbenix.View.Sale.BasketView.NumPad;
-using Ixbenix.View.Sale.CustomerOrder;
-using Ixbenix.View.Sale.FinansOptions;
-using Ixbenix.View.SP;
-using Ixbenix.View.Terminals;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.MobilePay;
+using Pos_dk.Models.Qrcode_Reports;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Models.Vipps;
+using Pos_dk.Repository;
+using Pos_dk.Services;
+using Pos_dk.Services.Print;
+using Pos_dk.View.Database;
+using Pos_dk.View.HelperView.Restaurant;
+using Pos_dk.View.Sale.BasketView;
+using Pos_dk.View.Sale.BasketView.NumPad;
+using Pos_dk.View.Sale.CustomerOrder;
+using Pos_dk.View.Sale.FinansOptions;
+using Pos_dk.View.SP;
+using Pos_dk.View.Terminals;
 using RestSharp;
 using System;
 using System.Collections.Generic;
@@ -46,7 +46,7 @@ using Verifone.Vim.Api.Results;
 
 
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     public partial class DynamicSaleView : UserControl
 
@@ -55,7 +55,7 @@ namespace Ixbenix.View.Sale
         private async void GetCustomer(string id)
         {
 
-            Customer = new Ixbenix.Models.CustomerModel();
+            Customer = new Pos_dk.Models.CustomerModel();
             Customer.SelectedPriceLevel = PriceLevels.First();
             try
             {
@@ -86,7 +86,7 @@ namespace Ixbenix.View.Sale
             }
         }
 
-        public Ixbenix.Models.CustomerModel Customer
+        public Pos_dk.Models.CustomerModel Customer
         {
             get { return customer; }
             set

@@ -1,15 +1,15 @@
 using MaterialDesignThemes.Wpf;
-using Ixbenix.Dankort;
-using Ixbenix.Fiskaly;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.DTOModels;
-using Ixbenix.Models.Enums;
-using Ixbenix.Models.Fiskaly;
-using Ixbenix.Models.ViewModels;
-using Ixbenix.Repository;
-using Ixbenix.Services;
-using Ixbenix.ViewModel;
+using Pos_dk.Dankort;
+using Pos_dk.Fiskaly;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.DTOModels;
+using Pos_dk.Models.Enums;
+using Pos_dk.Models.Fiskaly;
+using Pos_dk.Models.ViewModels;
+using Pos_dk.Repository;
+using Pos_dk.Services;
+using Pos_dk.ViewModel;
 using RestSharp;
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Ixbenix.View.Sale;
+namespace Pos_dk.View.Sale;
 /// <summary>
 /// Interaction logic for DynamicSaleView.xaml
 /// </summary>

@@ -16,30 +16,30 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.Services.Print;
-using Ixbenix.ViewModels;
-using Ixbenix.View.HelperView;
-using Ixbenix.View.HelperView.Restaurant;
-using Ixbenix.View.Restaurants;
-using Ixbenix.View.Restaurants.Helper;
-using Ixbenix.View.Restaurants.Model;
-using SaleLine = Ixbenix.Models.SaleLineModel;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.Services.Print;
+using Pos_dk.ViewModels;
+using Pos_dk.View.HelperView;
+using Pos_dk.View.HelperView.Restaurant;
+using Pos_dk.View.Restaurants;
+using Pos_dk.View.Restaurants.Helper;
+using Pos_dk.View.Restaurants.Model;
+using SaleLine = Pos_dk.Models.SaleLineModel;
 using Verifone.Vim.Api;
 using Verifone.Vim.Api.Parameters;
 using Verifone.Vim.Api.Results;
 using ListView = System.Windows.Controls.ListView;
 using MaterialDesignThemes.Wpf;
 using Path = System.IO.Path;
-using Ixbenix.Reader;
-using Ixbenix.Enums;
+using Pos_dk.Reader;
+using Pos_dk.Enums;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
-namespace Ixbenix.View.Sale;
+namespace Pos_dk.View.Sale;
 
 /// <summary>
 ///     Interaction logic for DynamicSaleView.xaml

@@ -1,11 +1,11 @@
 using MaterialDesignThemes.Wpf;
-using Ixbenix.Enums;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.Services;
-using Ixbenix.Services.Print;
-using Ixbenix.View.HelperView.Restaurant;
+using Pos_dk.Enums;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.Services;
+using Pos_dk.Services.Print;
+using Pos_dk.View.HelperView.Restaurant;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,7 +19,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     /// <summary>
     /// Interaction logic for DynamicSaleView.xaml

@@ -17,16 +17,16 @@ using System.Windows.Threading;
 using BarcodeStandard;
 using Caliburn.Micro;
 using Notifications.Wpf;
-using Ixbenix.Data;
-using Ixbenix.Helper;
-using Ixbenix.HelperModel;
-using Ixbenix.HelperModel.Sql.TableSetup;
-using Ixbenix.Models;
-using Ixbenix.View.HelperView;
-using Ixbenix.View.HelperView.Restaurant;
-using Ixbenix.Repository;
+using Pos_dk.Data;
+using Pos_dk.Helper;
+using Pos_dk.HelperModel;
+using Pos_dk.HelperModel.Sql.TableSetup;
+using Pos_dk.Models;
+using Pos_dk.View.HelperView;
+using Pos_dk.View.HelperView.Restaurant;
+using Pos_dk.Repository;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
 	public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
 	{
@@ -722,7 +722,7 @@ namespace Ixbenix.View.Sale
 		{
 			_editOverlayTcs = new TaskCompletionSource<bool>();
 
-			var ctrl = new Ixbenix.View.Item.ItemMultiEditView(itemIds);
+			var ctrl = new Pos_dk.View.Item.ItemMultiEditView(itemIds);
 			ctrl.SaveClicked += (_, __) => CloseEditOverlay(true);
 			ctrl.CloseClicked += (_, __) => CloseEditOverlay(false);
 

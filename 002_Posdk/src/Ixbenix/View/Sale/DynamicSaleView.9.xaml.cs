@@ -3,8 +3,8 @@ using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Web.WebView2.Wpf;
 using Notifications.Wpf;
-using Ixbenix.Utils;
-using Ixbenix.ViewModels.Sale;
+using Pos_dk.Utils;
+using Pos_dk.ViewModels.Sale;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,10 +27,10 @@ using ListBox = System.Windows.Controls.ListBox;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using DataGrid = System.Windows.Controls.DataGrid;
 using CheckBox = System.Windows.Controls.CheckBox;
-using static Ixbenix.View.Sale.CustomResizeThumb;
+using static Pos_dk.View.Sale.CustomResizeThumb;
 using Microsoft.Web.WebView2.Core;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     /// <summary>
     /// Interaction logic for DynamicSaleView.xaml

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     public class OnlineOrderModel : INotifyPropertyChanged
     {

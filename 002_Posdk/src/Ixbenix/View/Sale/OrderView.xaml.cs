@@ -2,14 +2,14 @@ using Caliburn.Micro;
 using Dapper;
 using DocumentFormat.OpenXml.Office2010.Excel;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Ixbenix.Common.MessengerClasses;
-using Ixbenix.Enums;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Models.SAFT;
-using Ixbenix.Repository;
-using Ixbenix.Services.Email;
-using Ixbenix.Services.Print;
+using Pos_dk.Common.MessengerClasses;
+using Pos_dk.Enums;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Models.SAFT;
+using Pos_dk.Repository;
+using Pos_dk.Services.Email;
+using Pos_dk.Services.Print;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -25,7 +25,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     /// <summary>
     /// Interaction logic for OrderView.xaml
@@ -66,7 +66,7 @@ namespace Ixbenix.View.Sale
         private decimal discountPercentage;
         private decimal discount;
 
-        private Ixbenix.Helper.DBConnection dbconnection = new Ixbenix.Helper.DBConnection();
+        private Pos_dk.Helper.DBConnection dbconnection = new Pos_dk.Helper.DBConnection();
 
         public OrderView()
         {

@@ -12,14 +12,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.Services.Print;
-using Ixbenix.Services.Scale;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.Services.Print;
+using Pos_dk.Services.Scale;
 
-using SaleLineModel = Ixbenix.Models.SaleLineModel;
+using SaleLineModel = Pos_dk.Models.SaleLineModel;
 
-namespace Ixbenix.View.Sale
+namespace Pos_dk.View.Sale
 {
     /// <summary>
     /// Interaction logic for SaleScaleItemView.xaml

@@ -1,11 +1,11 @@
 using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
-using Ixbenix.Dialogs;
-using Ixbenix.Helper;
-using Ixbenix.Models.CashDro;
-using Ixbenix.Repository;
-using Ixbenix.Services.CashDro;
-using Ixbenix.Services.Print;
+using Pos_dk.Dialogs;
+using Pos_dk.Helper;
+using Pos_dk.Models.CashDro;
+using Pos_dk.Repository;
+using Pos_dk.Services.CashDro;
+using Pos_dk.Services.Print;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Ixbenix.View.Setting
+namespace Pos_dk.View.Setting
 {
     /// <summary>
     /// Interaction logic for CashDroView.xaml
@@ -117,7 +117,7 @@ namespace Ixbenix.View.Setting
 
         private async void LoadData()
         {
-            Ixbenix.Models.CashDro.CashDroModel? cashDroInfo = await _getData.ComputerCashMachineAsync();
+            Pos_dk.Models.CashDro.CashDroModel? cashDroInfo = await _getData.ComputerCashMachineAsync();
 
             if (cashDroInfo?.Id > 0)
             {
@@ -158,7 +158,7 @@ namespace Ixbenix.View.Setting
 
             await _updateData.ComputerCashMachineInfoAsync(newData);
 
-            Ixbenix.Helper.BackGroundFunctions bgFunctions = new Ixbenix.Helper.BackGroundFunctions();
+            Pos_dk.Helper.BackGroundFunctions bgFunctions = new Pos_dk.Helper.BackGroundFunctions();
 
             await bgFunctions.GetCashDroInfo();
         }

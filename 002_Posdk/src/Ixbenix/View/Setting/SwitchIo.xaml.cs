@@ -1,8 +1,8 @@
 using MaterialDesignThemes.Wpf;
-using Ixbenix.Dialogs;
-using Ixbenix.Repository;
-using Ixbenix.Services.Print;
-using Ixbenix.Services.DALVARIO.SwitchIo;
+using Pos_dk.Dialogs;
+using Pos_dk.Repository;
+using Pos_dk.Services.Print;
+using Pos_dk.Services.DALVARIO.SwitchIo;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.Eventing.Reader;
@@ -11,9 +11,9 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 
-namespace Ixbenix.View.Setting
+namespace Pos_dk.View.Setting
 {
     /// <summary>
     /// Interaction logic for SwitchIo.xaml
@@ -173,7 +173,7 @@ namespace Ixbenix.View.Setting
 
         private async void LoadData()
         {
-            Ixbenix.Models.VexelPay.VexelPayModel vexelPayInfo = await _getData.VexelPayAsync();
+            Pos_dk.Models.VexelPay.VexelPayModel vexelPayInfo = await _getData.VexelPayAsync();
 
             cbIsTerminalCloudBased.IsChecked = vexelPayInfo.IsTerminalCloudBased;
             if (vexelPayInfo.BaseUrl.Contains("switchio"))
@@ -203,7 +203,7 @@ namespace Ixbenix.View.Setting
             });
             try
             {
-                Ixbenix.Models.VexelPay.VexelPayModel newInfo = new Ixbenix.Models.VexelPay.VexelPayModel()
+                Pos_dk.Models.VexelPay.VexelPayModel newInfo = new Pos_dk.Models.VexelPay.VexelPayModel()
                 {
                     AuthToken = tbLocalPassword.Password,
                     CloudPassword = tbCloudPassword.Password,
@@ -218,7 +218,7 @@ namespace Ixbenix.View.Setting
 
                 await _updateData.VexelPayAsync(newInfo);
 
-                Ixbenix.Helper.BackGroundFunctions bgFunctions = new Ixbenix.Helper.BackGroundFunctions();
+                Pos_dk.Helper.BackGroundFunctions bgFunctions = new Pos_dk.Helper.BackGroundFunctions();
 
                 await bgFunctions.GetVexelPayInfo();
 
@@ -330,7 +330,7 @@ namespace Ixbenix.View.Setting
         {
             try
             {
-                if (Ixbenix.Helper.GlobalInfo.VexelPayInfo.IsTerminalCloudBased == false)
+                if (Pos_dk.Helper.GlobalInfo.VexelPayInfo.IsTerminalCloudBased == false)
                 {
                     this.Dispatcher.Invoke(() =>
                     {
@@ -366,7 +366,7 @@ namespace Ixbenix.View.Setting
             try
             {
 
-                if (Ixbenix.Helper.GlobalInfo.VexelPayInfo.IsTerminalCloudBased)
+                if (Pos_dk.Helper.GlobalInfo.VexelPayInfo.IsTerminalCloudBased)
                 {
                     SwitchioXReportOutcome result = await SwitchioSaleService.GetXReportAsync(default);
 

@@ -1,17 +1,17 @@
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
-using Ixbenix.Data;
-using Ixbenix.Data.Queries;
-using Ixbenix.Data.Queries.Service;
-using Ixbenix.Extensions;
-using Ixbenix.Helper;
-using Ixbenix.Helper.Badge;
-using Ixbenix.Helper.GlobalInfo;
-using Ixbenix.HelperControls;
-using Ixbenix.Logging;
-using Ixbenix.Models;
-using Ixbenix.Services;
-using Ixbenix.Services.CashGuard;
+using Pos_dk.Data;
+using Pos_dk.Data.Queries;
+using Pos_dk.Data.Queries.Service;
+using Pos_dk.Extensions;
+using Pos_dk.Helper;
+using Pos_dk.Helper.Badge;
+using Pos_dk.Helper.GlobalInfo;
+using Pos_dk.HelperControls;
+using Pos_dk.Logging;
+using Pos_dk.Models;
+using Pos_dk.Services;
+using Pos_dk.Services.CashGuard;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -26,10 +26,10 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
 using System.Printing;
-using Ixbenix.MainControl;
+using Pos_dk.MainControl;
 using DocumentFormat.OpenXml.Wordprocessing;
 
-namespace Ixbenix.View.Terminals
+namespace Pos_dk.View.Terminals
 {
     /// <summary>
     /// Interaction logic for CashGuardDialogBox.xaml

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace Ixbenix.Common.Enums.SwitchIo
+namespace Pos_dk.Common.Enums.SwitchIo
 {
     public enum SupportedCurrencyCode
     {

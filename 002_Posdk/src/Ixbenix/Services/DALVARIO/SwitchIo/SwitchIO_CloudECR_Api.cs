@@ -1,13 +1,13 @@
 using Dapper;
 using DocumentFormat.OpenXml.Drawing;
 using Newtonsoft.Json;
-using Ixbenix.Entity;
-using Ixbenix.Helper;
-using Ixbenix.Navigation.ViewModels.Start;
-using Ixbenix.Services.ECR.Client;
-using Ixbenix.Services.DALVARIO;
-using Ixbenix.Services.DALVARIO.SwitchIo;
-using Ixbenix.SqlDb;
+using Pos_dk.Entity;
+using Pos_dk.Helper;
+using Pos_dk.Navigation.ViewModels.Start;
+using Pos_dk.Services.ECR.Client;
+using Pos_dk.Services.DALVARIO;
+using Pos_dk.Services.DALVARIO.SwitchIo;
+using Pos_dk.SqlDb;
 using QRCoder;
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,7 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 
-namespace Ixbenix.Services.DALVARIO.SwitchIo
+namespace Pos_dk.Services.DALVARIO.SwitchIo
 {
     public class SwitchIoGsaApi
     {

@@ -1,4 +1,4 @@
-using Ixbenix.Helper;
+using Pos_dk.Helper;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -8,7 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace Ixbenix.Services.DALVARIO.SwitchIo;
+namespace Pos_dk.Services.DALVARIO.SwitchIo;
 
 public sealed class SwitchioCloudEcrSettings
 {

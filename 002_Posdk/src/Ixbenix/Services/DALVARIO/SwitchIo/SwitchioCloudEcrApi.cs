@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
-namespace Ixbenix.Services.DALVARIO.SwitchIo
+namespace Pos_dk.Services.DALVARIO.SwitchIo
 {
     public sealed class SwitchioCloudEcrApi : IDisposable
     {

@@ -1,12 +1,12 @@
 using BarcodeLib;
-using Ixbenix.Helper;
-using Ixbenix.Models;
-using Ixbenix.Repository;
-using Ixbenix.Services.Barcode;
-using Ixbenix.Services.Print;
-using Ixbenix.Services.Print.BrotherLabelPrinter;
-using Ixbenix.Services.Print.Zebra;
-using Ixbenix.View.Item.AllergiProdukt;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+using Pos_dk.Services.Barcode;
+using Pos_dk.Services.Print;
+using Pos_dk.Services.Print.BrotherLabelPrinter;
+using Pos_dk.Services.Print.Zebra;
+using Pos_dk.View.Item.AllergiProdukt;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -27,7 +27,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
-namespace Ixbenix.View.Item.Label
+namespace Pos_dk.View.Item.Label
 {
     /// <summary>
     /// Interaction logic for PriceSign.xaml
