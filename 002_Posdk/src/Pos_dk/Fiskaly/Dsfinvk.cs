@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
+using Environment = Pos_dk.Fiskaly.FiskalyEnvironment;
 
 namespace Pos_dk.Fiskaly
 {
