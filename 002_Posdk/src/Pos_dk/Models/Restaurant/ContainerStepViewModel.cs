@@ -245,11 +245,5 @@ namespace Pos_dk.Models.Restaurant
             OnPropertyChanged(nameof(ShowSelectedTags));
             OnPropertyChanged(nameof(ShowNoSelectionText));
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged([CallerMemberName] string name = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
     }
 }

@@ -1,0 +1,30 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Pos_dk.View.Sale
+{
+    /// <summary>
+    /// A resize grip of the sale window: dragging it near the right or bottom edge of targetTheEdge makes
+    /// that Border grow. _moveMarge is how close (in pixels) to the edge the grip must be, _moveParameter
+    /// how many pixels the Border grows per drag step.
+    /// </summary>
+    public class CustomResizeThumb : Thumb
+    {
+        public const double _moveMarge = 10;
+        public const double _moveParameter = 2;
+
+        public static readonly DependencyProperty targetTheEdgeProperty =
+            DependencyProperty.Register(
+                "targetTheEdge",
+                typeof(Border),
+                typeof(CustomResizeThumb),
+                new PropertyMetadata(null));
+
+        public Border targetTheEdge
+        {
+            get { return (Border)GetValue(targetTheEdgeProperty); }
+            set { SetValue(targetTheEdgeProperty, value); }
+        }
+    }
+}
