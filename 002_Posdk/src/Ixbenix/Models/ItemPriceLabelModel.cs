@@ -16,9 +16,9 @@ namespace Pos_dk.Models
         private int unitId;
         private int gradeId;
 
-        private IdNameModel selectedCountry;
-        private IdNameModel selectedGrade;
-        private IdNameModel selectedUnit;
+        private IdAndNameModel selectedCountry;
+        private IdAndNameModel selectedGrade;
+        private IdAndNameModel selectedUnit;
 
         // Primitive properties
         public int Id
@@ -112,7 +112,7 @@ namespace Pos_dk.Models
         }
 
         // Selected ComboBox Items
-        public IdNameModel SelectedCountry
+        public IdAndNameModel SelectedCountry
         {
             get => selectedCountry;
             set
@@ -122,7 +122,7 @@ namespace Pos_dk.Models
             }
         }
 
-        public IdNameModel SelectedGrade
+        public IdAndNameModel SelectedGrade
         {
             get => selectedGrade;
             set
@@ -132,7 +132,7 @@ namespace Pos_dk.Models
             }
         }
 
-        public IdNameModel SelectedUnit
+        public IdAndNameModel SelectedUnit
         {
             get => selectedUnit;
             set

@@ -371,31 +371,31 @@ namespace Pos_dk.Repository
             }
         }
 
-        internal async Task<List<IdNameModel>> ItemPriceLabelUnitAsync()
+        internal async Task<List<IdAndNameModel>> ItemPriceLabelUnitAsync()
         {
             try
             {
                 var storeProcName = "ItemPriceLabelUnit_Get";
 
-                return (await _context.ExecuteStoredProcedureAsync<IdNameModel>(storeProcName).ConfigureAwait(false)).ToList();
+                return (await _context.ExecuteStoredProcedureAsync<IdAndNameModel>(storeProcName).ConfigureAwait(false)).ToList();
             }
             catch (Exception ex)
             {
-                return new List<IdNameModel>();
+                return new List<IdAndNameModel>();
             }
         }
 
-        internal async Task<List<IdNameModel>> ItemPriceLabelGardeAsync()
+        internal async Task<List<IdAndNameModel>> ItemPriceLabelGardeAsync()
         {
             try
             {
                 var storeProcName = "ItemPriceLabelGarde_Get";
 
-                return (await _context.ExecuteStoredProcedureAsync<IdNameModel>(storeProcName).ConfigureAwait(false)).ToList();
+                return (await _context.ExecuteStoredProcedureAsync<IdAndNameModel>(storeProcName).ConfigureAwait(false)).ToList();
             }
             catch (Exception ex)
             {
-                return new List<IdNameModel>();
+                return new List<IdAndNameModel>();
             }
         }
 

@@ -214,7 +214,7 @@ namespace Pos_dk.Repository
                 return new List<NutritionalFactModel>();
             }
         }
-        public async Task<List<ItemNutritionalFactMode>> ItemNutritionalFactsAsync(int itemId)
+        public async Task<List<ItemNutritionalFactModel>> ItemNutritionalFactsAsync(int itemId)
         {
             try
             {
@@ -228,13 +228,13 @@ namespace Pos_dk.Repository
                          );
 
                 var query =
-                    await _context.ExecuteQueryAsync<ItemNutritionalFactMode>(sql).ConfigureAwait(false);
+                    await _context.ExecuteQueryAsync<ItemNutritionalFactModel>(sql).ConfigureAwait(false);
 
-                return query?.ToList() ?? new List<ItemNutritionalFactMode>();
+                return query?.ToList() ?? new List<ItemNutritionalFactModel>();
             }
             catch (Exception)
             {
-                return new List<ItemNutritionalFactMode>();
+                return new List<ItemNutritionalFactModel>();
             }
         }
         public async Task<List<BarcodeTypeModel>> BarcodeTypesAsync()

@@ -52,7 +52,7 @@ namespace Pos_dk.Services.WordPress_3_0
                         bool signOK = Pos_dk.SAFT.DigitalSignature.ValidateCertificate();
                         if (!signOK) return;
 
-                        KasseAfstemningStatus ksm = await _getData.KasseAfstemningStatusAsync();
+                        KasseAfstemningTableModel ksm = await _getData.KasseAfstemningStatusAsync();
 
                         if(!ksm.Status)
                             return;

@@ -254,7 +254,7 @@ namespace Pos_dk.View.Sale
 
         private async void StartBelob_Click(object sender, MouseButtonEventArgs e)
         {
-            KasseAfstemningStatusModel kasseAfstemningStatus = await _getData.KasseAfstemningStatusAsync();
+            KasseAfstemningTableModel kasseAfstemningStatus = await _getData.KasseAfstemningStatusAsync();
             if (!kasseAfstemningStatus.Status) return;
             gridPaymentDetails.Visibility = Visibility.Collapsed;
             gridStartAmount.Visibility = Visibility.Visible;
@@ -270,7 +270,7 @@ namespace Pos_dk.View.Sale
         {
             try
             {
-                 KasseAfstemningStatusModel kasseAfstemningStatus = await _getData.KasseAfstemningStatusAsync();
+                 KasseAfstemningTableModel kasseAfstemningStatus = await _getData.KasseAfstemningStatusAsync();
                 if (!kasseAfstemningStatus.Status) return;
                 gridStartAmount.Visibility = Visibility.Collapsed;
                 gridPaymentDetails.Visibility = Visibility.Visible;
@@ -300,7 +300,7 @@ namespace Pos_dk.View.Sale
 
         private async void BtnAddStartAmount_Click(object sender, RoutedEventArgs e)
         {
-            KasseAfstemningStatusModel kasseAfstemningStatus = await _getData.KasseAfstemningStatusAsync();
+            KasseAfstemningTableModel kasseAfstemningStatus = await _getData.KasseAfstemningStatusAsync();
             if (!kasseAfstemningStatus.Status) return;
             decimal money = TryParse.ReturnDecimalFromText(tbAddStartAmount.Text);
             if (money == 0)

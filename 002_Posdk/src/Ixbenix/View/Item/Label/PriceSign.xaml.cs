@@ -851,7 +851,7 @@ namespace Pos_dk.View.Item.Label
 
                     NutritionalFacts.Update(x => x.Value = 0);
                     var list = await _getData.ItemNutritionalFactsAsync(itemId);
-                    foreach (ItemNutritionalFactMode col in list)
+                    foreach (ItemNutritionalFactModel col in list)
                     {
                         NutritionalFacts
                          .Where(x => x.Id == col.NutritionalFactId)

@@ -44,8 +44,8 @@ namespace Pos_dk.View.Item.Label
         }
 
 
-        private List<IdNameModel> countries;
-        public List<IdNameModel> Countries
+        private List<IdAndNameModel> countries;
+        public List<IdAndNameModel> Countries
         {
             get
             {
@@ -59,8 +59,8 @@ namespace Pos_dk.View.Item.Label
         }
 
 
-        private List<IdNameModel> grades;
-        public List<IdNameModel> Grades
+        private List<IdAndNameModel> grades;
+        public List<IdAndNameModel> Grades
         {
             get
             {
@@ -74,8 +74,8 @@ namespace Pos_dk.View.Item.Label
         }
 
 
-        private List<IdNameModel> units;
-        public List<IdNameModel> Units
+        private List<IdAndNameModel> units;
+        public List<IdAndNameModel> Units
         {
             get
             {
@@ -180,12 +180,12 @@ namespace Pos_dk.View.Item.Label
 
             messageName = new Dictionary<string, string>();
 
-            Countries = new List<IdNameModel>();
+            Countries = new List<IdAndNameModel>();
             Items = new ObservableCollection<ItemPriceLabelModel>();
 
             SelectedItem = new ItemPriceLabelModel();
-            Units = new List<IdNameModel>();
-            Grades = new List<IdNameModel>();
+            Units = new List<IdAndNameModel>();
+            Grades = new List<IdAndNameModel>();
 
             LabelHeight = 70;
             labelWidth = 100;
@@ -220,7 +220,7 @@ namespace Pos_dk.View.Item.Label
 
                 foreach (var iten in await _getData.CountriesAsync())
                 {
-                    Countries.Add(new IdNameModel() { Id = iten.Id, Name = iten.Name });
+                    Countries.Add(new IdAndNameModel() { Id = iten.Id, Name = iten.Name });
                 }
 
 

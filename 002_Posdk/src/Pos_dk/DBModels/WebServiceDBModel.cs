@@ -1,0 +1,6 @@
+namespace Pos_dk.DBModels
+{
+    public class WebServiceDBModel
+    {
+    }
+}

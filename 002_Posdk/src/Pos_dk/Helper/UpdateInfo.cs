@@ -1,0 +1,6 @@
+namespace Pos_dk.Helper
+{
+    public class UpdateInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Pos_dk.Models.AI
+{
+    public class ImportedItemModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Pos_dk.Models.CashDro
+{
+    public class CashDroModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Pos_dk.Models
+{
+    public class ItemNutritionalFactModel
+    {
+        public int Id { get; set; }
+        public int NutritionalFactId { get; set; }
+        public decimal Value { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Pos_dk.Models.Mobilepay
+{
+    public class MP_ErrorResponse
+    {
+    }
+}

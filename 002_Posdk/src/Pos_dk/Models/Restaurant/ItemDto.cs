@@ -1,0 +1,6 @@
+namespace Pos_dk.Models.Restaurant
+{
+    public class ItemDto
+    {
+    }
+}

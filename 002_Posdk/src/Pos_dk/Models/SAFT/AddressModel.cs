@@ -1,0 +1,6 @@
+namespace Pos_dk.Models.SAFT
+{
+    public class AddressModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Pos_dk.Models.WordPress
+{
+    public class WP_CategoryModel
+    {
+    }
+}

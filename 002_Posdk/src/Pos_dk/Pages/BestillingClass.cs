@@ -1,0 +1,6 @@
+namespace Pos_dk.Pages
+{
+    public class BestillingClass
+    {
+    }
+}

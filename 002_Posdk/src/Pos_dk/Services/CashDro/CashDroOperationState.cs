@@ -1,0 +1,6 @@
+namespace Pos_dk.Services.CashDro
+{
+    public enum CashDroOperationState
+    {
+    }
+}
