@@ -76,7 +76,7 @@ using Pos_dk.Models.SAFT;
 using USBPrinting;
 using Pos_dk.Services;
 using BarcodeStandard;
-using static Pos_dk.Models.SAFT.GiftCardModel;
+using static Pos_dk.Models.GiftCardModel;
 using System.Security.Cryptography;
 using System.Printing.IndexedProperties;
 using System.Windows.Forms.VisualStyles;

@@ -1,6 +1,0 @@
-namespace Pos_dk.Helper
-{
-    public class UpdateInfo
-    {
-    }
-}
