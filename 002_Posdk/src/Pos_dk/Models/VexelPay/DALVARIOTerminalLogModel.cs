@@ -1,6 +1,6 @@
 using System;
 
-namespace Pos_dk.Models
+namespace Pos_dk.Models.VexelPay
 {
     public class DALVARIOTerminalLogModel
     {
