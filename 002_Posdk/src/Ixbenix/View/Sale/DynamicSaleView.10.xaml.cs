@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Controls.Primitives;
-using MaterialDesignThemes;
 using MaterialDesignThemes.Wpf;
 using System.Windows.Threading;
 using Pos_dk.Helper;

@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using BarcodeStandard;
 using Caliburn.Micro;
 using Notifications.Wpf;
 using Pos_dk.Data;

@@ -1,6 +1,5 @@
 using ClosedXML.Excel;
 using Microsoft.Win32;
-using Notification.Wpf;
 using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Models.Custom;

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using MiroTec.Helper.IpHelper;
 using MaterialDesignThemes.Wpf;
-using MaterialDesignThemes.Wpf.Internal;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Pos_dk.Behavior.PosBehavior;
@@ -84,7 +83,6 @@ using Pos_dk.View.Products;
 using Pos_dk.View.Products.ordering;
 using Pos_dk.View.Reports;
 using Pos_dk.VM.Sale;
-using SQLite;
 
 namespace Pos_dk.View.Sale
 {

@@ -1,6 +1,5 @@
 using DocumentFormat.OpenXml.Drawing;
 using DocumentFormat.OpenXml.Wordprocessing;
-using iPlug.Views;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Pos_dk.Helper;

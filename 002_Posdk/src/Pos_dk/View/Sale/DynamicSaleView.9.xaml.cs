@@ -1,4 +1,3 @@
-using EmbeddedPos;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Newtonsoft.Json;

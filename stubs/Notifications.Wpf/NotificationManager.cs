@@ -1,0 +1,146 @@
+// Stand-in for Notifications.Wpf (toast notifications for WPF), which no package registry here serves.
+// Show puts the content (a NotificationContent drawn as a coloured card, or any other element/object as
+// it is) in the loaded NotificationArea named areaName, or else in a small borderless topmost window at
+// the bottom right of the screen, stacked above toasts still open. A toast closes when clicked (after
+// onClick) or when its time runs out (5 seconds unless given); onClose then runs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Notifications.Wpf.Controls;
+
+namespace Notifications.Wpf
+{
+    public class NotificationManager
+    {
+        private static readonly TimeSpan DefaultExpiration = TimeSpan.FromSeconds(5);
+        private static readonly List<Window> OpenToastWindows = new List<Window>();
+
+        private readonly Dispatcher _dispatcher;
+
+        public NotificationManager()
+        {
+            _dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+        }
+
+        public void Show(object content, string areaName = "", TimeSpan? expirationTime = null, Action onClick = null, Action onClose = null)
+        {
+            if (!_dispatcher.CheckAccess())
+            {
+                _dispatcher.BeginInvoke(new Action(() => Show(content, areaName, expirationTime, onClick, onClose)));
+                return;
+            }
+
+            var toast = new Border
+            {
+                Margin = new Thickness(4),
+                Cursor = Cursors.Hand,
+                Child = content as UIElement ?? BuildContent(content)
+            };
+
+            var area = string.IsNullOrEmpty(areaName)
+                ? null
+                : NotificationArea.LoadedAreas.FirstOrDefault(a => a.Name == areaName);
+
+            Action close;
+            if (area != null)
+            {
+                area.Add(toast);
+                close = () => area.Remove(toast);
+            }
+            else
+            {
+                var window = OpenWindow(toast);
+                close = () => { OpenToastWindows.Remove(window); window.Close(); };
+            }
+
+            var closed = false;
+            var timer = new DispatcherTimer(DispatcherPriority.Normal, _dispatcher) { Interval = expirationTime ?? DefaultExpiration };
+            void Close()
+            {
+                if (closed)
+                    return;
+                closed = true;
+                timer.Stop();
+                close();
+                onClose?.Invoke();
+            }
+
+            timer.Tick += (s, e) => Close();
+            toast.MouseLeftButtonUp += (s, e) =>
+            {
+                onClick?.Invoke();
+                Close();
+            };
+            timer.Start();
+        }
+
+        private static UIElement BuildContent(object content)
+        {
+            if (!(content is NotificationContent notification))
+                return new ContentPresenter { Content = content };
+
+            Color background;
+            switch (notification.Type)
+            {
+                case NotificationType.Success:
+                    background = Color.FromRgb(0x2E, 0x7D, 0x32);
+                    break;
+                case NotificationType.Warning:
+                    background = Color.FromRgb(0xEF, 0x6C, 0x00);
+                    break;
+                case NotificationType.Error:
+                    background = Color.FromRgb(0xC6, 0x28, 0x28);
+                    break;
+                default:
+                    background = Color.FromRgb(0x15, 0x65, 0xC0);
+                    break;
+            }
+
+            var panel = new StackPanel();
+            panel.Children.Add(new TextBlock { Text = notification.Title, FontWeight = FontWeights.Bold, FontSize = 14, Foreground = Brushes.White, TextWrapping = TextWrapping.Wrap });
+            panel.Children.Add(new TextBlock { Text = notification.Message, FontSize = 12, Foreground = Brushes.White, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 4, 0, 0) });
+            return new Border
+            {
+                Width = 350,
+                Padding = new Thickness(12),
+                CornerRadius = new CornerRadius(4),
+                Background = new SolidColorBrush(background),
+                Child = panel
+            };
+        }
+
+        private static Window OpenWindow(UIElement toast)
+        {
+            var window = new Window
+            {
+                WindowStyle = WindowStyle.None,
+                AllowsTransparency = true,
+                Background = Brushes.Transparent,
+                ResizeMode = ResizeMode.NoResize,
+                ShowInTaskbar = false,
+                ShowActivated = false,
+                Topmost = true,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                Content = toast
+            };
+
+            var workArea = SystemParameters.WorkArea;
+            var bottom = OpenToastWindows.Count == 0 ? workArea.Bottom : OpenToastWindows.Min(w => w.Top);
+            window.Left = workArea.Right;
+            window.Top = bottom;
+            window.Loaded += (s, e) =>
+            {
+                window.Left = workArea.Right - window.ActualWidth - 8;
+                window.Top = bottom - window.ActualHeight - 8;
+            };
+            OpenToastWindows.Add(window);
+            window.Show();
+            return window;
+        }
+    }
+}
