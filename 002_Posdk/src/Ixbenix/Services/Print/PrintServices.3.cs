@@ -8,7 +8,6 @@ using static Pos_dk.Services.Operations.StoreServices;
 using static Pos_dk.Services.Operations.InvoiceServices;
 using System.Linq;
 using System.Drawing.Printing;
-using Verifone.Vim.Model.Response;
 using System.Printing;
 using System.Windows;
 using Microsoft.Win32;

@@ -186,7 +186,7 @@ namespace Pos_dk.View.Sale
             if (transactionResult.TransactionType != TransactionType.Payment) return;
             Dispatcher.Invoke(async () =>
             {
-                Card card = transactionResult.TransactionData.Card;
+                var card = transactionResult.TransactionData.Card;
                 if (!verifoneDialogBox.DialogHost.IsOpen) return;
                 verifoneDialogBox.DialogHost.IsOpen = false;
 
@@ -202,7 +202,7 @@ namespace Pos_dk.View.Sale
                 #endregion
 
 
-                _printServices.TerminalPrint(transactionResult, null);
+                _printServices.TerminalPrint(transactionResult, null, null);
 
                 #region find payment id
 

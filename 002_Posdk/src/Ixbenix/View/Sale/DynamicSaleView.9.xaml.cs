@@ -22,7 +22,6 @@ using System.Windows.Threading;
 using System.Dynamic;
 
 using System.Windows.Interop;
-using Verifone.Vim;
 using ListBox = System.Windows.Controls.ListBox;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using DataGrid = System.Windows.Controls.DataGrid;

@@ -28,7 +28,6 @@ using Pos_dk.View;
 using Pos_dk.View.Print;
 using Pos_dk.View.Sale;
 using Pos_dk.View.Sale.ProductColumn;
-using Verifone.Vim.Common;
 using Pos_dk.VM;
 using Pos_dk.ActivityLog;
 using Pos_dk.Client;

@@ -28,7 +28,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Verifone.Vim.Api.Common;
-using Verifone.Vim.Api.Configuration;
 using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.Parameters;
 using Verifone.Vim.Api.Results;
