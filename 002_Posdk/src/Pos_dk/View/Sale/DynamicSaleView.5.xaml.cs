@@ -1,6 +1,5 @@
 using Dapper;
 using DocumentFormat.OpenXml.Drawing;
-using Flatpay.Models.Response;
 using MiroTec.Helper.IpHelper;
 
 using Microsoft.Web.WebView2.Wpf;
