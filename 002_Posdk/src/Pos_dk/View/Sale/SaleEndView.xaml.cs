@@ -1,4 +1,3 @@
-using CashDro;
 using Newtonsoft.Json;
 using Pos_dk.Dankort;
 using Pos_dk.Enums;
