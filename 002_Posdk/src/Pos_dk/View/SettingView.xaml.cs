@@ -17,7 +17,6 @@ using Pos_dk.Helper;
 using Pos_dk.Repository;
 using MiroTec.Helper.HardwareHelpers.PrinterHelpers;
 using Pos_dk.View.HelperView.Table;
-using PosPlusApi.Api;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
