@@ -2,10 +2,8 @@ using System.Linq;
 
 namespace Pos_dk.Repository
 {
-    public class GetData
+    public partial class GetData
     {
-        private readonly IxbenixDataContext _context;
-
         #region UserLanguage
         public async System.Threading.Tasks.Task<System.Collections.Generic.List<Models.LanguageModel>> GetUserLanguage(System.Windows.Window window, string ucName)
         {

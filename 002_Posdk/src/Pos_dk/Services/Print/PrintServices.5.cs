@@ -817,18 +817,6 @@ namespace Pos_dk.Services.Print
         }
 
 
-        public async Task PrintCardTerminalResultBackground(List<string> lines)
-        {
-            await Task.Run(async () =>
-            {
-                var mm = new MessageBoxCustom("Kort betalingen er blevet gennemført.", "OK", "");
-                mm.ShowDialog();
-
-            });
-
-
-        }
-
         /// <summary>
         /// Prints a text string on the small printer
         /// </summary>

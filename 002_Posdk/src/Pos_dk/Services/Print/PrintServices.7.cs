@@ -26,10 +26,6 @@ namespace Pos_dk.Services.Print
     #region Labels
 
 
-    public PrintServices()
-    {
-    }
-
     public void PrintLabel(string line1, string line2, string barcode)
     {
       if (GlobalInfo.CompanyInfo.IsCountryDk)

@@ -145,8 +145,6 @@ namespace Pos_dk.Services.Print
 
         }
 
-        private const int W = 42;
-
 
         public async void PrintA4(int BilagId, SupportedPrint supportedPrint)
         {
