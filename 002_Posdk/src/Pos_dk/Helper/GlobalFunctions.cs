@@ -2616,14 +2616,4 @@ namespace Pos_dk.Helper
             }
         }
     }
-
-
-    public static class LinqUpdates
-    {
-        public static void Update<TSource>(this IEnumerable<TSource> source, Action<TSource> updateFunction)
-        {
-            foreach (TSource element in source)
-                updateFunction(element);
-        }
-    }
 }
