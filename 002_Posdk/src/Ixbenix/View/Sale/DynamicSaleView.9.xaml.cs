@@ -45,79 +45,13 @@ namespace Pos_dk.View.Sale
 
         #region Constructors
 
-        public DynamicSaleView()
-        {
-            InitializeComponent();
-        }
-
         #endregion Constructors
 
         #region event handling
 
-        private void Card_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            var card = sender as Border;
-            if (card != null)
-            {
-                lastCardPosition = card.TransformToAncestor(this).Transform(new Point(0, 0));
-                card.CaptureMouse();
-            }
-        }
-
         private void textBoxSearch_GotFocus(object sender, RoutedEventArgs e)
         {
             Keyboard.ClearFocus();
-
-        }
-
-        private void Card_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            if (e.LeftButton == MouseButtonState.Pressed)
-            {
-                var card = sender as Border;
-                if (card != null && card.IsMouseCaptured)
-                {
-                    card.CaptureMouse();
-                    var mousePos = e.GetPosition(MainCanvas);
-                    double newTop = mousePos.Y - lastCardPosition.Y;
-                    double newLeft = mousePos.X - lastCardPosition.X;
-
-                    if ((card.ActualWidth + mousePos.X - lastCardPosition.X) < (this.ActualWidth))
-                    {
-                        Canvas.SetLeft(card, newLeft);
-
-                    }
-                    else if (newLeft > this.ActualWidth - card.ActualWidth)
-                        Canvas.SetLeft(card, this.ActualWidth - card.ActualWidth);
-                    else
-                        Canvas.SetLeft(card, 0);
-
-                    if ((card.ActualHeight + mousePos.Y - lastCardPosition.Y) < (this.ActualHeight))
-                        Canvas.SetTop(card, newTop);
-                    else if (newTop > this.ActualHeight - card.ActualHeight)
-                        Canvas.SetTop(card, this.ActualHeight - card.ActualHeight);
-                    else
-                        Canvas.SetTop(card, 0);
-
-
-
-                }
-            }
-        }
-
-        private void Card_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            var card = sender as Border;
-            if (card != null)
-                card.ReleaseMouseCapture();
-        }
-
-        private void ResizeThumb_DragDelta(object sender, DragDeltaEventArgs e)
-        {
-            CustomResizeThumb cr = (CustomResizeThumb)sender;
-            double left = cr.TranslatePoint(new Point(), this).X;
-            double top = cr.TranslatePoint(new Point(), this).Y;
-            SetCanvasPosition(cr, left, top);
 
         }
 
@@ -160,12 +94,6 @@ namespace Pos_dk.View.Sale
             }
         }
 
-        private void ResizeThumb_DragCompleted(object sender, DragCompletedEventArgs e)
-        {
-            CustomResizeThumb cr = sender as CustomResizeThumb;
-            cr.Cursor = Cursors.Arrow;
-        }
-
         private void textBoxSearch_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter && Bootstrapper.CompType == "Grocery")
@@ -182,48 +110,6 @@ namespace Pos_dk.View.Sale
         {
         }
 
-        private void SaleTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            try
-            {
-                dynamic vm = this.DataContext;
-                if (e.OriginalSource is TabControl)
-                {
-                    if (TabItemSale.IsSelected)
-                    {
-                        vm?.OnSaleTabClick();
-                    }
-                    if (TabItemSearch.IsSelected)
-                    {
-                        vm?.OnCustommerTabClick();
-                    }
-                    if (TabItemOrder.IsSelected)
-                    {
-                        vm?.OnOrderTabClick();
-                    }
-                    if (TabItemOrderOnline.IsSelected)
-                    {
-                        vm?.OnOrderOnlineTabClick();
-                    }
-                    if (TabItemSaleScaleItem.IsSelected)
-                    {
-                        vm?.OnUnderMenuTabClick();
-                    }
-                    else if (!TabItemSale.IsSelected)
-                    {
-                        SaleScreenGrid.Visibility = Visibility.Collapsed;
-                    }
-                    else
-                    {
-                        SaleScreenGrid.Visibility = Visibility.Visible;
-                    }
-                }
-
-            }
-            catch (Exception ex)
-            {
-            }
-        }
         private void tbMoms_GotFocus(object sender, RoutedEventArgs e)
         {
         }
@@ -232,153 +118,7 @@ namespace Pos_dk.View.Sale
         {
         }
 
-        private void MainGrid_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (!((DynamicSaleViewModel)DataContext).IsMainCategories)
-                return;
 
-            dynamic vm = this.DataContext;
-            if (e.Key == Key.F3 && Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Shift)
-            {
-                vm?.MinusItemBtn();
-                e.Handled = true;
-            }
-            else if (e.Key == Key.F2)
-            {
-                vm?.DiscountBtn();
-                e.Handled = true;
-            }
-            else if (e.Key == Key.F8 && Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Shift)
-            {
-                vm?.DeleteAllBtn();
-                e.Handled = true;
-            }
-            else if (e.Key == Key.Delete && Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Shift)
-            {
-                vm?.DeleteItemBtn();
-                e.Handled = true;
-            }
-            else if (e.Key == Key.F1)
-            {
-                vm?.CreditBtn();
-                e.Handled = true;
-            }
-            else if (Key.D1 <= e.Key && e.Key <= Key.D9 && DataContext != null)
-            {
-                if (((DynamicSaleViewModel)DataContext).paymentControl.SelectedPriceLevel != null && !string.IsNullOrWhiteSpace(((DynamicSaleViewModel)DataContext).paymentControl.SelectedPriceLevel.Key))
-                    return;
-
-                int number = e.Key - Key.D1 + 1;
-                cmdQuantity = ((DynamicSaleViewModel)DataContext).itemListViewModel.Quantity == 0 ?
-                    (((DynamicSaleViewModel)DataContext).itemListViewModel.ItemsListView.Count > 0 ?
-                    (Convert.ToInt32(((DynamicSaleViewModel)DataContext).itemListViewModel.ItemsListView[((DynamicSaleViewModel)DataContext).itemListViewModel.ItemsListView.Count - 1].Quantity)) : 0)
-                    : ((DynamicSaleViewModel)DataContext).itemListViewModel.Quantity;
-
-                if (e.Key == Key.D0)
-                {
-                    vm?.WriteKeyBoardNo(number.ToString());
-                    e.Handled = true;
-                }
-                else if ((vm.ItemListViewModel.NumberCollection.ToString() == "0"
-                    || vm.ItemListViewModel.NumberCollection.ToString() == "0,00")
-                    && e.Key == Key.D0)
-                {
-                    vm?.btnNumberZero();
-                    e.Handled = true;
-                }
-                else if (number.ToString() == cmdQuantity.ToString())
-                {
-                    vm?.WriteKeyBoardNo(number.ToString());
-                    e.Handled = true;
-                }
-                else
-                {
-                    vm.Quantity = Convert.ToInt32(number);
-                }
-
-                ((DynamicSaleViewModel)DataContext).itemListViewModel.OnLoaded();
-            }
-        }
-
-        private void ButtonArrowUp_Click(object sender, RoutedEventArgs e)
-        {
-            textBoxSearch.Focus();
-            if (textBoxSearch.Text == "")
-            {
-                if (((DynamicSaleViewModel)DataContext).itemListViewModel.ItemsListView.Count > 0)
-                    listViewItems.SelectedIndex = ((DynamicSaleViewModel)DataContext).itemListViewModel.ItemsListView.Count - 1;
-                listViewItems.Focus();
-                DataGridCell cell = DataGridAutomationHelper.GetCell(listViewItems, listViewItems.SelectedIndex, 2);
-                DataGridAutomationHelper.MyFocus(cell);
-            }
-        }
-
-        private void TbInput_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
-        {
-            if ((e.Key == Key.Up || e.Key == Key.Left) && listboxItemAuto.Items.Count != 0)
-            {
-                if (listboxItemAuto.SelectedIndex == -1)
-                {
-                    listboxItemAuto.SelectedIndex = 0;
-                    listboxItemAuto.Focus();
-                }
-            }
-            else if ((e.Key == Key.Down || e.Key == Key.Right) && listboxItemAuto.Items.Count != 0)
-            {
-                if (listboxItemAuto.SelectedIndex == -1)
-                {
-                    listboxItemAuto.SelectedIndex = 0;
-                    listboxItemAuto.Focus();
-                }
-            }
-            else if (e.Key == Key.OemComma)
-            {
-                string amount = TextBoxMoms.Text;
-                if (string.IsNullOrEmpty(amount) || amount == "0")
-                {
-                    ((DynamicSaleViewModel)DataContext).payTag = "Tag";
-                }
-            }
-        }
-
-        private void ListboxAuto_KeyDown(object sender, KeyEventArgs e)
-        {
-            if ((e.Key == Key.Up || e.Key == Key.Left))
-            {
-                if (listboxItemAuto.SelectedIndex == 0)
-                {
-                    listboxItemAuto.SelectedIndex = listboxItemAuto.Items.Count - 1;
-                }
-
-            }
-            else if ((e.Key == Key.Down || e.Key == Key.Right))
-            {
-                if (listboxItemAuto.SelectedIndex != -1 && listboxItemAuto.SelectedIndex == listboxItemAuto.Items.Count - 1)
-                    listboxItemAuto.SelectedIndex = 0;
-                if (listboxItemAuto.SelectedIndex == -1)
-                    listboxItemAuto.SelectedIndex = 0;
-            }
-        }
-
-
-        private void ListboxItemAuto_MouseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            if (listboxItemAuto.SelectedIndex != -1)
-            {
-                textBoxSearch.Text = (listboxItemAuto.SelectedItem as ItemListView).ItemNo;
-                textBoxSearch.CaretIndex = textBoxSearch.Text.Length;
-                listboxItemAuto.ItemsSource = null;
-                listboxItemAuto.SelectedIndex = -1;
-                listboxItemAuto.Items.Clear();
-                ((DynamicSaleViewModel)this.DataContext).SearchBoxItemBtnTest();
-                listboxItemAuto.Visibility = Visibility.Collapsed;
-            }
-        }
-
-
-        private void TbInput_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
-        {
-        }
 
         private void cmbSection_Dropdown(object sender, System.EventArgs e)
         {
@@ -407,36 +147,12 @@ namespace Pos_dk.View.Sale
         private void tbMoms_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
         }
-        private void TbTotalTextChange_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            if (Bootstrapper.CompType == "Restaurant" && (DataContext is DynamicSaleViewModel))
-                ((DynamicSaleViewModel)(DataContext)).OnPayment();
-        }
 
         private void UcKeyboardKeyFocus_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
         }
         private void buttonComma_Click(object sender, RoutedEventArgs e)
         {
-        }
-        private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            this.textBoxSearch.Select(e.Changes.LastOrDefault().Offset, 0);
-        }
-
-        private void btnUpdateItemAmount_Click(object sender, RoutedEventArgs e)
-        {
-
-            #region message dialog
-
-
-            PopupOptionsRestaurant options = new PopupOptionsRestaurant();
-            options.MainView.SetPopupText(PopupOptionsRestaurantText.QuantityTip);
-            if (options.ShowDialog() == true)
-            {
-            }
-
-            #endregion
         }
 
         private void SearchBox_UCBarcode_TextChanged(object sender, TextChangedEventArgs e)
@@ -470,89 +186,6 @@ namespace Pos_dk.View.Sale
         {
         }
 
-        private void tbTableNo_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            if (DataContext != null
-            && (((DynamicSaleViewModel)this.DataContext).paymentControl.SelectedPriceLevel == null
-            || string.IsNullOrWhiteSpace(((DynamicSaleViewModel)this.DataContext).paymentControl.SelectedPriceLevel.Key)))
-            {
-                ((DynamicSaleViewModel)this.DataContext).GetMaxTableNoViaTextBox();
-                KeyboardInputPopup keyboardInputPopup = KeyboardInputPopup.CreateKeyboardInputPopup();
-                keyboardInputPopup.MainView.Input = ((DynamicSaleViewModel)this.DataContext).DeliveryAddress;
-                keyboardInputPopup.MainView.FunctionToExecute = ((DynamicSaleViewModel)this.DataContext).GetMaxTableNoViaCustomKeyboard;
-                if (keyboardInputPopup.ShowDialog() == true)
-                {
-                }
-            }
-        }
-
-        private void btnCloseTable_Click(object sender, RoutedEventArgs e)
-        {
-
-
-            if (DataContext != null)
-            {
-                if (SaleNotificationHelperForMoveToTable.GetShowSaleNotificationHelper())
-                {
-                    ((DynamicSaleViewModel)this.DataContext).
-                        customerService.supportedNotifications.CloseCurrentTableAndSave(SaleNotificationHelperForMoveToTable, boolSaleMessagePopUp: true, InString: "");
-                }
-                else
-                {
-                    ((DynamicSaleViewModel)this.DataContext).selectedTable = 0;
-                    ((DynamicSaleViewModel)this.DataContext).CloseTableBillBtn();
-                }
-            }
-
-        }
-
-        private void TbInput_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
-        {
-        }
-
-
-        private void btnClearTable_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)this.DataContext).
-                   customerService.supportedNotifications.ClearCurrentTableAndSaveWithWarning(SaleNotificationHelperForMoveToTable);
-            }
-
-        }
-
-        private void TbDivideInvoice_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-        }
-
-        private void tbSearch_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
-        {
-            e.Handled = false;
-            if (tbSearch.Text.Trim() != "")
-            {
-                if (gridCustomerInfo.Visibility == Visibility.Visible)
-                {
-                    if (this.DataContext != null)
-                    {
-                        ((DynamicSaleViewModel)this.DataContext).ListCustomer = new List<Customer>();
-                        tbSearch.Text = "";
-                        gridCustomerInfo.Visibility = Visibility.Hidden;
-                        gridCustomerInfo.Visibility = Visibility.Visible;
-                    }
-                }
-            }
-        }
-
-        private void tbBarcode_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Enter)
-            {
-                if (this.DataContext != null)
-                {
-                    ((DynamicSaleViewModel)this.DataContext).itemListViewModel.AddCheckPriceItem(tbBarcode.Text);
-                }
-            }
-        }
 
         private void btnOpen_Click(object sender, RoutedEventArgs e)
         {
@@ -563,9 +196,6 @@ namespace Pos_dk.View.Sale
         }
 
         #region Rection Trigger
-
-        /// <summary>Occurs when a property value changes.</summary>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Method execute when property value changed and send signal to OnChangedEvent.
@@ -601,55 +231,6 @@ namespace Pos_dk.View.Sale
             e.Handled = true;
         }
 
-        private void SaleLinesScrollDownButton_Click(object sender, RoutedEventArgs e)
-        {
-            scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + 50);
-        }
-
-        private void SaleLinesScrollUpButton_Click(object sender, RoutedEventArgs e)
-        {
-            scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - 50);
-        }
-
-        private void TouchLineScrollDownButton_Click(object sender, RoutedEventArgs e)
-        {
-            TouchLineScroll.ScrollToVerticalOffset(TouchLineScroll.VerticalOffset + 60);
-        }
-
-        private void TouchLineScrollUpButton_Click(object sender, RoutedEventArgs e)
-        {
-            TouchLineScroll.ScrollToVerticalOffset(TouchLineScroll.VerticalOffset - 60);
-        }
-
-        private void TouchLineMaximize_Click(object sender, RoutedEventArgs e)
-        {
-            if (TouchHeaderBorder.MaxHeight == 200)
-            {
-                TouchHeaderBorder.MaxHeight = double.MaxValue;
-                TouchItemBorder.Height = double.NaN;
-                btnTouchLineMaximize.Content = new MaterialDesignThemes.Wpf.PackIcon()
-                {
-                    Kind = PackIconKind.AlignVerticalBottom,
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                    VerticalAlignment = VerticalAlignment.Center
-                };
-            }
-            else
-            {
-                TouchHeaderBorder.MaxHeight = 200;
-                TouchItemBorder.Height = 200;
-                btnTouchLineMaximize.Content = new MaterialDesignThemes.Wpf.PackIcon()
-                {
-                    Kind = PackIconKind.AlignVerticalTop,
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                    VerticalAlignment = VerticalAlignment.Center
-                };
-
-
-
-            }
-        }
-
         private void IsShowZero_Click(object sender, RoutedEventArgs e)
         {
             scrollViewer.ScrollToBottom();
@@ -664,11 +245,6 @@ namespace Pos_dk.View.Sale
 
 
 
-        }
-
-        private void TouchLineScroll_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
-        {
-            e.Handled = true;
         }
 
         private void RestaurantScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
@@ -723,26 +299,7 @@ namespace Pos_dk.View.Sale
 
         #endregion
 
-        private void btnCloseSearchListPopUp_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext is DynamicSaleViewModel)
-            {
-                DynamicSaleViewModel vm = (DynamicSaleViewModel)DataContext;
-                vm.ListSearch = new List<ItemListView>();
-                gridListbox.IsOpen = false;
-            }
-        }
-
         #region Key handaling events
-
-        private void btnPrintX_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext is DynamicSaleViewModel)
-            {
-                DynamicSaleViewModel vm = (DynamicSaleViewModel)DataContext;
-                vm.BackTable();
-            }
-        }
 
         #endregion
 
@@ -761,73 +318,13 @@ namespace Pos_dk.View.Sale
         {
         }
 
-        private void btnc_MouseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            if (DataContext is DynamicSaleViewModel)
-            {
-                DynamicSaleViewModel vm = (DynamicSaleViewModel)DataContext;
-                vm.DiscountBtn();
-            }
-        }
-
         private void tbPrint_TextChanged(object sender, TextChangedEventArgs e)
-        {
-        }
-
-        private void OrderItemsListBox_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
         {
         }
 
 
         #region static code event handling for Popup Close button
 
-        private void btngCloseItemCommentPopUp_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).CloseItemCommentPopup();
-            }
-        }
-
-        private void btnCloseStartAmountPopUp_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).CloseStartAmountPopup();
-            }
-        }
-        private void btnCloseGridCashDroDetails_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).CloseGridCashDroDetails();
-            }
-        }
-
-        private void btnCloseCustommerPopUp_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)this.DataContext).CloseCustommerPopup();
-            }
-        }
-
-
-        private void btnClosePayemntDetailsPopUp_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).CloseTodayPaymentsPopUp();
-            }
-        }
-
-        private void btngCloseCheckPricePopUp_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).CloseTodayPricePopUp();
-            }
-        }
 
 
         #endregion
@@ -871,34 +368,7 @@ namespace Pos_dk.View.Sale
 
         #region static code for football argentina hidden item button.
 
-        private void Tb_GotFocus(object sender, RoutedEventArgs e)
-        {
-            Keyboard.ClearFocus();
-        }
-
-        private void EditSelected_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext is DynamicSaleViewModel)
-            {
-                ((DynamicSaleViewModel)DataContext).itemListViewModel.OnItemPriceEditClickDynamic();
-            }
-        }
-
-        private void BtnAddStartAmount_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).AddStartAmount(CommonFunctions.ConvertStringToDouble(tbAddStartAmount.Text), tbAddStartAmountComment.Text);
-            }
-        }
         #endregion
-        private void BtnRefresh_Click(object sender, RoutedEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)this.DataContext).RefreshPieces();
-            }
-        }
 
         private void btngCloseCKPricePopUp_Click(object sender, RoutedEventArgs e)
         {
@@ -915,13 +385,6 @@ namespace Pos_dk.View.Sale
             }
         }
 
-        private void BtnAddItemComment_Click(object sender, RoutedEventArgs e)
-        {
-            if (((DynamicSaleViewModel)DataContext).AddItemCommentValidation(tbItemComment))
-            {
-                ((DynamicSaleViewModel)DataContext).AddCommentForItemInput();
-            }
-        }
         private void Window_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
         }
@@ -931,12 +394,5 @@ namespace Pos_dk.View.Sale
             Keyboard.ClearFocus();
         }
 
-        private void Button_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            if (DataContext != null)
-            {
-                ((DynamicSaleViewModel)(this.DataContext)).CustomerService.supportedNotifications.OptimizeCurrentTableView();
-            }
-        }
     }
 }

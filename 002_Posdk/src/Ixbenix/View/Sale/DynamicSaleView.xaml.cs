@@ -94,13 +94,8 @@ namespace Pos_dk.View.Sale
         private readonly GetData _getData;
         private readonly UpdateData _updateData;
         private readonly DeleteData _deleteData;
-        public FiskalyModel FiskalyTransaction { get; set; }
-        public ObservableCollection<SaleLineModel> SaleItemsList { get; set; }
-        public SaleLineModel SelectedItem { get; set; }
-        public CustomerModel Customer { get; set; } 
         public ICommand LongPressCommand { get; }
         public ICommand ResetPrintSpoolerCommand { get; }
-        public Visibility MultiEditVisibility { get; set; }
         List<SaleActionButtonsModel> dbButtons = new List<SaleActionButtonsModel>();
         EventModel eventModel;
         DBConnection dbconnection = new DBConnection();

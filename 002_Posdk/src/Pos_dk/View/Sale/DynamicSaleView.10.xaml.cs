@@ -43,9 +43,6 @@ namespace Pos_dk.View.Sale
             }
         }
 
-        public ICommand LongPressCommand { get; }
-        public ICommand ResetPrintSpoolerCommand { get; }
-
         private async void OnLongPressRestaurant(object parameter)
         {
             if (!GlobalInfo.CompanyInfo.Computer.IsEnableEditItemInSaleWindow) return;

@@ -527,7 +527,6 @@ namespace Pos_dk.View.Sale
             }
         }
 
-        public new event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
