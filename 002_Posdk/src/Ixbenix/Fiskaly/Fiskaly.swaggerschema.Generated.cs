@@ -1,7 +1,7 @@
-using System = global::System;
-
 namespace Pos_dk.Fiskaly
 {
+    using System = global::System;
+
     [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "13.16.1.0 (NJsonSchema v10.7.2.0 (Newtonsoft.Json v12.0.0.0))")]
     public enum Response16State
     {

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Pos_dk.DAL;
 using System.ComponentModel;
 using Pos_dk.Models;
 using Pos_dk.Models.PosCloud;
@@ -15,7 +14,6 @@ using System.IO.Ports;
 using System.ServiceProcess;
 using Pos_dk.DBModels;
 using Pos_dk.Fiskaly;
-using Pos_dk.Helper.Api;
 using System.Data;
 using Pos_dk.Models.FlatPay;
 using Pos_dk.Models.Mobilepay;
@@ -28,7 +26,6 @@ using Pos_dk.Models.PosPlus;
 using Pos_dk.Models.SAFT;
 using System.Data.SqlTypes;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
-using Pos_dk.Models.BI;
 
 namespace Pos_dk.Helper
 {

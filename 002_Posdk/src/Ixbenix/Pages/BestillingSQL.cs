@@ -12,7 +12,6 @@
 using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.View;
-using Pos_dk.View.HelpPages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -8,17 +8,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using Pos_dk.Enums;
 using Pos_dk.Helper;
-using Pos_dk.Helper.Data;
 using Pos_dk.Models;
 using Pos_dk.Models.FlatPay;
 using Pos_dk.Models.PosPlus;
-using Pos_dk.Models.SaleItem;
 using Pos_dk.Models.SAFT;
 using Pos_dk.Models.SwitchIo;
 using Pos_dk.Models.VexelPay;
-using Pos_dk.Models.WebPortal;
-using Pos_dk.Models.WebPortal.AddItemToMenu;
-using Pos_dk.ViewModels.Administration.MenuViews.ItemViews.AddItem;
 using PaymentModel = Pos_dk.Models.PaymentModel;
 
 namespace Pos_dk.Repository

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using Pos_dk.Db;
-using Pos_dk.Db.DapperDbContext;
 using Pos_dk.Helper;
 
 namespace Pos_dk.Repository

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static Pos_dk.ApiServices.FileAPIService;
 
 namespace Pos_dk.View
 {

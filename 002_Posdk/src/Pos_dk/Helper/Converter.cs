@@ -3,7 +3,6 @@ using System.Data.Linq;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

@@ -31,7 +31,6 @@ using System.Windows.Media;
 using System.Xml;
 using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.Parameters;
-using RichTextBox = Pos_dk.View.RichTextBox;
 
 namespace Pos_dk.Helper
 {

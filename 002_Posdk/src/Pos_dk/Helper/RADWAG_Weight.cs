@@ -4,8 +4,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Pos_dk.Model;
-using Pos_dk.Modul.Repository;
 using Pos_dk.View;
 
 namespace Pos_dk.Helper

@@ -5,8 +5,6 @@ using System.Drawing.Printing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Pos_dk.Model;
-using Pos_dk.Modul.Repository;
 using Pos_dk.View;
 
 namespace Pos_dk.Helper

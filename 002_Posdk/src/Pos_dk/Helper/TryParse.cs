@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Pos_dk.Modul.Repository;
 
 namespace Pos_dk.Helper
 {

@@ -1,8 +1,6 @@
 using Dapper;
 using Pos_dk.Helper;
 using Pos_dk.Models;
-using Pos_dk.Models.Items.PriceType;
-using Pos_dk.Models.Models.Items;
 using Pos_dk.Services;
 using System;
 using System.Collections.Generic;

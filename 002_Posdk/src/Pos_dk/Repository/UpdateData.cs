@@ -6,7 +6,6 @@ using Pos_dk.Models.Mobilepay;
 using Pos_dk.Models.PosPlus;
 using Pos_dk.Models.VexelPay;
 using Pos_dk.Models.WordPress;
-using Pos_dk.Viewmodels;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

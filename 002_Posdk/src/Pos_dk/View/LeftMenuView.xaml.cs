@@ -11,10 +11,7 @@ using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
 using Pos_dk.Helper;
-using Pos_dk.Logic.Print;
 using Pos_dk.Models;
-using Pos_dk.Models.ExportModel;
-using Pos_dk.Template;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,7 +25,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using LogHelper = Pos_dk.Helper.LogHelper;
 using Switcher = Pos_dk.Helper.Switcher;
 
 namespace Pos_dk.View

@@ -1,9 +1,7 @@
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using Pos_dk.Dankort;
-using Pos_dk.Dankort.Terminal;
 using Pos_dk.Helper;
-using Pos_dk.ImportData.PriceManagerClasses;
 using Pos_dk.Models;
 using Pos_dk.Models.SAFT;
 using Pos_dk.Repository;

@@ -1,4 +1,3 @@
-using Pos_dk.Db.Models;
 using System.Collections.ObjectModel;
 
 namespace Pos_dk.Models.Restaurant

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using Pos_dk.Enums;
 using Pos_dk.Models;
-using Pos_dk.Services.Utilities;
-using static Pos_dk.Services.Operations.StoreServices;
-using static Pos_dk.Services.Operations.InvoiceServices;
 using System.Linq;
 using System.Drawing.Printing;
 using Verifone.Vim.Model.Response;
 using System.Printing;
 using System.Windows;
 using Microsoft.Win32;
-using Pos_dk.Data;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Data;
@@ -31,7 +27,6 @@ using QRCoder;
 using PointF = System.Drawing.PointF;
 using PdfSharpPageOrientation = PdfSharp.PageOrientation;
 using System.Text.RegularExpressions;
-using Pos_dk.Extensions;
 using System.Windows.Interop;
 
 

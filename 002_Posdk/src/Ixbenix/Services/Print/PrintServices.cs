@@ -19,7 +19,6 @@ using Pos_dk.Repository;
 using Pos_dk.Models.SAFT;
 using System.Text.RegularExpressions;
 using System.Printing;
-using Pos_dk.ViewModels;
 using QRCoder;
 
 namespace Pos_dk.Services.Print

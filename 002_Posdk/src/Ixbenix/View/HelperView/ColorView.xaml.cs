@@ -2,7 +2,6 @@ using MaterialDesignThemes.Wpf;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Pos_dk.ViewModel;
 
 namespace Pos_dk.View.HelperView
 {

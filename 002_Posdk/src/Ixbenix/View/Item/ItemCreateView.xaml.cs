@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Pos_dk.Enums;
 using Pos_dk.Helper;
-using Pos_dk.Interface;
 using Pos_dk.Models;
 using Pos_dk.Models.Restaurant;
 using Pos_dk.Models.SAFT;

@@ -12,13 +12,11 @@ using Pos_dk.Helper;
 using Pos_dk.Models;
 using static System.Net.Mime.MediaTypeNames;
 using Path = System.IO.Path;
-using Pos_dk.DB;
 using System.Timers;
 using System.ServiceModel;
 using Caliburn.Micro;
 using System.ComponentModel;
 using System.Windows.Interop;
-using Pos_dk.Cinema;
 using Dapper;
 using System.Net.Http;
 using System.Web;
@@ -29,16 +27,11 @@ using DocumentFormat.OpenXml.Drawing;
 using ZXing;
 using Pos_dk.Models.User;
 using Pos_dk.Models.Restaurant;
-using Pos_dk.View.Restaurant;
-using Pos_dk.View.HelperView.PopUps;
 using Pos_dk.View.HelperView.Restaurant;
 using Pos_dk.View.Terminals;
-using Pos_dk.View.HelperView.PopUps.CustomDialog;
 using Microsoft.Web.WebView2.Core;
-using Pos_dk.View.Account;
 using DocumentFormat.OpenXml.Office2010.Excel;
 using Microsoft.Web.WebView2.Wpf;
-using Pos_dk.Cinema.Models;
 
 namespace Pos_dk.View.Sale
 {

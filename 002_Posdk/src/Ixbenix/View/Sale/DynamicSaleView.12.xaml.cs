@@ -1,10 +1,6 @@
 using Dapper;
-using Pos_dk.Attributes;
 using Pos_dk.Helper;
 using Pos_dk.Models;
-using Pos_dk.PopUps;
-using Pos_dk.Repositories;
-using Pos_dk.VexelPayHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -4,8 +4,6 @@ using Pos_dk.Common.MessengerClasses;
 using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Models.Fiskaly;
-using Pos_dk.Service.Printing;
-using Pos_dk.Services.Interfaces;
 using Pos_dk.View.HelperView.Restaurant;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
-using Pos_dk.Dialogs;
 using Pos_dk.Helper;
 using Pos_dk.Models.CashDro;
 using Pos_dk.Repository;

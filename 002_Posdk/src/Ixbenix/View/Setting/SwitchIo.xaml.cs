@@ -1,5 +1,4 @@
 using MaterialDesignThemes.Wpf;
-using Pos_dk.Dialogs;
 using Pos_dk.Repository;
 using Pos_dk.Services.Print;
 using Pos_dk.Services.DALVARIO.SwitchIo;

@@ -1,14 +1,6 @@
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
-using Pos_dk.Data;
-using Pos_dk.Data.Queries;
-using Pos_dk.Data.Queries.Service;
-using Pos_dk.Extensions;
 using Pos_dk.Helper;
-using Pos_dk.Helper.Badge;
-using Pos_dk.Helper.GlobalInfo;
-using Pos_dk.HelperControls;
-using Pos_dk.Logging;
 using Pos_dk.Models;
 using Pos_dk.Services;
 using Pos_dk.Services.CashGuard;
@@ -26,7 +18,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
 using System.Printing;
-using Pos_dk.MainControl;
 using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Pos_dk.View.Terminals

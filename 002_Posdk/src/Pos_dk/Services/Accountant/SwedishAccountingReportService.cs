@@ -3,7 +3,6 @@ using Pos_dk.Models;
 using Pos_dk.Models.SAFT;
 using Pos_dk.Repository;
 using Pos_dk.Services.Email;
-using Pos_dk.Services.Printing.ReportGenerator;
 using Pos_dk.View;
 using System;
 using System.Collections.Generic;

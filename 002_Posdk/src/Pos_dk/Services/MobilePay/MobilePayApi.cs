@@ -3,7 +3,6 @@ using Pos_dk.Helper;
 using Pos_dk.Models.Mobilepay;
 using Pos_dk.Models.Mobilepay.Request;
 using Pos_dk.Models.Mobilepay.Response;
-using Pos_dk.Properties.Langs;
 using Pos_dk.View;
 using System;
 using System.Collections.Generic;

@@ -8,12 +8,9 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
-using Pos_dk.Models.Table;
 using Pos_dk.Helper;
 using Pos_dk.Repository;
-using Pos_dk.ViewModel.Sale;
 using MaterialDesignThemes.Wpf;
-using Pos_dk.Service;
 
 namespace Pos_dk.View.DialogBox
 {

@@ -25,8 +25,6 @@ using Pos_dk.Models.SAFT;
 using Pos_dk.Models.User;
 using Pos_dk.Repository;
 using Pos_dk.Services.DALVARIO;
-using Pos_dk.Services.DALVARIO.Models;
-using Pos_dk.Services.VFService;
 using Pos_dk.View.HelperView;
 
 namespace Pos_dk.View.Item

@@ -11,9 +11,6 @@ using Pos_dk.Repository;
 using Pos_dk.Helper;
 using Pos_dk.Models.User;
 using Pos_dk.Models;
-using Pos_dk.Models.ItemModel;
-using Pos_dk.Models.Company;
-using Pos_dk.Models.Invoice;
 
 namespace Pos_dk.View.Item
 {

@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Notifications.Wpf;
 using Pos_dk.Helper;
 using Pos_dk.Models;
-using Pos_dk.ViewModel.Sale;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;

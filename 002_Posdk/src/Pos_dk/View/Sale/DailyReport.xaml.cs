@@ -3,7 +3,6 @@ using Pos_dk.Helper;
 using Pos_dk.Models;
 using System.Linq;
 using System.Windows.Controls;
-using static Pos_dk.View.Sale.SaleProducts;
 
 namespace Pos_dk.View.Sale
 {

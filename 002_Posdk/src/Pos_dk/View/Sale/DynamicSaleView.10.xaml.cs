@@ -1,4 +1,3 @@
-using Pos_dk.Connection;
 using Pos_dk.Repository;
 using Pos_dk.Helper;
 using System;

@@ -1,16 +1,9 @@
 using ClosedXML.Excel;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Pos_dk.Data;
-using Pos_dk.Data.Data;
 using Pos_dk.Helper;
-using Pos_dk.Interfaces;
-using Pos_dk.Interfaces.Printer;
 using Pos_dk.Models;
-using Pos_dk.Models.A4;
 using Pos_dk.Models.VexelPay;
-using Pos_dk.Services.FiskaltrustV2;
-using Pos_dk.Services.Support;
 using Pos_dk.Services.DALVARIO;
 using Pos_dk.View.Terminals;
 using System;

@@ -14,12 +14,7 @@ using Pos_dk.Models.VexelPay;
 using Pos_dk.Repository;
 using Pos_dk.Services.Print;
 using Pos_dk.Services.DALVARIO;
-using Pos_dk.View.Options.ControlPanel;
-using Pos_dk.View.Options.ControlPanel.ControlPanelTabs;
 
-using Pos_dk.View.Registration;
-using Pos_dk.View.Sale.SalePayment;
-using Pos_dk.View.Sale.SaleTools;
 using Pos_dk.View.Terminals;
 using System;
 using System.Collections.Generic;

@@ -2,16 +2,8 @@ using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Pos_dk.Core.Services.Customers;
 using Pos_dk.Helper;
-using Pos_dk.Interfaces;
 using Pos_dk.Models;
-using Pos_dk.Services.DynCash;
-using Pos_dk.Services.RabbitMQ;
-using Pos_dk.View.Customer;
-using Pos_dk.View.Sale.Cash;
-using Pos_dk.View.Sale.Modifier;
-using Pos_dk.View.Sale.SaleRightHand;
 using Pos_dk.View.HelperView.Table;
 using Microsoft.Web.WebView2.Wpf;
 using System;
@@ -30,14 +22,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Pos_dk.View.Receipt;
-using Pos_dk.View.Account;
 using Pos_dk.View.Item;
 using static MaterialDesignThemes.Wpf.Theme;
 using Pos_dk.Services.Print;
-using Pos_dk.Printing;
-using Pos_dk.Printing.Thermal;
-using Pos_dk.Core.Services.POS;
 
 namespace Pos_dk.View.Sale
 {

@@ -12,7 +12,6 @@ using Pos_dk.Repository;
 using Pos_dk.Services.CashDro;
 using Pos_dk.Services.DALVARIO;
 using Pos_dk.Services.DALVARIO.SwitchIo;
-using Pos_dk.View.SaleOpen;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using DocumentFormat.OpenXml.Bibliography;
 using Microsoft.Win32;
 using Pos_dk.Helper;
-using Pos_dk.Pdfs;
 
 namespace Pos_dk.View.Terminals
 {

@@ -17,10 +17,7 @@ using DocumentFormat.OpenXml.Office2016.Drawing.ChartDrawing;
 using Pos_dk.Helper;
 using Pos_dk.Models.Mobilepay;
 using Pos_dk.Models.Mobilepay.Request;
-using Pos_dk.MPWebClick;
-using Pos_dk.MPWebClick.Models;
 using Pos_dk.Services.MobilePay;
-using Pos_dk.ViewModel;
 using MessageBox = System.Windows.MessageBox;
 
 namespace Pos_dk.View.Terminals

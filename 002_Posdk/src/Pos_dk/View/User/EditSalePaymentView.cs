@@ -1,6 +1,5 @@
 using Pos_dk.Helper;
 using Pos_dk.Models;
-using Pos_dk.Models.Table;
 using Pos_dk.Repository;
 using System;
 using System.Collections.Generic;

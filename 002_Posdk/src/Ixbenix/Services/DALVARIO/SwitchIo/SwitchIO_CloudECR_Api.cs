@@ -1,13 +1,9 @@
 using Dapper;
 using DocumentFormat.OpenXml.Drawing;
 using Newtonsoft.Json;
-using Pos_dk.Entity;
 using Pos_dk.Helper;
-using Pos_dk.Navigation.ViewModels.Start;
-using Pos_dk.Services.ECR.Client;
 using Pos_dk.Services.DALVARIO;
 using Pos_dk.Services.DALVARIO.SwitchIo;
-using Pos_dk.SqlDb;
 using QRCoder;
 using System;
 using System.Collections.Generic;

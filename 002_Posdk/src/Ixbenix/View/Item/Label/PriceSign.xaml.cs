@@ -6,7 +6,6 @@ using Pos_dk.Services.Barcode;
 using Pos_dk.Services.Print;
 using Pos_dk.Services.Print.BrotherLabelPrinter;
 using Pos_dk.Services.Print.Zebra;
-using Pos_dk.View.Item.AllergiProdukt;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

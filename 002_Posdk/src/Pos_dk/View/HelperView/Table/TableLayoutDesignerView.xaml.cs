@@ -3,7 +3,6 @@ using Pos_dk.Enums;
 using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Repository;
-using Pos_dk.UserControls;
 using Pos_dk.View.Sale;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Pos_dk.Models;
 using Pos_dk.Models.AI;
 using Pos_dk.Repository;
 using Pos_dk.Services.AI;
-using Pos_dk.Styling.controlsdk;
 using Pos_dk.View.Item;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Repository;
-using Pos_dk.Styling.controlsdk;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
