@@ -31,7 +31,6 @@ using System.Windows.Media;
 using System.Xml;
 using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.Parameters;
-using RichTextBox = Pos_dk.View.RichTextBox;
 
 namespace Pos_dk.Helper
 {
@@ -2614,16 +2613,6 @@ namespace Pos_dk.Helper
                 default:
                     return Math.Round(amount, 2, MidpointRounding.AwayFromZero);
             }
-        }
-    }
-
-
-    public static class LinqUpdates
-    {
-        public static void Update<TSource>(this IEnumerable<TSource> source, Action<TSource> updateFunction)
-        {
-            foreach (TSource element in source)
-                updateFunction(element);
         }
     }
 }

@@ -2,9 +2,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
-using Pos_dk.Common.Ayca;
 using Pos_dk.Common.MessengerClasses;
-using Pos_dk.Common.Models;
 using Pos_dk.Dankort;
 using Pos_dk.FlatPayApi;
 using Pos_dk.FlatPayApi.Model;
@@ -12,24 +10,15 @@ using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Models.Fiskaly;
 using Pos_dk.Repository;
-using Pos_dk.Sale;
 using Pos_dk.Services.Email;
 using Pos_dk.Services.MobilePay;
 using Pos_dk.Services.PosPlus;
 using Pos_dk.Services.Print;
-using Pos_dk.Services.SF_Printer.EscPosEpsonCommands;
-using Pos_dk.Services.SQ5G_Service;
 using Pos_dk.Services.DALVARIO;
 using Pos_dk.View.CashView;
 using Pos_dk.View.HelperView.Restaurant;
-using Pos_dk.View.HelperView.Settings;
-using Pos_dk.View.HelperView.SmsInvoice;
 using Pos_dk.View.HelperView.Table;
 using Pos_dk.View.Item;
-using Pos_dk.View.MessengerClasses;
-using Pos_dk.View.Person;
-using Pos_dk.View.Sale.Invoice;
-using Pos_dk.View.Sale.Order;
 using Pos_dk.View.Terminals;
 using System;
 using System.Collections.Generic;
@@ -54,12 +43,6 @@ using Verifone.Vim.Api;
 using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.Results;
 using static Pos_dk.Models.Fiskaly.FiskalyModel;
-using static Pos_dk.Models.VismaGetSaleLineidModels;
-using static Pos_dk.Models.VismaPostCustomerModels;
-using static Pos_dk.Models.VismaPostSaleLinesModels;
-using static Pos_dk.Models.VismaSaleModels.VismaGetSaleModel;
-using static Pos_dk.View.HelperView.Settings.NoSaleWindowView;
-using static Pos_dk.View.HelperView.Table.TableControlView;
 using BarcodeLib;
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
@@ -74,7 +57,6 @@ using System.Security.Cryptography;
 using System.Printing.IndexedProperties;
 using System.Windows.Forms.VisualStyles;
 using Notifications.Wpf;
-using Pos_dk.View.HelperView.Excel;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System.Net.NetworkInformation;
@@ -87,13 +69,8 @@ namespace Pos_dk.View.Sale
         private readonly GetData _getData;
         private readonly UpdateData _updateData;
         private readonly DeleteData _deleteData;
-        public FiskalyModel FiskalyTransaction { get; set; }
-        public ObservableCollection<SaleLineModel> SaleItemsList { get; set; }
-        public SaleLineModel SelectedItem { get; set; }
-        public CustomerModel Customer { get; set; } 
         public ICommand LongPressCommand { get; }
         public ICommand ResetPrintSpoolerCommand { get; }
-        public Visibility MultiEditVisibility { get; set; }
         List<SaleActionButtonsModel> dbButtons = new List<SaleActionButtonsModel>();
         EventModel eventModel;
         DBConnection dbconnection = new DBConnection();

@@ -8,13 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Pos_dk.Helper;
-using Pos_dk.Services.Sale;
 using Pos_dk.Services.Barcode;
-using Pos_dk.Repo.Returns;
-using Pos_dk.Repo.Other;
-using Pos_dk.AppConfig;
-using Pos_dk.Helper.Enums;
-using Pos_dk.Services.Fisklay;
 using static iTextSharp.text.pdf.AcroFields;
 using System.Security.Cryptography;
 using iTextSharp.text.pdf.qrcode;
@@ -25,10 +19,6 @@ namespace Pos_dk.Services.Print
   {
     #region Labels
 
-
-    public PrintServices()
-    {
-    }
 
     public void PrintLabel(string line1, string line2, string barcode)
     {

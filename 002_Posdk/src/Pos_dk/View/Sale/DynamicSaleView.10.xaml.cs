@@ -1,4 +1,3 @@
-using Pos_dk.Connection;
 using Pos_dk.Repository;
 using Pos_dk.Helper;
 using System;
@@ -42,9 +41,6 @@ namespace Pos_dk.View.Sale
                 });
             }
         }
-
-        public ICommand LongPressCommand { get; }
-        public ICommand ResetPrintSpoolerCommand { get; }
 
         private async void OnLongPressRestaurant(object parameter)
         {

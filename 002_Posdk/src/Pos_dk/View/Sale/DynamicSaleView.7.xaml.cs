@@ -3,14 +3,9 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Pos_dk.Helper;
-using Pos_dk.HelpModels;
-using Pos_dk.Interface;
 using Pos_dk.Models;
 using Pos_dk.Models.CVR_DK;
 using Pos_dk.Models.SAFT;
-using Pos_dk.Models.WeighingScale;
-using Pos_dk.Models.YomaniPartnerAPI;
-using Pos_dk.Repositories;
 using Pos_dk.Services;
 using Pos_dk.View;
 using Pos_dk.View.Sale;
@@ -30,15 +25,9 @@ using Timer = System.Timers.Timer;
 using Image = System.Windows.Controls.Image;
 using System.IO.Ports;
 using System.IO;
-using static Pos_dk.Models.WeighingScale.NewWeight;
-using static Pos_dk.Models.YomaniPartnerAPI.YomaniPartnerAPI;
-using static Pos_dk.Models.YomaniPartnerAPI.YomaniPartnerAPI.Period;
-using static Pos_dk.Models.WeighingScale.DanvaegtStatus;
 using Microsoft.Win32;
 using System.Text;
 using Pos_dk.Enums;
-using Pos_dk.Models.Mobile_POS;
-using static Pos_dk.Models.YomaniPartnerAPI.PaymentTerminalTransactionAnswer;
 using System.Web.Script.Serialization;
 
 namespace Pos_dk.View.Sale
@@ -524,7 +513,6 @@ namespace Pos_dk.View.Sale
             }
         }
 
-        public new event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
