@@ -21,7 +21,8 @@ namespace Pos_dk.Enums
         AddCompanyNameToIngredients = 17,
         DALVARIOPaxTerminalCheckXReport = 18,
         DALVARIOPaxTerminalCheckHistory = 19,
-        DALVARIOPaxTerminalCheckCloud = 20
+        DALVARIOPaxTerminalCheckCloud = 20,
+        SendEmailWhenOrderIsDone = 21
 
     }
 }

@@ -107,7 +107,7 @@ namespace Pos_dk.View
             {
                 this.Dispatcher.Invoke(new Action(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "GaveKort");
+                    messageName = await Helper.Language.GetUserLanguage(this, "GaveKort");
                     GetData();
                     return;
                 }));
@@ -130,7 +130,7 @@ namespace Pos_dk.View
                         ErrorSatus.Text = string.Empty;
                         cardNumber = string.IsNullOrWhiteSpace(cardNumber) ? string.Empty : cardNumber.ToLower();
                         GiftCards.Clear();
-                        var data = await _getData.GiftCardHeadersAsync();
+                        var data = await _getData.GiftCardHeadersAsync(cardNumber);
                         if (!string.IsNullOrWhiteSpace(cardNumber))
                             data = data.Where(x => x.Number.ToLower().Contains(cardNumber)).ToList();
                         foreach (var item in data)

@@ -425,7 +425,7 @@ namespace Pos_dk.View
             {
                 await this.Dispatcher.Invoke<Task>(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "Indkobsregistrering", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "Indkobsregistrering", "");
 
                     var payments = await _getData.PaymentAsync();
                     // Only payments flagged for purchases are offered, as new models carrying just

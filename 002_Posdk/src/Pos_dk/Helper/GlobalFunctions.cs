@@ -1651,9 +1651,9 @@ namespace Pos_dk.Helper
             {
                 List<Pos_dk.Models.PaymentModel> paymentList = new List<Pos_dk.Models.PaymentModel>();
 
-                foreach (var src in AccountingList)
+                foreach (var accounting in AccountingList)
                 {
-                    foreach (var pay in src.PaymentKeyValueList)
+                    foreach (var pay in accounting.PaymentKeyValueList)
                     {
                         if (!paymentList.Any(x => x.Name == pay.Key))
                         {
@@ -2170,6 +2170,11 @@ namespace Pos_dk.Helper
         private interface ITipInvocation
         {
             void Toggle(nint hwnd);
+        }
+
+        [ComImport, Guid("4ce576fa-83dc-4F88-951c-9d0782b4e376")]
+        private class TipInvocation
+        {
         }
 
         public async Task CloseSaleAndCreateDailyReport()

@@ -7,7 +7,7 @@ namespace Pos_dk.Helper
 {
     public static class TryParse
     {
-        public static int ReturnIntFromText(string txt)
+        public static int ReturnIntFromText(this string txt)
         {
             Int32 result1 = 0;
             Int32 returnValue = 0;
@@ -21,7 +21,7 @@ namespace Pos_dk.Helper
             return returnValue;
         }
 
-        public static decimal ReturnDecimalFromText(string txt)
+        public static decimal ReturnDecimalFromText(this string txt)
         {
             Decimal result = 0;
             Decimal returnValue = 0;
@@ -35,7 +35,7 @@ namespace Pos_dk.Helper
             return returnValue;
         }
 
-        public static DateTime ReturnDateTimeFromText(string txt)
+        public static DateTime ReturnDateTimeFromText(this string txt)
         {
             DateTime result;
             DateTime returnValue = DateTime.Parse("12/12/1900");
@@ -67,7 +67,7 @@ namespace Pos_dk.Helper
             return date.ToString("dd-MM-yyyy");
         }
 
-        public static Decimal Return2DecimalFromText(string txt)
+        public static Decimal Return2DecimalFromText(this string txt)
         {
             Decimal result = 0;
             Decimal returnValue = 0;
@@ -99,7 +99,7 @@ namespace Pos_dk.Helper
             return result;
         }
 
-        public static Double Return2DoubleFromtxt(string txt)
+        public static Double Return2DoubleFromtxt(this string txt)
         {
             double result = 0;
             if (txt != "")

@@ -38,7 +38,7 @@ namespace Pos_dk.Registration
             // dictionary to AddSubscribtion.
             Thread languageThread = new Thread(() => {
                 this.Dispatcher.Invoke(async () => {
-                    messageName = await Language.GetUserLanguage(this, "BuySubscribe", _globalFunctions.GetWindowsLanguage());
+                    messageName = await Helper.Language.GetUserLanguage(this, "BuySubscribe", _globalFunctions.GetWindowsLanguage());
                 });
             });
             

@@ -387,7 +387,7 @@ namespace Pos_dk.SAFT
                 {
                     eventElement.Add(new XElement(d1 + "eventText", item.EventText.ToString()));
                 }
-                if (item.EventTypeID == (int)SupportedSAFTEventTypes.ZReport || item.EventTypeID == (int)SupportedSAFTEventTypes.XReport)
+                if (item.EventTypeID == (int)SupportedSAFTEventTypes.Z_report || item.EventTypeID == (int)SupportedSAFTEventTypes.X_report)
                 {
                     eventElement.Add(await Z_X_EventReport(item.EventTypeID, item.TransID, item.ComputerID, item.EventDateTime));
                 }

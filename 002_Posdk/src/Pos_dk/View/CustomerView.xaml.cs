@@ -321,7 +321,7 @@ namespace Pos_dk.View
                 Dispatcher.Invoke(async () =>
                 {
                     // Every key read below must exist in the returned dictionary.
-                    messageName = await Language.GetUserLanguage(this, "Kunder", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "Kunder", "");
 
                     //Textblock
                     TextBlockCity.Text = messageName["m31"];

@@ -707,7 +707,7 @@ namespace Pos_dk.View
                         }
 
                         EventModel e = new EventModel();
-                        e.EventTypeID = (int)OrdersEnum.LogIn;
+                        e.EventTypeID = (int)Enums.SupportedSAFTEventTypes.Employee_log_In;
                         IxbenixDataContextSingleton.Instance.GetContext();
                         var addData = new AddData();
                         await addData.EventAsync(e);
@@ -855,7 +855,7 @@ namespace Pos_dk.View
         {
             try
             {
-                messageName = await Language.GetUserLanguage(this, "Login", _globalFunctions.GetWindowsLanguage());
+                messageName = await Helper.Language.GetUserLanguage(this, "Login", _globalFunctions.GetWindowsLanguage());
 
                 GlobalInfo.Hardware = _globalFunctions.GetHardwareData();
 

@@ -250,7 +250,7 @@ namespace Pos_dk.View
             {
                 Dispatcher.Invoke(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "PersonaleOprettelse", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "PersonaleOprettelse", "");
 
                     CreateStaticUserRightView();
 

@@ -151,7 +151,7 @@ namespace Pos_dk.View
                     if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab2) { TabItemUserRights.IsEnabled = false; }
                     if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab3) { TabItemUserFunction.IsEnabled = false; }
 
-                    messageName = await Language.GetUserLanguage(this, "PersonaleOprettelse", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "PersonaleOprettelse", "");
                     await GetLanguages();
                     NewUser.SelectedLanguage = GetCountryDefaultLanguage();
                     NewUser.Languages = Languages;

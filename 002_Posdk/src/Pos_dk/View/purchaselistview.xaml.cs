@@ -177,7 +177,7 @@ namespace Pos_dk.View
             {
                 Dispatcher.Invoke(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "Indkobsregistrering");
+                    messageName = await Helper.Language.GetUserLanguage(this, "Indkobsregistrering");
 
                     //Payments
                     Payments.Add(new PaymentModel

@@ -224,7 +224,7 @@ namespace Pos_dk.Services.DALVARIO
 
         }
 
-        public async Task<(string, string)> GetReportAsync(string reportType, bool disablePrinting)
+        public async Task<(string jsonResult, string)> GetReportAsync(string reportType, bool disablePrinting)
         {
             try
             {

@@ -280,9 +280,9 @@ namespace Pos_dk.View.Item
             {
                 IsEnabled = false;
                 this.messageName = await Helper.Language.GetUserLanguage(
-                    UserControl: this,
-                    menuName: "VareOpretning",
-                    identifier: "");
+                    userControl: this,
+                    ucName: "VareOpretning",
+                    userlanguage: "");
 
                 await GetGroups();
                 await GetCategories();
@@ -517,7 +517,7 @@ namespace Pos_dk.View.Item
                     return;
                 }
 
-                var checkRights = GlobalInfo.UserFunctionRights.Any(x => x.IsEnable == true && x.UserFunctionId == (int)GlobalEnum.UserFunction.DeleteItem);
+                var checkRights = GlobalInfo.UserFunctionRights.Any(x => x.IsEnable == true && x.UserFunctionId == (int)Enums.SupportedUserFunctions.DeleteItem);
                 if (!checkRights)
                 {
                     MessageBoxCustom messageBoxCustom1 = new MessageBoxCustom("You don’t have access rights to delete item", MessageType.Warning, MessageButtons.Ok);

@@ -399,7 +399,7 @@ namespace Pos_dk.View.Item
         {
             try
             {
-                messageName = await Language.GetUserLanguage(this, "Tilbud", "");
+                messageName = await Helper.Language.GetUserLanguage(this, "Tilbud", "");
                 gf.ApplyUserRightsToTabs(tabControl, SupportedMenus.Offer);
             }
             finally { this.IsEnabled = true; }

@@ -70,7 +70,7 @@ namespace Pos_dk.View.Sale
             {
                 Dispatcher.Invoke(new System.Action(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "KasseAfstemning", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "KasseAfstemning", "");
                 }));
             });
             languageThread.Start();

@@ -24,8 +24,8 @@ namespace Pos_dk.Services.AI
             GetData getData = new GetData();
             AddData addData = new AddData();
             GlobalFunctions gf = new GlobalFunctions();
-            List<GroupModel> groups = await getData.GroupsAsync();
-            List<CategoryModel> categories = await getData.CategoriesAsync();
+            List<GroupModel> groups = await getData.GroupsAsync("");
+            List<CategoryModel> categories = await getData.CategoriesAsync("");
             List<ProducerModel> producers = await getData.ProducersAsync();
             List<TaxModel> taxes = await getData.TaxsAsync();
 
@@ -36,7 +36,7 @@ namespace Pos_dk.Services.AI
             ImportProgress state = new ImportProgress { Total = items.Count };
 
             //preload all TouchHeaders
-            List<TouchHeaderModel> touchHeaders = await getData.TouchHeaderSearchAsync();
+            List<TouchHeaderModel> touchHeaders = await getData.TouchHeaderSearchAsync("");
 
             foreach (ImportedItemModel imported in items)
             {

@@ -325,7 +325,7 @@ namespace Pos_dk.Services.Accountant
                 await _addData.AccountantSentEmailAsync(start, end);
                 EventModel eventModel = new EventModel();
                 eventModel.EventText = $"Send bogforing Email";
-                eventModel.EventTypeID = (int)EventTypeEnum.SendEmailToAccountent;
+                eventModel.EventTypeID = (int)Enums.SupportedSAFTEventTypes.Other_Reports_Or_Receipts;
                 await _addData.EventAsync(eventModel);
             }
         }

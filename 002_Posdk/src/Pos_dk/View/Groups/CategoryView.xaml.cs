@@ -53,7 +53,7 @@ namespace Pos_dk.View.Groups
             {
                 Dispatcher.Invoke(new Action(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "Groups");
+                    messageName = await Helper.Language.GetUserLanguage(this, "Groups");
                 }));
             });
             thLanguage.Start();

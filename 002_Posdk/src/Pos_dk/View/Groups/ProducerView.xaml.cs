@@ -108,7 +108,7 @@ namespace Pos_dk.View.Groups
             {
                 Dispatcher.Invoke(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "Groups");
+                    messageName = await Helper.Language.GetUserLanguage(this, "Groups");
                     await GetProducents();
                 });
             });

@@ -193,7 +193,7 @@ namespace Pos_dk.View.Groups {
                 }
                 else {
                     dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-                    await _updateData.TouchHeaderAsync(_id, deleteImage: true);
+                    await _updateData.TouchHeaderAsync(_id, removeImage: true);
                     await GetTouchHeaders();
                     Messenger.UnregisterUserControl("SaleView");
                     GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith("SaleView"));
@@ -250,7 +250,7 @@ namespace Pos_dk.View.Groups {
             }
             else if(args.PropertyName == "Show") {
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-                await _updateData.TouchHeaderAsync(id: SelectedTouchHeader.Id, show: SelectedTouchHeader.Show);
+                await _updateData.TouchHeaderAsync(id: SelectedTouchHeader.Id, isVisible: SelectedTouchHeader.Show);
                 await GetTouchHeaders();
                 Messenger.UnregisterUserControl("ItemCreateView");
                 Messenger.UnregisterUserControl("SaleView");
@@ -367,7 +367,7 @@ namespace Pos_dk.View.Groups {
                 currentButton.Background = (System.Windows.Media.Brush)converter.ConvertFromString(hex);
             }
             if(currentButton.Tag.ToString() == "backgroundColor") {
-                await _updateData.TouchHeaderAsync(id, color: hex);
+                await _updateData.TouchHeaderAsync(id, backgroundColor: hex);
 
 
             }

@@ -81,7 +81,7 @@ namespace Pos_dk.View.Groups
                 {
                     gf.ApplyUserRightsToTabs(groupTabControl, SupportedMenus.Group);
 
-                    messageName = await Language.GetUserLanguage(this, "Groups", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "Groups", "");
                     await GetData();
                 }));
             });
@@ -214,7 +214,7 @@ namespace Pos_dk.View.Groups
                 else
                 {
                     dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-                    await _updateData.GroupAsync(id, null, null, null, null, deleteImage: true);
+                    await _updateData.GroupAsync(id, null, null, null, null, removeImage: true);
                     await GetData();
                 }
             }

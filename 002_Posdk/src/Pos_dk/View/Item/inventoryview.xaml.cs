@@ -61,7 +61,7 @@ namespace Pos_dk.View.Item
                 }
 
                 IsEnabled = false;
-                messageName = await Language.GetUserLanguage(this, "LagerStatus");
+                messageName = await Helper.Language.GetUserLanguage(this, "LagerStatus");
 
                 LagerStatusStartEndModel status = await _getData.LagerStatusStartEndAsync();
                 SliderValue = status.IsOpen ? 0 : 1;

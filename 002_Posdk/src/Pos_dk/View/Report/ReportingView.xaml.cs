@@ -19,7 +19,7 @@ public partial class ReportingView : UserControl
         {
             this.Dispatcher.Invoke(new System.Action(async () =>
             {
-                messageName = await Language.GetUserLanguage(this, "Rapportering", "");
+                messageName = await Helper.Language.GetUserLanguage(this, "Rapportering", "");
             }));
         });
         thread.Start();

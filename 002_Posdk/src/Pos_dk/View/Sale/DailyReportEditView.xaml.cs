@@ -66,7 +66,7 @@ namespace Pos_dk.View.Sale
             {
                 Dispatcher.Invoke(async () =>
                 {
-                    messageName = await Language.GetUserLanguage(this, "KasseAfstemning", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "KasseAfstemning", "");
                 });
             });
             thread.Start();
@@ -557,7 +557,7 @@ namespace Pos_dk.View.Sale
 
                         if (data.UdenlandskeValutaValue > 0)
                         {
-                            textBoxUdenLandskValutae.Text = data.UdenlandskeValutaValue?.ToString();
+                            textBoxUdenLandskValutae.Text = data.UdenlandskeValutaValue.ToString();
                             kontantOptalt += (decimal)data.UdenlandskeValutaValue;
                         }
 

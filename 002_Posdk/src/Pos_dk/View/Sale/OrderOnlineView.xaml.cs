@@ -433,7 +433,7 @@ namespace Pos_dk.View.Sale
 
 				List<int> markedObjects = Orders.FirstOrDefault(x => x.Id == orderId).OrderItems.Select(x => x.LineId).ToList();
 
-				if (GlobalInfo.FunctionsList.Any(x => x.Name == nameof(ActiveFunctions.SendEmailWhenOrderIsDone)))
+				if (GlobalInfo.FunctionsList.Any(x => x.Name == nameof(SupportedFunctionLines.SendEmailWhenOrderIsDone)))
 				{
 					var orderHeader = await _getData.ImmediateBilagHeaderAsync(orderId);
 					if (!string.IsNullOrWhiteSpace(orderHeader.CustomerEmail))

@@ -59,7 +59,7 @@ namespace Pos_dk.View.Sale
                 this.Dispatcher.Invoke(new Action(async () =>
                 {
                     EnableInput = (await _getData.KasseAfstemningStatusAsync()).Status;
-                    messageName = await Language.GetUserLanguage(this, "OpenClose", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "OpenClose", "");
                 }));
             });
             t.Start();

@@ -51,7 +51,7 @@ namespace Pos_dk.View.Sale
                 {
                     KasseAfstemningTableModel kasseAfstemning = await _getData.KasseAfstemningStatusAsync();
                     EnableInput = !kasseAfstemning.Status;
-                    messageName = await Language.GetUserLanguage(this, "OpenClose", "");
+                    messageName = await Helper.Language.GetUserLanguage(this, "OpenClose", "");
                 }));
             });
             thread.Start();

@@ -4,7 +4,7 @@ using System.Windows.Input;
 
 namespace Pos_dk.View.Sale
 {
-    public partial class TableItemView
+    public partial class TableItemView : UserControl
     {
         private Point _dragOffset;
         private bool _isDragging;

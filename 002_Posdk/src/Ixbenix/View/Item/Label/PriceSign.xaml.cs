@@ -807,7 +807,7 @@ namespace Pos_dk.View.Item.Label
             try
             {
 
-                messageName = await Language.GetUserLanguage(this, "VareOpretning", "");
+                messageName = await Helper.Language.GetUserLanguage(this, "VareOpretning", "");
                 Allergi_words.Clear();
                 Allergi_words.AddRange(await _getData.AllergyProductsAsync());
                 Whitelist_words.Clear();
@@ -1226,12 +1226,13 @@ namespace Pos_dk.View.Item.Label
 
             using var bmp = BarcodeService.GenerateCode128WithText(
                 barcode,
-                width: 150,
-                height: 20,
+                barcodeWidth: 150,
+                barcodeHeight: 20,
                 fontSize: 0,
-                fontFamily: "Arial",
-                leftMargin: 0,
-                topMargin: 0);
+                fontName: "Arial",
+                margin: 0,
+                bottomPadding: 0,
+                showText: false);
 
             using var ms = new MemoryStream();
             bmp.Save(ms, ImageFormat.Png);

@@ -377,9 +377,7 @@ namespace Pos_dk.View.HelperView.Restaurant
         {
             var items = await _getData.VarelagerLightFilterAsync(
                 "",
-                groupId: -1,
-                limit: 0,
-                offset: 0);
+                groupId: -1);
 
             ExtraItems.Clear();
             foreach (var x in items)

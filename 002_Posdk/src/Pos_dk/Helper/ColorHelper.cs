@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Media;
+
+namespace Pos_dk.Helper
+{
+    public static class ColorHelper
+    {
+        public static Brush ToBrush(string color, Brush fallback)
+        {
+            if (string.IsNullOrWhiteSpace(color))
+            {
+                return fallback;
+            }
+            try
+            {
+                return new SolidColorBrush((Color)ColorConverter.ConvertFromString(color));
+            }
+            catch (FormatException)
+            {
+                return fallback;
+            }
+        }
+    }
+}
