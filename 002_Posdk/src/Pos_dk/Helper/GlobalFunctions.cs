@@ -2262,12 +2262,12 @@ namespace Pos_dk.Helper
 
                     var response = await pax.GetReportAsync("ZReport", !GlobalInfo.CompanyInfo.IsPrintZReportFromTermial);
 
-                    var tipAmount = GetDecimalElementFromJason(response.jsonResult, "gratuityAmount");
+                    var tipAmount = GetDecimalElementFromJason(response.report, "gratuityAmount");
 
                     tipAmount /= 100;
 
                     await _updateData.DailyReport_UpdateZereportAsync(kasseAfstemning.KasserapportId,
-                                                                      response.jsonResult,
+                                                                      response.report,
                                                                       tipAmount);
                 }
                 catch (ArgumentException ex)

@@ -193,7 +193,7 @@ namespace Pos_dk.Services.DALVARIO
         /// Returns error message and responses result
         /// </summary>
         /// <returns></returns>
-        public async Task<(DALVARIOResponseModel, string)> CancelTransactionAsync()
+        public async Task<(DALVARIOResponseModel, string errorMessage)> CancelTransactionAsync()
         {
             string responseContent = "";
             try
@@ -224,7 +224,7 @@ namespace Pos_dk.Services.DALVARIO
 
         }
 
-        public async Task<(string jsonResult, string)> GetReportAsync(string reportType, bool disablePrinting)
+        public async Task<(string report, string errorMessage)> GetReportAsync(string reportType, bool disablePrinting)
         {
             try
             {
@@ -261,7 +261,7 @@ namespace Pos_dk.Services.DALVARIO
 
         }
 
-        public async Task<(VexelPayHistoryModel, string)> GetLastHistoryAsync(bool disablePrinting)
+        public async Task<(VexelPayHistoryModel history, string errorMessage)> GetLastHistoryAsync(bool disablePrinting)
         {
             string responseJsonString = string.Empty;
 
