@@ -568,6 +568,17 @@ namespace Pos_dk.Models
             }
         }
 
+        string deliveryAddressName;
+        public string DeliveryAddressName
+        {
+            get { return deliveryAddressName; }
+            set
+            {
+                deliveryAddressName = value;
+                OnPropertyChanged("DeliveryAddressName");
+            }
+        }
+
         /// <summary>
         /// Color is free text, and nothing here checks its format.
         /// </summary>

@@ -67,7 +67,7 @@ namespace Pos_dk.Helper
             return date.ToString("dd-MM-yyyy");
         }
 
-        public static Decimal Return2DecimalFromText(string txt)
+        public static Decimal Return2DecimalFromText(this string txt)
         {
             Decimal result = 0;
             Decimal returnValue = 0;
@@ -205,7 +205,7 @@ namespace Pos_dk.Helper
             return value;
         }
 
-        public static string NumberFormat(Object input)
+        public static string NumberFormat(this Object input)
         {
             if (input == null) return "";
             if (string.IsNullOrWhiteSpace(input.ToString())) return "";

@@ -15,6 +15,16 @@ namespace Pos_dk.Services.Print
     {
         private sealed partial class A4PrintJob
         {
+            // The state PrintA4 hands over to its page handler.
+            internal PrintServices owner;
+            internal PrintInvoiceModel data;
+            internal int pageAntal;
+            internal int pageNumber;
+            internal int totalPages;
+            internal decimal giftCardAmount;
+            internal double invoiceItemsQuntity;
+            internal bool printFlatPay;
+
             internal void PrintPage(object sender, PrintPageEventArgs e)
             {
                 int leftMargin = 30;

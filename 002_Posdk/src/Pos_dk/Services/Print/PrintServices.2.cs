@@ -537,7 +537,7 @@ namespace Pos_dk.Services.Print
 
                 bool isCreditInvoice = saleHeader.CreditId > 0 && saleHeader.Id > saleHeader.CreditId;
                 PosPlusSaleHeader posPlusHeader = await _getData.PosPlusSaleHeaderByHeaderIdAsync(saleHeader.Id);
-                var response = await _posPlusApi.PostTransactionAsync(posPlusHeader.ReceiptNumber, lines, saleHeader.Date, isCreditInvoice);
+                var response = await _posPlusApi.PostTransactionAsync(posPlusHeader.ReceiptNumber, lines, saleHeader.Date, isCreditInvoice, saleHeader.IsPrinted);
                 string text = response.Content;
                 if (!response.IsSuccessStatusCode)
                 {
@@ -546,6 +546,18 @@ namespace Pos_dk.Services.Print
                 return response.IsSuccessStatusCode;
             }
             return false;
+        }
+
+        // Draws text at curPoint, wrapped to the width left on the page, and moves curPoint below it.
+        private static void DrawWrapedString(string text, Font font, ref PrintPageEventArgs e, ref PointF curPoint)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return;
+
+            float width = e.MarginBounds.Width - curPoint.X;
+            SizeF size = e.Graphics.MeasureString(text, font, (int)width);
+            e.Graphics.DrawString(text, font, Brushes.Black, new RectangleF(curPoint.X, curPoint.Y, width, size.Height));
+            curPoint.Y += size.Height;
         }
     }
 }

@@ -288,7 +288,7 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Header.Date.ToString("dd-MM-yyyy HH:mm"), normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Account.Name, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.Name, normalFont, left + (width - 10), y, width, height);
             y += height;
 
             width = originalW;
@@ -296,15 +296,15 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Header.Id.ToString(), normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Account.Address, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.Address, normalFont, left + (width - 10), y, width, height);
             y += height;
 
             width = originalW;
             DrawCell(e.Graphics, "Customer ID", headerFont, left, y, width, height);
-            DrawCell(e.Graphics, items.Account.AccountNumber.ToString(), normalFont, left + width, y, width, height);
+            DrawCell(e.Graphics, items.Customer.CustomerId.ToString(), normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Account.Postnr + " " + items.Account.City, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.PostalCode + " " + items.Customer.City, normalFont, left + (width - 10), y, width, height);
             y += height;
 
             width = 100;
@@ -312,7 +312,7 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Header.DeliveryAddressName, normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Account.Email, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.Email, normalFont, left + (width - 10), y, width, height);
             y += height * 2;
 
             // Table header
@@ -363,7 +363,7 @@ public partial class PrintServices
                 DrawCell(e.Graphics, item.Location, normalFont, left, y, width, height);
 
                 width = 120;
-                DrawCell(e.Graphics, item.ItemNumber, normalFont, left, y, width, height);
+                DrawCell(e.Graphics, item.ItemNumber.ToString(), normalFont, left, y, width, height);
 
                 width = 130;
                 DrawCell(e.Graphics, item.Barcode, normalFont, left, y, width, height);

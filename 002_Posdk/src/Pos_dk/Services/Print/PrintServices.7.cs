@@ -11,7 +11,6 @@ using Pos_dk.Helper;
 using Pos_dk.Services.Barcode;
 using static iTextSharp.text.pdf.AcroFields;
 using System.Security.Cryptography;
-using iTextSharp.text.pdf.qrcode;
 
 namespace Pos_dk.Services.Print
 {
@@ -22,7 +21,7 @@ namespace Pos_dk.Services.Print
 
     public void PrintLabel(string line1, string line2, string barcode)
     {
-      if (GlobalInfo.CompanyInfo.IsCountryDk)
+      if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Denmark)
       {
         printLabelDk(line1, line2, barcode);
       }
@@ -479,7 +478,7 @@ namespace Pos_dk.Services.Print
             e.HasMorePages = false;
           }
         };
-        pd.PrinterSettings.PrinterName = GlobalInfo.CompanyInfo.PrinterNameBig;
+        pd.PrinterSettings.PrinterName = GlobalInfo.CompanyInfo.PrinterNameA4;
         pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
 
         pd.DefaultPageSettings.Landscape = false;

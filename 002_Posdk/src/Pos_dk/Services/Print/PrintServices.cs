@@ -160,7 +160,7 @@ namespace Pos_dk.Services.Print
             int pageNumber = 0;
             int totalPages = 0;
 
-            double giftCardAmount = TryParse.Return2DecimalFromText(data.Header.Kommentar2);
+            decimal giftCardAmount = TryParse.Return2DecimalFromText(data.Header.Kommentar2);
             double invoiceItemsQuntity = data.Lines.Sum(x => x.UnitQuantity);
 
 
@@ -220,6 +220,8 @@ namespace Pos_dk.Services.Print
 
             printDocumentA4.DocumentName = "Invoice_" + data.Header.Id;
 
+            A4PrintJob job = new A4PrintJob { owner = this, data = data, pageAntal = pageAntal, pageNumber = pageNumber, totalPages = totalPages, giftCardAmount = giftCardAmount, invoiceItemsQuntity = invoiceItemsQuntity };
+            printDocumentA4.PrintPage += job.PrintPage;
             printDocumentA4.PrintPage += (sender, e) =>
             {
                 var gfx = e.Graphics;
@@ -291,6 +293,47 @@ namespace Pos_dk.Services.Print
             }
 
             return font;
+        }
+
+        // Prints the card terminal receipt kept with the sale as a page of its own on the A4 printer.
+        private async Task PrintFlatPayInvoiceAsync(int saleHeaderId, int pageNumber)
+        {
+            FlatPaySaleHeaderModel? flatPay = await _getData.FlatPaySaleHeaderAsync(saleHeaderId);
+            if (!(flatPay?.Id > 0))
+                return;
+
+            PrintDocument printDocument = new PrintDocument();
+            printDocument.PrintController = new StandardPrintController();
+            printDocument.PrinterSettings.PrinterName = GlobalInfo.CompanyInfo.PrinterNameA4;
+            printDocument.DocumentName = "FlatPay_" + saleHeaderId;
+            printDocument.PrintPage += (sender, e) =>
+            {
+                Font font = new Font("Times New Roman", 12f);
+                PrintFlatPay(e, new PointF(300, 302), font, flatPay);
+                e.Graphics.DrawString((pageNumber + 1).ToString(), font, Brushes.Black, 740, 1040);
+            };
+
+            if (!await TryPrintAsync(printDocument, TimeSpan.FromSeconds(3)))
+                GlobalInfo.WriteLog("PrintFlatPayInvoiceAsync", "PrintServices", $"Print timed out on '{printDocument.PrinterSettings.PrinterName}'.");
+        }
+
+        // Waits until no print queue holds a job of this document name any more, or until the timeout.
+        private static async Task WaitUntilNotPrintingAsync(string documentName, TimeSpan timeout)
+        {
+            DateTime end = DateTime.Now + timeout;
+            while (DateTime.Now < end)
+            {
+                bool printing;
+                using (var server = new System.Printing.LocalPrintServer())
+                {
+                    var queues = server.GetPrintQueues(new[] { System.Printing.EnumeratedPrintQueueTypes.Local, System.Printing.EnumeratedPrintQueueTypes.Connections });
+                    printing = queues.Any(q => q.GetPrintJobInfoCollection().Any(j => j.Name == documentName));
+                }
+                if (!printing)
+                    return;
+                await Task.Delay(500);
+            }
+            GlobalInfo.WriteLog("WaitUntilNotPrintingAsync", "PrintServices", $"'{documentName}' still printing after {timeout.TotalSeconds} s.");
         }
 
 
