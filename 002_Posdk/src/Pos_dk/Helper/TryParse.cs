@@ -205,7 +205,7 @@ namespace Pos_dk.Helper
             return value;
         }
 
-        public static string NumberFormat(Object input)
+        public static string NumberFormat(this Object input)
         {
             if (input == null) return "";
             if (string.IsNullOrWhiteSpace(input.ToString())) return "";
