@@ -15,8 +15,8 @@ namespace Pos_dk.View.HelperView.Restaurant
         public SaleContainerView()
         {
             InitializeComponent();
-            Width = GlobalInfo.CompanyInfo.Computer.ContainerWidth;
-            Height = GlobalInfo.CompanyInfo.Computer.ContainerHeight;
+            Width = (double)GlobalInfo.CompanyInfo.Computer.ContainerWidth;
+            Height = (double)GlobalInfo.CompanyInfo.Computer.ContainerHeight;
             Resources["ChoiceButtonWidth"] = (double)GlobalInfo.CompanyInfo.Computer.ContainerButtonWidth;
             Resources["ChoiceButtonMinHeight"] = (double)GlobalInfo.CompanyInfo.Computer.ContainerButtonMinHeight;
         }
