@@ -470,7 +470,7 @@ namespace Pos_dk.View.Item
             {
                 IsEnabled = false;
                 gf.ApplyUserRightsToTabs(tabControl1, SupportedMenus.Item);
-                messageName = await Language.GetUserLanguage(this, "VareOpretning");
+                messageName = await Helper.Language.GetUserLanguage(this, "VareOpretning");
                 await GetGroups();
                 await GetTaxs();
                 await GetTouchHeaders();

@@ -115,7 +115,7 @@ namespace Pos_dk.View.Item
                 }
             };
 
-            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)SupportedFunctions.ItemEditUnit))
+            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)SupportedUserFunctions.ChangeItemUnit))
             {
                 comboBoxVareType.IsEnabled = false;
             }
@@ -1035,7 +1035,7 @@ namespace Pos_dk.View.Item
                     var eventModel = new EventModel
                     {
                         EventText = item.Id.ToString() ?? "",
-                        EventTypeID = (int)SupportedEvents.BeginInteractiveItemViewing,
+                        EventTypeID = (int)SupportedSAFTEventTypes.Price_Look_Up,
                         EventAmount = TryParse.Return2DecimalFromText(item.Price)
                     };
 
@@ -1564,7 +1564,7 @@ namespace Pos_dk.View.Item
                     var eventModel = new EventModel
                     {
                         EventText = "Pris ændring",
-                        EventTypeID = (int)SupportedEvents.PriceChange,
+                        EventTypeID = (int)SupportedSAFTEventTypes.Price_Change,
                         EventAmount = IsPriceChanged()
                     };
                     eventModel.EventText = Item.Id.ToString() ?? "";
@@ -1681,8 +1681,8 @@ namespace Pos_dk.View.Item
                         await _deleteData.ItemNutritionalFactByIdAsync(fact.ItemNutritionalFactId);
                     }
                 }
-                Messenger.UnregisterUserControl(nameof(SaleView));
-                GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith(nameof(SaleView)));
+                Messenger.UnregisterUserControl("SaleView");
+                GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith("SaleView"));
 
                 await _deleteData.ItemKitchenDisplayAsync(Item.Id);
                 foreach (var display in ItemKitchenDisplays.Where(x => x.IsSelected))
