@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Pos_dk.Helper;
+using Pos_dk.Models;
+using Pos_dk.Repository;
+
+namespace Pos_dk.View.Sale
+{
+    /// <summary>
+    /// Lets the cashier choose among the items of the touched item's category. The first chosen
+    /// item replaces the touched one (ItemLineProperty); the others are added as extra lines
+    /// (itemTouchLineListProperty).
+    /// </summary>
+    public partial class OptionsForm : Window
+    {
+        private readonly GetData _getData;
+        private readonly List<ItemModel> _selectionOrder = new List<ItemModel>();
+
+        public bool isItemDetailsChanged { get; private set; }
+        public ItemModel ItemLineProperty { get; private set; }
+        public List<ItemModel> itemTouchLineListProperty { get; private set; } = new List<ItemModel>();
+
+        public OptionsForm(ItemModel item)
+        {
+            InitializeComponent();
+            _getData = new GetData();
+            TextBlockItem.Text = item.DescriptionOrModelNo;
+            ListBoxOptions.SelectionChanged += (s, e) =>
+            {
+                foreach (ItemModel removed in e.RemovedItems)
+                {
+                    _selectionOrder.Remove(removed);
+                }
+                foreach (ItemModel added in e.AddedItems)
+                {
+                    _selectionOrder.Add(added);
+                }
+            };
+            Loaded += async (s, e) =>
+            {
+                try
+                {
+                    List<ItemModel> options = await _getData.VarelagerFilterAsync("", 0, 0, item.ItemCategoryId);
+                    ListBoxOptions.ItemsSource = options.Where(x => x.Id != item.Id).ToList();
+                }
+                catch (Exception ex)
+                {
+                    GlobalInfo.WriteLog("OptionsForm", "OptionsForm", ex.Message);
+                }
+            };
+        }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            if (_selectionOrder.Count > 0)
+            {
+                ItemLineProperty = _selectionOrder[0];
+                itemTouchLineListProperty = _selectionOrder.Skip(1).ToList();
+                isItemDetailsChanged = true;
+            }
+            DialogResult = true;
+        }
+    }
+}
