@@ -315,9 +315,9 @@ namespace Pos_dk.View
         private void btnEditItem_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             string s = (sender as Button).CommandParameter.ToString();
-            // Sends the button's CommandParameter under the key "item", with a null token.
+            // Sends the button's CommandParameter under the key "item", on no channel.
             Messenger.Send<Dictionary<string, string>>(new Dictionary<string, string>
-            {{"item" ,s }}, token: null);
+            {{"item" ,s }}, channel: null);
         }
 
         private void Image_MouseDown(object sender, MouseButtonEventArgs e)

@@ -369,7 +369,7 @@ namespace Pos_dk.Models.Restaurant
         }
         private void RefreshCommands()
         {
-            OnPropertyChanged(nameof(StatusText));
+            OnPropertyChanged("StatusText");
             OnPropertyChanged(nameof(FinishStatusText));
             OnPropertyChanged(nameof(CanFinish));
             System.Windows.Input.CommandManager.InvalidateRequerySuggested();

@@ -445,7 +445,7 @@ namespace Pos_dk.View.Item
         {
             _editOverlayTcs = new TaskCompletionSource<bool>();
 
-            _itemEditViewOverlay = new ItemEditView(barcode, itemId, isSaveSale: false, 0, true, isCopyItem);
+            _itemEditViewOverlay = new ItemEditView(barcode, itemId, isHistoryData: false, 0, true, isCopyItem);
             _itemEditViewOverlay.SaveClicked += (_, _) => CloseEditOverlay(true);
             _itemEditViewOverlay.CloseClicked += (_, _) => CloseEditOverlay(false);
 

@@ -40,8 +40,8 @@ namespace Pos_dk.View.Item
                 // Give the panel a short pause before the edit view is built.
                 await Task.Delay(50);
 
-                var editView = new ItemEditView("", history.Id, isHistory: true, historyId: history.HistoryId,
-                    isUpdateContainer: false, isClickContainer: false);
+                var editView = new ItemEditView("", history.Id, isHistoryData: true, historyId: history.HistoryId,
+                    isEnabledUI: true);
                 editView.CloseClicked += ItemEditView_CloseClicked;
                 ItemEditHost.Content = editView;
             }

@@ -326,7 +326,7 @@ namespace Pos_dk.View.HelperView.Table
             var name = await Pos_dk.Helper.LinqUpdates.DialogService.PromptAsync("Rename", "New name", ActiveTabView.TabName, "RootDialog");
             if (string.IsNullOrWhiteSpace(name)) return;
 
-            await _updateData.RestaurantTabNameAsync(oldName: ActiveTabView.TabName, newName: name.Trim());
+            await _updateData.RestaurantTabNameAsync(oldTabName: ActiveTabView.TabName, newTabName: name.Trim());
 
             await LoadTabsFromDbAsync();
         }
