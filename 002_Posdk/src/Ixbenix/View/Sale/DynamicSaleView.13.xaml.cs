@@ -108,7 +108,7 @@ namespace Pos_dk.View.Sale
 
                 foreach (var i in parentItems)
                 {
-                    int nextLineId = SaleItemsList.Where(x => x.OrderNo == i.OrderNo)
+                    int nextLineId = SaleItemsList.Where(x => x.HeaderId == i.HeaderId)
                                                   .OrderBy(x => x.Id)?
                                                   .FirstOrDefault()?.Id ?? -1;
                     if (!SaleItemsList.Any(x => x.Id == nextLineId))

@@ -185,7 +185,7 @@ namespace Pos_dk.View.Sale
 
                 if (transactionResult.TransactionData.AmountDetails == null)
                 {
-                    new MessageBoxCustom(Translate.Terminal_not_Connected, MessageType.Error,
+                    new MessageBoxCustom("Terminal not connected", MessageType.Error,
                         MessageButtons.Ok).ShowDialog();
                     return;
                 }
@@ -198,18 +198,18 @@ namespace Pos_dk.View.Sale
                 #region find payment id
 
                 var result = card.AID;
-                PaymentType paymentType =
-                    await _getData.PaymentTypeByNumberAsync(int.Parse(result) - 11);
+                PaymentModel paymentType =
+                    GlobalInfo.ActivePayments.FirstOrDefault(x => x.Id == int.Parse(result) - 11) ?? new PaymentModel();
 
                 PaymentId = paymentType.Id;
                
                 if (result.StartsWith("010")) //VISA
                 {
-                    PaymentId = (int)PaymentType.Visa;
+                    PaymentId = GlobalInfo.ActivePayments.FirstOrDefault(x => string.Equals(x.Name, "Visa", StringComparison.OrdinalIgnoreCase))?.Id ?? PaymentId;
                 }
                 else if (result.StartsWith("011")) //Master Card
                 {
-                    PaymentId = (int)PaymentType.MasterCard;
+                    PaymentId = GlobalInfo.ActivePayments.FirstOrDefault(x => string.Equals(x.Name, "MasterCard", StringComparison.OrdinalIgnoreCase))?.Id ?? PaymentId;
 
                 }
                 
@@ -387,7 +387,7 @@ namespace Pos_dk.View.Sale
                         itembl.PriceAsIs = (_price / (decimal.One + (itembl.TaxPercent / 100))).ToString();
                     }
 
-                    if (itembl.UnitId == (int)UnitType.Gram)
+                    if (itembl.UnitId == (int)Pos_dk.Enums.SupportedUnits.Weight)
                     {
                         itembl.TotalPriceAsIs = ((TryParse.Return2DecimalFromText(itembl.PriceAsIs) / 1000) * itembl.Quantity);
                         itembl.TotalPriceWithTax = ((itembl.PriceWithTax / 1000) * itembl.Quantity);
@@ -425,7 +425,7 @@ namespace Pos_dk.View.Sale
         #region Helper Methods
 
 
-        private async Task AddItem(SaleLineModel item, int antal, int inputlineId = 0,
+        private async Task AddItem(SaleLineModel item, int antal = 1, int inputlineId = 0,
             List<OrderItemModifierCopy> copyModifiers = null)
         {
             var _copySaleLineModel = new SaleLineModel(item);

@@ -1,4 +1,3 @@
-using iTextSharp.text.log;
 using Newtonsoft.Json;
 using Pos_dk.Common;
 using Pos_dk.Enums;

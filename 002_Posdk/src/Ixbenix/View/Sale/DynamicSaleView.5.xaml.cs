@@ -81,7 +81,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                 }
 
                 SaleLineModel giftCardSaleItem = new(item);
-                _ = await AddItem(giftCardSaleItem, 1);
+                await AddItem(giftCardSaleItem, 1);
                 tbInput.Text = "";
             }
             else
@@ -159,7 +159,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                     }
 
                     SaleLineModel giftCardSaleItem = new(item);
-                    _ = await AddItem(giftCardSaleItem, 1);
+                    await AddItem(giftCardSaleItem, 1);
                     tbInput.Text = "";
                 }
                 else
@@ -248,7 +248,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                 }
 
                 SaleLineModel giftCardSaleItem = new(item);
-                _ = await AddItem(giftCardSaleItem, 1);
+                await AddItem(giftCardSaleItem, 1);
                 tbInput.Text = "";
             }
             else
@@ -306,7 +306,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
         switch (refundAmount)
         {
             case > 0m:
-                RefaundProperty = TryParse.Return2DecimalFromText(gf.ShowAmount(refundAmount, isRefundAmount: false));
+                RefaundProperty = TryParse.Return2DecimalFromText(gf.ShowAmount(refundAmount, roundNumber: false));
                 break;
 
             case < 0m:

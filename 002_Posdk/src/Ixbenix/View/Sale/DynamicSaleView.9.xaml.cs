@@ -4,7 +4,6 @@ using MaterialDesignThemes.Wpf;
 using Microsoft.Web.WebView2.Wpf;
 using Notifications.Wpf;
 using Pos_dk.Utils;
-using Pos_dk.ViewModels.Sale;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -135,7 +134,7 @@ namespace Pos_dk.View.Sale
                 {
                     if (this.DataContext != null)
                     {
-                        ((DynamicSaleViewModel)this.DataContext).paymentControl.SelectedPriceLevel = null;
+                        Customer.SelectedPriceLevel = null;
                     }
                     GSell.Visibility = Visibility.Visible;
                     GPaymentInfo.Visibility = Visibility.Collapsed;
@@ -190,7 +189,7 @@ namespace Pos_dk.View.Sale
         {
             if (this.DataContext != null)
             {
-                ((DynamicSaleViewModel)this.DataContext).OpenOpenTableView();
+                _ = OpenTablesBtnClickFunction();
             }
         }
 
@@ -248,19 +247,16 @@ namespace Pos_dk.View.Sale
 
         private void RestaurantScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (DataContext is DynamicSaleViewModel)
+            if (DataContext is DynamicSaleView)
             {
-                DynamicSaleViewModel vm = (DynamicSaleViewModel)this.DataContext;
                 ScrollViewer scrollViewer = (ScrollViewer)sender;
 
                 if (scrollViewer.ScrollableWidth - 20 > scrollViewer.HorizontalOffset)
                 {
-                    vm.HorizontalScrollBarVisibility = Visibility.Visible;
                     RestaurantScrollRight.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    vm.HorizontalScrollBarVisibility = Visibility.Collapsed;
                     RestaurantScrollRight.Visibility = Visibility.Collapsed;
                 }
             }
@@ -340,7 +336,7 @@ namespace Pos_dk.View.Sale
         {
             if (DataContext != null)
             {
-                ((DynamicSaleViewModel)this.DataContext).CloseCheckPricePopup();
+                btngCloseCheckPricePopUp_Click(sender, e);
             }
         }
 
@@ -349,7 +345,7 @@ namespace Pos_dk.View.Sale
         {
             if (DataContext != null)
             {
-                ((DynamicSaleViewModel)this.DataContext).CloseStartAmountPopup();
+                btnCloseStartAmountPopUp_Click(sender, e);
             }
         }
 
@@ -357,7 +353,7 @@ namespace Pos_dk.View.Sale
         {
             if (DataContext != null)
             {
-                ((DynamicSaleViewModel)this.DataContext).CloseTodayPaymentsPopUp();
+                btnClosePayemntDetailsPopUp_Click(sender, e);
             }
         }
 
@@ -371,16 +367,16 @@ namespace Pos_dk.View.Sale
 
         private void btngCloseCKPricePopUp_Click(object sender, RoutedEventArgs e)
         {
-            if (((DynamicSaleViewModel)DataContext).IsInternetConnected)
+            if (gf.CheckInternetConnection())
             {
                 if (this.DataContext != null)
                 {
-                    ((DynamicSaleViewModel)this.DataContext).CloseCheckPricePopup();
+                    btngCloseCheckPricePopUp_Click(sender, e);
                 }
             }
             else
             {
-                NotificationHelper.ConnectionErrorMsg(Languages.CommonMainWindowMessages.ConnectionErrorFindPrice);
+                new MessageBoxCustom("Connection error: the price could not be found", MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
 

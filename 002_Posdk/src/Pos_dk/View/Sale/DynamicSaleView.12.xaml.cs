@@ -17,7 +17,7 @@ namespace Pos_dk.View.Sale
     /// </summary>
     public partial class DynamicSaleView : UserControl,INotifyPropertyChanged
     {
-        private async Task Grid_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private async Task LoadDataAsync()
         {
             this.IsEnabled = false; 
             try
@@ -262,7 +262,7 @@ namespace Pos_dk.View.Sale
                 SaleItemsList = new ObservableCollection<SaleLineModel>();
                 SaleItemsList.CollectionChanged += OrderItems_CollectionChanged;
                 UpdateSummary();
-                await DrawTouchLineRestaurantAsync(touchHeaderId, 0);
+                await DrawTouchLineRestaurantAsync(touchHeaderId, 0, false, "Home");
 
                 if (GlobalInfo.CompanyInfo.Computer.IsExtraItemsAlwaysVisible)
                 {

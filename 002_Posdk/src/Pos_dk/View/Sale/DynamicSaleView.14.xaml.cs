@@ -34,7 +34,7 @@ namespace Pos_dk.View.Sale
     /// </summary>
     public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
     {
-        private async Task<int> TerminalPayment()
+        private async Task<int> PayWithDALVARIOGateway(int i)
         {
             //-1:error, -2: error but inform customer
             int result = 0;

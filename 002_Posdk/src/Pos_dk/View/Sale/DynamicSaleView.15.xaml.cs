@@ -73,7 +73,7 @@ namespace Pos_dk.View.Sale
 
                     int[] itemNumbersToDelete = { 106, 107 };
 
-                    foreach (SaleLineModel item in SaleItemsList.Where(x => itemNumbersToDelete.Contains(x.ItemNo)).ToList())
+                    foreach (SaleLineModel item in SaleItemsList.Where(x => itemNumbersToDelete.Contains(x.ItemNumber)).ToList())
                     {
                         SaleItemsList.Remove(item);
                     }
@@ -146,7 +146,7 @@ namespace Pos_dk.View.Sale
             {
                 var sale = new SaleLineModel(await _getData.ItemByIdentityAsync("106"));
                 decimal amountNotRounding = AmountNotRounding;
-                var item = SaleItemsList.FirstOrDefault(item => item.ItemNo == 107);
+                var item = SaleItemsList.FirstOrDefault(item => item.ItemNumber == 107);
                 if (item != null)
                 {
                     counter = item.Quantity;

@@ -121,7 +121,7 @@ namespace Pos_dk.View.Sale
             PostNewTransaction = 4,
             StopSale = 5
         }
-        private async Task<bool> TryShowContainerNode(MenuNodeVmCopy node)
+        private async Task<bool> TryAddItemWithContainerAsync(MenuNodeVmCopy node)
         {
             var container = await _getData.ItemContainerAsync(node.ItemId);
             if (!container.Any()) return false;
@@ -169,7 +169,7 @@ namespace Pos_dk.View.Sale
 
                     if (contPrice > 0) selectedItem.Price = contPrice;
                 }
-                AddExtraItem(selectedItem);
+                AddExtraItem(selectedItem, true);
             }
 
             return true;

@@ -179,7 +179,7 @@ namespace Pos_dk.View.Sale
               
             }
         }
-        private async Task<bool> GaveKortFunktion(string CardNo, bool showMessage)
+        private async Task<bool> GaveKortFunktion(string CardNo, bool showMessage = true)
         {
             PaymentId = 0;
             CashProperty = 0;

@@ -30,7 +30,7 @@ namespace Pos_dk.View.Sale
     public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
     {
         #region TableClick and Save bout and Clear table and move table
-        private async Task<int> TableClick(string clickedTbaleName, bool isSaleBtnClicked)
+        private async Task<int> TableClick(string clickedTbaleName, bool isSaleBtnClicked = false)
         {
             if (isBtnClickked)
             {
