@@ -103,5 +103,6 @@ namespace Pos_dk.Models
         public decimal ContainerButtonWidth { get; set; }
         public decimal ContainerButtonMinHeight { get; set; }
         public bool MergeInvoiceLinesInPrint { get; set; }
+        public bool UseTransferControl { get; set; }
     }
 }

@@ -119,6 +119,13 @@ namespace Pos_dk.Models
         List<BarcodeTypeModel> barcodeTypes;
         BarcodeTypeModel selectedBarcodeType;
         string groupMiniAgeColor;
+        bool isApi;
+        int displayPrice;
+        int priceifqty;
+        int ifQuantity;
+        decimal ifqtyprice;
+        bool usePriceOneTime;
+        int? group;
         #endregion
 
 
@@ -411,6 +418,19 @@ namespace Pos_dk.Models
         /// </summary>
         public string Description { get => description; set { description = value; RaisePropertyChanged("Description"); } }
         public bool ItemIsChanged { get => itemIsChanged; set { itemIsChanged = value; RaisePropertyChanged("ItemIsChanged"); } }
+        /// <summary>
+        /// Sale options the touch buttons of the sale view read when an item is touched: DisplayPrice 1
+        /// only shows the price, Priceifqty 1 gives the price Ifqtyprice at the quantity IfQuantity,
+        /// UsePriceOneTime takes the price of the current sale, and a Group other than 0 adds
+        /// nothing. They are filled where the item's query returns columns of these names.
+        /// </summary>
+        public bool IsApi { get => isApi; set { isApi = value; RaisePropertyChanged("IsApi"); } }
+        public int DisplayPrice { get => displayPrice; set { displayPrice = value; RaisePropertyChanged("DisplayPrice"); } }
+        public int Priceifqty { get => priceifqty; set { priceifqty = value; RaisePropertyChanged("Priceifqty"); } }
+        public int IfQuantity { get => ifQuantity; set { ifQuantity = value; RaisePropertyChanged("IfQuantity"); } }
+        public decimal Ifqtyprice { get => ifqtyprice; set { ifqtyprice = value; RaisePropertyChanged("Ifqtyprice"); } }
+        public bool UsePriceOneTime { get => usePriceOneTime; set { usePriceOneTime = value; RaisePropertyChanged("UsePriceOneTime"); } }
+        public int? Group { get => group; set { group = value; RaisePropertyChanged("Group"); } }
         #endregion
 
         #region Dropdown Properties

@@ -2619,5 +2619,42 @@ namespace Pos_dk.Helper
                     return Math.Round(amount, 2, MidpointRounding.AwayFromZero);
             }
         }
+
+        /// <summary>
+        /// Prints the Danish note for the given message on the receipt printer.
+        /// </summary>
+        public async Task PrintDanishMessage(OfflineMessage message)
+        {
+            string text = message switch
+            {
+                OfflineMessage.Alder => "Salg under aldersgrænse - kundens alder er ikke kontrolleret",
+                _ => message.ToString()
+            };
+            if (_printServices == null) { _printServices = new Pos_dk.Services.Print.PrintServices(); }
+            await _printServices.PrintCardTerminalResultBackground(new List<string> { text });
+        }
+
+        /// <summary>
+        /// The item's price at the special price level of the current sale (GlobalInfo.SpecialPriceLevel).
+        /// </summary>
+        public async Task<string> PriceForCurrentSaleAsync(int itemId)
+        {
+            if (_getData == null) { _getData = new Pos_dk.Repository.GetData(); }
+            Pos_dk.Models.ItemModel item = await _getData.ItemByIdAsync(itemId);
+            return GlobalInfo.SpecialPriceLevel switch
+            {
+                1 => item.SpecialPrice1,
+                2 => item.SpecialPrice2,
+                3 => item.SpecialPrice3,
+                4 => item.SpecialPrice4,
+                5 => item.SpecialPrice5,
+                6 => item.SpecialPrice6,
+                7 => item.SpecialPrice7,
+                8 => item.SpecialPrice8,
+                9 => item.SpecialPrice9,
+                10 => item.SpecialPrice10,
+                _ => item.Price
+            };
+        }
     }
 }

@@ -193,6 +193,24 @@ namespace Pos_dk.Models
             }
         }
 
+        /// <summary>
+        /// The sale a line touched in the sale view belongs to, as that view sets it; apart from
+        /// HeaderId, which links the line to a saved header.
+        /// </summary>
+        private int _SaleHeaderId;
+        public int SaleHeaderId
+        {
+            get { return _SaleHeaderId; }
+            set
+            {
+                if (_SaleHeaderId != value)
+                {
+                    _SaleHeaderId = value;
+                    RaisePropertyChanged("SaleHeaderId");
+                }
+            }
+        }
+
         private int _Id;
         public int Id
         {

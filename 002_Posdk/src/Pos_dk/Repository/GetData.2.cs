@@ -99,6 +99,17 @@ namespace Pos_dk.Repository
                 return new ItemModel();
             }
         }
+        /// <summary>
+        /// The item when it has been found (transferred) within the last 30 days, else an empty item
+        /// (Id 0). Used by the sale view when the computer has UseTransferControl.
+        /// </summary>
+        public async Task<ItemModel> ItemFoundLollipop30DaysAsync(int id)
+        {
+            string sproc = "Item_FoundLollipop30Days";
+            var parameters = new { Id = id };
+            var items = await _context.ExecuteStoredProcedureAsync<ItemModel>(sproc, parameters).ConfigureAwait(false);
+            return items?.FirstOrDefault() ?? new ItemModel();
+        }
         public async Task<ItemModel> ItemByIdentityAsync(string input)
         {
             try

@@ -216,5 +216,16 @@ namespace Pos_dk.View.Sale
             }
             return result;
         }
+
+        private void ShowXmodalCustomerferShow()
+        {
+            vexelPayDialogBox.Status = "Start transaction...";
+            vexelPayDialogBox.StackPanelCancelAndProgressBarVisibility = Visibility.Visible;
+            vexelPayDialogBox.CardAnimationContainer.Visibility = Visibility.Collapsed;
+            vexelPayDialogBox.DialogHost.IsOpen = true;
+            vexelPayDialogBox.IsBtnClicked = false;
+            vexelPayDialogBox.TransactionType = DankortProperty > 0 ? "SALE" : "REFUND";
+            vexelPayDialogBox.Amount = DankortProperty.ToString("N2");
+        }
     }
 }

@@ -5,7 +5,6 @@ using MiroTec.Helper.IpHelper;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using PdfSharp.Pdf;
-using Pos.Models.Response;
 using Pos_dk.Enums;
 using Pos_dk.Helper;
 using Pos_dk.Models;
@@ -28,7 +27,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Caliburn.Micro;
-using static DocumentFormat.OpenXml.Wordprocessing.ItemTypeValues;
 
 namespace Pos_dk.View.Sale
 {
@@ -179,11 +177,11 @@ namespace Pos_dk.View.Sale
 
 
                         vexelPayDialogBox.Status = "Transaction Approved";
-                        await SaveInvoice(saveAsDraft: false,
-                                          lastvexelPayTransaction: JsonConvert.SerializeObject(request),
-                                          paymentTitle: "MasterCard",
-                                          paymentId: request.reference,
-                                          source: "XReport");
+                        await SaveInvoice(kredit: false,
+                                          dankortInfo: JsonConvert.SerializeObject(request),
+                                          cardScheme: "MasterCard",
+                                          paymentGuId: request.reference,
+                                          cardTerminalRequest: "XReport");
 
                         await _addData.TerminalLogAsync(new DALVARIOTerminalLogModel()
                         {
@@ -252,11 +250,11 @@ namespace Pos_dk.View.Sale
                         else
                         {
                             vexelPayDialogBox.Status = "Transaction Approved";
-                            await SaveInvoice(saveAsDraft: false,
-                                              lastvexelPayTransaction: JsonConvert.SerializeObject(lastHistory),
-                                              paymentTitle: "MasterCard",
-                                              paymentId: lastHistory.history.RetrievalReferenceNumber,
-                                              source: "GetHistory");
+                            await SaveInvoice(kredit: false,
+                                              dankortInfo: JsonConvert.SerializeObject(lastHistory),
+                                              cardScheme: "MasterCard",
+                                              paymentGuId: lastHistory.history.RetrievalReferenceNumber,
+                                              cardTerminalRequest: "GetHistory");
                             await _addData.TerminalLogAsync(new DALVARIOTerminalLogModel()
                             {
                                 Reference = request.reference,
@@ -332,11 +330,11 @@ namespace Pos_dk.View.Sale
                         vexelPayDialogBox.Status = "Transaction Approved";
                         cloudLastTransaction.paymentId = cloudLastTransaction.reference_number;
 
-                        await SaveInvoice(saveAsDraft: false,
-                                          lastvexelPayTransaction: JsonConvert.SerializeObject(cloudLastTransaction),
-                                          paymentTitle: "MasterCard",
-                                          paymentId: request.reference,
-                                          source: "Cloud Api");
+                        await SaveInvoice(kredit: false,
+                                          dankortInfo: JsonConvert.SerializeObject(cloudLastTransaction),
+                                          cardScheme: "MasterCard",
+                                          paymentGuId: request.reference,
+                                          cardTerminalRequest: "Cloud Api");
 
                         await _addData.TerminalLogAsync(new DALVARIOTerminalLogModel()
                         {
@@ -412,7 +410,7 @@ namespace Pos_dk.View.Sale
 
                 if (result == SupportedXReportAndHistoryResult.PostNewTransaction)
                 {
-                    MessageBoxCustom msg1 = new MessageBoxCustom(text: "Payment not completed. Click Sale to collect payment.", MessageType.Error, MessageButtons.Ok);
+                    MessageBoxCustom msg1 = new MessageBoxCustom("Payment not completed. Click Sale to collect payment.", MessageType.Error, MessageButtons.Ok);
 
                     msg1.ShowDialog();
                     return;
@@ -420,7 +418,7 @@ namespace Pos_dk.View.Sale
                 else
                 if (result == SupportedXReportAndHistoryResult.Retry)
                 {
-                    MessageBoxCustom msg1 = new MessageBoxCustom(text: "Check internet and try again later..", MessageType.Error, MessageButtons.Ok);
+                    MessageBoxCustom msg1 = new MessageBoxCustom("Check internet and try again later..", MessageType.Error, MessageButtons.Ok);
 
                     msg1.ShowDialog();
                     return;
@@ -443,10 +441,10 @@ namespace Pos_dk.View.Sale
                 var status = IpScanner.GetTerminalStatus();
                 if (!string.IsNullOrEmpty(status))
                 {
-                    MessageBoxCustom msg = new MessageBoxCustom(text: status, MessageType.Error, MessageButtons.Ok);
+                    MessageBoxCustom msg = new MessageBoxCustom(status, MessageType.Error, MessageButtons.Ok);
                     msg.ShowDialog();
                 }
-                MessageBoxCustom msg1 = new MessageBoxCustom(text: ex.Message, MessageType.Error, MessageButtons.Ok);
+                MessageBoxCustom msg1 = new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok);
 
                 msg1.ShowDialog();
             }
@@ -477,13 +475,14 @@ namespace Pos_dk.View.Sale
                            new CustomerModel(),
                            list,
                            0,
-                           IsExportInvoice: IsExportInvoice,
+                           isExportInvoice: IsExportInvoice,
                            "",
                            PaymentId,
                            "Mastercard",
                            "",
                            gf.CreateInvoiceDate(invoiceDate),
-                           "XReport Forced transaction");
+                           "XReport Forced transaction",
+                           false);
 
             await _printServices.Print80(headerId, SupportedPrint.Invoice);
 
@@ -574,11 +573,11 @@ namespace Pos_dk.View.Sale
                         else
                         {
                             vexelPayDialogBox.Status = "Transaction Approved";
-                            await SaveInvoice(saveAsDraft: false,
-                                              lastvexelPayTransaction: JsonConvert.SerializeObject(lastHistory),
-                                              paymentTitle: "MasterCard",
-                                              paymentId: lastHistory.history.RetrievalReferenceNumber,
-                                              source: "GetHistory");
+                            await SaveInvoice(kredit: false,
+                                              dankortInfo: JsonConvert.SerializeObject(lastHistory),
+                                              cardScheme: "MasterCard",
+                                              paymentGuId: lastHistory.history.RetrievalReferenceNumber,
+                                              cardTerminalRequest: "GetHistory");
                             return true;
                         }
                     }

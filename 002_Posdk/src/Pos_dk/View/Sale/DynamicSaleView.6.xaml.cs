@@ -731,15 +731,15 @@ namespace Pos_dk.View.Sale
 
             if (item.IsApi == false)
             {
-                if (item.DisplayPrice == 0 && item.AgeLimit == 0 && item.Priceifqty == 0)
+                if (item.DisplayPrice == 0 && item.GroupMiniAge == 0 && item.Priceifqty == 0)
                 {
                     PriceForm priceForm = new PriceForm(item);
                     priceForm.ShowDialog();
                     item.Price = priceForm.priceValue;
-                    tbInput.Text = item.Dk;
+                    tbInput.Text = item.Modelnr;
                     if (priceForm.quantityValue > 1)
                     {
-                        tbInput.Text = priceForm.quantityValue + "*" + item.Dk;
+                        tbInput.Text = priceForm.quantityValue + "*" + item.Modelnr;
                     }
                     await TouchItem(item);
                     return;
@@ -751,7 +751,7 @@ namespace Pos_dk.View.Sale
                 {
                     item.DisplayPrice = 0;
                     item.Priceifqty = 0;
-                    item.AgeLimit = 0;
+                    item.GroupMiniAge = 0;
 
                     return;
                 }
@@ -760,9 +760,9 @@ namespace Pos_dk.View.Sale
                 #region DisplayPrice
                 if (item.DisplayPrice == 1)
                 {
-                    MessageBoxCustom messageBoxCustom = new MessageBoxCustom(message: item.Price, caption: "Price", messageType: MessageType.Info, messageButtons: MessageButtons.OkCancel);
+                    MessageBoxCustom messageBoxCustom = new MessageBoxCustom(item.Price, MessageType.Info, MessageButtons.OkCancel);
                     messageBoxCustom.ShowDialog();
-                    tbInput.Text = item.Dk;
+                    tbInput.Text = item.Modelnr;
                     return;
                 }
                 #endregion
@@ -777,14 +777,14 @@ namespace Pos_dk.View.Sale
                     else
                     {
                         item.Price = item.Ifqtyprice.ToString();
-                        tbInput.Text = item.Dk;
+                        tbInput.Text = item.Modelnr;
                     }
                     return;
                 }
                 #endregion
 
                 # region Age
-                if (item.AgeLimit == 18)
+                if (item.GroupMiniAge == 18)
                 {
                     var result = new MessageBoxCustom("Under alder til salg", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                     if (result == true)
@@ -807,7 +807,7 @@ namespace Pos_dk.View.Sale
                     else
                     {
                         // handle Cancel button
-                        tbInput.Text = item.Dk;
+                        tbInput.Text = item.Modelnr;
                         return;
                     }
                 }
@@ -855,15 +855,15 @@ namespace Pos_dk.View.Sale
             }
             if (item.IsApi != false)
                 return;
-            if (item.DisplayPrice == 0 && item.AgeLimit == 0 && item.Priceifqty == 0 && item.UsePriceOneTime == false)
+            if (item.DisplayPrice == 0 && item.GroupMiniAge == 0 && item.Priceifqty == 0 && item.UsePriceOneTime == false)
             {
                 PriceForm priceForm = new PriceForm(item);
                 priceForm.ShowDialog();
                 item.Price = priceForm.priceValue;
-                tbInput.Text = item.Dk;
+                tbInput.Text = item.Modelnr;
                 if (priceForm.quantityValue > 1)
                 {
-                    tbInput.Text = (priceForm.quantityValue + "*" + item.Dk);
+                    tbInput.Text = (priceForm.quantityValue + "*" + item.Modelnr);
                 }
                 await TouchItem(item);
                 return;
@@ -875,34 +875,34 @@ namespace Pos_dk.View.Sale
             {
                 item.DisplayPrice = 0;
                 item.Priceifqty = 0;
-                item.AgeLimit = 0;
+                item.GroupMiniAge = 0;
                 return;
             }
             #endregion
 
             #region ItemCategoryId
-            if (item.ItemCategoryId > 0)
+            if (item.CategoryId > 0)
             {
                 item.DisplayPrice = 0;
                 item.Priceifqty = 0;
-                item.AgeLimit = 0;
+                item.GroupMiniAge = 0;
 
                 OptionsForm optionsForm = new OptionsForm(item);
                 optionsForm.ShowDialog();
                 if (optionsForm.isItemDetailsChanged)
                 {
-                    item.ItemId = optionsForm.ItemLineProperty.ItemId;
-                    item.Code = optionsForm.ItemLineProperty.Code;
-                    item.Dk = optionsForm.ItemLineProperty.Dk;
-                    item.Pcs = optionsForm.ItemLineProperty.Pcs;
+                    item.Id = optionsForm.ItemLineProperty.Id;
+                    item.ItemNumber = optionsForm.ItemLineProperty.ItemNumber;
+                    item.Modelnr = optionsForm.ItemLineProperty.Modelnr;
+                    item.Quantity = optionsForm.ItemLineProperty.Quantity;
                     item.Quantity = optionsForm.ItemLineProperty.Quantity;
                     item.Price = optionsForm.ItemLineProperty.Price;
-                    item.BarCode = optionsForm.ItemLineProperty.BarCode;
-                    item.Division = optionsForm.ItemLineProperty.Division;
+                    item.Stregkode = optionsForm.ItemLineProperty.Stregkode;
+                    item.GroupId = optionsForm.ItemLineProperty.GroupId;
                     item.Quantity = 0;
-                    item.ItemCost = optionsForm.ItemLineProperty.ItemCost;
-                    item.OpenItemIdOrName = optionsForm.ItemLineProperty.OpenItemIdOrName;
-                    tbInput.Text = item.Dk;
+                    item.CostPrice = optionsForm.ItemLineProperty.CostPrice;
+                    item.Kommontar = optionsForm.ItemLineProperty.Kommontar;
+                    tbInput.Text = item.Modelnr;
 
                     SaleLineModel SaleLine = new SaleLineModel(item);
                     SaleLine.SaleHeaderId = 1;
@@ -912,18 +912,18 @@ namespace Pos_dk.View.Sale
                     {
                         foreach (var itemLine in optionsForm.itemTouchLineListProperty)
                         {
-                            item.ItemId = itemLine.ItemId;
-                            item.Code = itemLine.Code;
-                            item.Dk = itemLine.Dk;
-                            item.Pcs = itemLine.Pcs;
+                            item.Id = itemLine.Id;
+                            item.ItemNumber = itemLine.ItemNumber;
+                            item.Modelnr = itemLine.Modelnr;
+                            item.Quantity = itemLine.Quantity;
                             item.Quantity = itemLine.Quantity;
                             item.Price = "0";
-                            item.BarCode = itemLine.BarCode;
-                            item.Division = itemLine.Division;
+                            item.Stregkode = itemLine.Stregkode;
+                            item.GroupId = itemLine.GroupId;
                             item.Quantity = 0;
-                            item.ItemCost = 0;
-                            item.OpenItemIdOrName = "";
-                            tbInput.Text = item.Dk;
+                            item.CostPrice = "0";
+                            item.Kommontar = "";
+                            tbInput.Text = item.Modelnr;
                             SaleLine = new SaleLineModel(item);
                             SaleLine.SaleHeaderId = 1;
                             await AddItem(SaleLine, 1, 0, null);
@@ -938,9 +938,9 @@ namespace Pos_dk.View.Sale
             #region DisplayPrice
             if (item.DisplayPrice == 1)
             {
-                MessageBoxCustom messageBoxCustom = new MessageBoxCustom(message: item.Price, caption: "Price", messageType: MessageType.Info, messageButtons: MessageButtons.OkCancel);
+                MessageBoxCustom messageBoxCustom = new MessageBoxCustom(item.Price, MessageType.Info, MessageButtons.OkCancel);
                 messageBoxCustom.ShowDialog();
-                tbInput.Text = item.Dk;
+                tbInput.Text = item.Modelnr;
                 return;
             }
             #endregion
@@ -948,7 +948,7 @@ namespace Pos_dk.View.Sale
             # region UsePriceOneTime
             if (item.UsePriceOneTime == true)
             {
-                item.Price = decimal.TryParse(await gf.PriceForCurrentSaleAsync(item.ItemId), out decimal price) && price != 0
+                item.Price = decimal.TryParse(await gf.PriceForCurrentSaleAsync(item.Id), out decimal price) && price != 0
                     ? TryParse.Return2DecimalFromText(price.ToString()).ToString()
                     : item.Price;
 
@@ -965,18 +965,18 @@ namespace Pos_dk.View.Sale
                 else
                 {
                     item.Price = item.Ifqtyprice.ToString();
-                    tbInput.Text = item.Dk;
+                    tbInput.Text = item.Modelnr;
                 }
                 return;
             }
             #endregion
 
             # region Age
-            if (item.AgeLimit == 18)
+            if (item.GroupMiniAge == 18)
             {
-                MessageBoxCustom messageBoxCustom = new MessageBoxCustom(message: "Under alder til salg", messageType: MessageType.Warning, messageButtons: MessageButtons.OkCancel);
+                MessageBoxCustom messageBoxCustom = new MessageBoxCustom("Under alder til salg", MessageType.Warning, MessageButtons.OkCancel);
                 messageBoxCustom.ShowDialog();
-                if (messageBoxCustom.Value == true)
+                if (messageBoxCustom.DialogResult == true)
                 {
                     ForceActionForm Fa = new ForceActionForm("aldersgrænse");
                     Fa.ShowDialog();
@@ -996,12 +996,21 @@ namespace Pos_dk.View.Sale
                 else
                 {
                     // handle Cancel button
-                    tbInput.Text = item.Dk;
+                    tbInput.Text = item.Modelnr;
                     return;
                 }
             }
             #endregion
             await TouchItem(item);
+        }
+        /// <summary>
+        /// Adds the touched item as a sale line; a quantity typed as "qty*..." in the input box is used.
+        /// </summary>
+        private async Task TouchItem(ItemModel item)
+        {
+            int antal = tbInput.Text.Contains('*') ? TryParse.ReturnIntFromText(tbInput.Text.Split('*')[0]) : 1;
+            await AddItem(new SaleLineModel(item), antal > 0 ? antal : 1);
+            tbInput.Text = "";
         }
         private async void TouchTable_Click(object sender, RoutedEventArgs e)
         {

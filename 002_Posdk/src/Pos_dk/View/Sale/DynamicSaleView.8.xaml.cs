@@ -56,7 +56,7 @@ namespace Pos_dk.View.Sale
             if (GlobalInfo.CompanyInfo?.Computer?.EnableResizeWindow != true) return;
             isDragging = false;
             (sender as Border).ReleaseMouseCapture();
-            if (GlobalInfo.CompanyInfo.Computer.AutoSaveResizeTouchLine)
+            if (GlobalInfo.CompanyInfo.Computer.EnableResizeWindow)
             {
                 await SaveResizeMovments();
             }
@@ -137,15 +137,33 @@ namespace Pos_dk.View.Sale
         private async void ResizeThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             if (GlobalInfo.CompanyInfo?.Computer?.EnableResizeWindow != true) return;
-            if (GlobalInfo.CompanyInfo.Computer.AutoSaveResizeTouchLine)
+            if (GlobalInfo.CompanyInfo.Computer.EnableResizeWindow)
             {
                 await SaveResizeMovments();
+            }
+        }
+        /// <summary>
+        /// Saves where every moved or resized card of the sale window now stands.
+        /// </summary>
+        private async Task SaveResizeMovments()
+        {
+            foreach (Border border in MainCanvas.Children.OfType<Border>().Where(x => !string.IsNullOrEmpty(x.Name)))
+            {
+                await _updateData.DynamicBorderAsync(new DynamicBorderModel
+                {
+                    WindowName = "Sale",
+                    BorderName = border.Name,
+                    Height = border.Height,
+                    Width = border.Width,
+                    X = Canvas.GetLeft(border),
+                    Y = Canvas.GetTop(border)
+                });
             }
         }
         private async void DataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
         {
             if (GlobalInfo.CompanyInfo?.Computer?.EnableResizeWindow != true) return;
-            await SaveDataGridColumnsPosition();
+            SaveDataGridColumns();
         }
         private void BtnCashAndBtnCardVisibility()
         {
@@ -535,7 +553,7 @@ namespace Pos_dk.View.Sale
         {
             _editOverlayTcs = new TaskCompletionSource<bool>();
 
-            _itemEditViewOverlay = new ItemEditView(barcode, itemId, false, 0, isSale: true);
+            _itemEditViewOverlay = new ItemEditView(barcode, itemId, false, 0, true);
             _itemEditViewOverlay.SaveClicked += (_, _) => CloseEditOverlay(true);
             _itemEditViewOverlay.CloseClicked += (_, _) => CloseEditOverlay(false);
 

@@ -409,7 +409,7 @@ namespace Pos_dk.View.Sale
 
             if (headerId > 0)
             {
-                await _printServices.Print80Kitchen(headerId, SupportedPrint.Order, comment: TableNo + " flyttet til → " + destinationTableName);
+                await _printServices.Print80Kitchen(headerId, SupportedPrint.Order, printComment: TableNo + " flyttet til → " + destinationTableName);
             }
 
 
@@ -557,7 +557,7 @@ namespace Pos_dk.View.Sale
         {
             if (GlobalInfo.CompanyInfo.Computer.IsRestaurant)
             {
-                RestaurantSplitInvoice();
+                Undercover_Button_Click(sender, e);
                 return;
             }
 
@@ -609,7 +609,7 @@ namespace Pos_dk.View.Sale
             set
             {
                 isItemIncludedVisibility = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(IsItemIncludedVisibility));
             }
         }
 
@@ -670,7 +670,7 @@ namespace Pos_dk.View.Sale
                 List<CashDroPieceItemModel> pieces = await client.GetPiecesCurrencyAsync("DKK");
                 PiecesGrid.ItemsSource = pieces;
                 decimal total = pieces.Sum(x => x.TotalValue);
-                TotalCashTB.Text = ": " + gf.ShowAmount(total);
+                TotalCashTB.Text = ": " + gf.ShowAmount(total, false);
             }
             catch (Exception ex)
             {
