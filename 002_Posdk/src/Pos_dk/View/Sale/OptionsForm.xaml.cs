@@ -42,7 +42,7 @@ namespace Pos_dk.View.Sale
             {
                 try
                 {
-                    List<ItemModel> options = await _getData.VarelagerFilterAsync("", 0, 0, item.ItemCategoryId);
+                    List<ItemModel> options = await _getData.VarelagerFilterAsync("", 0, 0, item.CategoryId);
                     ListBoxOptions.ItemsSource = options.Where(x => x.Id != item.Id).ToList();
                 }
                 catch (Exception ex)
