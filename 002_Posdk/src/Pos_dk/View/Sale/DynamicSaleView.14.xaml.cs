@@ -34,7 +34,7 @@ namespace Pos_dk.View.Sale
     /// </summary>
     public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
     {
-        private async Task<int> TerminalPayment()
+        private async Task<int> PayWithDALVARIOGateway(int i)
         {
             //-1:error, -2: error but inform customer
             int result = 0;
@@ -215,6 +215,17 @@ namespace Pos_dk.View.Sale
                 await Task.Delay(2000);
             }
             return result;
+        }
+
+        private void ShowXmodalCustomerferShow()
+        {
+            vexelPayDialogBox.Status = "Start transaction...";
+            vexelPayDialogBox.StackPanelCancelAndProgressBarVisibility = Visibility.Visible;
+            vexelPayDialogBox.CardAnimationContainer.Visibility = Visibility.Collapsed;
+            vexelPayDialogBox.DialogHost.IsOpen = true;
+            vexelPayDialogBox.IsBtnClicked = false;
+            vexelPayDialogBox.TransactionType = DankortProperty > 0 ? "SALE" : "REFUND";
+            vexelPayDialogBox.Amount = DankortProperty.ToString("N2");
         }
     }
 }
