@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Linq;
 using Newtonsoft.Json;
 using Pos_dk.Models.VexelPay;
@@ -15,6 +16,24 @@ namespace Pos_dk.Tests
 
             Assert.Equal(new[] { 3, 7 }, response.GetStatusesList().Select(s => s.statusValue));
             Assert.Empty(new DALVARIOResponseModel { Statuses = " " }.GetStatusesList());
+        }
+
+        // The X report the terminal returns is read into the (internal) VexelPayZXReportModel to
+        // reconcile card sales; its reportTotals come as a JSON array or as text holding one.
+        [Fact]
+        public void XReport_ReportTotalsAreReadWhetherSentAsArrayOrAsText()
+        {
+            var report = typeof(VexelPayReportTotalModel).Assembly.GetType("Pos_dk.Models.VexelPay.VexelPayZXReportModel", true);
+            object Read(string json) => JsonConvert.DeserializeObject(json, report);
+            string[] Totals(object model) =>
+                ((IEnumerable)report.GetProperty("reportTotals").GetValue(model)).Cast<VexelPayReportTotalModel>().Select(t => t.a).ToArray();
+
+            object asText = Read("{\"saleAmount\":12550,\"reportTotals\":\"[{\\\"a\\\":\\\"VISA\\\"},{\\\"a\\\":\\\"DK\\\"}]\"}");
+            Assert.Equal(new[] { "VISA", "DK" }, Totals(asText));
+            Assert.Equal(12550m, report.GetProperty("saleAmount").GetValue(asText));
+            Assert.Equal(new[] { "MC" }, Totals(Read("{\"reportTotals\":[{\"a\":\"MC\"}]}")));
+            Assert.Equal(new[] { "MC" }, Totals(Read("{\"reportTotals\":\"{\\\"a\\\":\\\"MC\\\"}\"}")));
+            Assert.Empty(Totals(Read("{\"reportTotals\":\" \"}")));
         }
     }
 }
