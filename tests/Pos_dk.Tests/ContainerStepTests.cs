@@ -54,8 +54,7 @@ namespace Pos_dk.Tests
             Assert.Equal(new[] { false, true, false }, side.Options.Select(o => o.IsSelected));
         }
 
-        [Fact(Skip = "Fault reported to the lead: LoadDefaults selects a default option without a quantity " +
-                     "(OptionChoiceViewModel.Quantity starts at 0), so it counts as nothing selected.")]
+        [Fact]
         public void LoadDefaults_APreselectedDefaultSatisfiesAMandatoryStep()
         {
             var side = Step(true, 1, 1, false, true);

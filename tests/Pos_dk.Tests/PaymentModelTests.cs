@@ -19,8 +19,7 @@ namespace Pos_dk.Tests
             Assert.True(payment.HasChanges());
         }
 
-        [Fact(Skip = "Fault reported to the lead: PaymentModel.Clone leaves out Amount, GiftCardNo and " +
-                     "GiftCardExpirationDate, which HasChanges compares, so such a payment is always saved.")]
+        [Fact]
         public void HasChanges_AnUntouchedGiftCardPaymentIsNotSaved()
         {
             var payment = new PaymentModel { Id = 9, Name = "Gavekort", GiftCardNo = "GC-1", GiftCardExpirationDate = new DateTime(2030, 1, 1) };

@@ -215,6 +215,7 @@ namespace Pos_dk.Models.Restaurant
             foreach (var option in Options)
             {
                 option.IsSelected = option.IsDefault;
+                if (option.IsDefault && option.Quantity == 0) option.Quantity = 1;
             }
 
             // Safety: single-select should keep only one selected
