@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Web.WebView2.Wpf;
 using Notifications.Wpf;
-using Pos_dk.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
