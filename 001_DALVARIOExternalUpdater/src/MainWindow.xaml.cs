@@ -11,12 +11,12 @@ namespace DALVARIO.ExternalUpdater
 {
     public partial class MainWindow : Window
     {
-        private const string AppFolder = @"C:\StorePos";
-        private const string UpdatesFolder = @"C:\StorePos\Updates";
-        private const string BackupFolder = @"C:\StorePos\Backup";
+        private const string AppFolder = @"C:\evmebexpos";
+        private const string UpdatesFolder = @"C:\evmebexpos\Updates";
+        private const string BackupFolder = @"C:\evmebexpos\Backup";
         private string _appPath;
         private string _mode;
-        private const string UpdateLockFile = @"C:\StorePos\update.lock";
+        private const string UpdateLockFile = @"C:\evmebexpos\update.lock";
         private const string VersionXmlUrl = "https://pos-updates.example/pos_dk/setup/update.xml";
         private const string ZipUrl = "https://pos-updates.example/pos_dk/setup/PosUpdate.zip";
         
