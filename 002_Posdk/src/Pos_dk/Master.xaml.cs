@@ -1272,6 +1272,13 @@ namespace Pos_dk
                     // itself.
                     CheckScheduledShutdown();
 
+                    // Due auto-run stored procedures are checked once a minute, off the loop.
+                    if ((DateTime.Now - _lastSpCheck).TotalMinutes >= 1)
+                    {
+                        _lastSpCheck = DateTime.Now;
+                        _ = Task.Run(RunAutoStoredProceduresAsync, ct);
+                    }
+
                     await Task.Delay(TimeSpan.FromSeconds(KeyboardPadding), ct);
                 }
                 catch (OperationCanceledException) { break; }
