@@ -229,7 +229,7 @@ namespace Pos_dk
             if (!obj.StartsWith("ChangeBorder"))
                 return;
 
-            if (obj == "TestDB")
+            if (obj == "ChangeBorder-TestDB")
             {
                 this.BorderThickness = new Thickness(3);
                 this.BorderBrush = Brushes.Red;
