@@ -117,7 +117,6 @@ namespace Pos_dk.Dankort
 
         public void OnPrintRequest(PrintRequestData requestData, IPrintReceiver printReceiver)
         {
-            Messenger.Send(requestData);
         }
 
         public void OnTimeout(TimeoutReason timeoutReason)

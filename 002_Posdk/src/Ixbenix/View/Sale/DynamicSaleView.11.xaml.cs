@@ -149,6 +149,10 @@ namespace Pos_dk.View.Sale
 													this.vexelPayDialogBox.Status = "";
 												});
 											}
+											else if (GlobalInfo.CompanyInfo.TerminalId == 3)
+											{
+												await this.PayWithFlatpay(this.DankortProperty);
+											}
 										}
 									}
 								}

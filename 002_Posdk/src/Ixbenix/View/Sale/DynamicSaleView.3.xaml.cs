@@ -6,6 +6,7 @@ using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Models.SAFT;
 using Pos_dk.Repository;
+using Pos_dk.Resources.Localization;
 using Pos_dk.Services;
 using Pos_dk.Services.Print;
 using Pos_dk.View.HelperView.Restaurant;
@@ -185,7 +186,7 @@ namespace Pos_dk.View.Sale
 
                 if (transactionResult.TransactionData.AmountDetails == null)
                 {
-                    new MessageBoxCustom("Terminal not connected", MessageType.Error,
+                    new MessageBoxCustom(Translate.Terminal_not_Connected, MessageType.Error,
                         MessageButtons.Ok).ShowDialog();
                     return;
                 }
@@ -199,7 +200,7 @@ namespace Pos_dk.View.Sale
 
                 var result = card.AID;
                 PaymentModel paymentType =
-                    GlobalInfo.ActivePayments.FirstOrDefault(x => x.Id == int.Parse(result) - 11) ?? new PaymentModel();
+                    GlobalInfo.ActivePayments.FirstOrDefault(x => x.Id == int.Parse(result) - 11) ?? new PaymentModel { Id = PaymentId };
 
                 PaymentId = paymentType.Id;
                
@@ -216,6 +217,10 @@ namespace Pos_dk.View.Sale
 
 
                 #endregion find paymetn id
+
+                string dankortInfo = transactionResult.Receipts[0]?.Content.Text.PlainText;
+                string cardScheme = transactionResult.PaymentInstrumentData.CardData.PaymentBrand;
+                await SaveInvoice(false, dankortInfo, cardScheme, transactionResult.TerminalTransactionId.Id, "");
             });
         }
         #endregion

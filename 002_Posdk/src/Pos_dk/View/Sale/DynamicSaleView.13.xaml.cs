@@ -21,6 +21,7 @@ using Pos_dk.Helper;
 using Pos_dk.Models;
 using Pos_dk.Models.Fiskaly;
 using Pos_dk.Models.VexelPay;
+using Pos_dk.Resources.Localization;
 
 namespace Pos_dk.View.Sale
 {
