@@ -125,7 +125,7 @@ namespace Pos_dk.Models
         int ifQuantity;
         decimal ifqtyprice;
         bool usePriceOneTime;
-        int? group;
+        int group;
         #endregion
 
 
@@ -430,7 +430,7 @@ namespace Pos_dk.Models
         public int IfQuantity { get => ifQuantity; set { ifQuantity = value; RaisePropertyChanged("IfQuantity"); } }
         public decimal Ifqtyprice { get => ifqtyprice; set { ifqtyprice = value; RaisePropertyChanged("Ifqtyprice"); } }
         public bool UsePriceOneTime { get => usePriceOneTime; set { usePriceOneTime = value; RaisePropertyChanged("UsePriceOneTime"); } }
-        public int? Group { get => group; set { group = value; RaisePropertyChanged("Group"); } }
+        public int Group { get => group; set { group = value; RaisePropertyChanged("Group"); } }
         #endregion
 
         #region Dropdown Properties
