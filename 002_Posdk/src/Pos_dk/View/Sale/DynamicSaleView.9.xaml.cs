@@ -30,7 +30,16 @@ namespace Pos_dk.View.Sale
     public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
     {
         #region TableClick and Save bout and Clear table and move table
-        private async Task<int> TableClick(string clickedTbaleName, bool isSaleBtnClicked = false)
+        /// <summary>
+        /// A call with the table name alone: the call SaveInvoice makes once the sale is saved takes the
+        /// paid-table branch; the others (open tables, restore, kitchen print) open or close the table.
+        /// </summary>
+        private Task<int> TableClick(string clickedTbaleName, [CallerMemberName] string caller = "")
+        {
+            return TableClick(clickedTbaleName, caller == nameof(SaveInvoice));
+        }
+
+        private async Task<int> TableClick(string clickedTbaleName, bool isSaleBtnClicked)
         {
             if (isBtnClickked)
             {

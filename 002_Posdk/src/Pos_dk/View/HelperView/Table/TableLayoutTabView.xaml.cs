@@ -365,7 +365,7 @@ namespace Pos_dk.View.HelperView.Table
             container.HistoryBadge.MouseLeftButtonDown += (s, e) =>
             {
                 e.Handled = true;
-                TableRestoreRequested?.Invoke(this, (TabName, container.HistoryHeaderId));
+                TableRestoreRequested?.Invoke(this, (table.Name, container.HistoryHeaderId));
             };
             container.Children.Add(container.HistoryBadge);
 
