@@ -1,7 +1,8 @@
 /*
  * The program's own message dialog. It shows a text with a coloured title that tells the kind of
- * message (MessageType) and the buttons that MessageButtons names. ShowDialog() returns true for
- * OK/Yes and false for Cancel/No; Escape answers as Cancel/No.
+ * message (MessageType), or a caption given instead, and the buttons that MessageButtons names.
+ * ShowDialog() (and Value after it) gives true for OK/Yes and false for Cancel/No; Escape answers as
+ * Cancel/No.
  */
 using System.Windows;
 using System.Windows.Input;
@@ -35,6 +36,26 @@ namespace Pos_dk.View
             SetType(messageBoxType);
             SetButtons(button);
         }
+
+        /// <summary>The sale screen's form: the text named <paramref name="text"/>; a caption replaces the title.</summary>
+        public MessageBoxCustom(string text, MessageType messageType, MessageButtons messageButtons, string caption = null)
+            : this(text, messageType, messageButtons)
+        {
+            if (!string.IsNullOrEmpty(caption))
+            {
+                Title = caption;
+                TxtTitle.Text = caption;
+            }
+        }
+
+        /// <summary>The form with the text named <paramref name="message"/> and an optional caption.</summary>
+        public MessageBoxCustom(string message, string caption = null, MessageType messageType = MessageType.Info, MessageButtons messageButtons = MessageButtons.Ok)
+            : this(message, messageType, messageButtons, caption)
+        {
+        }
+
+        /// <summary>The answer once the dialog is closed: true for OK/Yes, false for Cancel/No.</summary>
+        public bool? Value => DialogResult;
 
         /// <summary>
         /// Info message with the OK button labelled <paramref name="okText"/>; a Cancel button

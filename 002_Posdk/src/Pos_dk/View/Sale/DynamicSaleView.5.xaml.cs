@@ -410,7 +410,7 @@ namespace Pos_dk.View.Sale
 
                 if (result == SupportedXReportAndHistoryResult.PostNewTransaction)
                 {
-                    MessageBoxCustom msg1 = new MessageBoxCustom("Payment not completed. Click Sale to collect payment.", MessageType.Error, MessageButtons.Ok);
+                    MessageBoxCustom msg1 = new MessageBoxCustom(text: "Payment not completed. Click Sale to collect payment.", MessageType.Error, MessageButtons.Ok);
 
                     msg1.ShowDialog();
                     return;
@@ -418,7 +418,7 @@ namespace Pos_dk.View.Sale
                 else
                 if (result == SupportedXReportAndHistoryResult.Retry)
                 {
-                    MessageBoxCustom msg1 = new MessageBoxCustom("Check internet and try again later..", MessageType.Error, MessageButtons.Ok);
+                    MessageBoxCustom msg1 = new MessageBoxCustom(text: "Check internet and try again later..", MessageType.Error, MessageButtons.Ok);
 
                     msg1.ShowDialog();
                     return;
@@ -441,10 +441,10 @@ namespace Pos_dk.View.Sale
                 var status = IpScanner.GetTerminalStatus();
                 if (!string.IsNullOrEmpty(status))
                 {
-                    MessageBoxCustom msg = new MessageBoxCustom(status, MessageType.Error, MessageButtons.Ok);
+                    MessageBoxCustom msg = new MessageBoxCustom(text: status, MessageType.Error, MessageButtons.Ok);
                     msg.ShowDialog();
                 }
-                MessageBoxCustom msg1 = new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok);
+                MessageBoxCustom msg1 = new MessageBoxCustom(text: ex.Message, MessageType.Error, MessageButtons.Ok);
 
                 msg1.ShowDialog();
             }

@@ -760,7 +760,7 @@ namespace Pos_dk.View.Sale
                 #region DisplayPrice
                 if (item.DisplayPrice == 1)
                 {
-                    MessageBoxCustom messageBoxCustom = new MessageBoxCustom(item.Price, MessageType.Info, MessageButtons.OkCancel);
+                    MessageBoxCustom messageBoxCustom = new MessageBoxCustom(message: item.Price, caption: "Price", messageType: MessageType.Info, messageButtons: MessageButtons.OkCancel);
                     messageBoxCustom.ShowDialog();
                     tbInput.Text = item.Modelnr;
                     return;
@@ -938,7 +938,7 @@ namespace Pos_dk.View.Sale
             #region DisplayPrice
             if (item.DisplayPrice == 1)
             {
-                MessageBoxCustom messageBoxCustom = new MessageBoxCustom(item.Price, MessageType.Info, MessageButtons.OkCancel);
+                MessageBoxCustom messageBoxCustom = new MessageBoxCustom(message: item.Price, caption: "Price", messageType: MessageType.Info, messageButtons: MessageButtons.OkCancel);
                 messageBoxCustom.ShowDialog();
                 tbInput.Text = item.Modelnr;
                 return;
@@ -974,9 +974,9 @@ namespace Pos_dk.View.Sale
             # region Age
             if (item.GroupMiniAge == 18)
             {
-                MessageBoxCustom messageBoxCustom = new MessageBoxCustom("Under alder til salg", MessageType.Warning, MessageButtons.OkCancel);
+                MessageBoxCustom messageBoxCustom = new MessageBoxCustom(message: "Under alder til salg", messageType: MessageType.Warning, messageButtons: MessageButtons.OkCancel);
                 messageBoxCustom.ShowDialog();
-                if (messageBoxCustom.DialogResult == true)
+                if (messageBoxCustom.Value == true)
                 {
                     ForceActionForm Fa = new ForceActionForm("aldersgrænse");
                     Fa.ShowDialog();
