@@ -108,6 +108,47 @@ namespace Pos_dk.Services.Barcode
             }
         }
 
+        /// <summary>
+        /// The printouts' form: bars of width × height with padding at the sides; when renderText
+        /// is set, the text under them is drawn in fontFamily at textFontSize; showBorder frames
+        /// the image with a black line. The bars are drawn by ZXing to width × height, so no font
+        /// sizes them and barcodeFontSize is not used.
+        /// </summary>
+        public static Bitmap GenerateCode128WithText(string data, string fontFamily, int width, int height, int padding, int barcodeFontSize, int textFontSize, bool renderText, bool showBorder)
+        {
+            Bitmap bmp = GenerateCode128WithText(data, width, height, padding, fontFamily, textFontSize, showText: renderText);
+            if (showBorder)
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                using (var pen = new Pen(Color.Black))
+                {
+                    g.DrawRectangle(pen, 0, 0, bmp.Width - 1, bmp.Height - 1);
+                }
+            }
+            return bmp;
+        }
+
+        /// <summary>
+        /// The price sign's form: bars of width × height with leftMargin at the sides and topMargin
+        /// of white above them; the text under them at fontSize, none when fontSize is 0.
+        /// </summary>
+        public static Bitmap GenerateCode128WithText(string data, string fontFamily, int width, int height, int fontSize, int leftMargin, int topMargin)
+        {
+            Bitmap bmp = GenerateCode128WithText(data, width, height, leftMargin, fontFamily, fontSize, showText: fontSize > 0);
+            if (topMargin <= 0)
+                return bmp;
+            using (bmp)
+            {
+                Bitmap finalBmp = new Bitmap(bmp.Width, bmp.Height + topMargin, PixelFormat.Format32bppArgb);
+                using (Graphics g = Graphics.FromImage(finalBmp))
+                {
+                    g.Clear(Color.White);
+                    g.DrawImageUnscaled(bmp, 0, topMargin);
+                }
+                return finalBmp;
+            }
+        }
+
         public static Bitmap? GenerateQrCodeWithText(
             string data,
             int size = 300,

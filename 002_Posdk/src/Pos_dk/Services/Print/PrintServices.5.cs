@@ -259,14 +259,14 @@ namespace Pos_dk.Services.Print
 
                             using (var barcode128 = BarcodeService.GenerateCode128WithText(
                                   barcode,
-                                  barcodeWidth: 480, // high resolution for scaling
-                                  barcodeHeight: 60,
-                                  margin: 10,
-                                  fontName: "Arial",
-                                  fontSize: 10,
-                                  bottomPadding: 16,
-                                  showText: true,
-                                  textDigitsOnly: true))
+                                  width: 480, // high resolution for scaling
+                                  height: 60,
+                                  padding: 10,
+                                  fontFamily: "Arial",
+                                  barcodeFontSize: 10,
+                                  textFontSize: 16,
+                                  renderText: true,
+                                  showBorder: true)) // optionally add border
                             {
                                 // Calculate scale factor to fit width (285 points max)
                                 float scaleFactor = Math.Min(285f / barcode128.Width, 1.0f);
@@ -317,14 +317,14 @@ namespace Pos_dk.Services.Print
                         // Pass a reasonably large width (e.g., 320 px) to ensure crisp scaling later
                         using (var barcodeImage = BarcodeService.GenerateCode128WithText(
                              barcode,
-                             barcodeWidth: 320, // high resolution for scaling
-                             barcodeHeight: 60,
-                             margin: 10,
-                             fontName: "Arial",
-                             fontSize: 8,
-                             bottomPadding: 10,
-                             showText: true,
-                             textDigitsOnly: true))
+                             width: 320, // high resolution for scaling
+                             height: 60,
+                             padding: 10,
+                             fontFamily: "Arial",
+                             barcodeFontSize: 8,
+                             textFontSize: 10,
+                             renderText: true,
+                             showBorder: true)) // optionally add border
                         {
                             // Convert barcode pixel dimensions to points for layout calculation
                             float barcodeWidthPoints = barcodeImage.Width / e.Graphics.DpiX * 150;   // approximate conversion
@@ -429,14 +429,14 @@ namespace Pos_dk.Services.Print
                     {
                         preRenderedBarcode = BarcodeService.GenerateCode128WithText(
                              barcode,
-                             barcodeWidth: 320, // high resolution for scaling
-                             barcodeHeight: 60,
-                             margin: 10,
-                             fontName: "Arial",
-                             fontSize: 8,
-                             bottomPadding: 10,
-                             showText: true,
-                             textDigitsOnly: true);
+                             width: 320, // high resolution for scaling
+                             height: 60,
+                             padding: 10,
+                             fontFamily: "Arial",
+                             barcodeFontSize: 8,
+                             textFontSize: 10,
+                             renderText: true,
+                             showBorder: true);
 
                     }
 
@@ -522,14 +522,14 @@ namespace Pos_dk.Services.Print
                     {
                         preRenderedBarcode = BarcodeService.GenerateCode128WithText(
                             barcode,
-                            barcodeWidth: 320, // high resolution for scaling
-                            barcodeHeight: 60,
-                            margin: 10,
-                            fontName: "Arial",
-                            fontSize: 6,
-                            bottomPadding: 8,
-                            showText: true,
-                            textDigitsOnly: false);
+                            width: 320, // high resolution for scaling
+                            height: 60,
+                            padding: 10,
+                            fontFamily: "Arial",
+                            barcodeFontSize: 6,
+                            textFontSize: 8,
+                            renderText: true,
+                            showBorder: false);
                     }
 
                     // Prepare to draw
@@ -650,14 +650,14 @@ namespace Pos_dk.Services.Print
                     {
                         preRenderedBarcode = BarcodeService.GenerateCode128WithText(
                             barcode,
-                            barcodeWidth: 320, // high resolution for scaling
-                            barcodeHeight: 60,
-                            margin: 10,
-                            fontName: "Arial",
-                            fontSize: 6,
-                            bottomPadding: 8,
-                            showText: true,
-                            textDigitsOnly: false);
+                            width: 320, // high resolution for scaling
+                            height: 60,
+                            padding: 10,
+                            fontFamily: "Arial",
+                            barcodeFontSize: 6,
+                            textFontSize: 8,
+                            renderText: true,
+                            showBorder: false);
                     }
 
                     // Prepare to draw
@@ -769,14 +769,14 @@ namespace Pos_dk.Services.Print
                     {
                         preRenderedBarcode = BarcodeService.GenerateCode128WithText(
                              barcode,
-                             barcodeWidth: 320, // high resolution for scaling
-                             barcodeHeight: 60,
-                             margin: 10,
-                             fontName: "Arial",
-                             fontSize: 6,
-                             bottomPadding: 8,
-                             showText: true,
-                             textDigitsOnly: false);
+                             width: 320, // high resolution for scaling
+                             height: 60,
+                             padding: 10,
+                             fontFamily: "Arial",
+                             barcodeFontSize: 6,
+                             textFontSize: 8,
+                             renderText: true,
+                             showBorder: false);
                     }
 
 

@@ -1226,13 +1226,12 @@ namespace Pos_dk.View.Item.Label
 
             using var bmp = BarcodeService.GenerateCode128WithText(
                 barcode,
-                barcodeWidth: 150,
-                barcodeHeight: 20,
+                width: 150,
+                height: 20,
                 fontSize: 0,
-                fontName: "Arial",
-                margin: 0,
-                bottomPadding: 0,
-                showText: false);
+                fontFamily: "Arial",
+                leftMargin: 0,
+                topMargin: 0);
 
             using var ms = new MemoryStream();
             bmp.Save(ms, ImageFormat.Png);
