@@ -160,6 +160,14 @@ namespace Pos_dk.Models
             }
         }
 
+        // The names the payments page (SaleHeaderPaymentView) shows the same values under.
+        public string PostNo => PostalCode;
+        public string Tlf => PhoneNo;
+        public string VatNo => PersonalId;
+        public string Website => WebSite;
+        public string KortId => CardId;
+        public decimal MaxKredit => MaxCredit;
+
         public decimal TotalCredit
         {
             get => totalCredit;

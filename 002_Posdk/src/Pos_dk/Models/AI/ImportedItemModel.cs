@@ -10,18 +10,19 @@ namespace Pos_dk.Models.AI
     public class ImportedItemModel : INotifyPropertyChanged
     {
         private bool isSelected = true;
-        private string itemNumber;
+        private string itemNo;
         private string name;
         private string description;
         private string barcode;
         private string unit;
-        private string group;
+        private string groupName;
         private string category;
         private string producer;
+        private string supplierName;
         private string supplierItemNo;
-        private decimal price;
-        private decimal buyPrice;
-        private decimal taxPercent;
+        private decimal salesPrice;
+        private decimal costPrice;
+        private decimal vatRate;
         private decimal weight;
         private decimal volume;
         private bool isSaved;
@@ -37,13 +38,13 @@ namespace Pos_dk.Models.AI
             }
         }
 
-        public string ItemNumber
+        public string ItemNo
         {
-            get => itemNumber;
+            get => itemNo;
             set
             {
-                itemNumber = value;
-                RaisePropertyChanged(nameof(ItemNumber));
+                itemNo = value;
+                RaisePropertyChanged(nameof(ItemNo));
             }
         }
 
@@ -87,13 +88,13 @@ namespace Pos_dk.Models.AI
             }
         }
 
-        public string Group
+        public string GroupName
         {
-            get => group;
+            get => groupName;
             set
             {
-                group = value;
-                RaisePropertyChanged(nameof(Group));
+                groupName = value;
+                RaisePropertyChanged(nameof(GroupName));
             }
         }
 
@@ -117,6 +118,16 @@ namespace Pos_dk.Models.AI
             }
         }
 
+        public string SupplierName
+        {
+            get => supplierName;
+            set
+            {
+                supplierName = value;
+                RaisePropertyChanged(nameof(SupplierName));
+            }
+        }
+
         public string SupplierItemNo
         {
             get => supplierItemNo;
@@ -127,33 +138,33 @@ namespace Pos_dk.Models.AI
             }
         }
 
-        public decimal Price
+        public decimal SalesPrice
         {
-            get => price;
+            get => salesPrice;
             set
             {
-                price = value;
-                RaisePropertyChanged(nameof(Price));
+                salesPrice = value;
+                RaisePropertyChanged(nameof(SalesPrice));
             }
         }
 
-        public decimal BuyPrice
+        public decimal CostPrice
         {
-            get => buyPrice;
+            get => costPrice;
             set
             {
-                buyPrice = value;
-                RaisePropertyChanged(nameof(BuyPrice));
+                costPrice = value;
+                RaisePropertyChanged(nameof(CostPrice));
             }
         }
 
-        public decimal TaxPercent
+        public decimal VatRate
         {
-            get => taxPercent;
+            get => vatRate;
             set
             {
-                taxPercent = value;
-                RaisePropertyChanged(nameof(TaxPercent));
+                vatRate = value;
+                RaisePropertyChanged(nameof(VatRate));
             }
         }
 

@@ -47,17 +47,17 @@ namespace Pos_dk.Services.AI
                 {
                     // Resolve foreign-key dropdowns by name. Missing entities are created first
                     // so the list contains a real row.
-                    GroupModel group = await ResolveGroupAsync(imported.Group, groups, addData);
+                    GroupModel group = await ResolveGroupAsync(imported.GroupName, groups, addData);
                     CategoryModel category = await ResolveCategoryAsync(imported.Category, categories, addData);
                     ProducerModel producer = await ResolveProducerAsync(imported.Producer, producers, addData);
-                    TaxModel tax = ResolveTax(imported.TaxPercent, taxes);
+                    TaxModel tax = ResolveTax(imported.VatRate, taxes);
 
                     ItemModel item = new ItemModel
                     {
                         Modelnr = imported.Name?.Trim(),
                         Beskrivelse = imported.Description ?? "",
-                        Price = imported.Price.ToString(CultureInfo.InvariantCulture),
-                        CostPrice = imported.BuyPrice.ToString(CultureInfo.InvariantCulture),
+                        Price = imported.SalesPrice.ToString(CultureInfo.InvariantCulture),
+                        CostPrice = imported.CostPrice.ToString(CultureInfo.InvariantCulture),
                         Stregkode = ProcessBarcode(imported.Barcode),
                         Weight = imported.Weight > 0 ? (int?)imported.Weight : null,
 
