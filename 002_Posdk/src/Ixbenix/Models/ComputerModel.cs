@@ -43,6 +43,7 @@ namespace Pos_dk.Models
         public string EvmeBexPosId { get; set; }
         public string LabelPrinter { get; set; }
         public bool EnableResizeWindow { get; set; }
+        public bool AutoSaveResizeTouchLine { get; set; } = true;
         public double SaleItemsWidth { get; set; }
         public double SaleItemsHeight { get; set; }
         public bool IsPosPlusActive { get; set; }

@@ -56,7 +56,7 @@ namespace Pos_dk.View.Sale
             if (GlobalInfo.CompanyInfo?.Computer?.EnableResizeWindow != true) return;
             isDragging = false;
             (sender as Border).ReleaseMouseCapture();
-            if (GlobalInfo.CompanyInfo.Computer.EnableResizeWindow)
+            if (GlobalInfo.CompanyInfo.Computer.AutoSaveResizeTouchLine)
             {
                 await SaveResizeMovments();
             }
@@ -137,7 +137,7 @@ namespace Pos_dk.View.Sale
         private async void ResizeThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             if (GlobalInfo.CompanyInfo?.Computer?.EnableResizeWindow != true) return;
-            if (GlobalInfo.CompanyInfo.Computer.EnableResizeWindow)
+            if (GlobalInfo.CompanyInfo.Computer.AutoSaveResizeTouchLine)
             {
                 await SaveResizeMovments();
             }
