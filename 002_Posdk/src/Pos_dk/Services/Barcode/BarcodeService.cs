@@ -149,6 +149,36 @@ namespace Pos_dk.Services.Barcode
             }
         }
 
+        /// <summary>
+        /// The offer label's form: bars lineHeight tall with marginX at the sides and, when sizeFont
+        /// is above 0, the digits under them gap below the bars in familyName with weightFont's
+        /// style, in groups of four when splitEvery4 is set (a space between groups with
+        /// useSpaceSeparator, else none).
+        /// </summary>
+        public static Bitmap GenerateCode128WithText(string data, int lineHeight, int gap, int marginX, string familyName, FontStyle weightFont, int sizeFont, bool splitEvery4, bool useSpaceSeparator)
+        {
+            Bitmap bmp = GenerateCode128WithText(data, barcodeHeight: lineHeight, margin: marginX, showText: false);
+            if (sizeFont <= 0)
+                return bmp;
+            string text = Regex.Match(data, @"\d+").Value;
+            if (splitEvery4)
+                text = Regex.Replace(text, @"(\d{4})(?=\d)", useSpaceSeparator ? "$1 " : "$1");
+            using (bmp)
+            using (var font = new Font(familyName, sizeFont, weightFont, GraphicsUnit.Point))
+            {
+                int textHeight = (int)Math.Ceiling(font.GetHeight(96));
+                Bitmap finalBmp = new Bitmap(bmp.Width, bmp.Height + gap + textHeight, PixelFormat.Format32bppArgb);
+                using (Graphics g = Graphics.FromImage(finalBmp))
+                using (var sf = new StringFormat { Alignment = StringAlignment.Center })
+                {
+                    g.Clear(Color.White);
+                    g.DrawImageUnscaled(bmp, 0, 0);
+                    g.DrawString(text, font, Brushes.Black, new RectangleF(0, bmp.Height + gap, bmp.Width, textHeight), sf);
+                }
+                return finalBmp;
+            }
+        }
+
         public static Bitmap? GenerateQrCodeWithText(
             string data,
             int size = 300,

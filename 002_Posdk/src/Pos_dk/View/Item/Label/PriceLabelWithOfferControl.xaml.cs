@@ -100,7 +100,7 @@ namespace Pos_dk.View.Item.Label
                 return;
             }
 
-            using var bmp = BarcodeService.GenerateCode128WithText(Ean13, 150, 20, 0, "Arial", 0, 0, false, true);
+            using var bmp = BarcodeService.GenerateCode128WithText(Ean13, lineHeight: 150, gap: 20, marginX: 0, familyName: "Arial", weightFont: 0, sizeFont: 0, splitEvery4: false, useSpaceSeparator: true);
 
             using var ms = new MemoryStream();
             bmp.Save(ms, ImageFormat.Png);
