@@ -15,7 +15,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Pos_dk.FlatPayApi.Model;
 using Pos_dk.Helper;
 using Pos_dk.Models;
@@ -36,14 +35,8 @@ namespace Pos_dk.FlatPayApi
         {
             FlatPayModel settings = GetSettings();
 
-            if (request.terminalId == 0)
-                request.terminalId = TryParse.ReturnIntFromText(settings.Tid);
-            if (string.IsNullOrWhiteSpace(request.guid))
-                request.guid = settings.GuId;
-            if (string.IsNullOrWhiteSpace(request.language))
-                request.language = GlobalInfo.CompanyInfo?.LanguageCode;
-            if (string.IsNullOrWhiteSpace(request.reference))
-                request.reference = Guid.NewGuid().ToString();
+            request.terminalId = TryParse.ReturnIntFromText(settings.Tid);
+            request.guid = settings.GuId;
 
             string responseText = await PostAsync(settings, "transaction", JsonConvert.SerializeObject(request));
             var response = JsonConvert.DeserializeObject<FlatPayConnectTransactionResponseModel>(responseText);
@@ -65,10 +58,8 @@ namespace Pos_dk.FlatPayApi
         {
             FlatPayModel settings = GetSettings();
 
-            if (request.terminalId == 0)
-                request.terminalId = TryParse.ReturnIntFromText(settings.Tid);
-            if (string.IsNullOrWhiteSpace(request.guid))
-                request.guid = settings.GuId;
+            request.terminalId = TryParse.ReturnIntFromText(settings.Tid);
+            request.guid = settings.GuId;
 
             return await PostAsync(settings, "xzcancel", JsonConvert.SerializeObject(request));
         }
@@ -88,20 +79,8 @@ namespace Pos_dk.FlatPayApi
             if (string.IsNullOrWhiteSpace(request.username) || string.IsNullOrWhiteSpace(request.password))
                 throw new ArgumentException("The FlatPay portal user name and password are not set.");
 
-            string responseText = (await PostAsync(settings, "guid", JsonConvert.SerializeObject(request)))?.Trim() ?? "";
-
-            if (responseText.StartsWith("{"))
-            {
-                var response = JsonConvert.DeserializeObject<FlatPayConnectGuidResponse>(responseText);
-                if (string.IsNullOrWhiteSpace(response?.guid))
-                    throw new ArgumentException(response?.error ?? "No GUID in the answer of the card terminal service.");
-                return response.guid;
-            }
-            if (responseText.StartsWith("\""))
-            {
-                return JsonConvert.DeserializeObject<string>(responseText);
-            }
-            return responseText;
+            string responseText = await PostAsync(settings, "guid", JsonConvert.SerializeObject(request));
+            return JsonConvert.DeserializeObject<FlatPayConnectGuidResponse>(responseText)?.guid;
         }
 
         private static FlatPayModel GetSettings()
@@ -123,49 +102,15 @@ namespace Pos_dk.FlatPayApi
                 if (!string.IsNullOrWhiteSpace(settings.ApiKey))
                     message.Headers.Add("X-Api-Key", settings.ApiKey);
 
-                HttpResponseMessage response;
-                try
-                {
-                    response = await _httpClient.SendAsync(message);
-                }
-                catch (HttpRequestException ex)
-                {
-                    GlobalInfo.WriteLog(path, nameof(FlatPayConnectApiClient), ex.Message);
-                    throw new ArgumentException("The card terminal service can not be reached: " + ex.Message);
-                }
-                catch (TaskCanceledException)
-                {
-                    GlobalInfo.WriteLog(path, nameof(FlatPayConnectApiClient), "Timeout");
-                    throw new ArgumentException("The card terminal service did not answer in time.");
-                }
-
+                HttpResponseMessage response = await _httpClient.SendAsync(message);
                 string responseText = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
                 {
                     GlobalInfo.WriteLog(path, nameof(FlatPayConnectApiClient), (int)response.StatusCode + " " + responseText);
-                    throw new ArgumentException(ErrorText(responseText) ?? response.ReasonPhrase);
+                    throw new ArgumentException(responseText);
                 }
                 return responseText;
             }
-        }
-
-        /// <summary>The error text of a JSON error answer ("errorText", "error" or "message"), else the text itself.</summary>
-        private static string ErrorText(string responseText)
-        {
-            if (string.IsNullOrWhiteSpace(responseText)) return null;
-            try
-            {
-                if (responseText.TrimStart().StartsWith("{"))
-                {
-                    JObject json = JObject.Parse(responseText);
-                    string text = (string)(json["errorText"] ?? json["error"] ?? json["message"]);
-                    if (!string.IsNullOrWhiteSpace(text)) return text;
-                }
-            }
-            catch (JsonException)
-            {
-            }
-            return responseText;
         }
     }
 }

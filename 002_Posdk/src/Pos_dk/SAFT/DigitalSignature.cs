@@ -5,18 +5,14 @@
  * of the same register ("0" for the first one), so the signatures form a chain that breaks when a
  * stored transaction is changed or removed.
  * The signing certificate is the company's certificate file (CertificateFileName under
- * GlobalInfo.EvmeBexCertificatePath, opened with CertificatePassword) or, when none is set, a
- * certificate with a private key in the Windows certificate store (current user, then local
- * machine) whose subject holds the company's CVR number.
+ * GlobalInfo.EvmeBexCertificatePath, opened with CertificatePassword).
  */
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Windows;
 using Pos_dk.Helper;
 using Pos_dk.Models.SAFT;
 using Pos_dk.View;
@@ -26,10 +22,6 @@ namespace Pos_dk.SAFT
     public static class DigitalSignature
     {
         private const char Separator = ';';
-
-        private static X509Certificate2 _certificate;
-        private static string _certificateKey;
-        private static bool _isShowingMessage;
 
         /// <summary>
         /// Builds the cash-transaction record of <paramref name="model"/>, signs it chained on
@@ -84,8 +76,8 @@ namespace Pos_dk.SAFT
 
         /// <summary>
         /// True when the transactions can be signed: the company does not use SAF-T (nothing is
-        /// signed then), or the signing certificate is found, holds an RSA private key and is within
-        /// its validity period. Otherwise the reason is logged and shown to the user.
+        /// signed then), or the signing certificate is found and holds an RSA private key.
+        /// Otherwise the reason is logged and shown to the user.
         /// </summary>
         public static bool ValidateCertificate()
         {
@@ -101,11 +93,6 @@ namespace Pos_dk.SAFT
                 if (certificate == null)
                 {
                     error = "The SAF-T signing certificate was not found. Please add the certificate in the settings.";
-                }
-                else if (DateTime.Now < certificate.NotBefore || DateTime.Now > certificate.NotAfter)
-                {
-                    error = "The SAF-T signing certificate is not valid (valid from " + certificate.NotBefore.ToString("d") +
-                            " to " + certificate.NotAfter.ToString("d") + ").";
                 }
                 else
                 {
@@ -129,7 +116,7 @@ namespace Pos_dk.SAFT
             }
 
             GlobalInfo.WriteLog("ValidateCertificate", "DigitalSignature", error);
-            ShowError(error);
+            new MessageBoxCustom(error, MessageType.Error, MessageButtons.Ok).ShowDialog();
             return false;
         }
 
@@ -174,76 +161,12 @@ namespace Pos_dk.SAFT
             var company = GlobalInfo.CompanyInfo;
             string fileName = company?.CertificateFileName;
             string filePath = string.IsNullOrWhiteSpace(fileName) ? null : Path.Combine(GlobalInfo.EvmeBexCertificatePath, fileName);
-
-            string key = filePath != null && File.Exists(filePath)
-                ? filePath + "|" + File.GetLastWriteTimeUtc(filePath).Ticks + "|" + company.CertificatePassword
-                : "store|" + company?.CVR;
-
-            if (_certificate != null && _certificateKey == key)
-            {
-                return _certificate;
-            }
-
-            X509Certificate2 certificate = null;
-            if (filePath != null && File.Exists(filePath))
-            {
-                certificate = new X509Certificate2(filePath, company.CertificatePassword ?? string.Empty,
-                    X509KeyStorageFlags.UserKeySet | X509KeyStorageFlags.PersistKeySet);
-            }
-            else
-            {
-                certificate = FindInStore(StoreLocation.CurrentUser, company?.CVR) ?? FindInStore(StoreLocation.LocalMachine, company?.CVR);
-            }
-
-            _certificate = certificate;
-            _certificateKey = certificate != null ? key : null;
-            return certificate;
-        }
-
-        private static X509Certificate2 FindInStore(StoreLocation location, string cvr)
-        {
-            if (string.IsNullOrWhiteSpace(cvr)) return null;
-
-            var store = new X509Store(StoreName.My, location);
-            try
-            {
-                store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
-                string digits = new string(cvr.Where(char.IsDigit).ToArray());
-                if (digits.Length == 0) return null;
-
-                return store.Certificates
-                    .Cast<X509Certificate2>()
-                    .Where(c => c.HasPrivateKey && c.Subject.Contains(digits))
-                    .Where(c => DateTime.Now >= c.NotBefore && DateTime.Now <= c.NotAfter)
-                    .OrderByDescending(c => c.NotAfter)
-                    .FirstOrDefault();
-            }
-            catch (CryptographicException)
+            if (filePath == null || !File.Exists(filePath))
             {
                 return null;
             }
-            finally
-            {
-                store.Close();
-            }
-        }
-
-        private static void ShowError(string error)
-        {
-            var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher == null || !dispatcher.CheckAccess() || _isShowingMessage)
-            {
-                return;
-            }
-            try
-            {
-                _isShowingMessage = true;
-                new MessageBoxCustom(error, MessageType.Error, MessageButtons.Ok).ShowDialog();
-            }
-            finally
-            {
-                _isShowingMessage = false;
-            }
+            return new X509Certificate2(filePath, company.CertificatePassword ?? string.Empty,
+                X509KeyStorageFlags.UserKeySet | X509KeyStorageFlags.PersistKeySet);
         }
     }
 }

@@ -5,8 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Threading.Tasks;
@@ -18,8 +16,8 @@ namespace Pos_dk.Services.Email
     public class EmailService
     {
         /// <summary>
-        /// Sends one mail to <paramref name="toEmail"/> (several addresses may be separated by ',' or ';')
-        /// with the files of <paramref name="attachments"/> that exist. The body is sent as HTML when it
+        /// Sends one mail to <paramref name="toEmail"/> (several addresses may be separated by ',')
+        /// with the files of <paramref name="attachments"/>. The body is sent as HTML when it
         /// holds HTML tags (the e-mail texts are edited as HTML), otherwise as plain text.
         /// Returns true when the SMTP server accepted the mail; errors are logged and give false.
         /// </summary>
@@ -28,41 +26,18 @@ namespace Pos_dk.Services.Email
             CompanyModel company = GlobalInfo.CompanyInfo;
             try
             {
-                if (company == null || string.IsNullOrWhiteSpace(company.SmtpClient) || string.IsNullOrWhiteSpace(company.Email))
-                {
-                    GlobalInfo.WriteLog("Email_send", "EmailService", "SMTP server or sender e-mail is not set in the company settings.");
-                    return false;
-                }
-                if (string.IsNullOrWhiteSpace(toEmail))
-                {
-                    GlobalInfo.WriteLog("Email_send", "EmailService", "No receiver e-mail.");
-                    return false;
-                }
-
                 using (MailMessage mail = new MailMessage())
                 {
                     mail.From = new MailAddress(company.Email.Trim(), company.Navn ?? company.Email.Trim());
-                    foreach (string address in toEmail.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
-                    {
-                        if (!string.IsNullOrWhiteSpace(address))
-                            mail.To.Add(address.Trim());
-                    }
+                    mail.To.Add(toEmail);
                     mail.Subject = subject ?? string.Empty;
                     mail.Body = body ?? string.Empty;
                     mail.IsBodyHtml = IsHtml(mail.Body);
                     mail.BodyEncoding = System.Text.Encoding.UTF8;
                     mail.SubjectEncoding = System.Text.Encoding.UTF8;
 
-                    if (attachments != null)
-                    {
-                        foreach (string file in attachments.Where(x => !string.IsNullOrWhiteSpace(x)))
-                        {
-                            if (File.Exists(file))
-                                mail.Attachments.Add(new Attachment(file));
-                            else
-                                GlobalInfo.WriteLog("Email_send", "EmailService", "Attachment not found: " + file);
-                        }
-                    }
+                    foreach (string file in attachments)
+                        mail.Attachments.Add(new Attachment(file));
 
                     int port = company.EmailPort > 0 ? company.EmailPort : 587;
                     using (SmtpClient smtp = new SmtpClient(company.SmtpClient.Trim(), port))

@@ -164,9 +164,6 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
         private static SwitchioCloudEcrApi CreateApi()
         {
             var info = GlobalInfo.VexelPayInfo;
-            if (info == null || string.IsNullOrWhiteSpace(info.CloudBaseUrl))
-                throw new InvalidOperationException("The cloud terminal address is not set.");
-
             string certificatePath = string.IsNullOrWhiteSpace(GlobalInfo.CompanyInfo?.CertificateFileName)
                 ? null
                 : Path.Combine(GlobalInfo.EvmeBexCertificatePath, GlobalInfo.CompanyInfo.CertificateFileName);

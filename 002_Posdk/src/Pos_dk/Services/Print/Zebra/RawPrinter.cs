@@ -17,11 +17,7 @@ namespace Pos_dk.Services.Print.Zebra
         /// <summary>Sends <paramref name="zpl"/> to the label printer of this computer.</summary>
         public static void SendZpl(string zpl)
         {
-            string printerName = GlobalInfo.CompanyInfo?.Computer?.LabelPrinter;
-            if (string.IsNullOrWhiteSpace(printerName))
-                throw new InvalidOperationException("No label printer is selected for this computer.");
-
-            SendBytes(printerName, Encoding.UTF8.GetBytes(zpl ?? string.Empty));
+            SendBytes(GlobalInfo.CompanyInfo?.Computer?.LabelPrinter, Encoding.UTF8.GetBytes(zpl ?? string.Empty));
         }
 
         /// <summary>Writes <paramref name="bytes"/> unchanged to the printer <paramref name="printerName"/>.</summary>

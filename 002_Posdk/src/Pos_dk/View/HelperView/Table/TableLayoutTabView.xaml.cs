@@ -382,18 +382,6 @@ namespace Pos_dk.View.HelperView.Table
             Canvas.SetTop(container, table.Top);
             container.MouseLeftButtonDown += (s, e) => Table_MouseLeftButtonDown(table, e);
 
-            if (!_isReadOnly)
-            {
-                ContextMenu menu = new ContextMenu();
-                MenuItem rename = new MenuItem { Header = "Rename table" };
-                rename.Click += async (s, e) => await RenameTableAsync(table);
-                MenuItem delete = new MenuItem { Header = "Delete table" };
-                delete.Click += (s, e) => DeleteTable(table);
-                menu.Items.Add(rename);
-                menu.Items.Add(delete);
-                container.ContextMenu = menu;
-            }
-
             _containers[table.Id] = container;
             if (old != null)
             {
@@ -617,7 +605,7 @@ namespace Pos_dk.View.HelperView.Table
 
         #endregion
 
-        #region Rename and delete
+        #region Rename
 
         private async System.Threading.Tasks.Task RenameTableAsync(TableDto table)
         {
@@ -638,20 +626,6 @@ namespace Pos_dk.View.HelperView.Table
 
             table.Name = name;
             RebuildTable(table);
-        }
-
-        private void DeleteTable(TableDto table)
-        {
-            if (_containers.TryGetValue(table.Id, out TableContainer container))
-            {
-                ObjectsCanvas.Children.Remove(container);
-                _containers.Remove(table.Id);
-            }
-            _tables.Remove(table);
-            if (_selectedTable == table)
-            {
-                _selectedTable = null;
-            }
         }
 
         #endregion
