@@ -1,7 +1,7 @@
 /*
  * STAND-IN for the CashGuard cash machine's API library (the maker's driver that talks to the
- * machine over RS232 or TCP), which no package registry serves. It keeps the registered event
- * listeners and the session state the callers go through, but it has no driver to open the
+ * machine over RS232 or TCP), which no package registry serves. It keeps the registered status and
+ * error listeners, which Init answers, but it has no driver to open the
  * machine: Init answers NotAvailable with the connection it was given, and every cash command
  * answers NotInitialized, so the point of sale runs and reports the cash machine as not connected.
  */
@@ -55,18 +55,12 @@ namespace Pos_dk.Services.CashGuard
 
         private static StatusCallback _status;
         private static ErrorCallback _error;
-        private static LevelWarningCallback _levelWarning;
-        private static InformationCallback _information;
-        private static CashSessionCallback _cashSession;
 
         public static short RegisterEventListeners(StatusCallback status, ErrorCallback error, LevelWarningCallback levelWarning,
             InformationCallback information, CashSessionCallback cashSession, out string message)
         {
             _status = status;
             _error = error;
-            _levelWarning = levelWarning;
-            _information = information;
-            _cashSession = cashSession;
             message = "Event listeners registered";
             return ResultOk;
         }

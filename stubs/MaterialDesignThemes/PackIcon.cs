@@ -15,8 +15,6 @@ namespace MaterialDesignThemes.Wpf
         None,
         Account,
         Add,
-        AlignVerticalBottom,
-        AlignVerticalTop,
         ArrowLeft,
         Beach,
         Buffer,

@@ -1,8 +1,8 @@
 // Stand-in for Notifications.Wpf (toast notifications for WPF), which no package registry here serves.
-// Show puts the content (a NotificationContent drawn as a coloured card, or any other element/object as
-// it is) in the loaded NotificationArea named areaName, or else in a small borderless topmost window at
-// the bottom right of the screen, stacked above toasts still open. A toast closes when clicked (after
-// onClick) or when its time runs out (5 seconds unless given); onClose then runs.
+// Show puts the content (a NotificationContent drawn as a coloured card, or an element as it is) in the
+// loaded NotificationArea named areaName, or else in a small borderless topmost window at the bottom
+// right of the screen, stacked above toasts still open. A toast closes when clicked (after onClick) or
+// when its time runs out (5 seconds unless given).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,11 +27,11 @@ namespace Notifications.Wpf
             _dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
         }
 
-        public void Show(object content, string areaName = "", TimeSpan? expirationTime = null, Action onClick = null, Action onClose = null)
+        public void Show(object content, string areaName = "", TimeSpan? expirationTime = null, Action onClick = null)
         {
             if (!_dispatcher.CheckAccess())
             {
-                _dispatcher.BeginInvoke(new Action(() => Show(content, areaName, expirationTime, onClick, onClose)));
+                _dispatcher.BeginInvoke(new Action(() => Show(content, areaName, expirationTime, onClick)));
                 return;
             }
 
@@ -67,7 +67,6 @@ namespace Notifications.Wpf
                 closed = true;
                 timer.Stop();
                 close();
-                onClose?.Invoke();
             }
 
             timer.Tick += (s, e) => Close();
@@ -81,8 +80,7 @@ namespace Notifications.Wpf
 
         private static UIElement BuildContent(object content)
         {
-            if (!(content is NotificationContent notification))
-                return new ContentPresenter { Content = content };
+            var notification = (NotificationContent)content;
 
             Color background;
             switch (notification.Type)

@@ -17,15 +17,11 @@ namespace bpac
 
     public interface IObject
     {
-        string Name { get; }
-
         string Text { get; set; }
     }
 
     public interface IPrinter
     {
-        string Name { get; }
-
         string GetMediaName();
     }
 

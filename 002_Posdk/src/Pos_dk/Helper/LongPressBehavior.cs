@@ -66,11 +66,6 @@ namespace Pos_dk.Helper
             element.SetValue(IsEnabledProperty, value);
         }
 
-        public static bool GetIsEnabled(DependencyObject element)
-        {
-            return (bool)element.GetValue(IsEnabledProperty);
-        }
-
         public static void SetDuration(DependencyObject element, int value)
         {
             element.SetValue(DurationProperty, value);
@@ -99,11 +94,6 @@ namespace Pos_dk.Helper
         public static object GetCommandParameter(DependencyObject element)
         {
             return element.GetValue(CommandParameterProperty);
-        }
-
-        public static void SetSuppressClickAfterLongPress(DependencyObject element, bool value)
-        {
-            element.SetValue(SuppressClickAfterLongPressProperty, value);
         }
 
         public static bool GetSuppressClickAfterLongPress(DependencyObject element)
