@@ -47,19 +47,11 @@ namespace Pos_dk.Tests
         }
 
         [Fact]
-        public void LoadDefaults_SingleChoiceKeepsOnlyTheFirstDefault()
+        public void LoadDefaults_SingleChoiceKeepsOnlyTheFirstDefaultWhichSatisfiesAMandatoryStep()
         {
-            var side = Step(false, 0, 1, false, true, true);
+            var side = Step(true, 1, 1, false, true, true);
             side.LoadDefaults();
             Assert.Equal(new[] { false, true, false }, side.Options.Select(o => o.IsSelected));
-        }
-
-        [Fact]
-        public void LoadDefaults_APreselectedDefaultSatisfiesAMandatoryStep()
-        {
-            var side = Step(true, 1, 1, false, true);
-            side.LoadDefaults();
-            Assert.Equal(1, side.SelectedCount);
             Assert.True(side.IsSatisfied);
         }
     }
