@@ -346,6 +346,8 @@ namespace Pos_dk.Models.Restaurant
             .Where(o => o.IsSelected)
             .ToList();
 
+        public string StatusText => CurrentStep?.StatusText;
+
         public string FinishStatusText
         {
             get
@@ -369,7 +371,7 @@ namespace Pos_dk.Models.Restaurant
         }
         private void RefreshCommands()
         {
-            OnPropertyChanged("StatusText");
+            OnPropertyChanged(nameof(StatusText));
             OnPropertyChanged(nameof(FinishStatusText));
             OnPropertyChanged(nameof(CanFinish));
             System.Windows.Input.CommandManager.InvalidateRequerySuggested();
