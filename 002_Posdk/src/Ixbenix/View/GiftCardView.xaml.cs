@@ -130,7 +130,7 @@ namespace Pos_dk.View
                         ErrorSatus.Text = string.Empty;
                         cardNumber = string.IsNullOrWhiteSpace(cardNumber) ? string.Empty : cardNumber.ToLower();
                         GiftCards.Clear();
-                        var data = await _getData.GiftCardHeadersAsync(cardNumber);
+                        var data = await _getData.GiftCardHeadersAsync();
                         if (!string.IsNullOrWhiteSpace(cardNumber))
                             data = data.Where(x => x.Number.ToLower().Contains(cardNumber)).ToList();
                         foreach (var item in data)

@@ -443,6 +443,10 @@ namespace Pos_dk.Repository
                 return new List<GiftCardModel>();
             }
         }
+        public Task<List<GiftCardModel>> GiftCardHeadersAsync()
+        {
+            return GiftCardHeadersAsync(string.Empty);
+        }
 
         public async Task<LagerStatusStartEndModel> LagerStatusStartEndAsync()
         {
