@@ -126,6 +126,8 @@ namespace Pos_dk.Models
         decimal ifqtyprice;
         bool usePriceOneTime;
         int group;
+        int pcs;
+        string openItemIdOrName;
         #endregion
 
 
@@ -431,6 +433,11 @@ namespace Pos_dk.Models
         public decimal Ifqtyprice { get => ifqtyprice; set { ifqtyprice = value; RaisePropertyChanged("Ifqtyprice"); } }
         public bool UsePriceOneTime { get => usePriceOneTime; set { usePriceOneTime = value; RaisePropertyChanged("UsePriceOneTime"); } }
         public int Group { get => group; set { group = value; RaisePropertyChanged("Group"); } }
+        /// <summary>
+        /// Pieces and the open item's id or name, which the sale view copies from the option chosen for a touched item.
+        /// </summary>
+        public int Pcs { get => pcs; set { pcs = value; RaisePropertyChanged("Pcs"); } }
+        public string OpenItemIdOrName { get => openItemIdOrName; set { openItemIdOrName = value; RaisePropertyChanged("OpenItemIdOrName"); } }
         #endregion
 
         #region Dropdown Properties

@@ -55,7 +55,7 @@ namespace Pos_dk.Helper
             return diff;
         }
 
-        public async Task<int> SaveRecept(decimal kontant, decimal dankort, CustomerModel customer, List<SaleLineModel> dataTable, decimal tilbageBetaling, bool isExportInvoice, string paymentInfo, int paymentId, string cardScheme, string paymentGuId, DateTime invoiceDate, string cardTerminalRequest, bool isThisTableSale)
+        public async Task<int> SaveRecept(decimal kontant, decimal dankort, CustomerModel customer, List<SaleLineModel> dataTable, decimal tilbageBetaling, bool isExportInvoice, string paymentInfo, int paymentId, string cardScheme, string paymentGuId, DateTime invoiceDate, string cardTerminalRequest, bool isThisTableSale = false)
         {
             int localKreditId = 0;
             int localKundeId = 0;

@@ -1543,7 +1543,7 @@ namespace Pos_dk.Helper
             return result;
         }
 
-        public string ShowAmount(decimal number, bool roundNumber)
+        public string ShowAmount(decimal number, bool roundNumber = false)
         {
             string format = "#,0.";
 

@@ -87,7 +87,7 @@ namespace Pos_dk.Helper
 
             return retval;
         }
-        public static Decimal Return2DecimalFromDecimal(decimal txt)
+        public static Decimal Return2DecimalFromDecimal(this decimal txt)
         {
             Decimal result = 0;
           

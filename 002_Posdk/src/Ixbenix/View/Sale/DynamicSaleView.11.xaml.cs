@@ -120,7 +120,7 @@ namespace Pos_dk.View.Sale
 									{
 										if (GlobalInfo.CompanyInfo.TerminalId == 4)
 										{
-											await this.PayWithDALVARIO(null, null);
+											await this.PayWithDALVARIO();
 											this.Dispatcher.Invoke(delegate
 											{
 												this.vexelPayDialogBox.DialogHost.IsOpen = false;

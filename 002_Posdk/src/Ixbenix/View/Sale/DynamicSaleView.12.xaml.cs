@@ -253,7 +253,7 @@ namespace Pos_dk.View.Sale
                 tbInput.Text = "";
                 tbInput.Focus();
 
-                PlayMp3File(true);
+                PlayMp3File();
 
                 BtnSaleEnable();
 

@@ -194,7 +194,7 @@ namespace Pos_dk.View.Sale
                 #endregion
 
 
-                _printServices.TerminalPrint(transactionResult, null, null);
+                _printServices.TerminalPrint(transactionResult, null);
 
                 #region find payment id
 

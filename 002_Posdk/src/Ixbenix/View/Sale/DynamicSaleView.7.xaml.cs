@@ -357,7 +357,7 @@ namespace Pos_dk.View.Sale
             SyncLeftQuantitiesWithOrder();
         }
 
-        private async Task DrawTouchLineRestaurantAsync(int headerId, int parentId, bool pushToStack, string titleForPath)
+        private async Task DrawTouchLineRestaurantAsync(int headerId, int parentId, bool pushToStack = false, string titleForPath = "Home")
         {
             try
             {

@@ -30,6 +30,10 @@ namespace Pos_dk.View.CashView
         private CashDroOperationStatus _lastStatus;
         private readonly CashDroMode _mode;
 
+        public CashDroPaymentWindow(decimal amount, CashDroMode mode) : this(amount, null, mode)
+        {
+        }
+
         public CashDroPaymentWindow(decimal amount, string invoiceId, CashDroMode mode)
         {
             InitializeComponent();

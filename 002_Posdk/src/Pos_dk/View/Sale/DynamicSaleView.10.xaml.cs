@@ -550,7 +550,7 @@ namespace Pos_dk.View.Sale
             node.Quantity = 1;
             AddExtraItem(node, true);
         }
-        private void AddExtraItem(Pos_dk.View.HelperView.Restaurant.MenuNodeVmCopy node, bool timesWithItemQuantity)
+        private void AddExtraItem(Pos_dk.View.HelperView.Restaurant.MenuNodeVmCopy node, bool timesWithItemQuantity = true)
         {
             var targets = GetExtraTargets();
             if (targets.Count == 0)

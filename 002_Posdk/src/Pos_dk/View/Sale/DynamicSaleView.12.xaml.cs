@@ -262,7 +262,7 @@ namespace Pos_dk.View.Sale
                 SaleItemsList = new ObservableCollection<SaleLineModel>();
                 SaleItemsList.CollectionChanged += OrderItems_CollectionChanged;
                 UpdateSummary();
-                await DrawTouchLineRestaurantAsync(touchHeaderId, 0, false, "Home");
+                await DrawTouchLineRestaurantAsync(touchHeaderId, 0);
 
                 if (GlobalInfo.CompanyInfo.Computer.IsExtraItemsAlwaysVisible)
                 {

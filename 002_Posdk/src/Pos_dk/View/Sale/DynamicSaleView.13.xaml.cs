@@ -27,7 +27,7 @@ namespace Pos_dk.View.Sale
 {
 	public partial class DynamicSaleView : UserControl, INotifyPropertyChanged, IComponentConnector, IStyleConnector
 	{
-		private async Task PayWithDALVARIO(object sender, RoutedEventArgs e)
+		private async Task PayWithDALVARIO(object sender = null, RoutedEventArgs e = null)
 		{
             Guid guid = Guid.NewGuid();
             string reference = guid.ToString();

@@ -169,7 +169,7 @@ namespace Pos_dk.View.Sale
 
                     if (contPrice > 0) selectedItem.Price = contPrice;
                 }
-                AddExtraItem(selectedItem, true);
+                AddExtraItem(selectedItem);
             }
 
             return true;

@@ -397,7 +397,7 @@ namespace Pos_dk.View.Sale
         decimal tax = 0;
         if (!this.IsExportInvoice)
         {
-          tax = TryParse.Return2DecimalFromDecimal(SaleItemsList.Where(x => x.IsItemIncluded).Sum(x => (Decimal)x.TotalTaxValue));
+          tax = SaleItemsList.Where(x => x.IsItemIncluded).Sum(x => (Decimal)x.TotalTaxValue).Return2DecimalFromDecimal();
         }
 
         TextBoxMoms.Text = gf.ShowAmount(tax, false);

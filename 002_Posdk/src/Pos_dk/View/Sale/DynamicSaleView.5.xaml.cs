@@ -481,8 +481,7 @@ namespace Pos_dk.View.Sale
                            "Mastercard",
                            "",
                            gf.CreateInvoiceDate(invoiceDate),
-                           "XReport Forced transaction",
-                           false);
+                           "XReport Forced transaction");
 
             await _printServices.Print80(headerId, SupportedPrint.Invoice);
 

@@ -894,14 +894,14 @@ namespace Pos_dk.View.Sale
                     item.Id = optionsForm.ItemLineProperty.Id;
                     item.ItemNumber = optionsForm.ItemLineProperty.ItemNumber;
                     item.Modelnr = optionsForm.ItemLineProperty.Modelnr;
-                    item.Quantity = optionsForm.ItemLineProperty.Quantity;
+                    item.Pcs = optionsForm.ItemLineProperty.Pcs;
                     item.Quantity = optionsForm.ItemLineProperty.Quantity;
                     item.Price = optionsForm.ItemLineProperty.Price;
                     item.Stregkode = optionsForm.ItemLineProperty.Stregkode;
                     item.GroupId = optionsForm.ItemLineProperty.GroupId;
                     item.Quantity = 0;
                     item.CostPrice = optionsForm.ItemLineProperty.CostPrice;
-                    item.Kommontar = optionsForm.ItemLineProperty.Kommontar;
+                    item.OpenItemIdOrName = optionsForm.ItemLineProperty.OpenItemIdOrName;
                     tbInput.Text = item.Modelnr;
 
                     SaleLineModel SaleLine = new SaleLineModel(item);
@@ -915,14 +915,14 @@ namespace Pos_dk.View.Sale
                             item.Id = itemLine.Id;
                             item.ItemNumber = itemLine.ItemNumber;
                             item.Modelnr = itemLine.Modelnr;
-                            item.Quantity = itemLine.Quantity;
+                            item.Pcs = itemLine.Pcs;
                             item.Quantity = itemLine.Quantity;
                             item.Price = "0";
                             item.Stregkode = itemLine.Stregkode;
                             item.GroupId = itemLine.GroupId;
                             item.Quantity = 0;
                             item.CostPrice = "0";
-                            item.Kommontar = "";
+                            item.OpenItemIdOrName = "";
                             tbInput.Text = item.Modelnr;
                             SaleLine = new SaleLineModel(item);
                             SaleLine.SaleHeaderId = 1;

@@ -513,7 +513,7 @@ namespace Pos_dk.View.Sale
             }
         }
 
-        private void OnPropertyChanged(string propertyName)
+        private void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
             {
@@ -580,7 +580,7 @@ namespace Pos_dk.View.Sale
             });
         }
 
-        private void PlayMp3File(bool iSsucceeded)
+        private void PlayMp3File(bool iSsucceeded = true)
         {
             //if file not exists in debug folder
             if (!File.Exists(@"Common/Audio/cashier-chingquot.mp3"))

@@ -618,7 +618,7 @@ namespace Pos_dk.View.Sale
             set
             {
                 isItemIncludedVisibility = value;
-                OnPropertyChanged(nameof(IsItemIncludedVisibility));
+                OnPropertyChanged();
             }
         }
 
@@ -679,7 +679,7 @@ namespace Pos_dk.View.Sale
                 List<CashDroPieceItemModel> pieces = await client.GetPiecesCurrencyAsync("DKK");
                 PiecesGrid.ItemsSource = pieces;
                 decimal total = pieces.Sum(x => x.TotalValue);
-                TotalCashTB.Text = ": " + gf.ShowAmount(total, false);
+                TotalCashTB.Text = ": " + gf.ShowAmount(total);
             }
             catch (Exception ex)
             {

@@ -1424,7 +1424,7 @@ namespace Pos_dk.View.Sale
                         win.Close();
                     }
 
-                    win = new CashDroPaymentWindow(Math.Abs(cashAmount), null, mode: CashDroPaymentWindow.CashDroMode.Refund);
+                    win = new CashDroPaymentWindow(Math.Abs(cashAmount), mode: CashDroPaymentWindow.CashDroMode.Refund);
                     win.ShowDialog();
                     paymentResult = win.PaymentResult;
                     lastOperationId = win.PaymentResult.OperationId;
@@ -1720,7 +1720,7 @@ namespace Pos_dk.View.Sale
                 var posPlusHeader = await _addData.PosPlusSaleHeaderAsync(this.creditInvoiceDate);
                 posPlusSaleHeaderId = posPlusHeader.Id;
 
-                HttpResponseModel response = await _posPlusApi.PostTransactionAsync(posPlusHeader.ReceiptNumber, lines, invoiceDate, true, false);
+                HttpResponseModel response = await _posPlusApi.PostTransactionAsync(posPlusHeader.ReceiptNumber, lines, invoiceDate, true);
 
                 var result = response.Content;
 
