@@ -119,7 +119,7 @@ namespace Pos_dk.Repository
         #region AllMasterData
 
         #region GroupsAsync 
-        public async System.Threading.Tasks.Task<System.Collections.Generic.List<Models.GroupModel>> GroupsAsync(string search)
+        public async System.Threading.Tasks.Task<System.Collections.Generic.List<Models.GroupModel>> GroupsAsync(string search = "")
         {
             try
             {
@@ -270,7 +270,7 @@ namespace Pos_dk.Repository
         #endregion
 
         #region CategoriesAsync
-        public async System.Threading.Tasks.Task<System.Collections.Generic.List<Models.CategoryModel>> CategoriesAsync(string search)
+        public async System.Threading.Tasks.Task<System.Collections.Generic.List<Models.CategoryModel>> CategoriesAsync(string search = "")
         {
             try
             {

@@ -348,7 +348,7 @@ namespace Pos_dk.Repository
                 return new List<DateTime?>();
             }
         }
-        public async Task<List<TouchHeaderModel>> TouchHeaderSearchAsync(string input)
+        public async Task<List<TouchHeaderModel>> TouchHeaderSearchAsync(string input = "")
         {
             try
             {

@@ -208,6 +208,13 @@ namespace Pos_dk.Models.AI
             }
         }
 
+        // The names the AI readers and the import runner set and read the same values under.
+        public string ItemNumber { get => ItemNo; set => ItemNo = value; }
+        public string Group { get => GroupName; set => GroupName = value; }
+        public decimal Price { get => SalesPrice; set => SalesPrice = value; }
+        public decimal BuyPrice { get => CostPrice; set => CostPrice = value; }
+        public decimal TaxPercent { get => VatRate; set => VatRate = value; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         private void RaisePropertyChanged(string propertyName)

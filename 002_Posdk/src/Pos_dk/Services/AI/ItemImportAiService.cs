@@ -95,19 +95,19 @@ namespace Pos_dk.Services.AI
             {
                 result.Add(new ImportedItemModel
                 {
-                    ItemNo = (string)item["itemNumber"],
+                    ItemNumber = (string)item["itemNumber"],
                     Name = (string)item["name"],
                     Description = (string)item["description"],
-                    SalesPrice = item["price"]?.Value<decimal>() ?? 0,
+                    Price = item["price"]?.Value<decimal>() ?? 0,
                     Barcode = (string)item["barcode"],
                     Unit = (string)item["unit"] ?? "Stk",
                     Category = (string)item["category"] ?? "N/A",
                     Producer = (string)item["producer"] ?? "N/A",
-                    GroupName = (string)item["group"] ?? "N/A",
+                    Group = (string)item["group"] ?? "N/A",
                     Weight = item["weight"]?.Value<decimal?>() ?? 0,
                     Volume = item["volume"]?.Value<decimal?>() ?? 0,
-                    VatRate = item["taxPercent"]?.Value<decimal?>() ?? defaultTaxPercent,
-                    CostPrice = item["buyPrice"]?.Value<decimal?>() ?? 0,
+                    TaxPercent = item["taxPercent"]?.Value<decimal?>() ?? defaultTaxPercent,
+                    BuyPrice = item["buyPrice"]?.Value<decimal?>() ?? 0,
                 });
             }
 

@@ -24,8 +24,8 @@ namespace Pos_dk.Services.AI
             GetData getData = new GetData();
             AddData addData = new AddData();
             GlobalFunctions gf = new GlobalFunctions();
-            List<GroupModel> groups = await getData.GroupsAsync("");
-            List<CategoryModel> categories = await getData.CategoriesAsync("");
+            List<GroupModel> groups = await getData.GroupsAsync();
+            List<CategoryModel> categories = await getData.CategoriesAsync();
             List<ProducerModel> producers = await getData.ProducersAsync();
             List<TaxModel> taxes = await getData.TaxsAsync();
 
@@ -36,7 +36,7 @@ namespace Pos_dk.Services.AI
             ImportProgress state = new ImportProgress { Total = items.Count };
 
             //preload all TouchHeaders
-            List<TouchHeaderModel> touchHeaders = await getData.TouchHeaderSearchAsync("");
+            List<TouchHeaderModel> touchHeaders = await getData.TouchHeaderSearchAsync();
 
             foreach (ImportedItemModel imported in items)
             {
@@ -47,17 +47,17 @@ namespace Pos_dk.Services.AI
                 {
                     // Resolve foreign-key dropdowns by name. Missing entities are created first
                     // so the list contains a real row.
-                    GroupModel group = await ResolveGroupAsync(imported.GroupName, groups, addData);
+                    GroupModel group = await ResolveGroupAsync(imported.Group, groups, addData);
                     CategoryModel category = await ResolveCategoryAsync(imported.Category, categories, addData);
                     ProducerModel producer = await ResolveProducerAsync(imported.Producer, producers, addData);
-                    TaxModel tax = ResolveTax(imported.VatRate, taxes);
+                    TaxModel tax = ResolveTax(imported.TaxPercent, taxes);
 
                     ItemModel item = new ItemModel
                     {
                         Modelnr = imported.Name?.Trim(),
                         Beskrivelse = imported.Description ?? "",
-                        Price = imported.SalesPrice.ToString(CultureInfo.InvariantCulture),
-                        CostPrice = imported.CostPrice.ToString(CultureInfo.InvariantCulture),
+                        Price = imported.Price.ToString(CultureInfo.InvariantCulture),
+                        CostPrice = imported.BuyPrice.ToString(CultureInfo.InvariantCulture),
                         Stregkode = ProcessBarcode(imported.Barcode),
                         Weight = imported.Weight > 0 ? (int?)imported.Weight : null,
 
