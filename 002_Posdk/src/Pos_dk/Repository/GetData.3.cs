@@ -214,7 +214,7 @@ namespace Pos_dk.Repository
                 return new List<NutritionalFactModel>();
             }
         }
-        public async Task<List<ItemNutritionalFactModel>> ItemNutritionalFactsAsync(int itemId)
+        public async Task<List<ItemNutritionalFactMode>> ItemNutritionalFactsAsync(int itemId)
         {
             try
             {
@@ -228,13 +228,13 @@ namespace Pos_dk.Repository
                          );
 
                 var query =
-                    await _context.ExecuteQueryAsync<ItemNutritionalFactModel>(sql).ConfigureAwait(false);
+                    await _context.ExecuteQueryAsync<ItemNutritionalFactMode>(sql).ConfigureAwait(false);
 
-                return query?.ToList() ?? new List<ItemNutritionalFactModel>();
+                return query?.ToList() ?? new List<ItemNutritionalFactMode>();
             }
             catch (Exception)
             {
-                return new List<ItemNutritionalFactModel>();
+                return new List<ItemNutritionalFactMode>();
             }
         }
         public async Task<List<BarcodeTypeModel>> BarcodeTypesAsync()

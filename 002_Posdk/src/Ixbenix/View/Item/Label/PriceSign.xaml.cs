@@ -850,7 +850,7 @@ namespace Pos_dk.View.Item.Label
 
                     NutritionalFacts.Update(x => x.Value = 0);
                     var list = await _getData.ItemNutritionalFactsAsync(itemId);
-                    foreach (ItemNutritionalFactModel col in list)
+                    foreach (ItemNutritionalFactMode col in list)
                     {
                         NutritionalFacts
                          .Where(x => x.Id == col.NutritionalFactId)

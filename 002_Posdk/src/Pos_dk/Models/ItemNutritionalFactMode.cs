@@ -1,6 +1,6 @@
 namespace Pos_dk.Models
 {
-    public class ItemNutritionalFactModel
+    public class ItemNutritionalFactMode
     {
         public int Id { get; set; }
         public int NutritionalFactId { get; set; }
