@@ -2,7 +2,7 @@
  * Plain data holders built from auto-properties with no change notification. One is a bookkeeping
  * entry whose payment and tax breakdowns are kept as key/value lists and exposed as freshly built
  * dictionaries; the other is a single record for company details and shop-wide settings. Only a
- * few members carry logic or defaults: the two list-to-dictionary views, the constructor that
+ * few members carry logic or defaults: the two list-to-dictionary views, IsCountryDk, the constructor that
  * creates the lists, and the initial values of OnlineOrderTimeOut and Computer.
  */
 using System;
@@ -69,7 +69,7 @@ namespace Pos_dk.Models
     }
 
     /// <summary>
-    /// Holds company details and all shop settings in one record. Every member is an auto-property
+    /// Holds company details and all shop settings in one record. Every member but IsCountryDk is an auto-property
     /// with no checks, so empty, null or out-of-range values are stored exactly as given.
     /// </summary>
     public class CompanyModel
@@ -141,6 +141,7 @@ namespace Pos_dk.Models
         public  bool KasseAfstemningMedKredit { get; set; }
         public bool KasseAfstemningMedBetalGlaeld { get; set; }
         public int CountryId { get; set; }
+        public bool IsCountryDk => CountryId == (int)Enums.SupportedCountries.Denmark;
         public string EmailPassword { get; set; }
         public bool AutoPrintPos { get; set; }
         public int EmailPort { get; set; }

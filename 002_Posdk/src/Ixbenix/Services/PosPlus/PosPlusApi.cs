@@ -47,7 +47,7 @@ namespace Pos_dk.Services.PosPlus
             DateTime date,
 
             bool isRefun,
-            bool isCopy,
+            bool isCopy = false,
             PosPlusRequestModel? model = null)
         {
             if (model == null)

@@ -537,7 +537,7 @@ namespace Pos_dk.Services.Print
 
                 bool isCreditInvoice = saleHeader.CreditId > 0 && saleHeader.Id > saleHeader.CreditId;
                 PosPlusSaleHeader posPlusHeader = await _getData.PosPlusSaleHeaderByHeaderIdAsync(saleHeader.Id);
-                var response = await _posPlusApi.PostTransactionAsync(posPlusHeader.ReceiptNumber, lines, saleHeader.Date, isCreditInvoice, saleHeader.IsPrinted);
+                var response = await _posPlusApi.PostTransactionAsync(posPlusHeader.ReceiptNumber, lines, saleHeader.Date, isCreditInvoice);
                 string text = response.Content;
                 if (!response.IsSuccessStatusCode)
                 {

@@ -21,7 +21,7 @@ namespace Pos_dk.Services.Print
 
     public void PrintLabel(string line1, string line2, string barcode)
     {
-      if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Denmark)
+      if (GlobalInfo.CompanyInfo.IsCountryDk)
       {
         printLabelDk(line1, line2, barcode);
       }
