@@ -79,6 +79,7 @@ namespace Pos_dk.Models
             {
                 backgroundColor = value;
                 RaisePropertyChanged(nameof(BackgroundColor));
+                RaisePropertyChanged(nameof(Color));
             }
         }
 
@@ -141,6 +142,9 @@ namespace Pos_dk.Models
                 RaisePropertyChanged(nameof(CanDelete));
             }
         }
+
+        // The name the touch group page (TouchHeaderView) shows the background colour under.
+        public string Color { get => BackgroundColor; set => BackgroundColor = value; }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
