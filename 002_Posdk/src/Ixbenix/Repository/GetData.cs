@@ -369,7 +369,7 @@ public partial class GetData
         }
         catch (Exception e) { return new CompanyModel(); }
     }
-    public async Task<List<ItemLightModel>> VarelagerLightFilterAsync(string input, int? groupId = 0, int? producerId = 0, int? categoryId = 0)
+    public async Task<List<ItemLightModel>> VarelagerLightFilterAsync(string input, int? groupId = 0, int? producerId = 0, int? categoryId = 0, int limit = 0, int offset = 0)
     {
         try
         {
@@ -377,7 +377,7 @@ public partial class GetData
             producerId ??= 0;
             categoryId ??= 0;
             string str = $"EXEC Varelager_Filter @GroupId={groupId}, @ProducerId={producerId}, @CategoryId={categoryId}, @Input=N'{input?.Replace("'", "''")}'";
-            var Varelagers = (await _context.ExecuteQueryAsync<ItemLightModel>(str).ConfigureAwait(false))?.ToList();
+            var Varelagers = (await _context.ExecuteQueryAsync<ItemLightModel>(str).ConfigureAwait(false))?.Skip(offset).Take(limit > 0 ? limit : int.MaxValue).ToList();
             return Varelagers ?? new List<ItemLightModel>();
         }
         catch (Exception e) { MessageBox.Show(e.Message); return new List<ItemLightModel>(); }

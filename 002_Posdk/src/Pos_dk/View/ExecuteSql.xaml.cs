@@ -328,18 +328,18 @@ namespace Pos_dk.View
                 ct.TransID = item.Id;
                 // The ! only silences the null warning. If no event type with that predefined ID
                 // is loaded, this throws, and RunQuery shows the message.
-                ct.TransTypeId = GlobalInfo.EventTypes.FirstOrDefault(x => x.PredefinedBasicID == (int)SupportedVoucherTransactionType.P_Og_H)!.Id;//11001  !  Åbning er ØV
+                ct.TransTypeId = GlobalInfo.EventTypes.FirstOrDefault(x => x.PredefinedBasicID == (int)SAFTEventTypeId.OpenCashBox)!.Id;//11001  !  Åbning er ØV
                 // Zero or positive amounts are recorded with type C and the open-cash-box event.
                 // Negative amounts get type D and the payment event.
                 if (item.Amount >= 0)
                 {
                     ct.AmntTp = char.Parse(SupportedSAFTAmntTps.C.ToString());
-                    ct.TransTypeId = GlobalInfo.EventTypes.FirstOrDefault(x => x.PredefinedBasicID == (int)SupportedVoucherTransactionType.P_Og_H)!.Id; //11001  !  Åbning er ØV
+                    ct.TransTypeId = GlobalInfo.EventTypes.FirstOrDefault(x => x.PredefinedBasicID == (int)SAFTEventTypeId.OpenCashBox)!.Id; //11001  !  Åbning er ØV
                 }
                 else
                 {
                     ct.AmntTp = char.Parse(SupportedSAFTAmntTps.D.ToString());
-                    ct.TransTypeId = GlobalInfo.EventTypes.FirstOrDefault(x => x.PredefinedBasicID == (int)SupportedVoucherTransactionType.Credit_Note)!.Id;//11006  !  Betaling
+                    ct.TransTypeId = GlobalInfo.EventTypes.FirstOrDefault(x => x.PredefinedBasicID == (int)SAFTEventTypeId.Payment)!.Id;//11006  !  Betaling
                 }
                 ct.EmpID = item.UserId;
                 ct.TransAmntIn = item.Amount;

@@ -377,7 +377,9 @@ namespace Pos_dk.View.HelperView.Restaurant
         {
             var items = await _getData.VarelagerLightFilterAsync(
                 "",
-                groupId: -1);
+                groupId: -1,
+                limit: 0,
+                offset: 0);
 
             ExtraItems.Clear();
             foreach (var x in items)
