@@ -19,8 +19,6 @@ namespace MaterialDesignThemes.Wpf
         public static readonly RoutedCommand CloseDialogCommand = new RoutedCommand(nameof(CloseDialogCommand), typeof(DialogHost));
 
         private TaskCompletionSource<object> _showCompletion;
-        private object _contentBeforeShow;
-        private bool _restoreContent;
         private object _closeParameter;
 
         static DialogHost()
@@ -74,8 +72,6 @@ namespace MaterialDesignThemes.Wpf
             if (host.IsOpen)
                 throw new InvalidOperationException("DialogHost is already open.");
 
-            host._contentBeforeShow = host.DialogContent;
-            host._restoreContent = true;
             host.DialogContent = content;
             host._showCompletion = new TaskCompletionSource<object>();
             var task = host._showCompletion.Task;
@@ -121,12 +117,6 @@ namespace MaterialDesignThemes.Wpf
             var result = host._closeParameter;
             host._showCompletion = null;
             host._closeParameter = null;
-            if (host._restoreContent)
-            {
-                host._restoreContent = false;
-                host.DialogContent = host._contentBeforeShow;
-                host._contentBeforeShow = null;
-            }
             completion?.TrySetResult(result);
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for MaterialDesignThemes' HintAssist and TextFieldAssist (Material Design in XAML), which no
 // package registry here serves. A field given a Hint shows it in grey while the field is empty and as a
-// small caption above it once filled (a DatePicker always above, as it shows its own watermark); a
-// SuffixText is drawn at the field's right end. Both are drawn by an adorner over the field.
+// small caption above it once filled (a DatePicker always above, as it shows its own watermark), drawn
+// by an adorner over the field. The POS only clears SuffixText (sets it to ""), so no suffix is drawn.
 using System;
 using System.Globalization;
 using System.Windows;
@@ -24,15 +24,13 @@ namespace MaterialDesignThemes.Wpf
     public static class TextFieldAssist
     {
         public static readonly DependencyProperty SuffixTextProperty = DependencyProperty.RegisterAttached(
-            "SuffixText", typeof(string), typeof(TextFieldAssist), new FrameworkPropertyMetadata(null, TextFieldAdorner.OnFieldPropertyChanged));
+            "SuffixText", typeof(string), typeof(TextFieldAssist), new FrameworkPropertyMetadata(null));
 
         public static void SetSuffixText(DependencyObject element, string value) => element.SetValue(SuffixTextProperty, value);
-
-        public static string GetSuffixText(DependencyObject element) => (string)element.GetValue(SuffixTextProperty);
     }
 
     /// <summary>
-    /// Draws the hint and suffix of one field; laid on the field's adorner layer while the field is loaded.
+    /// Draws the hint of one field; laid on the field's adorner layer while the field is loaded.
     /// </summary>
     internal sealed class TextFieldAdorner : Adorner
     {
@@ -130,25 +128,17 @@ namespace MaterialDesignThemes.Wpf
             var pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
 
             var hint = HintAssist.GetHint(field)?.ToString();
-            if (!string.IsNullOrEmpty(hint))
+            if (string.IsNullOrEmpty(hint))
+                return;
+            if (IsEmpty())
             {
-                if (IsEmpty())
-                {
-                    var text = new FormattedText(hint, CultureInfo.CurrentCulture, field.FlowDirection, typeface, fontSize, Brushes.Gray, pixelsPerDip);
-                    drawingContext.DrawText(text, new Point(padding, Math.Max(0, (field.ActualHeight - text.Height) / 2)));
-                }
-                else
-                {
-                    var caption = new FormattedText(hint, CultureInfo.CurrentCulture, field.FlowDirection, typeface, Math.Max(8, fontSize * 0.75), Brushes.Gray, pixelsPerDip);
-                    drawingContext.DrawText(caption, new Point(padding, -caption.Height));
-                }
+                var text = new FormattedText(hint, CultureInfo.CurrentCulture, field.FlowDirection, typeface, fontSize, Brushes.Gray, pixelsPerDip);
+                drawingContext.DrawText(text, new Point(padding, Math.Max(0, (field.ActualHeight - text.Height) / 2)));
             }
-
-            var suffix = TextFieldAssist.GetSuffixText(field);
-            if (!string.IsNullOrEmpty(suffix))
+            else
             {
-                var text = new FormattedText(suffix, CultureInfo.CurrentCulture, field.FlowDirection, typeface, fontSize, Brushes.Gray, pixelsPerDip);
-                drawingContext.DrawText(text, new Point(Math.Max(0, field.ActualWidth - text.Width - padding), Math.Max(0, (field.ActualHeight - text.Height) / 2)));
+                var caption = new FormattedText(hint, CultureInfo.CurrentCulture, field.FlowDirection, typeface, Math.Max(8, fontSize * 0.75), Brushes.Gray, pixelsPerDip);
+                drawingContext.DrawText(caption, new Point(padding, -caption.Height));
             }
         }
     }

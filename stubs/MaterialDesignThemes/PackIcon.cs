@@ -8,23 +8,19 @@ using System.Windows.Markup;
 namespace MaterialDesignThemes.Wpf
 {
     /// <summary>
-    /// The icon kinds the POS names (C#, XAML and the Display names of its menus).
+    /// The icon kinds the POS names (C# and XAML).
     /// </summary>
     public enum PackIconKind
     {
-        None,
         Account,
         Add,
         ArrowLeft,
         Beach,
         Buffer,
-        Calculator,
         Calendar,
         CardGiftcard,
         Cart,
-        CartOutline,
         CashRegister,
-        CategoryOutline,
         ChevronDown,
         ClipboardTextClockOutline,
         Close,
@@ -40,7 +36,6 @@ namespace MaterialDesignThemes.Wpf
         FileExport,
         Fire,
         FolderOpen,
-        InvoiceOutline,
         Keyboard,
         LockOpenVariantOutline,
         LockOutline,
@@ -54,15 +49,10 @@ namespace MaterialDesignThemes.Wpf
         PlusMinusVariant,
         Power,
         Refresh,
-        ReportBar,
-        SaleOutline,
         Settings,
         SilverwareForkKnife,
         Store,
         TableFurniture,
-        TagOutline,
-        UserOutline,
-        UserSupervisor,
         Wifi,
         WindowMinimize,
     }
@@ -94,16 +84,6 @@ namespace MaterialDesignThemes.Wpf
     [MarkupExtensionReturnType(typeof(PackIcon))]
     public class PackIconExtension : MarkupExtension
     {
-        public PackIconExtension()
-        {
-        }
-
-        public PackIconExtension(PackIconKind kind)
-        {
-            Kind = kind;
-        }
-
-        [ConstructorArgument("kind")]
         public PackIconKind Kind { get; set; }
 
         public override object ProvideValue(IServiceProvider serviceProvider)

@@ -9,8 +9,9 @@ namespace MaterialDesignThemes.Wpf
 {
     public class Theme
     {
-        public static readonly Theme Light = new Theme(false, Color.FromRgb(0x67, 0x3A, 0xB7), Color.FromRgb(0xCD, 0xDC, 0x39));
-        public static readonly Theme Dark = new Theme(true, Color.FromRgb(0x67, 0x3A, 0xB7), Color.FromRgb(0xCD, 0xDC, 0x39));
+        /// <summary>The light and dark bases; their colours come with <see cref="Create"/>.</summary>
+        public static readonly Theme Light = new Theme(false, default, default);
+        public static readonly Theme Dark = new Theme(true, default, default);
 
         private Theme(bool isDark, Color primaryColor, Color secondaryColor)
         {
@@ -37,20 +38,17 @@ namespace MaterialDesignThemes.Wpf
 
     public class PaletteHelper
     {
-        private static readonly object ThemeKey = typeof(Theme);
+        private static Theme _current = Theme.Light;
 
         public Theme GetTheme()
         {
-            return Application.Current?.Resources[ThemeKey] as Theme ?? Theme.Light;
+            return _current;
         }
 
         public void SetTheme(Theme theme)
         {
-            var resources = Application.Current?.Resources;
-            if (resources == null)
-                return;
-
-            resources[ThemeKey] = theme;
+            _current = theme;
+            var resources = Application.Current.Resources;
             resources["MaterialDesignPaper"] = Frozen(theme.IsDark ? Color.FromRgb(0x30, 0x30, 0x30) : Colors.White);
             resources["MaterialDesignBody"] = Frozen(theme.IsDark ? Color.FromArgb(0xDD, 0xFF, 0xFF, 0xFF) : Color.FromArgb(0xDD, 0x00, 0x00, 0x00));
             resources["PrimaryHueMidBrush"] = Frozen(theme.PrimaryColor);

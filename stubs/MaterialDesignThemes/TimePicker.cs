@@ -22,21 +22,9 @@ namespace MaterialDesignThemes.Wpf
             set => SetValue(SelectedTimeProperty, value);
         }
 
-        public static readonly DependencyProperty Is24HoursProperty = DependencyProperty.Register(
-            nameof(Is24Hours), typeof(bool), typeof(TimePicker), new PropertyMetadata(false, OnIs24HoursChanged));
-
-        public bool Is24Hours
-        {
-            get => (bool)GetValue(Is24HoursProperty);
-            set => SetValue(Is24HoursProperty, value);
-        }
+        public bool Is24Hours { get; set; }
 
         private static void OnSelectedTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((TimePicker)d).WriteText();
-        }
-
-        private static void OnIs24HoursChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((TimePicker)d).WriteText();
         }
