@@ -1,8 +1,8 @@
 // Stand-in for Notifications.Wpf (toast notifications for WPF), which no package registry here serves.
-// Show puts the content (a NotificationContent drawn as a coloured card, or an element as it is) in the
-// loaded NotificationArea named areaName, or else in a small borderless topmost window at the bottom
-// right of the screen, stacked above toasts still open. A toast closes when clicked (after onClick) or
-// when its time runs out (5 seconds unless given).
+// Show puts the content (a NotificationContent drawn as a coloured card, or an element as it is) in a
+// small borderless topmost window at the bottom right of the screen, stacked above toasts still open;
+// no view hosts a NotificationArea, so areaName finds none and every toast takes that window. A toast
+// closes when clicked (after onClick) or when its time runs out (5 seconds unless given).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Notifications.Wpf.Controls;
 
 namespace Notifications.Wpf
 {
@@ -20,53 +19,26 @@ namespace Notifications.Wpf
         private static readonly TimeSpan DefaultExpiration = TimeSpan.FromSeconds(5);
         private static readonly List<Window> OpenToastWindows = new List<Window>();
 
-        private readonly Dispatcher _dispatcher;
-
-        public NotificationManager()
-        {
-            _dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
-        }
-
         public void Show(object content, string areaName = "", TimeSpan? expirationTime = null, Action onClick = null)
         {
-            if (!_dispatcher.CheckAccess())
-            {
-                _dispatcher.BeginInvoke(new Action(() => Show(content, areaName, expirationTime, onClick)));
-                return;
-            }
-
             var toast = new Border
             {
                 Margin = new Thickness(4),
                 Cursor = Cursors.Hand,
                 Child = content as UIElement ?? BuildContent(content)
             };
-
-            var area = string.IsNullOrEmpty(areaName)
-                ? null
-                : NotificationArea.LoadedAreas.FirstOrDefault(a => a.Name == areaName);
-
-            Action close;
-            if (area != null)
-            {
-                area.Add(toast);
-                close = () => area.Remove(toast);
-            }
-            else
-            {
-                var window = OpenWindow(toast);
-                close = () => { OpenToastWindows.Remove(window); window.Close(); };
-            }
+            var window = OpenWindow(toast);
 
             var closed = false;
-            var timer = new DispatcherTimer(DispatcherPriority.Normal, _dispatcher) { Interval = expirationTime ?? DefaultExpiration };
+            var timer = new DispatcherTimer { Interval = expirationTime ?? DefaultExpiration };
             void Close()
             {
                 if (closed)
                     return;
                 closed = true;
                 timer.Stop();
-                close();
+                OpenToastWindows.Remove(window);
+                window.Close();
             }
 
             timer.Tick += (s, e) => Close();
