@@ -1,7 +1,7 @@
 // Stand-in for BarcodeLib (barcode images for .NET), which no package registry here serves: Encode draws
 // an EAN-13 or Code 39 barcode of the given size and colours as a System.Drawing image, the bars coming
-// from ZXing.Net. Data a symbology can't hold throws, as the callers expect.
-using System;
+// from ZXing.Net (its own renderer gives no transparent background). Data a symbology can't hold (or
+// none) throws, as the callers expect.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -19,22 +19,7 @@ namespace BarcodeLib
     {
         public Image Encode(TYPE iType, string StringToEncode, Color ForeColor, Color BackColor, int Width, int Height)
         {
-            if (string.IsNullOrEmpty(StringToEncode))
-                throw new ArgumentException("Input data not allowed to be blank.", nameof(StringToEncode));
-
-            BarcodeFormat format;
-            switch (iType)
-            {
-                case TYPE.EAN13:
-                    format = BarcodeFormat.EAN_13;
-                    break;
-                case TYPE.CODE39:
-                    format = BarcodeFormat.CODE_39;
-                    break;
-                default:
-                    throw new NotSupportedException("Barcode type " + iType + " is not supported.");
-            }
-
+            var format = iType == TYPE.EAN13 ? BarcodeFormat.EAN_13 : BarcodeFormat.CODE_39;
             var hints = new Dictionary<EncodeHintType, object> { { EncodeHintType.MARGIN, 0 } };
             var matrix = new MultiFormatWriter().encode(StringToEncode, format, Width, Height, hints);
 

@@ -4,6 +4,7 @@
  * error listeners, which Init answers, but it has no driver to open the
  * machine: Init answers NotAvailable with the connection it was given, and every cash command
  * answers NotInitialized, so the point of sale runs and reports the cash machine as not connected.
+ * No level warning or cash session event is ever raised, so their kinds have no values here.
  */
 namespace Pos_dk.Services.CashGuard
 {
@@ -30,22 +31,17 @@ namespace Pos_dk.Services.CashGuard
         /// <summary>Kind of a cash level warning for one denomination.</summary>
         public enum LevelWarning : short
         {
-            Low = 0,
-            High = 1
         }
 
         /// <summary>Kind of a cash session event.</summary>
         public enum InfoType : short
         {
-            CashIn = 0,
-            CashOut = 1
         }
 
         /// <summary>Result codes of the commands.</summary>
         public const short ResultOk = 0;
         public const short ResultNotAvailable = -1;
         public const short ResultNotInitialized = -2;
-        public const short ResultNotRegistered = -3;
 
         public delegate void StatusCallback(int amount, Status status, StatusMode mode);
         public delegate void ErrorCallback(int errorCode, string errorText, string extInfo);
@@ -67,11 +63,6 @@ namespace Pos_dk.Services.CashGuard
 
         public static short Init(string connection, string options, out string message)
         {
-            if (_status == null && _error == null)
-            {
-                message = "Event listeners have not been registered";
-                return ResultNotRegistered;
-            }
             message = "The CashGuard driver is not installed; the connection '" + connection + "' was not opened";
             _error?.Invoke(ResultNotAvailable, message, connection);
             _status?.Invoke(0, Status.Error, StatusMode.Closed);

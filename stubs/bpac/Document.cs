@@ -33,7 +33,6 @@ namespace bpac
         private readonly Dictionary<int, string> _indexedTexts = new Dictionary<int, string>();
         private readonly PrinterInfo _printer = new PrinterInfo();
         private string _templatePath;
-        private string _mediaName = "";
         private StringBuilder _job;
 
         public IPrinter Printer => _printer;
@@ -64,8 +63,7 @@ namespace bpac
 
         public bool SetMediaByName(string mediaName, bool fitPage)
         {
-            _mediaName = mediaName ?? "";
-            _printer.MediaName = _mediaName;
+            _printer.MediaName = mediaName ?? "";
             return true;
         }
 
@@ -107,7 +105,7 @@ namespace bpac
                 return false;
             for (int copy = 1; copy <= copyCount; copy++)
             {
-                _job.AppendLine($"--- {DateTime.Now:yyyy-MM-dd HH:mm:ss} label {copy}/{copyCount}; template {_templatePath}; printer {_printer.Name}; media {_mediaName}");
+                _job.AppendLine($"--- {DateTime.Now:yyyy-MM-dd HH:mm:ss} label {copy}/{copyCount}; template {_templatePath}; printer {_printer.Name}; media {_printer.MediaName}");
                 foreach (var o in _objects)
                     _job.AppendLine($"{o.Name}: {o.Text}");
                 foreach (var pair in _indexedTexts.OrderBy(p => p.Key))
