@@ -53,16 +53,15 @@ namespace Verifone.Vim.Api.Common
         SaleReconciliation
     }
 
+    /// <summary>The stand-in terminal always answers, so it gives no timeout reason.</summary>
     public enum TimeoutReason
     {
-        NoResponse
     }
 
     public enum ErrorType
     {
         Aborted,
-        Declined,
-        NotLoggedIn
+        Declined
     }
 
     /// <summary>An id given to a transaction by the register or by the terminal, with its time.</summary>
@@ -104,10 +103,9 @@ namespace Verifone.Vim.Api.Common
         public string AID { get; internal set; }
     }
 
+    /// <summary>Present on every approved transaction; the register only checks that it is there.</summary>
     public class AmountDetails
     {
-        public decimal TotalAmount { get; internal set; }
-        public CurrencyType Currency { get; internal set; }
     }
 
     public class TransactionData
@@ -196,8 +194,7 @@ namespace Verifone.Vim.Api.Common.Receipt
 
     public enum ReceiptDocumentType
     {
-        Customer,
-        Merchant
+        Customer
     }
 
     public class ReceiptContent

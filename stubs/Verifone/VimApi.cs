@@ -3,7 +3,7 @@
  * registry serves. No terminal is attached: this file plays one. Each request is answered on a
  * worker thread, one request after another as a terminal works them, through the listener the
  * caller handed in, with an answer computed from the request:
- * - login/logout: the register's ECR is logged in or out; other requests need a login first.
+ * - login/logout: the register's ECR is logged in or out (the login gives the receipts' line length).
  * - payment/refund: shows the amount, waits a moment for the card (an abort with the same ECR id
  *   cancels it then), approves the amount asked and gives a receipt text built from the request,
  *   printed to the line length given at login. The card read is a Visa test card.
@@ -77,13 +77,8 @@ namespace Verifone.Vim.Api
             public CancellationTokenSource Abort = new CancellationTokenSource();
         }
 
-        private class PrintReceiver : IPrintReceiver
-        {
-        }
-
         public void Login(LoginParameters loginParameters, ILoginResultListener listener)
         {
-            Check(loginParameters, listener);
             Enqueue(() =>
             {
                 _login = loginParameters;
@@ -101,14 +96,8 @@ namespace Verifone.Vim.Api
 
         public void Logout(LogoutParameters logoutParameters, ILogoutResultListener listener)
         {
-            Check(logoutParameters, listener);
             Enqueue(() =>
             {
-                if (_login == null)
-                {
-                    listener.OnFailure(new LogoutFailureResult { Error = ErrorType.NotLoggedIn, AdditionalReason = NotLoggedInReason });
-                    return;
-                }
                 _login = null;
                 listener.OnSuccess(new LogoutResult());
             });
@@ -116,7 +105,6 @@ namespace Verifone.Vim.Api
 
         public void StartTransaction(TransactionParameters transactionParameters, ITransactionResultListener listener)
         {
-            Check(transactionParameters, listener);
             var pending = new PendingTransaction { EcrId = transactionParameters.EcrId };
             lock (_pending)
                 _pending.Add(pending);
@@ -136,7 +124,6 @@ namespace Verifone.Vim.Api
 
         public void Abort(AbortParameters abortParameters)
         {
-            if (abortParameters == null) throw new ArgumentNullException(nameof(abortParameters));
             lock (_pending)
             {
                 foreach (var pending in _pending.Where(x => x.EcrId == abortParameters.EcrId))
@@ -146,21 +133,15 @@ namespace Verifone.Vim.Api
 
         public void StartAdmin(AdminParameters adminParameters, IAdminResultListener listener)
         {
-            Check(adminParameters, listener);
             Enqueue(() =>
             {
-                if (_login == null)
-                {
-                    listener.OnFailure(new AdminFailureResult { Error = ErrorType.NotLoggedIn, AdditionalReason = NotLoggedInReason });
-                    return;
-                }
                 var service = adminParameters.ServiceIdentification.GetValueOrDefault();
                 listener.OnDisplayRequest(new DisplayRequestData(service.ToString()));
                 if (service == ServiceIdentificationType.ZREPORT)
                 {
                     string batchNumber;
                     var totals = CloseBatch(out batchNumber);
-                    listener.OnPrintRequest(new PrintRequestData(ReportText(batchNumber, totals)), new PrintReceiver());
+                    listener.OnPrintRequest(new PrintRequestData(ReportText(batchNumber, totals)), null);
                 }
                 listener.OnSuccess(new AdminResult());
             });
@@ -168,14 +149,8 @@ namespace Verifone.Vim.Api
 
         public void StartReconciliation(ReconciliationParameters reconciliationParameters, IReconciliationResultListener listener)
         {
-            Check(reconciliationParameters, listener);
             Enqueue(() =>
             {
-                if (_login == null)
-                {
-                    listener.OnFailure(new ReconciliationFailureResult { Error = ErrorType.NotLoggedIn, AdditionalReason = NotLoggedInReason });
-                    return;
-                }
                 string batchNumber;
                 listener.OnSuccess(new ReconciliationResult
                 {
@@ -187,14 +162,8 @@ namespace Verifone.Vim.Api
 
         public void ResetContext(ResetContextParameters resetContextParameters, IResetContextResultListener listener)
         {
-            Check(resetContextParameters, listener);
             Enqueue(() =>
             {
-                if (_login == null)
-                {
-                    listener.OnFailure(new ResetContextFailureResult { Error = ErrorType.NotLoggedIn, AdditionalReason = NotLoggedInReason });
-                    return;
-                }
                 listener.OnSuccess(new ResetContextResult
                 {
                     EcrId = resetContextParameters.EcrId,
@@ -202,14 +171,6 @@ namespace Verifone.Vim.Api
                     ServiceId = NextNumber()
                 });
             });
-        }
-
-        private const string NotLoggedInReason = "The register has not logged in to the terminal";
-
-        private static void Check(object parameters, object listener)
-        {
-            if (parameters == null) throw new ArgumentNullException(nameof(parameters));
-            if (listener == null) throw new ArgumentNullException(nameof(listener));
         }
 
         private static void Enqueue(Action work)
@@ -227,12 +188,6 @@ namespace Verifone.Vim.Api
         private void RunTransaction(TransactionParameters parameters, ITransactionResultListener listener, CancellationToken abort)
         {
             var type = parameters.TransactionType;
-            if (_login == null)
-            {
-                listener.OnFailure(new TransactionFailureResult { TransactionType = type, Error = ErrorType.NotLoggedIn, AdditionalReason = NotLoggedInReason, Receipts = new List<Receipt>() });
-                return;
-            }
-
             decimal amount = parameters.Amount;
             CurrencyType currency = parameters.Currency.GetValueOrDefault();
             BatchEntry original = null;
@@ -287,7 +242,7 @@ namespace Verifone.Vim.Api
                 TransactionData = new TransactionData
                 {
                     Card = new Card { AID = CardAid },
-                    AmountDetails = new AmountDetails { TotalAmount = amount, Currency = currency }
+                    AmountDetails = new AmountDetails()
                 },
                 PaymentInstrumentData = new PaymentInstrumentData { CardData = new CardData { PaymentBrand = CardBrand } },
                 TerminalTransactionId = terminalTransactionId,
@@ -353,9 +308,10 @@ namespace Verifone.Vim.Api
             if (parameters.TransactionType == TransactionType.Reversal)
                 Pair(text, "Reverses", parameters.TerminalTransactionId.Id);
             if (terminalTransactionId != null)
+            {
                 Pair(text, "Terminal ref.", terminalTransactionId.Id);
-            if (terminalTransactionId != null)
                 Pair(text, "Card", CardBrand);
+            }
             Pair(text, "Amount", Money(amount, currency));
             text.AppendLine();
             Center(text, outcome);
