@@ -1,13 +1,13 @@
 /*
  * Bindable item category for the category list and the item forms. Setters raise PropertyChanged
- * on every assignment; Image holds the picture bytes and ImagePath the file picked for a new one.
+ * when the value changes; Image holds the picture bytes and ImagePath the file picked for a new one.
  */
-using System.ComponentModel;
+using Pos_dk.Models.Restaurant;
 using System.Windows;
 
 namespace Pos_dk.Models
 {
-    public class CategoryModel : INotifyPropertyChanged
+    public class CategoryModel : ObservableObject
     {
         private int id;
         private string name;
@@ -18,91 +18,13 @@ namespace Pos_dk.Models
         private int itemCount;
         private bool canDelete;
 
-        public int Id
-        {
-            get => id;
-            set
-            {
-                id = value;
-                RaisePropertyChanged(nameof(Id));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                RaisePropertyChanged(nameof(Name));
-            }
-        }
-
-        public bool IsActive
-        {
-            get => isActive;
-            set
-            {
-                isActive = value;
-                RaisePropertyChanged(nameof(IsActive));
-            }
-        }
-
-        public byte[] Image
-        {
-            get => image;
-            set
-            {
-                image = value;
-                RaisePropertyChanged(nameof(Image));
-            }
-        }
-
-        public string ImagePath
-        {
-            get => imagePath;
-            set
-            {
-                imagePath = value;
-                RaisePropertyChanged(nameof(ImagePath));
-            }
-        }
-
-        public Visibility RemoveImageVisibility
-        {
-            get => removeImageVisibility;
-            set
-            {
-                removeImageVisibility = value;
-                RaisePropertyChanged(nameof(RemoveImageVisibility));
-            }
-        }
-
-        public int ItemCount
-        {
-            get => itemCount;
-            set
-            {
-                itemCount = value;
-                RaisePropertyChanged(nameof(ItemCount));
-            }
-        }
-
-        public bool CanDelete
-        {
-            get => canDelete;
-            set
-            {
-                canDelete = value;
-                RaisePropertyChanged(nameof(CanDelete));
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
+        public int Id { get => id; set => SetProperty(ref id, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public bool IsActive { get => isActive; set => SetProperty(ref isActive, value); }
+        public byte[] Image { get => image; set => SetProperty(ref image, value); }
+        public string ImagePath { get => imagePath; set => SetProperty(ref imagePath, value); }
+        public Visibility RemoveImageVisibility { get => removeImageVisibility; set => SetProperty(ref removeImageVisibility, value); }
+        public int ItemCount { get => itemCount; set => SetProperty(ref itemCount, value); }
+        public bool CanDelete { get => canDelete; set => SetProperty(ref canDelete, value); }
     }
 }

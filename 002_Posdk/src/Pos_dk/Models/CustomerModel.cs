@@ -1,14 +1,14 @@
 /*
  * Bindable customer record for the customer list, the sale screens and the invoice print. Setters
- * raise PropertyChanged on every assignment. The password is kept privately: Password reads back
+ * raise PropertyChanged when the value changes. The password is kept privately: Password reads back
  * masked and writes the raw value, PasswordValue reads the raw value. Clone returns a shallow copy.
  */
+using Pos_dk.Models.Restaurant;
 using System.Collections.Generic;
-using System.ComponentModel;
 
 namespace Pos_dk.Models
 {
-    public class CustomerModel : INotifyPropertyChanged
+    public class CustomerModel : ObservableObject
     {
         private int id;
         private int customerId;
@@ -30,135 +30,19 @@ namespace Pos_dk.Models
         private PriceLevelModel selectedPriceLevel;
         private string password;
 
-        public int Id
-        {
-            get => id;
-            set
-            {
-                id = value;
-                OnPropertyChanged(nameof(Id));
-            }
-        }
-
-        public int CustomerId
-        {
-            get => customerId;
-            set
-            {
-                customerId = value;
-                OnPropertyChanged(nameof(CustomerId));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                OnPropertyChanged(nameof(Name));
-            }
-        }
-
-        public string Address
-        {
-            get => address;
-            set
-            {
-                address = value;
-                OnPropertyChanged(nameof(Address));
-            }
-        }
-
-        public string PostalCode
-        {
-            get => postalCode;
-            set
-            {
-                postalCode = value;
-                OnPropertyChanged(nameof(PostalCode));
-            }
-        }
-
-        public string City
-        {
-            get => city;
-            set
-            {
-                city = value;
-                OnPropertyChanged(nameof(City));
-            }
-        }
-
-        public string PhoneNo
-        {
-            get => phoneNo;
-            set
-            {
-                phoneNo = value;
-                OnPropertyChanged(nameof(PhoneNo));
-            }
-        }
-
-        public string Email
-        {
-            get => email;
-            set
-            {
-                email = value;
-                OnPropertyChanged(nameof(Email));
-            }
-        }
-
-        public string PersonalId
-        {
-            get => personalId;
-            set
-            {
-                personalId = value;
-                OnPropertyChanged(nameof(PersonalId));
-            }
-        }
-
-        public string WebSite
-        {
-            get => webSite;
-            set
-            {
-                webSite = value;
-                OnPropertyChanged(nameof(WebSite));
-            }
-        }
-
-        public string Comment
-        {
-            get => comment;
-            set
-            {
-                comment = value;
-                OnPropertyChanged(nameof(Comment));
-            }
-        }
-
-        public string CardId
-        {
-            get => cardId;
-            set
-            {
-                cardId = value;
-                OnPropertyChanged(nameof(CardId));
-            }
-        }
-
-        public decimal MaxCredit
-        {
-            get => maxCredit;
-            set
-            {
-                maxCredit = value;
-                OnPropertyChanged(nameof(MaxCredit));
-            }
-        }
+        public int Id { get => id; set => SetProperty(ref id, value); }
+        public int CustomerId { get => customerId; set => SetProperty(ref customerId, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public string Address { get => address; set => SetProperty(ref address, value); }
+        public string PostalCode { get => postalCode; set => SetProperty(ref postalCode, value); }
+        public string City { get => city; set => SetProperty(ref city, value); }
+        public string PhoneNo { get => phoneNo; set => SetProperty(ref phoneNo, value); }
+        public string Email { get => email; set => SetProperty(ref email, value); }
+        public string PersonalId { get => personalId; set => SetProperty(ref personalId, value); }
+        public string WebSite { get => webSite; set => SetProperty(ref webSite, value); }
+        public string Comment { get => comment; set => SetProperty(ref comment, value); }
+        public string CardId { get => cardId; set => SetProperty(ref cardId, value); }
+        public decimal MaxCredit { get => maxCredit; set => SetProperty(ref maxCredit, value); }
 
         // The names the payments page (SaleHeaderPaymentView) shows the same values under.
         public string PostNo => PostalCode;
@@ -168,55 +52,11 @@ namespace Pos_dk.Models
         public string KortId => CardId;
         public decimal MaxKredit => MaxCredit;
 
-        public decimal TotalCredit
-        {
-            get => totalCredit;
-            set
-            {
-                totalCredit = value;
-                OnPropertyChanged(nameof(TotalCredit));
-            }
-        }
-
-        public int PriceLevel
-        {
-            get => priceLevel;
-            set
-            {
-                priceLevel = value;
-                OnPropertyChanged(nameof(PriceLevel));
-            }
-        }
-
-        public bool? IsActive
-        {
-            get => isActive;
-            set
-            {
-                isActive = value;
-                OnPropertyChanged(nameof(IsActive));
-            }
-        }
-
-        public List<PriceLevelModel> PriceLevels
-        {
-            get => priceLevels;
-            set
-            {
-                priceLevels = value;
-                OnPropertyChanged(nameof(PriceLevels));
-            }
-        }
-
-        public PriceLevelModel SelectedPriceLevel
-        {
-            get => selectedPriceLevel;
-            set
-            {
-                selectedPriceLevel = value;
-                OnPropertyChanged(nameof(SelectedPriceLevel));
-            }
-        }
+        public decimal TotalCredit { get => totalCredit; set => SetProperty(ref totalCredit, value); }
+        public int PriceLevel { get => priceLevel; set => SetProperty(ref priceLevel, value); }
+        public bool? IsActive { get => isActive; set => SetProperty(ref isActive, value); }
+        public List<PriceLevelModel> PriceLevels { get => priceLevels; set => SetProperty(ref priceLevels, value); }
+        public PriceLevelModel SelectedPriceLevel { get => selectedPriceLevel; set => SetProperty(ref selectedPriceLevel, value); }
 
         /// <summary>
         /// Reading gives one '*' per stored character; writing stores the raw value.
@@ -224,32 +64,17 @@ namespace Pos_dk.Models
         public string Password
         {
             get { return (password != null && password.Length > 0) ? new string('*', password.Length) : string.Empty; }
-            set
-            {
-                password = value;
-                OnPropertyChanged("Password");
-            }
+            set { SetProperty(ref password, value); }
         }
 
         /// <summary>
-        /// Gives the raw stored password, or an empty string when none was set; writes are ignored.
+        /// Gives the raw stored password, or an empty string when none was set.
         /// </summary>
-        public string PasswordValue
-        {
-            get { return (password ?? string.Empty); }
-            set { }
-        }
+        public string PasswordValue => password ?? string.Empty;
 
         public CustomerModel Clone()
         {
             return (CustomerModel)this.MemberwiseClone();
         }
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

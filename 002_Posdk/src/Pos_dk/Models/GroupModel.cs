@@ -1,13 +1,13 @@
 /*
- * Bindable item group for the group list and the item forms. Setters raise PropertyChanged on every
- * assignment; Image holds the picture bytes and ImagePath the file picked for a new group.
+ * Bindable item group for the group list and the item forms. Setters raise PropertyChanged when the
+ * value changes; Image holds the picture bytes and ImagePath the file picked for a new group.
  */
-using System.ComponentModel;
+using Pos_dk.Models.Restaurant;
 using System.Windows;
 
 namespace Pos_dk.Models
 {
-    public class GroupModel : INotifyPropertyChanged
+    public class GroupModel : ObservableObject
     {
         private int id;
         private string name;
@@ -22,131 +22,17 @@ namespace Pos_dk.Models
         private int itemCount;
         private bool canDelete;
 
-        public int Id
-        {
-            get => id;
-            set
-            {
-                id = value;
-                RaisePropertyChanged(nameof(Id));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                RaisePropertyChanged(nameof(Name));
-            }
-        }
-
-        public string Description
-        {
-            get => description;
-            set
-            {
-                description = value;
-                RaisePropertyChanged(nameof(Description));
-            }
-        }
-
-        public bool IsActive
-        {
-            get => isActive;
-            set
-            {
-                isActive = value;
-                RaisePropertyChanged(nameof(IsActive));
-            }
-        }
-
-        public bool ShowSubMenu
-        {
-            get => showSubMenu;
-            set
-            {
-                showSubMenu = value;
-                RaisePropertyChanged(nameof(ShowSubMenu));
-            }
-        }
-
-        public int GroupMiniAge
-        {
-            get => groupMiniAge;
-            set
-            {
-                groupMiniAge = value;
-                RaisePropertyChanged(nameof(GroupMiniAge));
-            }
-        }
-
-        public string GroupMiniAgeColor
-        {
-            get => groupMiniAgeColor;
-            set
-            {
-                groupMiniAgeColor = value;
-                RaisePropertyChanged(nameof(GroupMiniAgeColor));
-            }
-        }
-
-        public byte[] Image
-        {
-            get => image;
-            set
-            {
-                image = value;
-                RaisePropertyChanged(nameof(Image));
-            }
-        }
-
-        public string ImagePath
-        {
-            get => imagePath;
-            set
-            {
-                imagePath = value;
-                RaisePropertyChanged(nameof(ImagePath));
-            }
-        }
-
-        public Visibility RemoveImageVisibility
-        {
-            get => removeImageVisibility;
-            set
-            {
-                removeImageVisibility = value;
-                RaisePropertyChanged(nameof(RemoveImageVisibility));
-            }
-        }
-
-        public int ItemCount
-        {
-            get => itemCount;
-            set
-            {
-                itemCount = value;
-                RaisePropertyChanged(nameof(ItemCount));
-            }
-        }
-
-        public bool CanDelete
-        {
-            get => canDelete;
-            set
-            {
-                canDelete = value;
-                RaisePropertyChanged(nameof(CanDelete));
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
+        public int Id { get => id; set => SetProperty(ref id, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public string Description { get => description; set => SetProperty(ref description, value); }
+        public bool IsActive { get => isActive; set => SetProperty(ref isActive, value); }
+        public bool ShowSubMenu { get => showSubMenu; set => SetProperty(ref showSubMenu, value); }
+        public int GroupMiniAge { get => groupMiniAge; set => SetProperty(ref groupMiniAge, value); }
+        public string GroupMiniAgeColor { get => groupMiniAgeColor; set => SetProperty(ref groupMiniAgeColor, value); }
+        public byte[] Image { get => image; set => SetProperty(ref image, value); }
+        public string ImagePath { get => imagePath; set => SetProperty(ref imagePath, value); }
+        public Visibility RemoveImageVisibility { get => removeImageVisibility; set => SetProperty(ref removeImageVisibility, value); }
+        public int ItemCount { get => itemCount; set => SetProperty(ref itemCount, value); }
+        public bool CanDelete { get => canDelete; set => SetProperty(ref canDelete, value); }
     }
 }

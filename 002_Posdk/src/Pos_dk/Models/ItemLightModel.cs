@@ -1,13 +1,13 @@
 /*
  * A light item row: the few item fields the item search, the inventory count, the offer form and
- * the web shop upload need. Setters raise PropertyChanged on every assignment, so the inventory
+ * the web shop upload need. Setters raise PropertyChanged when the value changes, so the inventory
  * form sees Barcode and Quantity cleared after each scan.
  */
-using System.ComponentModel;
+using Pos_dk.Models.Restaurant;
 
 namespace Pos_dk.Models
 {
-    public class ItemLightModel : INotifyPropertyChanged
+    public class ItemLightModel : ObservableObject
     {
         private int id;
         private int number;
@@ -22,131 +22,17 @@ namespace Pos_dk.Models
         private int wordPressCategoryId;
         private bool isShowInWebShop;
 
-        public int Id
-        {
-            get => id;
-            set
-            {
-                id = value;
-                RaisePropertyChanged(nameof(Id));
-            }
-        }
-
-        public int Number
-        {
-            get => number;
-            set
-            {
-                number = value;
-                RaisePropertyChanged(nameof(Number));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                RaisePropertyChanged(nameof(Name));
-            }
-        }
-
-        public string Description
-        {
-            get => description;
-            set
-            {
-                description = value;
-                RaisePropertyChanged(nameof(Description));
-            }
-        }
-
-        public string Barcode
-        {
-            get => barcode;
-            set
-            {
-                barcode = value;
-                RaisePropertyChanged(nameof(Barcode));
-            }
-        }
-
-        public decimal Price
-        {
-            get => price;
-            set
-            {
-                price = value;
-                RaisePropertyChanged(nameof(Price));
-            }
-        }
-
-        public int Quantity
-        {
-            get => quantity;
-            set
-            {
-                quantity = value;
-                RaisePropertyChanged(nameof(Quantity));
-            }
-        }
-
-        public int GroupId
-        {
-            get => groupId;
-            set
-            {
-                groupId = value;
-                RaisePropertyChanged(nameof(GroupId));
-            }
-        }
-
-        public int UnitId
-        {
-            get => unitId;
-            set
-            {
-                unitId = value;
-                RaisePropertyChanged(nameof(UnitId));
-            }
-        }
-
-        public int WordPressId
-        {
-            get => wordPressId;
-            set
-            {
-                wordPressId = value;
-                RaisePropertyChanged(nameof(WordPressId));
-            }
-        }
-
-        public int WordPressCategoryId
-        {
-            get => wordPressCategoryId;
-            set
-            {
-                wordPressCategoryId = value;
-                RaisePropertyChanged(nameof(WordPressCategoryId));
-            }
-        }
-
-        public bool IsShowInWebShop
-        {
-            get => isShowInWebShop;
-            set
-            {
-                isShowInWebShop = value;
-                RaisePropertyChanged(nameof(IsShowInWebShop));
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
+        public int Id { get => id; set => SetProperty(ref id, value); }
+        public int Number { get => number; set => SetProperty(ref number, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public string Description { get => description; set => SetProperty(ref description, value); }
+        public string Barcode { get => barcode; set => SetProperty(ref barcode, value); }
+        public decimal Price { get => price; set => SetProperty(ref price, value); }
+        public int Quantity { get => quantity; set => SetProperty(ref quantity, value); }
+        public int GroupId { get => groupId; set => SetProperty(ref groupId, value); }
+        public int UnitId { get => unitId; set => SetProperty(ref unitId, value); }
+        public int WordPressId { get => wordPressId; set => SetProperty(ref wordPressId, value); }
+        public int WordPressCategoryId { get => wordPressCategoryId; set => SetProperty(ref wordPressCategoryId, value); }
+        public bool IsShowInWebShop { get => isShowInWebShop; set => SetProperty(ref isShowInWebShop, value); }
     }
 }

@@ -4,11 +4,12 @@
  * the fact IsChanged until AcceptChanges; ItemNutritionalFactId is the item's row for this fact,
  * 0 while the item has none.
  */
+using Pos_dk.Models.Restaurant;
 using System.ComponentModel;
 
 namespace Pos_dk.Models
 {
-    public class NutritionalFactModel : INotifyPropertyChanged, IChangeTracking
+    public class NutritionalFactModel : ObservableObject, IChangeTracking
     {
         private int id;
         private string name;
@@ -19,65 +20,19 @@ namespace Pos_dk.Models
         private string stringValue;
         private bool isChanged;
 
-        public int Id
-        {
-            get => id;
-            set
-            {
-                id = value;
-                RaisePropertyChanged(nameof(Id));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                RaisePropertyChanged(nameof(Name));
-            }
-        }
-
-        public string Unit
-        {
-            get => unit;
-            set
-            {
-                unit = value;
-                RaisePropertyChanged(nameof(Unit));
-            }
-        }
-
-        public bool IsMandatory
-        {
-            get => isMandatory;
-            set
-            {
-                isMandatory = value;
-                RaisePropertyChanged(nameof(IsMandatory));
-            }
-        }
-
-        public int ItemNutritionalFactId
-        {
-            get => itemNutritionalFactId;
-            set
-            {
-                itemNutritionalFactId = value;
-                RaisePropertyChanged(nameof(ItemNutritionalFactId));
-            }
-        }
+        public int Id { get => id; set => SetProperty(ref id, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public string Unit { get => unit; set => SetProperty(ref unit, value); }
+        public bool IsMandatory { get => isMandatory; set => SetProperty(ref isMandatory, value); }
+        public int ItemNutritionalFactId { get => itemNutritionalFactId; set => SetProperty(ref itemNutritionalFactId, value); }
 
         public decimal Value
         {
             get => this.value;
             set
             {
-                if (this.value != value)
+                if (SetProperty(ref this.value, value))
                     IsChanged = true;
-                this.value = value;
-                RaisePropertyChanged(nameof(Value));
             }
         }
 
@@ -86,32 +41,16 @@ namespace Pos_dk.Models
             get => stringValue;
             set
             {
-                stringValue = value;
+                SetProperty(ref stringValue, value);
                 Value = Helper.TryParse.ReturnDecimalFromText(value);
-                RaisePropertyChanged(nameof(StringValue));
             }
         }
 
-        public bool IsChanged
-        {
-            get => isChanged;
-            set
-            {
-                isChanged = value;
-                RaisePropertyChanged(nameof(IsChanged));
-            }
-        }
+        public bool IsChanged { get => isChanged; set => SetProperty(ref isChanged, value); }
 
         public void AcceptChanges()
         {
             IsChanged = false;
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

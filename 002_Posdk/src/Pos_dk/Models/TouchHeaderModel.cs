@@ -1,13 +1,13 @@
 /*
  * Bindable touch header (a tab of touch buttons on the sale screen). Setters raise
- * PropertyChanged on every assignment. Colours are stored as text that a BrushConverter reads.
+ * PropertyChanged when the value changes. Colours are stored as text that a BrushConverter reads.
  */
-using System.ComponentModel;
+using Pos_dk.Models.Restaurant;
 using System.Windows;
 
 namespace Pos_dk.Models
 {
-    public class TouchHeaderModel : INotifyPropertyChanged
+    public class TouchHeaderModel : ObservableObject
     {
         private int id;
         private string name;
@@ -22,135 +22,30 @@ namespace Pos_dk.Models
         private int itemCount;
         private bool canDelete;
 
-        public int Id
-        {
-            get => id;
-            set
-            {
-                id = value;
-                RaisePropertyChanged(nameof(Id));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                RaisePropertyChanged(nameof(Name));
-            }
-        }
-
-        public bool Show
-        {
-            get => show;
-            set
-            {
-                show = value;
-                RaisePropertyChanged(nameof(Show));
-            }
-        }
-
-        public int Queue
-        {
-            get => queue;
-            set
-            {
-                queue = value;
-                RaisePropertyChanged(nameof(Queue));
-            }
-        }
-
-        public bool IsScaleView
-        {
-            get => isScaleView;
-            set
-            {
-                isScaleView = value;
-                RaisePropertyChanged(nameof(IsScaleView));
-            }
-        }
+        public int Id { get => id; set => SetProperty(ref id, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public bool Show { get => show; set => SetProperty(ref show, value); }
+        public int Queue { get => queue; set => SetProperty(ref queue, value); }
+        public bool IsScaleView { get => isScaleView; set => SetProperty(ref isScaleView, value); }
 
         public string BackgroundColor
         {
             get => backgroundColor;
             set
             {
-                backgroundColor = value;
-                RaisePropertyChanged(nameof(BackgroundColor));
-                RaisePropertyChanged(nameof(Color));
+                if (SetProperty(ref backgroundColor, value))
+                    OnPropertyChanged(nameof(Color));
             }
         }
 
-        public string TextColor
-        {
-            get => textColor;
-            set
-            {
-                textColor = value;
-                RaisePropertyChanged(nameof(TextColor));
-            }
-        }
-
-        public byte[] Image
-        {
-            get => image;
-            set
-            {
-                image = value;
-                RaisePropertyChanged(nameof(Image));
-            }
-        }
-
-        public string ImagePath
-        {
-            get => imagePath;
-            set
-            {
-                imagePath = value;
-                RaisePropertyChanged(nameof(ImagePath));
-            }
-        }
-
-        public Visibility RemoveImageVisibility
-        {
-            get => removeImageVisibility;
-            set
-            {
-                removeImageVisibility = value;
-                RaisePropertyChanged(nameof(RemoveImageVisibility));
-            }
-        }
-
-        public int ItemCount
-        {
-            get => itemCount;
-            set
-            {
-                itemCount = value;
-                RaisePropertyChanged(nameof(ItemCount));
-            }
-        }
-
-        public bool CanDelete
-        {
-            get => canDelete;
-            set
-            {
-                canDelete = value;
-                RaisePropertyChanged(nameof(CanDelete));
-            }
-        }
+        public string TextColor { get => textColor; set => SetProperty(ref textColor, value); }
+        public byte[] Image { get => image; set => SetProperty(ref image, value); }
+        public string ImagePath { get => imagePath; set => SetProperty(ref imagePath, value); }
+        public Visibility RemoveImageVisibility { get => removeImageVisibility; set => SetProperty(ref removeImageVisibility, value); }
+        public int ItemCount { get => itemCount; set => SetProperty(ref itemCount, value); }
+        public bool CanDelete { get => canDelete; set => SetProperty(ref canDelete, value); }
 
         // The name the touch group page (TouchHeaderView) shows the background colour under.
         public string Color { get => BackgroundColor; set => BackgroundColor = value; }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 }

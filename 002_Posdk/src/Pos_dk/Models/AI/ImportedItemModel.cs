@@ -3,11 +3,11 @@
  * as a real item. Setters raise PropertyChanged, so the grid follows the select-all box and the
  * saved state the import runner sets. A new row starts included (IsSelected).
  */
-using System.ComponentModel;
+using Pos_dk.Models.Restaurant;
 
 namespace Pos_dk.Models.AI
 {
-    public class ImportedItemModel : INotifyPropertyChanged
+    public class ImportedItemModel : ObservableObject
     {
         private bool isSelected = true;
         private string itemNo;
@@ -28,185 +28,24 @@ namespace Pos_dk.Models.AI
         private bool isSaved;
         private string validationMessage;
 
-        public bool IsSelected
-        {
-            get => isSelected;
-            set
-            {
-                isSelected = value;
-                RaisePropertyChanged(nameof(IsSelected));
-            }
-        }
-
-        public string ItemNo
-        {
-            get => itemNo;
-            set
-            {
-                itemNo = value;
-                RaisePropertyChanged(nameof(ItemNo));
-            }
-        }
-
-        public string Name
-        {
-            get => name;
-            set
-            {
-                name = value;
-                RaisePropertyChanged(nameof(Name));
-            }
-        }
-
-        public string Description
-        {
-            get => description;
-            set
-            {
-                description = value;
-                RaisePropertyChanged(nameof(Description));
-            }
-        }
-
-        public string Barcode
-        {
-            get => barcode;
-            set
-            {
-                barcode = value;
-                RaisePropertyChanged(nameof(Barcode));
-            }
-        }
-
-        public string Unit
-        {
-            get => unit;
-            set
-            {
-                unit = value;
-                RaisePropertyChanged(nameof(Unit));
-            }
-        }
-
-        public string GroupName
-        {
-            get => groupName;
-            set
-            {
-                groupName = value;
-                RaisePropertyChanged(nameof(GroupName));
-            }
-        }
-
-        public string Category
-        {
-            get => category;
-            set
-            {
-                category = value;
-                RaisePropertyChanged(nameof(Category));
-            }
-        }
-
-        public string Producer
-        {
-            get => producer;
-            set
-            {
-                producer = value;
-                RaisePropertyChanged(nameof(Producer));
-            }
-        }
-
-        public string SupplierName
-        {
-            get => supplierName;
-            set
-            {
-                supplierName = value;
-                RaisePropertyChanged(nameof(SupplierName));
-            }
-        }
-
-        public string SupplierItemNo
-        {
-            get => supplierItemNo;
-            set
-            {
-                supplierItemNo = value;
-                RaisePropertyChanged(nameof(SupplierItemNo));
-            }
-        }
-
-        public decimal SalesPrice
-        {
-            get => salesPrice;
-            set
-            {
-                salesPrice = value;
-                RaisePropertyChanged(nameof(SalesPrice));
-            }
-        }
-
-        public decimal CostPrice
-        {
-            get => costPrice;
-            set
-            {
-                costPrice = value;
-                RaisePropertyChanged(nameof(CostPrice));
-            }
-        }
-
-        public decimal VatRate
-        {
-            get => vatRate;
-            set
-            {
-                vatRate = value;
-                RaisePropertyChanged(nameof(VatRate));
-            }
-        }
-
-        public decimal Weight
-        {
-            get => weight;
-            set
-            {
-                weight = value;
-                RaisePropertyChanged(nameof(Weight));
-            }
-        }
-
-        public decimal Volume
-        {
-            get => volume;
-            set
-            {
-                volume = value;
-                RaisePropertyChanged(nameof(Volume));
-            }
-        }
-
-        public bool IsSaved
-        {
-            get => isSaved;
-            set
-            {
-                isSaved = value;
-                RaisePropertyChanged(nameof(IsSaved));
-            }
-        }
-
-        public string ValidationMessage
-        {
-            get => validationMessage;
-            set
-            {
-                validationMessage = value;
-                RaisePropertyChanged(nameof(ValidationMessage));
-            }
-        }
+        public bool IsSelected { get => isSelected; set => SetProperty(ref isSelected, value); }
+        public string ItemNo { get => itemNo; set => SetProperty(ref itemNo, value); }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        public string Description { get => description; set => SetProperty(ref description, value); }
+        public string Barcode { get => barcode; set => SetProperty(ref barcode, value); }
+        public string Unit { get => unit; set => SetProperty(ref unit, value); }
+        public string GroupName { get => groupName; set => SetProperty(ref groupName, value); }
+        public string Category { get => category; set => SetProperty(ref category, value); }
+        public string Producer { get => producer; set => SetProperty(ref producer, value); }
+        public string SupplierName { get => supplierName; set => SetProperty(ref supplierName, value); }
+        public string SupplierItemNo { get => supplierItemNo; set => SetProperty(ref supplierItemNo, value); }
+        public decimal SalesPrice { get => salesPrice; set => SetProperty(ref salesPrice, value); }
+        public decimal CostPrice { get => costPrice; set => SetProperty(ref costPrice, value); }
+        public decimal VatRate { get => vatRate; set => SetProperty(ref vatRate, value); }
+        public decimal Weight { get => weight; set => SetProperty(ref weight, value); }
+        public decimal Volume { get => volume; set => SetProperty(ref volume, value); }
+        public bool IsSaved { get => isSaved; set => SetProperty(ref isSaved, value); }
+        public string ValidationMessage { get => validationMessage; set => SetProperty(ref validationMessage, value); }
 
         // The names the AI readers and the import runner set and read the same values under.
         public string ItemNumber { get => ItemNo; set => ItemNo = value; }
@@ -214,12 +53,5 @@ namespace Pos_dk.Models.AI
         public decimal Price { get => SalesPrice; set => SalesPrice = value; }
         public decimal BuyPrice { get => CostPrice; set => CostPrice = value; }
         public decimal TaxPercent { get => VatRate; set => VatRate = value; }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 }

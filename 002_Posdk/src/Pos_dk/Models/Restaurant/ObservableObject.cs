@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace Pos_dk.Models.Restaurant
 {
     /// <summary>
-    /// Base of the restaurant container models: raises PropertyChanged when a property gets a new value.
+    /// Base of the restaurant container models and the bindable list models: raises PropertyChanged when a property gets a new value.
     /// </summary>
     public abstract class ObservableObject : INotifyPropertyChanged
     {

@@ -2,16 +2,10 @@
 namespace Pos_dk.Models.WordPress
 {
     /// <summary>
-    /// The billing address of a web shop order.
+    /// The billing address of a web shop order: the fields of a shipping address, with email and phone.
     /// </summary>
-    public class WP_BillingModel
+    public class WP_BillingModel : WP_ShippingModel
     {
-        public string first_name { get; set; }
-        public string last_name { get; set; }
-        public string address_1 { get; set; }
-        public string address_2 { get; set; }
-        public string city { get; set; }
-        public string postcode { get; set; }
         public string email { get; set; }
         public string phone { get; set; }
     }
