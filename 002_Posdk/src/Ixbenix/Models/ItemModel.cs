@@ -421,10 +421,8 @@ namespace Pos_dk.Models
         public string Description { get => description; set { description = value; RaisePropertyChanged("Description"); } }
         public bool ItemIsChanged { get => itemIsChanged; set { itemIsChanged = value; RaisePropertyChanged("ItemIsChanged"); } }
         /// <summary>
-        /// Sale options the touch buttons of the sale view read when an item is touched: DisplayPrice 1
-        /// only shows the price, Priceifqty 1 gives the price Ifqtyprice at the quantity IfQuantity,
-        /// UsePriceOneTime takes the price of the current sale, and a Group other than 0 adds
-        /// nothing. They are filled where the item's query returns columns of these names.
+        /// Sale options the sale view reads when a touch item is chosen; filled where the item's query
+        /// returns columns of these names.
         /// </summary>
         public bool IsApi { get => isApi; set { isApi = value; RaisePropertyChanged("IsApi"); } }
         public int DisplayPrice { get => displayPrice; set { displayPrice = value; RaisePropertyChanged("DisplayPrice"); } }
