@@ -57,93 +57,33 @@ namespace Pos_dk.View
         /// <summary>The answer once the dialog is closed: true for OK/Yes, false for Cancel/No.</summary>
         public bool? Value => DialogResult;
 
-        /// <summary>
-        /// Info message with the OK button labelled <paramref name="okText"/>; a Cancel button
-        /// labelled <paramref name="cancelText"/> is shown only when that text is not empty.
-        /// </summary>
-        public MessageBoxCustom(string messageBoxText, string okText, string cancelText)
-            : this(messageBoxText, MessageType.Info, string.IsNullOrEmpty(cancelText) ? MessageButtons.Ok : MessageButtons.OkCancel)
-        {
-            if (!string.IsNullOrEmpty(okText))
-            {
-                BtnOk.Content = okText;
-            }
-            if (!string.IsNullOrEmpty(cancelText))
-            {
-                BtnCancel.Content = cancelText;
-            }
-        }
-
         private void SetType(MessageType messageBoxType)
         {
-            string title;
-            Color color;
-            switch (messageBoxType)
+            Title = messageBoxType.ToString();
+            TxtTitle.Text = Title;
+            TitleBar.Background = messageBoxType switch
             {
-                case MessageType.Confirmation:
-                    title = "Confirmation";
-                    color = Color.FromRgb(0x46, 0x82, 0xB4);
-                    break;
-                case MessageType.Success:
-                    title = "Success";
-                    color = Color.FromRgb(0x2E, 0x7D, 0x32);
-                    break;
-                case MessageType.Warning:
-                    title = "Warning";
-                    color = Color.FromRgb(0xEF, 0x8F, 0x00);
-                    break;
-                case MessageType.Error:
-                    title = "Error";
-                    color = Color.FromRgb(0xC6, 0x28, 0x28);
-                    break;
-                default:
-                    title = "Info";
-                    color = Color.FromRgb(0x1E, 0x88, 0xE5);
-                    break;
-            }
-            Title = title;
-            TxtTitle.Text = title;
-            TitleBar.Background = new SolidColorBrush(color);
+                MessageType.Confirmation => Brushes.SteelBlue,
+                MessageType.Success => Brushes.ForestGreen,
+                MessageType.Warning => Brushes.DarkOrange,
+                MessageType.Error => Brushes.Firebrick,
+                _ => Brushes.DodgerBlue
+            };
         }
 
         private void SetButtons(MessageButtons button)
         {
-            BtnOk.Visibility = Visibility.Collapsed;
-            BtnCancel.Visibility = Visibility.Collapsed;
-            BtnYes.Visibility = Visibility.Collapsed;
-            BtnNo.Visibility = Visibility.Collapsed;
-
-            switch (button)
+            if (button == MessageButtons.YesNo)
             {
-                case MessageButtons.OkCancel:
-                    BtnOk.Visibility = Visibility.Visible;
-                    BtnCancel.Visibility = Visibility.Visible;
-                    break;
-                case MessageButtons.YesNo:
-                    BtnYes.Visibility = Visibility.Visible;
-                    BtnNo.Visibility = Visibility.Visible;
-                    BtnOk.IsDefault = false;
-                    BtnYes.IsDefault = true;
-                    break;
-                default:
-                    BtnOk.Visibility = Visibility.Visible;
-                    break;
+                BtnOk.Content = "Yes";
+                BtnCancel.Content = "No";
             }
+            BtnCancel.Visibility = button == MessageButtons.Ok ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
-        }
-
-        private void BtnYes_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-        }
-
-        private void BtnNo_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
         }
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e)

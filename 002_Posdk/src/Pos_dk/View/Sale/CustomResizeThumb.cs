@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
@@ -14,17 +13,6 @@ namespace Pos_dk.View.Sale
         public const double _moveMarge = 10;
         public const double _moveParameter = 2;
 
-        public static readonly DependencyProperty targetTheEdgeProperty =
-            DependencyProperty.Register(
-                "targetTheEdge",
-                typeof(Border),
-                typeof(CustomResizeThumb),
-                new PropertyMetadata(null));
-
-        public Border targetTheEdge
-        {
-            get { return (Border)GetValue(targetTheEdgeProperty); }
-            set { SetValue(targetTheEdgeProperty, value); }
-        }
+        public Border targetTheEdge { get; set; }
     }
 }

@@ -26,12 +26,5 @@ namespace Pos_dk.View.Sale
             employeeCheckProperty = CheckBoxEmployeeCheck.IsChecked == true;
             DialogResult = true;
         }
-
-        private void Cancel_Click(object sender, RoutedEventArgs e)
-        {
-            IsForce = false;
-            employeeCheckProperty = false;
-            DialogResult = false;
-        }
     }
 }

@@ -15,9 +15,6 @@ namespace Pos_dk.View.Sale
     /// </summary>
     public partial class OptionsForm : Window
     {
-        private readonly GetData _getData;
-        private readonly List<ItemModel> _selectionOrder = new List<ItemModel>();
-
         public bool isItemDetailsChanged { get; private set; }
         public ItemModel ItemLineProperty { get; private set; }
         public List<ItemModel> itemTouchLineListProperty { get; private set; } = new List<ItemModel>();
@@ -25,24 +22,12 @@ namespace Pos_dk.View.Sale
         public OptionsForm(ItemModel item)
         {
             InitializeComponent();
-            _getData = new GetData();
             TextBlockItem.Text = item.DescriptionOrModelNo;
-            ListBoxOptions.SelectionChanged += (s, e) =>
-            {
-                foreach (ItemModel removed in e.RemovedItems)
-                {
-                    _selectionOrder.Remove(removed);
-                }
-                foreach (ItemModel added in e.AddedItems)
-                {
-                    _selectionOrder.Add(added);
-                }
-            };
             Loaded += async (s, e) =>
             {
                 try
                 {
-                    List<ItemModel> options = await _getData.VarelagerFilterAsync("", 0, 0, item.CategoryId);
+                    List<ItemModel> options = await new GetData().VarelagerFilterAsync("", 0, 0, item.CategoryId);
                     ListBoxOptions.ItemsSource = options.Where(x => x.Id != item.Id).ToList();
                 }
                 catch (Exception ex)
@@ -54,10 +39,12 @@ namespace Pos_dk.View.Sale
 
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
-            if (_selectionOrder.Count > 0)
+            // SelectedItems holds the items in the order they were chosen
+            List<ItemModel> chosen = ListBoxOptions.SelectedItems.Cast<ItemModel>().ToList();
+            if (chosen.Count > 0)
             {
-                ItemLineProperty = _selectionOrder[0];
-                itemTouchLineListProperty = _selectionOrder.Skip(1).ToList();
+                ItemLineProperty = chosen[0];
+                itemTouchLineListProperty = chosen.Skip(1).ToList();
                 isItemDetailsChanged = true;
             }
             DialogResult = true;

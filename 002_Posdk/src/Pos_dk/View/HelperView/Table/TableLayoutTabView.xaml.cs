@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Path = System.Windows.Shapes.Path;
 
@@ -24,14 +23,8 @@ namespace Pos_dk.View.HelperView.Table
         private const double MinTableSize = 40;
         private const double ChairSize = 24;
 
-        private enum LayoutMode
-        {
-            SelectMove,
-            Draw
-        }
-
         private readonly bool _isReadOnly;
-        private LayoutMode _mode = LayoutMode.SelectMove;
+        private bool _isDrawMode;
         private readonly List<TableDto> _tables = new List<TableDto>();
         private readonly Dictionary<Guid, TableContainer> _containers = new Dictionary<Guid, TableContainer>();
         private TableDto _selectedTable;
@@ -41,7 +34,6 @@ namespace Pos_dk.View.HelperView.Table
         private Rectangle _drawRectangle;
 
         private TableDto _dragTable;
-        private ChairDto _dragChair;
         private Point _dragStartMouse;
         private double _dragStartX;
         private double _dragStartY;
@@ -67,7 +59,7 @@ namespace Pos_dk.View.HelperView.Table
 
         public List<TableDto> GetTables()
         {
-            return new List<TableDto>(_tables);
+            return _tables;
         }
 
         public void LoadTablesFrom(List<TableDto> tables)
@@ -75,7 +67,7 @@ namespace Pos_dk.View.HelperView.Table
             ObjectsCanvas.Children.Clear();
             _tables.Clear();
             _containers.Clear();
-            foreach (TableDto table in tables.Where(x => x != null))
+            foreach (TableDto table in tables)
             {
                 AddTable(table);
             }
@@ -96,17 +88,8 @@ namespace Pos_dk.View.HelperView.Table
                 return;
             }
 
-            BitmapImage image = new BitmapImage();
-            using (MemoryStream stream = new MemoryStream(bytes))
-            {
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = stream;
-                image.EndInit();
-            }
-            image.Freeze();
             BackgroundImageBytes = bytes;
-            BackgroundImage.Source = image;
+            BackgroundImage.Source = new GlobalFunctions().GetBitmapImageFromByte(bytes);
         }
 
         public void ClearBackgroundImage()
@@ -182,17 +165,13 @@ namespace Pos_dk.View.HelperView.Table
 
         public void SetModeDraw()
         {
-            if (_isReadOnly)
-            {
-                return;
-            }
-            _mode = LayoutMode.Draw;
+            _isDrawMode = true;
             ObjectsCanvas.Cursor = Cursors.Cross;
         }
 
         public void SetModeSelectMove()
         {
-            _mode = LayoutMode.SelectMove;
+            _isDrawMode = false;
             ObjectsCanvas.Cursor = null;
         }
 
@@ -201,11 +180,6 @@ namespace Pos_dk.View.HelperView.Table
         /// </summary>
         public void AddChairFromToolbar()
         {
-            if (_isReadOnly)
-            {
-                return;
-            }
-
             TableDto table = _selectedTable ?? _tables.LastOrDefault();
             if (table == null)
             {
@@ -230,7 +204,6 @@ namespace Pos_dk.View.HelperView.Table
                 child.ReleaseAllTouchCaptures();
             }
             _dragTable = null;
-            _dragChair = null;
             RemoveDrawRectangle();
         }
 
@@ -299,14 +272,9 @@ namespace Pos_dk.View.HelperView.Table
                 Background = Brushes.Transparent
             };
 
-            PathFigure figure = new PathFigure { StartPoint = table.OutlinePoints[0], IsClosed = true };
-            foreach (Point point in table.OutlinePoints.Skip(1))
-            {
-                figure.Segments.Add(new LineSegment(point, true));
-            }
             container.TablePath = new Path
             {
-                Data = new PathGeometry(new[] { figure }),
+                Data = OutlineGeometry(table.OutlinePoints),
                 Fill = ToBrush(table.BackgroundColor),
                 Stroke = Brushes.DimGray,
                 StrokeThickness = 2
@@ -341,12 +309,10 @@ namespace Pos_dk.View.HelperView.Table
                 {
                     Width = ChairSize,
                     Height = ChairSize,
-                    Fill = Brushes.SaddleBrown,
-                    Tag = chair
+                    Fill = Brushes.SaddleBrown
                 };
                 Canvas.SetLeft(seat, chair.X);
                 Canvas.SetTop(seat, chair.Y);
-                seat.MouseLeftButtonDown += (s, e) => StartChairDrag(table, chair, e);
                 container.Children.Add(seat);
             }
 
@@ -383,14 +349,17 @@ namespace Pos_dk.View.HelperView.Table
             container.MouseLeftButtonDown += (s, e) => Table_MouseLeftButtonDown(table, e);
 
             _containers[table.Id] = container;
-            if (old != null)
-            {
-                container.HasHistory = old.HasHistory;
-                container.HistoryHeaderId = old.HistoryHeaderId;
-                container.TimerText.Text = old.TimerText?.Text ?? string.Empty;
-            }
-            UpdateHistoryBadge(container);
             ObjectsCanvas.Children.Add(container);
+        }
+
+        private static Geometry OutlineGeometry(List<Point> points)
+        {
+            PathFigure figure = new PathFigure { StartPoint = points[0], IsClosed = true };
+            foreach (Point point in points.Skip(1))
+            {
+                figure.Segments.Add(new LineSegment(point, true));
+            }
+            return new PathGeometry(new[] { figure });
         }
 
         private Thumb CreateResizeThumb(TableDto table, string corner, double x, double y)
@@ -443,12 +412,7 @@ namespace Pos_dk.View.HelperView.Table
             container.Height = newHeight;
             Canvas.SetLeft(container, table.Left);
             Canvas.SetTop(container, table.Top);
-            PathFigure figure = new PathFigure { StartPoint = table.OutlinePoints[0], IsClosed = true };
-            foreach (Point point in table.OutlinePoints.Skip(1))
-            {
-                figure.Segments.Add(new LineSegment(point, true));
-            }
-            container.TablePath.Data = new PathGeometry(new[] { figure });
+            container.TablePath.Data = OutlineGeometry(table.OutlinePoints);
         }
 
         #endregion
@@ -472,33 +436,15 @@ namespace Pos_dk.View.HelperView.Table
             }
 
             _dragTable = table;
-            _dragChair = null;
             _dragStartMouse = e.GetPosition(ObjectsCanvas);
             _dragStartX = table.Left;
             _dragStartY = table.Top;
             ObjectsCanvas.CaptureMouse();
         }
 
-        private void StartChairDrag(TableDto table, ChairDto chair, MouseButtonEventArgs e)
-        {
-            if (_isReadOnly)
-            {
-                return;
-            }
-
-            e.Handled = true;
-            _selectedTable = table;
-            _dragTable = table;
-            _dragChair = chair;
-            _dragStartMouse = e.GetPosition(ObjectsCanvas);
-            _dragStartX = chair.X;
-            _dragStartY = chair.Y;
-            ObjectsCanvas.CaptureMouse();
-        }
-
         private void ObjectsCanvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (_isReadOnly || _mode != LayoutMode.Draw)
+            if (!_isDrawMode)
             {
                 return;
             }
@@ -538,34 +484,17 @@ namespace Pos_dk.View.HelperView.Table
                 return;
             }
 
-            double dx = position.X - _dragStartMouse.X;
-            double dy = position.Y - _dragStartMouse.Y;
-            if (_dragChair != null)
-            {
-                _dragChair.X = _dragStartX + dx;
-                _dragChair.Y = _dragStartY + dy;
-                Ellipse seat = _containers[_dragTable.Id].Children.OfType<Ellipse>().FirstOrDefault(x => x.Tag == _dragChair);
-                if (seat != null)
-                {
-                    Canvas.SetLeft(seat, _dragChair.X);
-                    Canvas.SetTop(seat, _dragChair.Y);
-                }
-            }
-            else
-            {
-                _dragTable.Left = Math.Max(0, _dragStartX + dx);
-                _dragTable.Top = Math.Max(0, _dragStartY + dy);
-                TableContainer container = _containers[_dragTable.Id];
-                Canvas.SetLeft(container, _dragTable.Left);
-                Canvas.SetTop(container, _dragTable.Top);
-            }
+            _dragTable.Left = Math.Max(0, _dragStartX + position.X - _dragStartMouse.X);
+            _dragTable.Top = Math.Max(0, _dragStartY + position.Y - _dragStartMouse.Y);
+            TableContainer container = _containers[_dragTable.Id];
+            Canvas.SetLeft(container, _dragTable.Left);
+            Canvas.SetTop(container, _dragTable.Top);
         }
 
         private void ObjectsCanvas_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             ObjectsCanvas.ReleaseMouseCapture();
             _dragTable = null;
-            _dragChair = null;
 
             if (_drawRectangle == null)
             {
@@ -585,7 +514,7 @@ namespace Pos_dk.View.HelperView.Table
 
             TableDto table = new TableDto
             {
-                Name = NameRegistry?.GetNextGlobalTableName() ?? "T" + (_tables.Count + 1),
+                Name = NameRegistry.GetNextGlobalTableName(),
                 Left = left,
                 Top = top,
                 OutlinePoints = RectanglePoints(width, height)
@@ -616,9 +545,7 @@ namespace Pos_dk.View.HelperView.Table
             }
 
             name = name.Trim();
-            bool isAvailable = NameRegistry?.IsTableNameAvailable(name, this, table.Name)
-                ?? !_tables.Any(x => x != table && string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
-            if (!isAvailable)
+            if (!NameRegistry.IsTableNameAvailable(name, this, table.Name))
             {
                 new MessageBoxCustom($"The name '{name}' is already used", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                 return;
