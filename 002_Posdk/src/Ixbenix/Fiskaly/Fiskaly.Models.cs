@@ -33,52 +33,27 @@ namespace Pos_dk.Fiskaly
         NON_CASH = 1,
     }
 
+    // The enums below type members of the Dsfinvk.cs responses, which no code reads, so they hold no values.
     public enum Algorithm
     {
-        [System.Runtime.Serialization.EnumMember(Value = @"ecdsa-plain-SHA256")]
-        EcdsaPlainSHA256 = 0,
-        [System.Runtime.Serialization.EnumMember(Value = @"ecdsa-plain-SHA384")]
-        EcdsaPlainSHA384 = 1,
     }
 
     public enum TimestampFormat
     {
-        [System.Runtime.Serialization.EnumMember(Value = @"unixTime")]
-        UnixTime = 0,
-        [System.Runtime.Serialization.EnumMember(Value = @"utcTime")]
-        UtcTime = 1,
-        [System.Runtime.Serialization.EnumMember(Value = @"utcTimeWithSeconds")]
-        UtcTimeWithSeconds = 2,
-        [System.Runtime.Serialization.EnumMember(Value = @"generalizedTime")]
-        GeneralizedTime = 3,
     }
 
     public enum DataEncoding
     {
-        [System.Runtime.Serialization.EnumMember(Value = @"UTF-8")]
-        UTF8 = 0,
-        [System.Runtime.Serialization.EnumMember(Value = @"ASCII")]
-        ASCII = 1,
     }
 
     public enum SupportedUpdateVariants
     {
-        [System.Runtime.Serialization.EnumMember(Value = @"SIGNED")]
-        SIGNED = 0,
-        [System.Runtime.Serialization.EnumMember(Value = @"UNSIGNED")]
-        UNSIGNED = 1,
-        [System.Runtime.Serialization.EnumMember(Value = @"SIGNEDANDUNSIGNED")]
-        SIGNEDANDUNSIGNED = 2,
     }
 
     /// <summary>The "_env" of a response. Dsfinvk.cs names it Environment through a using alias, since
     /// a type called Environment here would make System.Environment ambiguous wherever Pos_dk.Fiskaly is imported.</summary>
     public enum FiskalyEnvironment
     {
-        [System.Runtime.Serialization.EnumMember(Value = @"TEST")]
-        TEST = 0,
-        [System.Runtime.Serialization.EnumMember(Value = @"LIVE")]
-        LIVE = 1,
     }
 
     public partial class MetadataRequest : System.Collections.Generic.Dictionary<string, string>

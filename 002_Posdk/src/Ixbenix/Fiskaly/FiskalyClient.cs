@@ -8,29 +8,14 @@ namespace Pos_dk.Fiskaly
 
     public partial class FiskalyClient
     {
-        private string _baseUrl = "";
         private System.Net.Http.HttpClient _httpClient;
-        private System.Lazy<Newtonsoft.Json.JsonSerializerSettings> _settings;
 
         public FiskalyClient(System.Net.Http.HttpClient httpClient)
         {
             _httpClient = httpClient;
-            _settings = new System.Lazy<Newtonsoft.Json.JsonSerializerSettings>(CreateSerializerSettings);
         }
 
-        private Newtonsoft.Json.JsonSerializerSettings CreateSerializerSettings()
-        {
-            var settings = new Newtonsoft.Json.JsonSerializerSettings();
-            return settings;
-        }
-
-        public string BaseUrl
-        {
-            get { return _baseUrl; }
-            set { _baseUrl = value; }
-        }
-
-        protected Newtonsoft.Json.JsonSerializerSettings JsonSerializerSettings { get { return _settings.Value; } }
+        public string BaseUrl { get; set; } = "";
 
         /// <summary>Authenticate an API key and secret</summary>
         public virtual async System.Threading.Tasks.Task<Response> AuthenticateApiAsync(ApiKeyAuthentication body, System.Threading.CancellationToken cancellationToken = default)
@@ -147,7 +132,7 @@ namespace Pos_dk.Fiskaly
         {
             using (var request_ = new System.Net.Http.HttpRequestMessage())
             {
-                var json_ = Newtonsoft.Json.JsonConvert.SerializeObject(body, _settings.Value);
+                var json_ = Newtonsoft.Json.JsonConvert.SerializeObject(body);
                 var content_ = new System.Net.Http.StringContent(json_);
                 content_.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("application/json");
                 request_.Content = content_;
@@ -172,7 +157,7 @@ namespace Pos_dk.Fiskaly
         {
             try
             {
-                var typedBody = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(responseText, JsonSerializerSettings);
+                var typedBody = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(responseText);
                 if (typedBody == null)
                 {
                     throw new ApiException("Response was null which was not expected.", 200, responseText, null);
@@ -199,17 +184,9 @@ namespace Pos_dk.Fiskaly
 
     public partial class ApiException : System.Exception
     {
-        public string Response { get; private set; }
-
         public ApiException(string message, int statusCode, string response, System.Exception innerException)
-            : base(message + "\n\nStatus: " + statusCode + "\nResponse: \n" + ((response == null) ? "(null)" : response.Substring(0, response.Length >= 512 ? 512 : response.Length)), innerException)
+            : base(message + "\n\nStatus: " + statusCode + "\nResponse: \n" + (response ?? "(null)"), innerException)
         {
-            Response = response;
-        }
-
-        public override string ToString()
-        {
-            return string.Format("HTTP Response: \n\n{0}\n\n{1}", Response, base.ToString());
         }
     }
 }
