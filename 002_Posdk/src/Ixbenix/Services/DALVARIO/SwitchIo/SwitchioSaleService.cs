@@ -185,6 +185,8 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
             return new SwitchioCloudEcrApi(settings);
         }
 
+        // The layout of SwitchIoGsaApi.BuildXReportString (the local terminal's X report), over the cloud
+        // API's totals; that one is private to SwitchIoGsaApi and takes its own totals type.
         private static string BuildXReportText(SwitchioCloudEcrXReportTotals x)
         {
             string Amt(long minor) => ((decimal)minor / 100m).ToString("0.00", CultureInfo.InvariantCulture);
@@ -193,8 +195,6 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
             sb.AppendLine("================================");
             sb.AppendLine("            X REPORT             ");
             sb.AppendLine("================================");
-            sb.AppendLine($"Terminal : {GlobalInfo.VexelPayInfo?.Tid}");
-            sb.AppendLine($"Date     : {DateTime.Now:yyyy-MM-dd HH:mm}");
             sb.AppendLine($"TOTAL transactions: {x.TotalCount}");
             sb.AppendLine("--------------------------------");
             sb.AppendLine($"SALES    : {x.SalesCount,4}  {Amt(x.SalesAmount),10}");
