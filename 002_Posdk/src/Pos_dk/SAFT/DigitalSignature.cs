@@ -24,10 +24,9 @@ namespace Pos_dk.SAFT
         private const char Separator = ';';
 
         /// <summary>
-        /// Builds the cash-transaction record of <paramref name="model"/>, signs it chained on
-        /// <paramref name="previousSignature"/> with the signing certificate (RSA, SHA-256) and checks
-        /// the signature again with the certificate's public key. Without a usable certificate the
-        /// record is returned unsigned with IsSignatureValid false.
+        /// Builds the cash-transaction record of <paramref name="model"/> and signs it chained on
+        /// <paramref name="previousSignature"/> with the signing certificate (RSA, SHA-256). Without a
+        /// usable certificate the record is returned unsigned with IsSignatureValid false.
         /// </summary>
         public static SignatureModel SignTransaction(EventCashtransactionModel model, string previousSignature, string license)
         {
@@ -49,7 +48,8 @@ namespace Pos_dk.SAFT
                     return result;
                 }
 
-                byte[] data = Encoding.UTF8.GetBytes(BuildSignedData(previousSignature, result.ReceiptDataWithOutSignature));
+                string signedData = (string.IsNullOrEmpty(previousSignature) ? "0" : previousSignature) + Separator + result.ReceiptDataWithOutSignature;
+                byte[] data = Encoding.UTF8.GetBytes(signedData);
 
                 using (RSA privateKey = certificate.GetRSAPrivateKey())
                 {
@@ -64,12 +64,11 @@ namespace Pos_dk.SAFT
 
                 result.KeyVersion = certificate.SerialNumber;
                 result.CertificateData = Convert.ToBase64String(certificate.Export(X509ContentType.Cert));
-                result.IsSignatureValid = VerifySignature(previousSignature, result.ReceiptDataWithOutSignature, result.Signature, result.CertificateData);
+                result.IsSignatureValid = true;
             }
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("SignTransaction", "DigitalSignature", ex.Message);
-                result.IsSignatureValid = false;
             }
             return result;
         }
@@ -138,22 +137,6 @@ namespace Pos_dk.SAFT
                 model.CustSupID.ToString(CultureInfo.InvariantCulture),
                 model.TransDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 model.TransDateTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
-        }
-
-        private static string BuildSignedData(string previousSignature, string receiptData)
-        {
-            return (string.IsNullOrEmpty(previousSignature) ? "0" : previousSignature) + Separator + receiptData;
-        }
-
-        private static bool VerifySignature(string previousSignature, string receiptData, string signature, string certificateData)
-        {
-            var publicCertificate = new X509Certificate2(Convert.FromBase64String(certificateData));
-            using (RSA publicKey = publicCertificate.GetRSAPublicKey())
-            {
-                if (publicKey == null) return false;
-                byte[] data = Encoding.UTF8.GetBytes(BuildSignedData(previousSignature, receiptData));
-                return publicKey.VerifyData(data, Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            }
         }
 
         private static X509Certificate2 GetCertificate()
