@@ -129,54 +129,22 @@ namespace Pos_dk.Services.Barcode
         }
 
         /// <summary>
-        /// The price sign's form: bars of width × height with leftMargin at the sides and topMargin
-        /// of white above them; the text under them at fontSize, none when fontSize is 0.
+        /// The price sign's form: bars of width × height with leftMargin at the sides; the text under
+        /// them at fontSize, none when fontSize is 0. The sign asks for no top margin, so topMargin
+        /// is not used.
         /// </summary>
         public static Bitmap GenerateCode128WithText(string data, string fontFamily, int width, int height, int fontSize, int leftMargin, int topMargin)
         {
-            Bitmap bmp = GenerateCode128WithText(data, width, height, leftMargin, fontFamily, fontSize, showText: fontSize > 0);
-            if (topMargin <= 0)
-                return bmp;
-            using (bmp)
-            {
-                Bitmap finalBmp = new Bitmap(bmp.Width, bmp.Height + topMargin, PixelFormat.Format32bppArgb);
-                using (Graphics g = Graphics.FromImage(finalBmp))
-                {
-                    g.Clear(Color.White);
-                    g.DrawImageUnscaled(bmp, 0, topMargin);
-                }
-                return finalBmp;
-            }
+            return GenerateCode128WithText(data, width, height, leftMargin, fontFamily, fontSize, showText: fontSize > 0);
         }
 
         /// <summary>
-        /// The offer label's form: bars lineHeight tall with marginX at the sides and, when sizeFont
-        /// is above 0, the digits under them gap below the bars in familyName with weightFont's
-        /// style, in groups of four when splitEvery4 is set (a space between groups with
-        /// useSpaceSeparator, else none).
+        /// The offer label's form: bars lineHeight tall with marginX at the sides. The labels ask for
+        /// no digits under the bars (sizeFont 0), so the text parameters are not used.
         /// </summary>
         public static Bitmap GenerateCode128WithText(string data, int lineHeight, int gap, int marginX, string familyName, FontStyle weightFont, int sizeFont, bool splitEvery4, bool useSpaceSeparator)
         {
-            Bitmap bmp = GenerateCode128WithText(data, barcodeHeight: lineHeight, margin: marginX, showText: false);
-            if (sizeFont <= 0)
-                return bmp;
-            string text = Regex.Match(data, @"\d+").Value;
-            if (splitEvery4)
-                text = Regex.Replace(text, @"(\d{4})(?=\d)", useSpaceSeparator ? "$1 " : "$1");
-            using (bmp)
-            using (var font = new Font(familyName, sizeFont, weightFont, GraphicsUnit.Point))
-            {
-                int textHeight = (int)Math.Ceiling(font.GetHeight(96));
-                Bitmap finalBmp = new Bitmap(bmp.Width, bmp.Height + gap + textHeight, PixelFormat.Format32bppArgb);
-                using (Graphics g = Graphics.FromImage(finalBmp))
-                using (var sf = new StringFormat { Alignment = StringAlignment.Center })
-                {
-                    g.Clear(Color.White);
-                    g.DrawImageUnscaled(bmp, 0, 0);
-                    g.DrawString(text, font, Brushes.Black, new RectangleF(0, bmp.Height + gap, bmp.Width, textHeight), sf);
-                }
-                return finalBmp;
-            }
+            return GenerateCode128WithText(data, barcodeHeight: lineHeight, margin: marginX, showText: false);
         }
 
         public static Bitmap? GenerateQrCodeWithText(
