@@ -75,6 +75,12 @@ namespace Pos_dk.Models
         public bool IsExternalGiftCard { get => _isExternalGiftCard; set { _isExternalGiftCard = value; OnPropertyChanged(nameof(IsExternalGiftCard)); } }
 
         /// <summary>
+        /// The payment's type as the payment row gives it; the A4 invoice names the card line after the
+        /// payment of type 2.
+        /// </summary>
+        public int PaymentTypeId { get; set; }
+
+        /// <summary>
         /// IsNew and OriginalCopy are plain properties that raise no change notice.
         /// </summary>
         public bool IsNew { get; set; }

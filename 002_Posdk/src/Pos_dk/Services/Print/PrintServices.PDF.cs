@@ -439,7 +439,7 @@ namespace Pos_dk.Services.Print
                                 sx += 1;
                                 sy += 1;
                                 position = new XPoint(colAmountEndStart - 125, rowStart + (raxDistance * sx));
-                                var pay = GlobalInfo.ActivePayments.FirstOrDefault(x => x.Id == data.Header.PaymentId)?.Name ?? GlobalInfo.CountryLanguage["Card"];
+                                var pay = GlobalInfo.ActivePayments.FirstOrDefault(x => x.PaymentTypeId == 2)?.Name ?? GlobalInfo.CountryLanguage["Card"];
                                 gfx.DrawString(pay, font, XBrushes.Black, position, stringFormat_middle);
                                 position = new XPoint(colAmountEndStart, rowStart + (raxDistance * sx));
                                 gfx.DrawString(TryParse.NumberFormat(data.Header.Dankort), font, XBrushes.Black, position, stringFormat_middle);
