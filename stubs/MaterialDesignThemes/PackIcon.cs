@@ -1,9 +1,12 @@
 // Stand-in for MaterialDesignThemes' PackIcon (Material Design in XAML), which no package registry here
-// serves. The icon keeps its Kind but draws a blank placeholder of the icon's size instead of the glyph.
+// serves. The glyph comes from the served package Material.Icons: the path data of the MaterialIconKind of
+// the same name as the Kind; a kind with no such name draws a blank placeholder of the icon's size.
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Media;
+using Material.Icons;
 
 namespace MaterialDesignThemes.Wpf
 {
@@ -58,8 +61,8 @@ namespace MaterialDesignThemes.Wpf
     }
 
     /// <summary>
-    /// An icon of the given Kind; its look (a blank square of 24 by 24 unless sized) comes from the
-    /// default style in Controls.xaml.
+    /// An icon of the given Kind; its look (the glyph in Data, filled with Foreground and scaled to the
+    /// icon's size, 24 by 24 unless sized) comes from the default style in Controls.xaml.
     /// </summary>
     public class PackIcon : Control
     {
@@ -68,13 +71,34 @@ namespace MaterialDesignThemes.Wpf
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PackIcon), new FrameworkPropertyMetadata(typeof(PackIcon)));
         }
 
+        public PackIcon()
+        {
+            UpdateData();
+        }
+
         public static readonly DependencyProperty KindProperty = DependencyProperty.Register(
-            nameof(Kind), typeof(PackIconKind), typeof(PackIcon), new FrameworkPropertyMetadata(default(PackIconKind)));
+            nameof(Kind), typeof(PackIconKind), typeof(PackIcon),
+            new FrameworkPropertyMetadata(default(PackIconKind), (d, e) => ((PackIcon)d).UpdateData()));
+
+        private static readonly DependencyPropertyKey DataPropertyKey = DependencyProperty.RegisterReadOnly(
+            nameof(Data), typeof(Geometry), typeof(PackIcon), new FrameworkPropertyMetadata(null));
+
+        public static readonly DependencyProperty DataProperty = DataPropertyKey.DependencyProperty;
 
         public PackIconKind Kind
         {
             get => (PackIconKind)GetValue(KindProperty);
             set => SetValue(KindProperty, value);
+        }
+
+        /// <summary>The glyph of Kind in a 24 by 24 box, or null where Material.Icons has no kind of that name.</summary>
+        public Geometry Data => (Geometry)GetValue(DataProperty);
+
+        private void UpdateData()
+        {
+            SetValue(DataPropertyKey, Enum.TryParse(Kind.ToString(), out MaterialIconKind kind)
+                ? Geometry.Parse(MaterialIconDataProvider.GetData(kind))
+                : null);
         }
     }
 
