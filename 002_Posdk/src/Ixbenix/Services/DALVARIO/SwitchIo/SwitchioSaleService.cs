@@ -11,7 +11,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Pos_dk.Helper;
@@ -185,25 +184,17 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
             return new SwitchioCloudEcrApi(settings);
         }
 
-        // The layout of SwitchIoGsaApi.BuildXReportString (the local terminal's X report), over the cloud
-        // API's totals; that one is private to SwitchIoGsaApi and takes its own totals type.
+        // The local terminal's X report layout (SwitchIoGsaApi.BuildXReportString), over the cloud API's totals.
         private static string BuildXReportText(SwitchioCloudEcrXReportTotals x)
-        {
-            string Amt(long minor) => ((decimal)minor / 100m).ToString("0.00", CultureInfo.InvariantCulture);
-
-            var sb = new StringBuilder();
-            sb.AppendLine("================================");
-            sb.AppendLine("            X REPORT             ");
-            sb.AppendLine("================================");
-            sb.AppendLine($"TOTAL transactions: {x.TotalCount}");
-            sb.AppendLine("--------------------------------");
-            sb.AppendLine($"SALES    : {x.SalesCount,4}  {Amt(x.SalesAmount),10}");
-            sb.AppendLine($"REFUNDS  : {x.RefundCount,4}  {Amt(x.RefundAmount),10}");
-            sb.AppendLine($"ADJ      : {x.AdjustCount,4}  {Amt(x.AdjustAmount),10}");
-            sb.AppendLine("--------------------------------");
-            sb.AppendLine($"NET TOTAL:       {Amt(x.NetAmount),10}");
-            sb.AppendLine("================================");
-            return sb.ToString();
-        }
+            => SwitchIoGsaApi.BuildXReportString(new SwitchIoGsaApi.XReportTotalsModel
+            {
+                TotalCount = x.TotalCount,
+                SalesCount = x.SalesCount,
+                SalesAmount = x.SalesAmount,
+                RefundCount = x.RefundCount,
+                RefundAmount = x.RefundAmount,
+                AdjustCount = x.AdjustCount,
+                AdjustAmount = x.AdjustAmount
+            });
     }
 }
