@@ -35,6 +35,7 @@ using Verifone.Vim.Api.Common;
 using Verifone.Vim.Api.Common.Content;
 using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.Results;
+using Card = Verifone.Vim.Api.Common.Card;
 
 
 
@@ -178,7 +179,7 @@ namespace Pos_dk.View.Sale
             if (transactionResult.TransactionType != TransactionType.Payment) return;
             Dispatcher.Invoke(async () =>
             {
-                var card = transactionResult.TransactionData.Card;
+                Card card = transactionResult.TransactionData.Card;
                 if (!verifoneDialogBox.DialogHost.IsOpen) return;
                 verifoneDialogBox.DialogHost.IsOpen = false;
 
