@@ -29,7 +29,6 @@ using System.Windows.Shapes;
 using System.Net.NetworkInformation;
 using System.Windows.Documents;
 using Microsoft.Web.WebView2.Core;
-using Pos_dk.Services;
 using System.IO;
 using Path = System.IO.Path;
 using System.Windows.Media.Effects;
