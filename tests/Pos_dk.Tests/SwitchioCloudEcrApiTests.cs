@@ -24,17 +24,16 @@ namespace Pos_dk.Tests
         public async Task RunSaleAsync_PaysPollsTheTerminalsTransactionUntilFinishedConfirmsAndReleases()
         {
             int polls = 0;
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["payment"] = b => new { apiRc = 0, isStarted = true, transactionId = "ecr-777" },
                 ["status"] = b => new { transactionId = (string)b["transactionId"], status = ++polls < 2 ? "WaitForCard" : "Finished" },
                 ["result"] = b => new { apiRc = 0, transactionId = (string)b["transactionId"], responseCode = "OK", amount = 125.50m, isConfirmNeeded = true },
                 ["confirm"] = b => new { transactionId = (string)b["transactionId"], isConfirmed = true },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
                 var statuses = new List<string>();
-                SwitchioCloudEcrResult result = await api.RunSaleAsync(12550, Dkk, "sale-42", statuses.Add);
+                SwitchioCloudEcrResult result = await ecr.Api.RunSaleAsync(12550, Dkk, "sale-42", statuses.Add);
 
                 Assert.Equal("OK", result.ResponseCode);
                 Assert.Equal(new[] { "WaitForCard", "Finished" }, statuses);
@@ -52,15 +51,14 @@ namespace Pos_dk.Tests
         [Fact(Timeout = 30000)]
         public async Task RunRefundAsync_StartsARefundAndConfirmsNothingTheTerminalDidNotAskFor()
         {
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["refund"] = b => new { apiRc = 0, isStarted = true, transactionId = (string)b["amount"]["transactionId"] },
                 ["status"] = b => new { status = "Finished" },
                 ["result"] = b => new { transactionId = (string)b["transactionId"], transactionType = "Refund", responseCode = "OK", isConfirmNeeded = false },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
-                SwitchioCloudEcrResult result = await api.RunRefundAsync(5000, Dkk, "refund-7");
+                SwitchioCloudEcrResult result = await ecr.Api.RunRefundAsync(5000, Dkk, "refund-7");
 
                 Assert.Equal("Refund", result.TransactionType);
                 Assert.Equal(new[] { "authenticate", "allocate", "refund", "status", "result", "release" }, ecr.Paths);
@@ -71,15 +69,14 @@ namespace Pos_dk.Tests
         [Fact(Timeout = 30000)]
         public async Task RunZReportAsync_ClosesTheBatchAndReturnsItsTotals()
         {
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["closing"] = b => new { isStarted = true, transactionId = (string)b["closing"]["transactionId"] },
                 ["status"] = b => new { status = "Finished" },
                 ["result"] = b => new { batchTotals = new { batchNumber = 12, debitsCount = 3, debitsAmount = 45000, creditsCount = 1, creditsAmount = 5000 } },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
-                SwitchioCloudEcrResult result = await api.RunZReportAsync("z-1");
+                SwitchioCloudEcrResult result = await ecr.Api.RunZReportAsync("z-1");
 
                 Assert.Equal(new[] { 12, 3, 1 }, new[] { result.BatchTotals.BatchNumber, result.BatchTotals.DebitsCount, result.BatchTotals.CreditsCount });
                 Assert.Equal(45000, result.BatchTotals.DebitsAmount);
@@ -91,7 +88,7 @@ namespace Pos_dk.Tests
         [Fact(Timeout = 30000)]
         public async Task RunXReportAsync_SumsTheStoredTransactionsBySaleRefundAndAdjustment()
         {
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["transactions"] = b => new object[]
                 {
@@ -101,10 +98,9 @@ namespace Pos_dk.Tests
                     new { transactionType = "Adjustment", amount = 100 },
                     new { transactionType = "Closing", amount = 0 },
                 },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
-                SwitchioCloudEcrXReportTotals totals = await api.RunXReportAsync();
+                SwitchioCloudEcrXReportTotals totals = await ecr.Api.RunXReportAsync();
 
                 Assert.Equal(new[] { 5, 2, 1, 1 }, new[] { totals.TotalCount, totals.SalesCount, totals.RefundCount, totals.AdjustCount });
                 Assert.Equal(new long[] { 12550, 3000, 100, 9650 }, new[] { totals.SalesAmount, totals.RefundAmount, totals.AdjustAmount, totals.NetAmount });
@@ -115,13 +111,12 @@ namespace Pos_dk.Tests
         [Fact(Timeout = 30000)]
         public async Task RunTerminalStatusAsync_AsksTheTerminalIfItIsOnline()
         {
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["terminal"] = b => new { terminalId = "T1", isOnline = (bool)b["checkOnline"] ? 1 : 0, onlineStatus = "ONLINE" },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
-                SwitchioCloudEcrTerminalStatus status = await api.RunTerminalStatusAsync(true);
+                SwitchioCloudEcrTerminalStatus status = await ecr.Api.RunTerminalStatusAsync(true);
 
                 Assert.Equal(1, status.IsOnline);
                 Assert.Equal(new[] { "authenticate", "allocate", "terminal", "release" }, ecr.Paths);
@@ -131,13 +126,12 @@ namespace Pos_dk.Tests
         [Fact(Timeout = 30000)]
         public async Task RunSaleAsync_PaymentTheTerminalDidNotStartThrowsAndStillReleasesTheTerminal()
         {
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["payment"] = b => new { apiRc = 12, apiMessage = "Terminal busy", isStarted = false },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
-                var ex = await Assert.ThrowsAsync<SwitchioCloudEcrException>(() => api.RunSaleAsync(100, Dkk));
+                var ex = await Assert.ThrowsAsync<SwitchioCloudEcrException>(() => ecr.Api.RunSaleAsync(100, Dkk));
 
                 Assert.Equal("payment", ex.Step);
                 Assert.Contains("Terminal busy", ex.Message);
@@ -148,13 +142,12 @@ namespace Pos_dk.Tests
         [Fact(Timeout = 30000)]
         public async Task RunSaleAsync_HttpErrorBecomesAnExceptionNamingTheStepStatusTraceAndBody()
         {
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["authenticate"] = b => new FakeCloudEcr.Error(401, "trace-9", "{\"apiRc\":401,\"apiMessage\":\"Bad credentials\"}"),
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
-                var ex = await Assert.ThrowsAsync<SwitchioCloudEcrException>(() => api.RunSaleAsync(100, Dkk));
+                var ex = await Assert.ThrowsAsync<SwitchioCloudEcrException>(() => ecr.Api.RunSaleAsync(100, Dkk));
 
                 Assert.Equal("authenticate", ex.Step);
                 Assert.Equal(401, ex.StatusCode);
@@ -168,16 +161,15 @@ namespace Pos_dk.Tests
         public async Task RunSaleAsync_CancelWhileWaitingForTheCardCancelsTheTransactionAndReleases()
         {
             using (var cts = new CancellationTokenSource())
-            using (var ecr = new FakeCloudEcr(new Dictionary<string, Func<JObject, object>>
+            using (var ecr = new FakeCloudEcr
             {
                 ["payment"] = b => new { isStarted = true, transactionId = "ecr-5" },
                 ["status"] = b => new { status = "WaitForCard" },
                 ["cancel"] = b => new { apiRc = 0 },
-            }))
-            using (var api = ecr.CreateApi())
+            })
             {
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(
-                    () => api.RunSaleAsync(100, Dkk, null, status => cts.Cancel(), cts.Token));
+                    () => ecr.Api.RunSaleAsync(100, Dkk, null, status => cts.Cancel(), cts.Token));
 
                 Assert.Equal(new[] { "authenticate", "allocate", "payment", "status", "cancel", "release" }, ecr.Paths);
                 Assert.Equal("ecr-5", (string)ecr.Body("cancel")["transactionId"]);
@@ -187,7 +179,8 @@ namespace Pos_dk.Tests
         /// <summary>
         /// The cloud ECR API as the client uses it: POST {base}/{step} with a JSON body; authenticate
         /// gives a token, allocate a secure string, release frees the terminal. Other steps are
-        /// answered by the test's routes; an <see cref="Error"/> answer is sent as an HTTP error.
+        /// answered by the routes the test sets; an <see cref="Error"/> answer is sent as an HTTP
+        /// error. <see cref="Api"/> is the client pointed at it.
         /// </summary>
         private sealed class FakeCloudEcr : IDisposable
         {
@@ -200,20 +193,17 @@ namespace Pos_dk.Tests
             }
 
             private readonly HttpListener _listener;
-            private readonly Dictionary<string, Func<JObject, object>> _routes;
-            private readonly List<(string Path, string Authorization, JObject Body)> _requests = new List<(string, string, JObject)>();
-            private readonly string _baseUrl;
-
-            public FakeCloudEcr(Dictionary<string, Func<JObject, object>> routes)
+            private readonly Dictionary<string, Func<JObject, object>> _routes = new Dictionary<string, Func<JObject, object>>
             {
-                _routes = new Dictionary<string, Func<JObject, object>>
-                {
-                    ["authenticate"] = b => new { apiRc = 0, token = "tok-1" },
-                    ["allocate"] = b => new { apiRc = 0, secureString = "sec-1" },
-                    ["release"] = b => new { apiRc = 0 },
-                };
-                foreach (var route in routes) _routes[route.Key] = route.Value;
+                ["authenticate"] = b => new { apiRc = 0, token = "tok-1" },
+                ["allocate"] = b => new { apiRc = 0, secureString = "sec-1" },
+                ["release"] = b => new { apiRc = 0 },
+            };
+            private readonly List<(string Path, string Authorization, JObject Body)> _requests = new List<(string, string, JObject)>();
 
+            public FakeCloudEcr()
+            {
+                string baseUrl;
                 for (int attempt = 1; ; attempt++)
                 {
                     // A free loopback port; another process may take it before the listener does.
@@ -221,26 +211,14 @@ namespace Pos_dk.Tests
                     probe.Start();
                     int port = ((IPEndPoint)probe.LocalEndpoint).Port;
                     probe.Stop();
-                    _baseUrl = $"http://127.0.0.1:{port}/ecr/";
+                    baseUrl = $"http://127.0.0.1:{port}/ecr/";
                     _listener = new HttpListener();
-                    _listener.Prefixes.Add(_baseUrl);
+                    _listener.Prefixes.Add(baseUrl);
                     try { _listener.Start(); break; }
                     catch (HttpListenerException) when (attempt < 5) { _listener.Close(); }
                 }
                 Task.Run(ServeAsync);
-            }
 
-            public List<(string Path, string Authorization, JObject Body)> Requests
-            {
-                get { lock (_requests) return _requests.ToList(); }
-            }
-
-            public string[] Paths => Requests.Select(r => r.Path).ToArray();
-
-            public JObject Body(string path) => Requests.Last(r => r.Path == path).Body;
-
-            public SwitchioCloudEcrApi CreateApi()
-            {
                 byte[] pfx;
                 using (var stream = typeof(FakeCloudEcr).Assembly.GetManifestResourceStream("cloud-ecr-client.pfx"))
                 using (var memory = new MemoryStream())
@@ -248,9 +226,9 @@ namespace Pos_dk.Tests
                     stream.CopyTo(memory);
                     pfx = memory.ToArray();
                 }
-                return new SwitchioCloudEcrApi(new SwitchioCloudEcrSettings
+                Api = new SwitchioCloudEcrApi(new SwitchioCloudEcrSettings
                 {
-                    BaseUrl = _baseUrl,
+                    BaseUrl = baseUrl,
                     Username = "pos",
                     Password = "pw",
                     Network = "net-1",
@@ -261,6 +239,23 @@ namespace Pos_dk.Tests
                     ClientCertificatePfxPassword = "test"
                 });
             }
+
+            public SwitchioCloudEcrApi Api { get; }
+
+            /// <summary>The answer to a step, set before the test's first call.</summary>
+            public Func<JObject, object> this[string path]
+            {
+                set { _routes[path] = value; }
+            }
+
+            public List<(string Path, string Authorization, JObject Body)> Requests
+            {
+                get { lock (_requests) return _requests.ToList(); }
+            }
+
+            public string[] Paths => Requests.Select(r => r.Path).ToArray();
+
+            public JObject Body(string path) => Requests.Last(r => r.Path == path).Body;
 
             private async Task ServeAsync()
             {
@@ -291,6 +286,7 @@ namespace Pos_dk.Tests
 
             public void Dispose()
             {
+                Api.Dispose();
                 _listener.Close();
             }
         }

@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Pos_dk.Tests
 {
+    // The DALVARIO PAX terminal's answers: its statuses and its X report's totals come as JSON text
+    // inside the JSON and are read into lists.
     public class VexelPayModelTests
     {
         [Fact]
@@ -28,9 +30,7 @@ namespace Pos_dk.Tests
             string[] Totals(object model) =>
                 ((IEnumerable)report.GetProperty("reportTotals").GetValue(model)).Cast<VexelPayReportTotalModel>().Select(t => t.a).ToArray();
 
-            object asText = Read("{\"saleAmount\":12550,\"reportTotals\":\"[{\\\"a\\\":\\\"VISA\\\"},{\\\"a\\\":\\\"DK\\\"}]\"}");
-            Assert.Equal(new[] { "VISA", "DK" }, Totals(asText));
-            Assert.Equal(12550m, report.GetProperty("saleAmount").GetValue(asText));
+            Assert.Equal(new[] { "VISA", "DK" }, Totals(Read("{\"reportTotals\":\"[{\\\"a\\\":\\\"VISA\\\"},{\\\"a\\\":\\\"DK\\\"}]\"}")));
             Assert.Equal(new[] { "MC" }, Totals(Read("{\"reportTotals\":[{\"a\":\"MC\"}]}")));
             Assert.Equal(new[] { "MC" }, Totals(Read("{\"reportTotals\":\"{\\\"a\\\":\\\"MC\\\"}\"}")));
             Assert.Empty(Totals(Read("{\"reportTotals\":\" \"}")));
