@@ -67,17 +67,21 @@ namespace Verifone.Vim.Api.Parameters
         }
     }
 
-    public class LogoutParameters
+    /// <summary>
+    /// A request that names only the register (EcrId) it comes from: logout, abort, reconciliation and
+    /// reset context. Each is built by its own Builder, e.g. new LogoutParameters.Builder().EcrId(id).Build().
+    /// </summary>
+    public abstract class EcrIdParameters<T> where T : EcrIdParameters<T>, new()
     {
         public string EcrId { get; private set; }
 
         public class Builder
         {
-            private readonly LogoutParameters _value = new LogoutParameters();
+            private readonly T _value = new T();
 
             public Builder EcrId(string ecrId) { _value.EcrId = ecrId; return this; }
 
-            public LogoutParameters Build()
+            public T Build()
             {
                 Require.Text(_value.EcrId, "EcrId");
                 return _value;
@@ -85,22 +89,12 @@ namespace Verifone.Vim.Api.Parameters
         }
     }
 
-    public class AbortParameters
+    public class LogoutParameters : EcrIdParameters<LogoutParameters>
     {
-        public string EcrId { get; private set; }
+    }
 
-        public class Builder
-        {
-            private readonly AbortParameters _value = new AbortParameters();
-
-            public Builder EcrId(string ecrId) { _value.EcrId = ecrId; return this; }
-
-            public AbortParameters Build()
-            {
-                Require.Text(_value.EcrId, "EcrId");
-                return _value;
-            }
-        }
+    public class AbortParameters : EcrIdParameters<AbortParameters>
+    {
     }
 
     public class AdminParameters
@@ -124,40 +118,12 @@ namespace Verifone.Vim.Api.Parameters
         }
     }
 
-    public class ReconciliationParameters
+    public class ReconciliationParameters : EcrIdParameters<ReconciliationParameters>
     {
-        public string EcrId { get; private set; }
-
-        public class Builder
-        {
-            private readonly ReconciliationParameters _value = new ReconciliationParameters();
-
-            public Builder EcrId(string ecrId) { _value.EcrId = ecrId; return this; }
-
-            public ReconciliationParameters Build()
-            {
-                Require.Text(_value.EcrId, "EcrId");
-                return _value;
-            }
-        }
     }
 
-    public class ResetContextParameters
+    public class ResetContextParameters : EcrIdParameters<ResetContextParameters>
     {
-        public string EcrId { get; private set; }
-
-        public class Builder
-        {
-            private readonly ResetContextParameters _value = new ResetContextParameters();
-
-            public Builder EcrId(string ecrId) { _value.EcrId = ecrId; return this; }
-
-            public ResetContextParameters Build()
-            {
-                Require.Text(_value.EcrId, "EcrId");
-                return _value;
-            }
-        }
     }
 
     /// <summary>A payment (purchase), refund or reversal, built by the builder of that kind.</summary>
