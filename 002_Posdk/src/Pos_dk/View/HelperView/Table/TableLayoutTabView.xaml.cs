@@ -111,7 +111,7 @@ namespace Pos_dk.View.HelperView.Table
             }
 
             table.BackgroundColor = colorHex;
-            _containers[table.Id].TablePath.Fill = ToBrush(colorHex);
+            _containers[table.Id].TablePath.Fill = ColorHelper.ToBrush(colorHex, Brushes.White);
         }
 
         public void SetTableTimer(string tableName, DateTime? date)
@@ -240,18 +240,6 @@ namespace Pos_dk.View.HelperView.Table
             return new Rect(minX, minY, Math.Max(0, maxX - minX), Math.Max(0, maxY - minY));
         }
 
-        private static Brush ToBrush(string color)
-        {
-            try
-            {
-                return (Brush)new BrushConverter().ConvertFromString(color);
-            }
-            catch (Exception)
-            {
-                return Brushes.White;
-            }
-        }
-
         /// <summary>
         /// (Re)creates the visual of one table from its data.
         /// </summary>
@@ -275,7 +263,7 @@ namespace Pos_dk.View.HelperView.Table
             container.TablePath = new Path
             {
                 Data = OutlineGeometry(table.OutlinePoints),
-                Fill = ToBrush(table.BackgroundColor),
+                Fill = ColorHelper.ToBrush(table.BackgroundColor, Brushes.White),
                 Stroke = Brushes.DimGray,
                 StrokeThickness = 2
             };
