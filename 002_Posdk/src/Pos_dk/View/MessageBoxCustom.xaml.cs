@@ -1,11 +1,9 @@
 /*
  * The program's own message dialog. It shows a text with a coloured title that tells the kind of
  * message (MessageType), or a caption given instead, and the buttons that MessageButtons names.
- * ShowDialog() (and Value after it) gives true for OK/Yes and false for Cancel/No; Escape answers as
- * Cancel/No.
+ * ShowDialog() (and Value after it) gives true for OK/Yes and false for Cancel/No.
  */
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Pos_dk.View
@@ -89,15 +87,6 @@ namespace Pos_dk.View
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
-        }
-
-        private void Window_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Escape)
-            {
-                e.Handled = true;
-                DialogResult = false;
-            }
         }
     }
 }
