@@ -6,6 +6,8 @@
  * - XZCancelTransactionAsync asks for an X report, a Z report or the cancel of the running
  *   transaction (objectType "xreport", "zreport", "cancel").
  * - PostGuIdAsync gets a new GUID for this register with the portal login.
+ * The URL paths are the endpoint names of SupportedFlatPayEndPoints; the object type of an X/Z/cancel
+ * request is such a name itself.
  * Missing settings and errors reported by the service are thrown as ArgumentException, which the
  * callers show as "Payment Terminal Error".
  */
@@ -15,6 +17,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Pos_dk.Enums;
 using Pos_dk.FlatPayApi.Model;
 using Pos_dk.Helper;
 using Pos_dk.Models;
@@ -38,7 +41,7 @@ namespace Pos_dk.FlatPayApi
             request.terminalId = TryParse.ReturnIntFromText(settings.Tid);
             request.guid = settings.GuId;
 
-            string responseText = await PostAsync(settings, "transaction", JsonConvert.SerializeObject(request));
+            string responseText = await PostAsync(settings, SupportedFlatPayEndPoints.transactionlistener.ToString(), JsonConvert.SerializeObject(request));
             var response = JsonConvert.DeserializeObject<FlatPayConnectTransactionResponseModel>(responseText);
             if (response == null)
                 throw new ArgumentException("Empty answer from the card terminal service.");
@@ -61,7 +64,7 @@ namespace Pos_dk.FlatPayApi
             request.terminalId = TryParse.ReturnIntFromText(settings.Tid);
             request.guid = settings.GuId;
 
-            return await PostAsync(settings, "xzcancel", JsonConvert.SerializeObject(request));
+            return await PostAsync(settings, request.objectType, JsonConvert.SerializeObject(request));
         }
 
         /// <summary>
@@ -79,7 +82,7 @@ namespace Pos_dk.FlatPayApi
             if (string.IsNullOrWhiteSpace(request.username) || string.IsNullOrWhiteSpace(request.password))
                 throw new ArgumentException("The FlatPay portal user name and password are not set.");
 
-            string responseText = await PostAsync(settings, "guid", JsonConvert.SerializeObject(request));
+            string responseText = await PostAsync(settings, SupportedFlatPayEndPoints.guid.ToString(), JsonConvert.SerializeObject(request));
             return JsonConvert.DeserializeObject<FlatPayConnectGuidResponse>(responseText)?.guid;
         }
 
