@@ -8,7 +8,7 @@ namespace Pos_dk.Helper
     /// <summary>
     /// Attached behaviour that runs Command (with CommandParameter) when the element is held down for
     /// Duration milliseconds. After a long press WasLongPress is true, so that a Click handler can skip the
-    /// click that follows when SuppressClickAfterLongPress is set (the default).
+    /// click that follows (GetSuppressClickAfterLongPress).
     /// </summary>
     public static class LongPressBehavior
     {
@@ -39,13 +39,6 @@ namespace Pos_dk.Helper
                 typeof(object),
                 typeof(LongPressBehavior),
                 new PropertyMetadata(null));
-
-        public static readonly DependencyProperty SuppressClickAfterLongPressProperty =
-            DependencyProperty.RegisterAttached(
-                "SuppressClickAfterLongPress",
-                typeof(bool),
-                typeof(LongPressBehavior),
-                new PropertyMetadata(true));
 
         public static readonly DependencyProperty WasLongPressProperty =
             DependencyProperty.RegisterAttached(
@@ -96,9 +89,10 @@ namespace Pos_dk.Helper
             return element.GetValue(CommandParameterProperty);
         }
 
+        // Nothing turns the suppression off, so the click after every long press is skipped.
         public static bool GetSuppressClickAfterLongPress(DependencyObject element)
         {
-            return (bool)element.GetValue(SuppressClickAfterLongPressProperty);
+            return true;
         }
 
         public static void SetWasLongPress(DependencyObject element, bool value)

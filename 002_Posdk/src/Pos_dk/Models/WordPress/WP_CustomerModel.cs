@@ -1,4 +1,3 @@
-
 namespace Pos_dk.Models.WordPress
 {
     /// <summary>
