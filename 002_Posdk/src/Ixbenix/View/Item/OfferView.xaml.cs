@@ -67,6 +67,7 @@ namespace Pos_dk.View.Item
             if (!_isRegistered)
             {
                 Messenger.Register<string>(this, ItemsSearchByOfferId);
+                Messenger.Register<Dictionary<string, string>>(this, ItemEditByBarcode);
                 _isRegistered = true;
             }
             items = new TrulyObservableCollection<OfferModel>();
@@ -141,6 +142,46 @@ namespace Pos_dk.View.Item
                 GlobalInfo.WriteLog("ItemsSearchByOfferId", "OfferView", ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
+        }
+
+        /// <summary>
+        /// Opens the item whose barcode the offer list sends under the key "item" in ItemEditView
+        /// over the page. Save hides it and reloads the list; Close only hides it. Other
+        /// dictionaries, and a barcode that matches no item, open nothing.
+        /// </summary>
+        private async void ItemEditByBarcode(Dictionary<string, string> keyValue)
+        {
+            if (!keyValue.ContainsKey("item"))
+            {
+                return;
+            }
+
+            try
+            {
+                var item = await _getData.ItemByIdentityAsync(keyValue["item"]);
+                if (item.Id <= 0)
+                {
+                    return;
+                }
+
+                var itemEditView = new ItemEditView("", item.Id, false, 0L, true, false);
+                itemEditView.SaveClicked += (_, _) => { CloseEditOverlay(); Messenger.Send<string>("RefreshOfferList"); };
+                itemEditView.CloseClicked += (_, _) => CloseEditOverlay();
+                OverlayHost.Children.Clear();
+                OverlayHost.Children.Add(itemEditView);
+                OverlayHost.Visibility = Visibility.Visible;
+            }
+            catch (Exception ex)
+            {
+                GlobalInfo.WriteLog("ItemEditByBarcode", "OfferView", ex.Message);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+            }
+        }
+
+        private void CloseEditOverlay()
+        {
+            OverlayHost.Children.Clear();
+            OverlayHost.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
