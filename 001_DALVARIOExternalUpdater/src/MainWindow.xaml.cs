@@ -84,6 +84,7 @@ namespace DALVARIO.ExternalUpdater
                 {
                     SetProgress("Update failed. Restoring previous version...", 80);
                     RestoreBackup(backupPath);
+                    Process.Start(_appPath);
                     throw;
                 }
 
@@ -201,9 +202,15 @@ namespace DALVARIO.ExternalUpdater
             foreach (string file in Directory.GetFiles(
                 AppFolder,
                 "*",
-                SearchOption.TopDirectoryOnly))
+                SearchOption.AllDirectories))
             {
                 string name = Path.GetFileName(file);
+
+                if (file.StartsWith(BackupFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) ||
+                    file.StartsWith(UpdatesFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
 
                 if (name.Equals(
                     "PosUpdate.zip",
@@ -212,9 +219,13 @@ namespace DALVARIO.ExternalUpdater
                     continue;
                 }
 
+                string dest = Path.Combine(backupFolder,
+                    file.Substring(AppFolder.Length).TrimStart(Path.DirectorySeparatorChar));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+
                 File.Copy(
                     file,
-                    Path.Combine(backupFolder, name),
+                    dest,
                     true);
             }
             return backupFolder;
@@ -228,10 +239,11 @@ namespace DALVARIO.ExternalUpdater
                 return;
             }
 
-            foreach (var file in Directory.GetFiles(backupPath))
+            foreach (var file in Directory.GetFiles(backupPath, "*", SearchOption.AllDirectories))
             {
-                string fileName = Path.GetFileName(file);
+                string fileName = file.Substring(backupPath.Length).TrimStart(Path.DirectorySeparatorChar);
                 string target = Path.Combine(AppFolder, fileName);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
 
                 File.Copy(file, target, true);
             }
