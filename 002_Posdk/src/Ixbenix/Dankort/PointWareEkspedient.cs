@@ -37,6 +37,17 @@ namespace Pos_dk.Dankort
             };
             watcher2.Changed += new FileSystemEventHandler(OnCmdChanged);
             watcher2.EnableRaisingEvents = true;
+            FileSystemWatcher watcher3 = new FileSystemWatcher
+            {
+                Path = Path.GetDirectoryName(GlobalInfo.VeriFoneSvarFile),
+                NotifyFilter = NotifyFilters.LastWrite
+                 | NotifyFilters.LastAccess
+                | NotifyFilters.FileName
+                | NotifyFilters.DirectoryName,
+                Filter = Path.GetFileName(GlobalInfo.VeriFoneSvarFile)
+            };
+            watcher3.Changed += new FileSystemEventHandler(OnAnswerChanged);
+            watcher3.EnableRaisingEvents = true;
         }
 
         public void StartTransaction(string transactionType, string amount)
@@ -80,9 +91,6 @@ namespace Pos_dk.Dankort
                 if (scom == "Offline" || scom == "ForcedOfflineSignature" || scom == "OfflineRefund")
                     strcom = strcom + " -authCode " + GlobalInfo.CompanyInfo.DanAuthCode;
             }
-
-            if (scom == "Refund" || scom == "OfflineRefund")
-                strcom = strcom + " -password " + GlobalInfo.CompanyInfo.DanPassword;
 
             if (GlobalInfo.CompanyInfo.DanToken == "token")
             {
@@ -129,7 +137,10 @@ namespace Pos_dk.Dankort
             foreach (string folder in path)
             {
                 if (i == 0)
+                {
+                    makepath = folder;
                     i++;
+                }
                 else
                 {
                     makepath = makepath + "\\" + folder;
@@ -153,12 +164,12 @@ namespace Pos_dk.Dankort
             byte[] Buffer = new byte[100000];
             try
             {
-                if (e.FullPath.Substring(0, 26) == "C:\\tmp\\PWEtrayTest\\bon.txt")
+                if (string.Equals(e.FullPath, Path.Combine(GlobalInfo.VeriFonePointWareFolder, "bon.txt"), StringComparison.OrdinalIgnoreCase))
                 {
                     FileStream inFS = new FileStream(e.FullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                    inFS.Read(Buffer, 0, 100000);
+                    int bytesRead = inFS.Read(Buffer, 0, 100000);
                     inFS.Close();
-                    buf = Encoding.GetEncoding("ISO-8859-1").GetString(Buffer);
+                    buf = Encoding.GetEncoding("ISO-8859-1").GetString(Buffer, 0, bytesRead);
                     if (buf.Length < myOldStr.Length)          /* new post */
                     {
                         AppendTextReceiptBox(buf);
