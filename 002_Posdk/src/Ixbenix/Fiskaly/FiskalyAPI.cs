@@ -270,7 +270,9 @@ namespace Pos_dk.Fiskaly
                 {
                     authenticateRetry = false;
                     await Authenticate();
-                    return await StartTransactionAsync(receiptType);
+                    string retryResult = await StartTransactionAsync(receiptType);
+                    authenticateRetry = true;
+                    return retryResult;
                 }
                 authenticateRetry = true;
                 new MessageBoxCustom("Fiskaly: StartTransactionAsync Error: " + ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
@@ -370,7 +372,9 @@ namespace Pos_dk.Fiskaly
                 {
                     authenticateRetry = false;
                     await Authenticate();
-                    return await EndTransactionAsync(lines, cash, nonCash, txState, receiptType, isExport, transactionId);
+                    string retryResult = await EndTransactionAsync(lines, cash, nonCash, txState, receiptType, isExport, transactionId);
+                    authenticateRetry = true;
+                    return retryResult;
                 }
                 authenticateRetry = true;
                 return "Fiskaly: EndTransactionAsync Error: " + ex?.ToString();
@@ -402,8 +406,9 @@ namespace Pos_dk.Fiskaly
                 {
                     authenticateRetry = false;
                     await Authenticate();
-                    await UpdateTransactionAsync();
-                    return string.Empty;
+                    string retryResult = await UpdateTransactionAsync();
+                    authenticateRetry = true;
+                    return retryResult;
                 }
                 authenticateRetry = true;
                 return "Fiskaly: UpdateTransactionAsync Error: " + ex?.ToString();
@@ -436,13 +441,18 @@ namespace Pos_dk.Fiskaly
                     request = new RestRequest("/tss/" + GlobalInfo.FiskalySetting.Tss_Id + "/export/" + exportId.ToString(), Method.Get);
                     request.AddHeader("Authorization", "Bearer " + GlobalInfo.FiskalySetting.Token);
                     RestResponse statusResponse = await statusClient.ExecuteAsync(request, default(CancellationToken));
-                    if (JsonConvert.DeserializeObject<Response84>(statusResponse.Content)?.State == ExportState.COMPLETED)
+                    Response84 status = statusResponse.IsSuccessful && !string.IsNullOrWhiteSpace(statusResponse.Content) ? JsonConvert.DeserializeObject<Response84>(statusResponse.Content) : null;
+                    if (status == null || status.State == ExportState.ERROR)
+                    {
+                        throw new Exception("Export failed: " + statusResponse.Content);
+                    }
+                    if (status.State == ExportState.COMPLETED)
                     {
                         isStatusCompleted = true;
                     }
                     else
                     {
-                        Thread.Sleep(2000);
+                        await Task.Delay(2000);
                     }
                 }
                 httpClient = new HttpClient();
