@@ -190,13 +190,13 @@ namespace Pos_dk.Helper
 
                         catch (Exception ex)
                         {
-                            new MessageBoxCustom($"Error: {ex.Message}", MessageType.Error, MessageButtons.Ok).ShowDialog();
+                            Application.Current.Dispatcher.Invoke(() => new MessageBoxCustom($"Error: {ex.Message}", MessageType.Error, MessageButtons.Ok).ShowDialog());
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    new MessageBoxCustom($"Error: {ex.Message}", MessageType.Error, MessageButtons.Ok).ShowDialog();
+                    Application.Current.Dispatcher.Invoke(() => new MessageBoxCustom($"Error: {ex.Message}", MessageType.Error, MessageButtons.Ok).ShowDialog());
                 }
             });
         }

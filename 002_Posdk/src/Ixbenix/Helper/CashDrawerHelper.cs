@@ -59,7 +59,7 @@ namespace Pos_dk.Helper
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("CashDrawerStatusTimedEvent", "Error", ex.Message);
-                new MessageBoxCustom($"Error: {ex.Message}", MessageType.Error, MessageButtons.Ok).ShowDialog();
+                System.Windows.Application.Current.Dispatcher.Invoke(() => new MessageBoxCustom($"Error: {ex.Message}", MessageType.Error, MessageButtons.Ok).ShowDialog());
                 return;
             }
 
