@@ -65,7 +65,7 @@ namespace Pos_dk.Helper
 
             // Initialize lastStableCtsState with the initial CTS state
             lastStableCtsState = mySerialPort.CtsHolding;
-            lastReportedCtsState = !lastStableCtsState; // Force an initial report
+            lastReportedCtsState = lastStableCtsState; // Report from the first change onward
 
             Console.WriteLine("Initial CTS state is: " + lastStableCtsState);
 
@@ -139,8 +139,9 @@ namespace Pos_dk.Helper
                 eventModel.EventTypeID = eventTypeId;
                 await _addData.EventAsync(eventModel);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                GlobalInfo.WriteLog("AddEvent", "Error", ex.Message);
             }
         }
 
