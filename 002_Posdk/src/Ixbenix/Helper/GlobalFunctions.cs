@@ -39,16 +39,38 @@ namespace Pos_dk.Helper
         [DllImport("user32.dll")]
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
+        [StructLayout(LayoutKind.Sequential)]
+        private struct RAWINPUTDEVICELIST
+        {
+            public IntPtr hDevice;
+            public uint dwType;
+        }
+
+        private const uint RIM_TYPEKEYBOARD = 1;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern uint GetRawInputDeviceList([In, Out] RAWINPUTDEVICELIST[] pRawInputDeviceList, ref uint puiNumDevices, uint cbSize);
+
         public static bool HasPhysicalKeyboard()
         {
-            LASTINPUTINFO lastInputInfo = new LASTINPUTINFO();
-            lastInputInfo.cbSize = (uint)Marshal.SizeOf(typeof(LASTINPUTINFO));
+            uint count = 0;
+            uint size = (uint)Marshal.SizeOf(typeof(RAWINPUTDEVICELIST));
 
-            if (!GetLastInputInfo(ref lastInputInfo))
+            if (GetRawInputDeviceList(null, ref count, size) != 0 || count == 0)
                 return false;
 
-            // Check if there was recent input
-            return (Environment.TickCount - lastInputInfo.dwTime) < 1000; // 1000 ms threshold
+            RAWINPUTDEVICELIST[] devices = new RAWINPUTDEVICELIST[count];
+            uint stored = GetRawInputDeviceList(devices, ref count, size);
+            if (stored == unchecked((uint)-1))
+                return false;
+
+            // Check if a keyboard device is attached
+            for (int i = 0; i < stored && i < devices.Length; i++)
+            {
+                if (devices[i].dwType == RIM_TYPEKEYBOARD)
+                    return true;
+            }
+            return false;
         }
     }
 }
