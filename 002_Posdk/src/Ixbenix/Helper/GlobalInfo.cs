@@ -717,6 +717,10 @@ namespace Pos_dk.Helper
             {
                 WriteLog("Failed to restart Print Spooler:\n", "RestartPrintSpooler", ex.Message);
             }
+            finally
+            {
+                service.Dispose();
+            }
         }
 
         public static bool DALVARIOAdmin { get; set; } = false;
