@@ -93,12 +93,13 @@ namespace Pos_dk.Helper
             }
 
             Console.WriteLine($"UNREGISTER subscriber type={subscriber.GetType().Name}, id={RuntimeHelpers.GetHashCode(subscriber)}");
+            List<WeakDelegate> owned = subscriberHandlers.Where(p => p.Key.IsAlive && p.Key.Target == subscriber).SelectMany(p => { lock (p.Value) { return p.Value.ToList(); } }).ToList();
             foreach (KeyValuePair<SubscriptionKey, List<WeakDelegate>> item in registeredHandlers)
             {
                 List<WeakDelegate> handlers = item.Value;
                 lock (handlers)
                 {
-                    handlers.RemoveAll((WeakDelegate h) => h.IsForSubscriber(subscriber));
+                    handlers.RemoveAll((WeakDelegate h) => h.IsForSubscriber(subscriber) || owned.Any(o => o.Target != null && o.IsSameAs(h)));
                 }
             }
 
@@ -198,6 +199,8 @@ namespace Pos_dk.Helper
 
         private readonly MethodInfo _method;
 
+        private readonly object? _closure;
+
         public bool IsAlive => _targetReference == null || _targetReference.IsAlive;
 
         public WeakDelegate(Delegate handler)
@@ -205,6 +208,10 @@ namespace Pos_dk.Helper
             if (handler.Target != null)
             {
                 _targetReference = new WeakReference(handler.Target);
+                if (handler.Target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+                {
+                    _closure = handler.Target;
+                }
             }
 
             _method = handler.Method;
