@@ -108,7 +108,7 @@ namespace Pos_dk.Helper
 		public static bool SendFileToPrinter(string szPrinterName, string szFileName)
 		{
 			// Open the file.
-			using FileStream fs = new FileStream(szFileName, FileMode.Open);
+			using FileStream fs = new FileStream(szFileName, FileMode.Open, FileAccess.Read);
 			// Create a BinaryReader on the file.
 			using BinaryReader br = new BinaryReader(fs);
 			Byte[] bytes = new Byte[fs.Length];
@@ -132,6 +132,7 @@ namespace Pos_dk.Helper
         {
             try
             {
+                bool sent = false;
                 await Task.Run(() =>
                 {
                     IntPtr pBytes = IntPtr.Zero;
@@ -139,7 +140,7 @@ namespace Pos_dk.Helper
                     {
                         int dwCount = szString?.Length ?? 0;
                         pBytes = Marshal.StringToCoTaskMemAnsi(szString);
-                        SendBytesToPrinter(szPrinterName, pBytes, dwCount);
+                        sent = SendBytesToPrinter(szPrinterName, pBytes, dwCount);
                     }
                     finally
                     {
@@ -149,6 +150,10 @@ namespace Pos_dk.Helper
                         }
                     }
                 }).ConfigureAwait(true); // 👈 Ensures continuation happens on original context
+                if (!sent)
+                {
+                    return false;
+                }
 
                 // Resume on UI thread automatically if user started from UI
 
@@ -187,6 +192,11 @@ namespace Pos_dk.Helper
                         pOutputFile = null,
                         pDataType = "RAW"
                     };
+                    if (!StartDocPrinter(hPrinter, 1, doc))
+                    {
+                        Console.WriteLine("Failed to start document printing.");
+                        return;
+                    }
                     IntPtr unmanagedBytes = Marshal.AllocHGlobal(dleEOT.Length);
                     Marshal.Copy(dleEOT, 0, unmanagedBytes, dleEOT.Length);
 
@@ -202,7 +212,6 @@ namespace Pos_dk.Helper
 
                     Marshal.FreeHGlobal(unmanagedBytes);
                     EndDocPrinter(hPrinter);
-                    Console.WriteLine("Failed to start document printing.");
                 } finally
                 {
                     ClosePrinter(hPrinter);
