@@ -66,7 +66,7 @@ namespace Pos_dk.Helper.ViewHelper
             {
                 if (decimal.TryParse(
                         s.Replace(".", "").Replace(",", "."),
-                        NumberStyles.AllowDecimalPoint,
+                        NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign,
                         CultureInfo.InvariantCulture,
                         out decimal result))
                 {
