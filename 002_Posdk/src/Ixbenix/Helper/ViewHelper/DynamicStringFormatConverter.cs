@@ -45,7 +45,7 @@ namespace Pos_dk.Helper.ViewHelper
             if (value is string strValue &&
                 decimal.TryParse(
                     strValue.Replace(".", "").Replace(",", "."),
-                    NumberStyles.AllowDecimalPoint,
+                    NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
                     CultureInfo.InvariantCulture,
                     out decimal result))
             {
