@@ -106,7 +106,7 @@ namespace Pos_dk.Models
             set
             {
                 date = value;
-                OnPropertyChanged("date");
+                OnPropertyChanged("Date");
             }
         }
         public double Amount
@@ -115,7 +115,7 @@ namespace Pos_dk.Models
             set
             {
                 amount = value;
-                OnPropertyChanged("amount");
+                OnPropertyChanged("Amount");
             }
         }
         public string CustomerAddress

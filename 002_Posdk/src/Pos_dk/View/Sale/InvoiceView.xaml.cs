@@ -259,7 +259,7 @@ namespace Pos_dk.View.Sale
                         BtnEnable = false;
                     }
                     OnPropertyChanged("SelectedSaleHeader");
-                    OnPropertyChanged("amount");
+                    OnPropertyChanged("Amount");
                     gbDate.Visibility = Visibility.Collapsed;
                 }
             }
@@ -449,7 +449,7 @@ namespace Pos_dk.View.Sale
             {
                 amount = value;
                 OnPropertyChanged("AmountVisibility");
-                OnPropertyChanged("amount");
+                OnPropertyChanged("Amount");
             }
         }
 
