@@ -140,7 +140,7 @@ namespace Pos_dk.Models
                 if (_Antal != value)
                 {
                     _Antal = value;
-                    RaisePropertyChanged("Quantity");
+                    RaisePropertyChanged("Antal");
                 }
             }
         }
@@ -294,7 +294,7 @@ namespace Pos_dk.Models
                 if (_Beskrivelse != value)
                 {
                     _Beskrivelse = value;
-                    RaisePropertyChanged("Description");
+                    RaisePropertyChanged("Beskrivelse");
                 }
             }
         }
