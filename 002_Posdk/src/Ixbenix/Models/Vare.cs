@@ -84,7 +84,7 @@ namespace Pos_dk.Models
                 if (_Antal != value)
                 {
                     _Antal = value;
-                    RaisePropertyChanged("Quantity");
+                    RaisePropertyChanged("Antal");
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace Pos_dk.Models
                 if (_Beskrivelse != value)
                 {
                     _Beskrivelse = value;
-                    RaisePropertyChanged("Description");
+                    RaisePropertyChanged("Beskrivelse");
                 }
             }
         }
