@@ -231,7 +231,7 @@ namespace Pos_dk.Repository
                     { "@MaxKredit", model.MaxCredit },
                     { "@KortId", model.CardId?.Trim() },
                     { "@WebPassword", model.PasswordValue?.Trim() },
-                    { "@PriceLevel", model.SelectedPriceLevel.Id }
+                    { "@PriceLevel", model.SelectedPriceLevel?.Id ?? model.PriceLevel }
                 };
 
                 var temp = await _context
@@ -265,7 +265,7 @@ namespace Pos_dk.Repository
                     { "@MaxKredit", model.MaxCredit },
                     { "@KortId", model.CardId?.Trim() },
                     { "@WebPassword", model.PasswordValue?.Trim() },
-                    { "@PriceLevel", model.SelectedPriceLevel.Id }
+                    { "@PriceLevel", model.SelectedPriceLevel?.Id ?? model.PriceLevel }
                 };
 
                 var temp = await _context
@@ -444,7 +444,7 @@ namespace Pos_dk.Repository
         {
             try
             {
-                description = description.Replace("'", "");
+                description = description?.Replace("'", "");
                 name = name.Replace("'", "");
 
                 var query = "VareGruppe_Add";
