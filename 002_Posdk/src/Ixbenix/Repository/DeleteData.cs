@@ -71,7 +71,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception _)
             {
-                return 0;
+                return -1;
             }
         }
         public async Task<bool> VareGruppeAsync(int id)
@@ -239,7 +239,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception _)
             {
-                return 0;
+                return -1;
             }
         }
         public async Task<int> GiftCardAsync(int id)
