@@ -20,7 +20,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new Models.KasseAfstemningTableModel();
+                throw;
             }
         }
 
@@ -41,7 +41,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new List<Models.AccountCSVModel>();
+                throw;
             }
         }
 
@@ -254,7 +254,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new Models.CustomerModel();
+                throw;
             }
         }
         #endregion Customer method
@@ -291,7 +291,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new Models.Mobilepay.MobilePayBasInfo_Model();
+                throw;
             }
 
         }
@@ -308,7 +308,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new Models.Mobilepay.MobilePaySaleHeaderModel();
+                throw;
             }
         }
 
@@ -327,7 +327,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new Models.DailyReportModel();
+                throw;
             }
         }
 
@@ -346,7 +346,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new Models.PosPlus.PosPlusBaseModel();
+                throw;
             }
         }
         public async Task<Models.PosPlus.PosPlusLogModel> PosPlusLogAsync()
@@ -436,7 +436,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return new List<Models.ReportStringModel>();
+                throw;
             }
         }
 
