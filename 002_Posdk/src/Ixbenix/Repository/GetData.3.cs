@@ -13,7 +13,7 @@ namespace Pos_dk.Repository
                 { "@Window", ucName ?? "" },
                 { "@UserLanguage", userLanguage }
             };
-            var list = await _context.ExecuteStoredProcedureAsync<Models.LanguageModel>("Language_Get", parameters).ConfigureAwait(false);
+            var list = await _context.ExecuteStoredProcedureAsync<Models.LanguageModel>("Language_Get", parameters);
 
             try
             {
@@ -413,7 +413,7 @@ namespace Pos_dk.Repository
             }
             catch (System.Exception)
             {
-                return new Models.UserModel();
+                throw;
             }
         }
         #endregion
