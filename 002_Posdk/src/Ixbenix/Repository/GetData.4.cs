@@ -88,7 +88,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -622,7 +622,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception ex)
             {
-                return false;
+                return true;
             }
         }
 
