@@ -68,8 +68,9 @@ namespace Pos_dk.Repository
                 var result = await _context.ExecuteStoredProcedureAsync<int>(storedProcedureName).ConfigureAwait(false);
                 return result.FirstOrDefault();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                 return 0;
             }
         }
