@@ -32,7 +32,7 @@ public partial class GetData
             var eventReport = (await _context.ExecuteQueryAsync<EventReportModel>(str).ConfigureAwait(false)).FirstOrDefault();
             return eventReport ?? new EventReportModel();
             }
-        catch (Exception) { return new EventReportModel(); }
+        catch (Exception) { throw; }
     }
 
     public async Task<List<EventModel>>? EventsAsync(DateTime from, DateTime to, int computerId)
@@ -64,7 +64,7 @@ public partial class GetData
             var kasseAfstemning = (await _context.ExecuteQueryAsync<KasseAfstemningTableModel>(str).ConfigureAwait(false)).FirstOrDefault();
             return kasseAfstemning ?? new KasseAfstemningTableModel();
         }
-        catch (Exception) { return new KasseAfstemningTableModel(); }
+        catch (Exception) { throw; }
     }
 
     public async Task<KasseAfstemningTableModel>? KasseAfstemningTableByIdAsync(int id)
@@ -86,7 +86,7 @@ public partial class GetData
             var str2 = (await _context.ExecuteQueryAsync<string>(str).ConfigureAwait(false)).FirstOrDefault();
             return str2 ?? ""; 
         }
-        catch (Exception) { return ""; }
+        catch (Exception) { throw; }
     }
 
     public async Task<List<ReportArtGroupModel>>? ReportArtGroupsAsync(int computerId, int kasseAfstemningId)
@@ -168,7 +168,7 @@ public partial class GetData
             var eventCashTransactions = await (_context.ExecuteQueryAsync<EventCashtransactionModel>(str).ConfigureAwait(false));
             return eventCashTransactions.ToList() ?? new List<EventCashtransactionModel>();
         }
-        catch (Exception) { return new List<EventCashtransactionModel>(); }
+        catch (Exception) { throw; }
     }
 
     public async Task<List<EventCashtransactionLineModel>>? EventCashTransactionLinesAsync(int invoiceId)
@@ -256,7 +256,7 @@ public partial class GetData
             var eventSignature = (await _context.ExecuteQueryAsync<string>(str).ConfigureAwait(false)).FirstOrDefault();
             return eventSignature ?? "0";
         }
-        catch (Exception) { return "0"; }
+        catch (Exception) { throw; }
     }
 
     public async Task<List<BugforingModel>>? AccountingHeaderAsync(DateTime from, DateTime to)
