@@ -176,6 +176,23 @@ namespace Pos_dk.Tests
             }
         }
 
+        [Fact(Timeout = 30000)]
+        public async Task WaitForFinishedAsync_TransactionNotFinishedInTimeCancelsItAndThrows()
+        {
+            using (var ecr = new FakeCloudEcr
+            {
+                ["status"] = b => new { status = "WaitForCard" },
+                ["cancel"] = b => new { apiRc = 0 },
+            })
+            {
+                await Assert.ThrowsAsync<TimeoutException>(() => ecr.Api.WaitForFinishedAsync(
+                    "tok-1", "sec-1", "ecr-6", TimeSpan.FromMilliseconds(300), TimeSpan.FromMilliseconds(100)));
+
+                Assert.Equal("cancel", ecr.Paths.Last());
+                Assert.Equal("ecr-6", (string)ecr.Body("cancel")["transactionId"]);
+            }
+        }
+
         /// <summary>
         /// The cloud ECR API as the client uses it: POST {base}/{step} with a JSON body; authenticate
         /// gives a token, allocate a secure string, release frees the terminal. Other steps are

@@ -24,9 +24,9 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             _clientCertificate = settings.ClientCertificatePfxBytes != null
                 ? new X509Certificate2(settings.ClientCertificatePfxBytes, settings.ClientCertificatePfxPassword,
-                    X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet)
+                    X509KeyStorageFlags.MachineKeySet)
                 : new X509Certificate2(settings.ClientCertificatePfxPath, settings.ClientCertificatePfxPassword,
-                    X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
+                    X509KeyStorageFlags.MachineKeySet);
         }
 
         public async Task<string> AuthenticateAsync(CancellationToken ct = default)
@@ -107,7 +107,8 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
                 try { await CancelAsync(token, secureString, transactionId, CancellationToken.None); } catch { }
                 throw;
             }
-            return status;
+            try { await CancelAsync(token, secureString, transactionId, CancellationToken.None); } catch { }
+            throw new TimeoutException($"Transaction {transactionId} did not finish within {timeout}; last status: {status.Status}");
         }
 
         public async Task<bool> CancelAsync(string token, string secureString, string transactionId,
@@ -261,12 +262,12 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
                 var requestBytes = Encoding.UTF8.GetBytes(jsonBody);
                 request.ContentLength = requestBytes.Length;
 
-                using (var requestStream = await request.GetRequestStreamAsync())
-                    await requestStream.WriteAsync(requestBytes, 0, requestBytes.Length, ct);
-
                 HttpWebResponse response;
                 try
                 {
+                    using (var requestStream = await request.GetRequestStreamAsync())
+                        await requestStream.WriteAsync(requestBytes, 0, requestBytes.Length, ct);
+
                     response = (HttpWebResponse)await request.GetResponseAsync();
                 }
                 catch (WebException ex) when (ex.Response is HttpWebResponse errorResponse)
@@ -281,6 +282,10 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
                         .Select(k => k + "=" + errorResponse.Headers[k]));
                     throw new SwitchioCloudEcrException(step, (int)errorResponse.StatusCode,
                         $"Switch.IO Cloud ECR {step} failed with HTTP {(int)errorResponse.StatusCode}\n  {headers}\n{errorBody}");
+                }
+                catch (WebException) when (ct.IsCancellationRequested)
+                {
+                    throw new OperationCanceledException(ct);
                 }
 
                 using (response)
