@@ -51,13 +51,14 @@ namespace Pos_dk.Services.Datalogic
             }
         }
 
-        private async void Run(CancellationToken token)
+        private void Run(CancellationToken token)
         {
             //While the CompanyInfo isn't set, wait 1 second, at most 5 times
             int count = 5;
             while (GlobalInfo.CompanyInfo == null || GlobalInfo.CompanyInfo?.CountryId == 0)
             {
-                await Task.Delay(1000);
+                if (token.WaitHandle.WaitOne(1000))
+                    return;
                 count--;
                 if (count <= 0)
                     return;
