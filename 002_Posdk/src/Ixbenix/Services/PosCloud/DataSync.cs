@@ -263,6 +263,8 @@ namespace Pos_dk.Services.PosCloud
                         {
 
                             GlobalInfo.WriteLog($" API error for table '{firstModel.TableName}'", "_dalvaRioApi.PostDataAsync", ex.Message);
+                            isDeletedItemsUploaded = false;
+                            break;
                         }
 
 
