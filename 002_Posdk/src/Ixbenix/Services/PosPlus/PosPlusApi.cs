@@ -67,7 +67,7 @@ namespace Pos_dk.Services.PosPlus
                 {
                     using (var content = new StringContent(jsonContent, Encoding.UTF8, "application/json"))
                     {
-                        var apiResponseModel = await _httpClient.PostAsync(_url, content);
+                        using var apiResponseModel = await _httpClient.PostAsync(_url, content);
 
                         isSuccessStatusCode = apiResponseModel.IsSuccessStatusCode;
                         result = new HttpResponseModel
