@@ -53,6 +53,7 @@ namespace Pos_dk.Services.Print
                 {
                     PointF flatPayPoint = new PointF(descriptionX + 100, linesTopY + lineHeight);
                     PrintServices.PrintFlatPay(e, flatPayPoint, font, data.FlatPay);
+                    font.Dispose();
                     e.HasMorePages = false;
                     data.FlatPay = null;
                     return;
@@ -61,6 +62,8 @@ namespace Pos_dk.Services.Print
                 Pen pen = new Pen(Brushes.Black, 2f);
                 if (!(data.Header?.Id > 0))
                 {
+                    pen.Dispose();
+                    font.Dispose();
                     return;
                 }
 
@@ -165,6 +168,7 @@ namespace Pos_dk.Services.Print
                 StringFormat amountFormat = new StringFormat();
                 amountFormat.Alignment = StringAlignment.Far;
 
+                font.Dispose();
                 font = new Font(fontName, fontSize, FontStyle.Bold);
                 string itemNoKey = "VarenrStegkodeModelnr_" + data.CompanyInfo.VarenrStegkodeModelnr;
                 if (!string.IsNullOrEmpty(data.CompanyInfo.VarenrStegkodeModelnr) && GlobalInfo.CountryLanguage.ContainsKey(itemNoKey))
@@ -183,6 +187,7 @@ namespace Pos_dk.Services.Print
 
                 int lineIndex = 0;
                 int extraLines = 0;
+                font.Dispose();
                 font = new Font(fontName, fontSize);
                 StringFormat rightFormat = new StringFormat();
                 rightFormat.Alignment = StringAlignment.Far;
@@ -463,6 +468,15 @@ namespace Pos_dk.Services.Print
                     pageNumber = 0;
                     totalPages = 0;
                 }
+                font.Dispose();
+                pen.Dispose();
+                itemNoFormat.Dispose();
+                descriptionFormat.Dispose();
+                centerFormat.Dispose();
+                priceFormat.Dispose();
+                amountFormat.Dispose();
+                rightFormat.Dispose();
+                unitFormat.Dispose();
             }
 
             internal async Task MarkPrintedAndSendAsync()
