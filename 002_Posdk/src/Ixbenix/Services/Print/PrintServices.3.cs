@@ -125,7 +125,7 @@ namespace Pos_dk.Services.Print
             document.Info.Author = data.Org == null ? "Nordlys POS" : data.Org.Navn;
             document.Info.Subject = data.InvoiceCGuid;
             document.Info.Keywords = data.InvoiceCGuid;
-            _ = GeneratePdf(data, "D'", supportedPrint);
+            _ = await GeneratePdf(data, "D'", supportedPrint);
 
             var invoiceBilagId = await SaveInvoiceToFile(document, BilagId);
             await Operations.InvoiceServices.UpdateInvoiceState(data.InvoiceGGuid, true);
