@@ -34,18 +34,22 @@ namespace Pos_dk.Services.Print
                 return;
             try
             {
-                var qrGenerator = new QRCodeGenerator();
-                var qrCodeData = qrGenerator.CreateQrCode(fiskalySaleHeaderQR, QRCodeGenerator.ECCLevel.H);
-                var writer = new QRCode(qrCodeData);
-                var qrCodeBitmap = writer.GetGraphic(pixelsPerModule, System.Drawing.Color.Black,
-                    System.Drawing.Color.White, drawQuietZones: true);
+                using (var qrGenerator = new QRCodeGenerator())
+                using (var qrCodeData = qrGenerator.CreateQrCode(fiskalySaleHeaderQR, QRCodeGenerator.ECCLevel.H))
+                using (var writer = new QRCode(qrCodeData))
+                using (var qrCodeBitmap = writer.GetGraphic(pixelsPerModule, System.Drawing.Color.Black,
+                    System.Drawing.Color.White, drawQuietZones: true))
+                {
+                    var xRect = new PdfSharp.Drawing.XRect(x,y,qrCodeBitmap.Width,qrCodeBitmap.Height);
 
-                var xRect = new PdfSharp.Drawing.XRect(x,y,qrCodeBitmap.Width,qrCodeBitmap.Height);
-
-                var qrStream = new MemoryStream();
-                qrCodeBitmap.Save(qrStream, System.Drawing.Imaging.ImageFormat.Png);
-                var xImage = PdfSharp.Drawing.XImage.FromStream(qrStream);
-                xGraphics.DrawImage(xImage, xRect);
+                    using (var qrStream = new MemoryStream())
+                    {
+                        qrCodeBitmap.Save(qrStream, System.Drawing.Imaging.ImageFormat.Png);
+                        qrStream.Position = 0;
+                        var xImage = PdfSharp.Drawing.XImage.FromStream(qrStream);
+                        xGraphics.DrawImage(xImage, xRect);
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -71,15 +75,16 @@ namespace Pos_dk.Services.Print
                 var qrCodeData = qrGenerator.CreateQrCode(fiskalySaleHeaderQR, QRCodeGenerator.ECCLevel.H);
                 var writer = new QRCode(qrCodeData);
 
-                var qrCodeBitmap = writer.GetGraphic(
+                using (var qrCodeBitmap = writer.GetGraphic(
                     pixelsPerModule,
                     System.Drawing.Color.Black,
                     System.Drawing.Color.White,
                     drawQuietZones: true
-                );
-
-                var drawRect = new System.Drawing.Rectangle(x, y, qrCodeBitmap.Width, qrCodeBitmap.Height);
-                e.Graphics.DrawImage(qrCodeBitmap, drawRect);
+                ))
+                {
+                    var drawRect = new System.Drawing.Rectangle(x, y, qrCodeBitmap.Width, qrCodeBitmap.Height);
+                    e.Graphics.DrawImage(qrCodeBitmap, drawRect);
+                }
             }
             catch (Exception ex)
             {
@@ -329,6 +334,8 @@ public static List<SaleLineModel> MergeNegativeGroupRowsIntoCommentOld(List<Sale
                     first.Quantity = group.Sum(x => x.Quantity);
                     first.TotalPriceWithTax = group.Sum(x => x.TotalPriceWithTax);
                     first.TotalPriceAsIs = group.Sum(x => x.TotalPriceAsIs);
+                    first.UnitQuantity = group.Sum(x => x.UnitQuantity);
+                    first.VatValue = group.Sum(x => x.VatValue);
                 }
 
                 finalResult.Add(first);
