@@ -138,7 +138,7 @@ namespace Pos_dk.Services.Scale
                             break;
                     }
 
-                    float fw = Convert.ToSingle(getCleanMaturence(weight)) * 1000;
+                    float fw = Convert.ToSingle(getCleanMaturence(weight).Replace(',', '.'), CultureInfo.InvariantCulture) * 1000;
                     return fw;
                 }
             }
@@ -298,7 +298,7 @@ namespace Pos_dk.Services.Scale
                 data, @"([+-]?\d+(?:[.,]\d+)?)");
 
                 if (match.Success)
-                    return (int)double.Parse(match.Groups[1].Value.Replace(',', '.')) * 10;
+                    return (int)Math.Round(double.Parse(match.Groups[1].Value.Replace(',', '.'), CultureInfo.InvariantCulture) * 10);
 
                 else
                     return 0;
@@ -346,6 +346,7 @@ namespace Pos_dk.Services.Scale
             catch (Exception ex)
             {
                 Console.WriteLine("ERROR: " + ex.Message);
+                throw;
             }
             finally
             {
@@ -383,10 +384,11 @@ namespace Pos_dk.Services.Scale
                     weight = m.Success ? m.Value : "0";
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 weight = "0";
-                Console.WriteLine("Read timed out.");
+                Console.WriteLine("Read failed: " + ex.Message);
+                throw;
             }
 
             if (double.TryParse(weight, NumberStyles.Any, CultureInfo.InvariantCulture, out var kilograms))
@@ -405,7 +407,7 @@ namespace Pos_dk.Services.Scale
                 byte raw = (byte)(b & 0x7F); // strip parity
                 char c = (char)raw;
 
-                if ((c >= '0' && c <= '9'))
+                if ((c >= '0' && c <= '9') || c == '-')
                     sb.Append(c);
             }
 
@@ -563,12 +565,12 @@ namespace Pos_dk.Services.Scale
                         }
                     }
                 }
-                catch (UnauthorizedAccessException)
+                catch (UnauthorizedAccessException) when (tryAllPortsIfBusy)
                 {
                     // Port is in use; continue to next candidate
                     continue;
                 }
-                catch (Exception)
+                catch (Exception ex) when (tryAllPortsIfBusy || !(ex is UnauthorizedAccessException))
                 {
                     continue; // try next candidate
                 }
