@@ -51,12 +51,11 @@ namespace Pos_dk.View
             get { return selectedGiftCard; }
             set
             {
-                if (value == null) return;
+                if (value == null || value == selectedGiftCard) return;
                 if (selectedGiftCard != null)
                 {
                     selectedGiftCard.PropertyChanged -= SelectedChildObjectValueChanged;
                 }
-                if (value == selectedGiftCard) return;
                 selectedGiftCard = value;
 
                 selectedGiftCard.PropertyChanged += SelectedChildObjectValueChanged;
@@ -116,11 +115,21 @@ namespace Pos_dk.View
             t.Start();
         }
         bool isChanging = false;
+        string pendingCardNumber = null;
         private async void GetData(string cardNumber = "")
         {
-            if (isChanging) return;
+            if (isChanging)
+            {
+                pendingCardNumber = cardNumber;
+                return;
+            }
             isChanging = true;
             await System.Threading.Tasks.Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            if (pendingCardNumber != null)
+            {
+                cardNumber = pendingCardNumber;
+                pendingCardNumber = null;
+            }
             Thread t = new Thread(delegate ()
             {
                 this.Dispatcher.Invoke(new Action(async () =>
@@ -154,6 +163,12 @@ namespace Pos_dk.View
                         isChanging = false;
                         GlobalInfo.WriteLog("GetData", this.GetType().Name, ex.Message);
                         ErrorSatus.Text = ex.Message;
+                    }
+                    if (pendingCardNumber != null)
+                    {
+                        var next = pendingCardNumber;
+                        pendingCardNumber = null;
+                        GetData(next);
                     }
                 }));
             });
@@ -250,7 +265,7 @@ namespace Pos_dk.View
                     else
                         ErrorSatus.Text = "Card id is already in use";
                 }
-                else
+                else if (checkgiftCardExist.Id != 0)
                     ErrorSatus.Text = "Card id is already in use";
             }
             catch (Exception ex)
@@ -352,8 +367,10 @@ namespace Pos_dk.View
                     var res = await _updateData.GiftCardAsync(SelectedGiftCard.Id, null, null, SelectedGiftCard.ExpirationDate);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                GlobalInfo.WriteLog("SelectedChildObjectValueChanged", this.GetType().Name, ex.Message);
+                ErrorSatus.Text = ex.Message;
             }
             dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
         }
