@@ -31,7 +31,15 @@ namespace Pos_dk.View.HelperView
 
         private void ContentPaste_Click(object sender, RoutedEventArgs e)
         {
-            ColorPicker.Color = (Color)ColorConverter.ConvertFromString(Clipboard.GetText());
+            try
+            {
+                Color? color = ColorConverter.ConvertFromString(Clipboard.GetText()) as Color?;
+                if (color.HasValue)
+                    ColorPicker.Color = color.Value;
+            }
+            catch (System.FormatException)
+            {
+            }
         }
 
         private void ContentCopy_Click(object sender, RoutedEventArgs e)
