@@ -197,11 +197,11 @@ namespace Pos_dk.View.Item
                             {
                                 InventoryValue = list
                                     .Where(x => x.Quantity > 0 && x.UnitId != 2)
-                                    .Sum(x => (decimal)x.Quantity * decimal.Parse(x.CostPrice?.ToString()));
+                                    .Sum(x => (decimal)x.Quantity * decimal.Parse(x.CostPrice?.ToString() ?? "0"));
 
                                 InventoryValue += list
                                     .Where(x => x.Quantity > 0 && x.UnitId == 2)
-                                    .Sum(x => (decimal)x.Quantity * (decimal.Parse(x.CostPrice?.ToString()) / 1000));
+                                    .Sum(x => (decimal)x.Quantity * (decimal.Parse(x.CostPrice?.ToString() ?? "0") / 1000));
                             }
                             catch (Exception)
                             {
@@ -369,6 +369,7 @@ namespace Pos_dk.View.Item
 
                 }
                 this.selectedGroup = this.Groups?.FirstOrDefault();
+                OnPropertyChanged("SelectedGroup");
             }
             catch (Exception ex)
             {
@@ -391,6 +392,7 @@ namespace Pos_dk.View.Item
                 }
 
                 this.selectedProducer = this.Producers?.FirstOrDefault();
+                OnPropertyChanged("SelectedProducer");
             }
             catch (Exception ex)
             {
@@ -413,6 +415,7 @@ namespace Pos_dk.View.Item
                 }
 
                 this.selectedCategory = this.Categories?.FirstOrDefault();
+                OnPropertyChanged("SelectedCategory");
             }
             catch (Exception ex)
             {
@@ -424,7 +427,7 @@ namespace Pos_dk.View.Item
         {
             var rights = GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Item");
 
-            if (rights.Tab1 == false)
+            if (rights?.Tab1 == false)
             {
                 MessageBoxCustom messageBoxCustom = new MessageBoxCustom("You don’t have access rights to edit item", MessageType.Warning, MessageButtons.Ok);
                 messageBoxCustom.ShowDialog();
