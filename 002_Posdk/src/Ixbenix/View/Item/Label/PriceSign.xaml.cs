@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Printing;
@@ -43,6 +44,7 @@ namespace Pos_dk.View.Item.Label
         private bool _isLoading;
         private Dictionary<string, string> messageName = new();
         private string searchText = String.Empty;
+        private int _searchVersion;
         private Barcode barcodeAPI;
         private ItemLabelModel item;
         private ObservableCollection<NutritionalFactModel> nutritionalFacts;
@@ -311,9 +313,9 @@ namespace Pos_dk.View.Item.Label
                         Item.UnitValue = item.VolumeLiter + "L";
                     }
 
-                    int decimalDotIndex = Price.ToString().IndexOf(",");
-                    Item.Price = Price.ToString().Substring(0, decimalDotIndex);
-                    Item.PriceDecimal = Price.ToString().Substring(decimalDotIndex + 1, 2);
+                    int decimalDotIndex = Price.ToString("0.00", CultureInfo.InvariantCulture).IndexOf(".");
+                    Item.Price = Price.ToString("0.00", CultureInfo.InvariantCulture).Substring(0, decimalDotIndex);
+                    Item.PriceDecimal = Price.ToString("0.00", CultureInfo.InvariantCulture).Substring(decimalDotIndex + 1, 2);
 
                     Item.Ingredienser = item.Ingredients;
                     Item.QuantityLarge = 1;
@@ -326,14 +328,20 @@ namespace Pos_dk.View.Item.Label
                         OfferModel offte = await _getData.OfferByIdAsync(item.OfferId);
                         if (offte.Id > 0 && offte.IsActiveNow())
                         {
-                            decimalDotIndex = offte.OfferPrice.ToString().IndexOf(",");
+                            string offerPriceText = offte.OfferPrice.ToString();
+                            decimalDotIndex = offerPriceText.IndexOf(",");
                             if (decimalDotIndex < 0)
                             {
-                                decimalDotIndex = offte.OfferPrice.ToString().IndexOf(".");
+                                decimalDotIndex = offerPriceText.IndexOf(".");
                             }
+                            if (decimalDotIndex < 0)
+                            {
+                                decimalDotIndex = offerPriceText.Length;
+                            }
+                            offerPriceText = offerPriceText.PadRight(decimalDotIndex + 3, '0');
                             Item.OfferQuantity = offte.Quantity;
-                            Item.OfferPrice = offte.OfferPrice.ToString().Substring(0, decimalDotIndex);
-                            Item.OfferPriceDecimal = offte.OfferPrice.ToString().Substring(decimalDotIndex + 1, 2);
+                            Item.OfferPrice = offerPriceText.Substring(0, decimalDotIndex);
+                            Item.OfferPriceDecimal = offerPriceText.Substring(decimalDotIndex + 1, 2);
                             offerCiewBox.Visibility = Visibility.Visible;
                         }
                         else
@@ -352,6 +360,7 @@ namespace Pos_dk.View.Item.Label
                     tbSearch.Focus();
                     tbSearch.SelectAll();
 
+                    _searchVersion++;
                     ListVisibility = Visibility.Collapsed;
                     Items.Clear();
                 }
@@ -663,12 +672,13 @@ namespace Pos_dk.View.Item.Label
         public void PrintTest(FrameworkElement element)
         {
             PrintQueue queue = null;
-            LocalPrintServer server = new LocalPrintServer();
+            using LocalPrintServer server = new LocalPrintServer();
+            using PrintQueueCollection queues = server.GetPrintQueues();
             if (!String.IsNullOrWhiteSpace(GlobalInfo.CompanyInfo.PrinterNameSmall))
             {
-                queue = server.GetPrintQueues().FirstOrDefault(
+                queue = queues.FirstOrDefault(
                     q => string.Equals(q.FullName, GlobalInfo.CompanyInfo.PrinterNameSmall, StringComparison.OrdinalIgnoreCase)) ??
-                        server.GetPrintQueues().FirstOrDefault(
+                        queues.FirstOrDefault(
                         q => q.FullName.IndexOf(GlobalInfo.CompanyInfo.PrinterNameSmall, StringComparison.OrdinalIgnoreCase) >= 0);
             }
 
@@ -701,6 +711,7 @@ namespace Pos_dk.View.Item.Label
 
 
             pd.PrintVisual(dv, "Label (shifted)");
+            foreach (PrintQueue q in queues) q.Dispose();
         }
 
         public int LabelHeight
@@ -868,10 +879,12 @@ namespace Pos_dk.View.Item.Label
 
         private async Task ItemSearch(string input)
         {
+            int version = ++_searchVersion;
             Items.Clear();
             if (!string.IsNullOrWhiteSpace(input) && Item.Id == 0)
             {
                 var list = await _getData.ItemsSearchAsync(input);
+                if (version != _searchVersion) return;
                 foreach (string ke in list)
                 {
                     Items.Add((ke));
@@ -892,7 +905,7 @@ namespace Pos_dk.View.Item.Label
             if (e.Key == Key.Down && Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
             {
                 ResultListbox.Focus();
-                ResultListbox.SelectedIndex = 1;
+                ResultListbox.SelectedIndex = 0;
             }
         }
 
@@ -1024,8 +1037,14 @@ namespace Pos_dk.View.Item.Label
                         return;
                     }
                     dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-                    _labelPrinter.Print62x29(String.IsNullOrWhiteSpace(Item.Beskrivelse) ? Item.Modelnr : Item.Beskrivelse, Item.Ingredienser, Allergi_words.Select(i => i.Name).ToList(), Whitelist_words.Select(i => i.Name).ToList(), Item.QuantitySmall);
-                    dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                    try
+                    {
+                        _labelPrinter.Print62x29(String.IsNullOrWhiteSpace(Item.Beskrivelse) ? Item.Modelnr : Item.Beskrivelse, Item.Ingredienser, Allergi_words.Select(i => i.Name).ToList(), Whitelist_words.Select(i => i.Name).ToList(), Item.QuantitySmall);
+                    }
+                    finally
+                    {
+                        dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                    }
                 });
             }
             catch (Exception ex)
@@ -1305,10 +1324,15 @@ namespace Pos_dk.View.Item.Label
                 // '>;' starter Code128 i Subset C (kun cifre)
                 sb.AppendLine($"^FO{Xin + 5},{y}^BY{bcModuleDots},2,{bcHeight}^BCN,{bcHeight},Y,N,N^FD>;{safeBarcode}^FS");
             }
-            else if (kindLen > 0)
+            else if (kindLen > 0 && (kindLen - 1) % 2 == 0 && safeBarcode.Substring(1).All(char.IsDigit))
             {
                 // '>:' starter Code128 i Subset B for første tegn, '>;' skifter til Subset C
                 sb.AppendLine($"^FO{Xin + 5},{y}^BY1,2,{bcHeight}^BCN,{bcHeight},Y,N,N^FD>:{safeBarcode[0]}>;{safeBarcode.Substring(1)}^FS");
+            }
+            else if (kindLen > 0)
+            {
+                // '>:' starter Code128 i Subset B
+                sb.AppendLine($"^FO{Xin + 5},{y}^BY1,2,{bcHeight}^BCN,{bcHeight},Y,N,N^FD>:{safeBarcode}^FS");
             }
 
             // mellemrum under barkoden
@@ -1349,12 +1373,13 @@ namespace Pos_dk.View.Item.Label
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             PrintQueue queue = null;
-            LocalPrintServer server = new LocalPrintServer();
+            using LocalPrintServer server = new LocalPrintServer();
+            using PrintQueueCollection queues = server.GetPrintQueues();
             if (!String.IsNullOrWhiteSpace(GlobalInfo.CompanyInfo.PrinterNameSmall))
             {
-                queue = server.GetPrintQueues().FirstOrDefault(
+                queue = queues.FirstOrDefault(
                     q => string.Equals(q.FullName, GlobalInfo.CompanyInfo.PrinterNameSmall, StringComparison.OrdinalIgnoreCase)) ??
-                        server.GetPrintQueues().FirstOrDefault(
+                        queues.FirstOrDefault(
                         q => q.FullName.IndexOf(GlobalInfo.CompanyInfo.PrinterNameSmall, StringComparison.OrdinalIgnoreCase) >= 0);
             }
             var pd = new PrintDialog { PrintQueue = queue };
@@ -1391,6 +1416,7 @@ namespace Pos_dk.View.Item.Label
                 tbSearch.Focus();
                 tbSearch.SelectAll();
             }
+            foreach (PrintQueue q in queues) q.Dispose();
         }
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
@@ -1533,7 +1559,7 @@ namespace Pos_dk.View.Item.Label
                 }
 
                 bool saveLabelPrinter = false;
-                if (comboBoxLabelPrinter.SelectedItem.ToString() != GlobalInfo.CompanyInfo.Computer.LabelPrinter)
+                if (comboBoxLabelPrinter.SelectedItem != null && comboBoxLabelPrinter.SelectedItem.ToString() != GlobalInfo.CompanyInfo.Computer.LabelPrinter)
                 {
                     GlobalInfo.CompanyInfo.Computer.LabelPrinter = comboBoxLabelPrinter.SelectedItem.ToString();
                     saveLabelPrinter = true;
