@@ -949,7 +949,7 @@ namespace Pos_dk.View
         }
         /// <summary>
         /// Down arrow from the search box moves focus into the suggestion list and selects the
-        /// entry at index 1; it does nothing with no suggestions or when the key comes from a list
+        /// entry at index 0; it does nothing with no suggestions or when the key comes from a list
         /// item.
         /// </summary>
         private void tbInput_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -957,7 +957,7 @@ namespace Pos_dk.View
             if (e.Key == Key.Down && Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
             {
                 ResultListbox.Focus();
-                ResultListbox.SelectedIndex = 1;
+                ResultListbox.SelectedIndex = 0;
             }
         }
         /// <summary>

@@ -105,7 +105,7 @@ namespace Pos_dk.Helper
                     if (!(e.OriginalSource is ListBoxItem))
                     {
                         lb.Focus();
-                        lb.SelectedIndex = 1;
+                        lb.SelectedIndex = 0;
                     }
                 }
             }

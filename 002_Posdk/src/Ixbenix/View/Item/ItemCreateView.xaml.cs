@@ -1707,7 +1707,7 @@ namespace Pos_dk.View.Item
                 if (Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
                 {
                     ResultListbox.Focus();
-                    ResultListbox.SelectedIndex = 1;
+                    ResultListbox.SelectedIndex = 0;
                 }
 
             }

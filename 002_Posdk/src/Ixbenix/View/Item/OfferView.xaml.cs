@@ -475,7 +475,7 @@ namespace Pos_dk.View.Item
                 ErrorSatus.Text = "End date should be equal or greater than start date";
                 return false;
             }
-            if (TryParse.Return2DecimalFromText(Price) < 1)
+            if (TryParse.Return2DecimalFromText(Price) <= 0)
             {
                 ErrorSatus.Text = "The offer Price should be greater than 0";
                 return false;
@@ -644,6 +644,13 @@ namespace Pos_dk.View.Item
                         ErrorSatus.Text = "No Item found!";
                         return;
                     }
+
+                    if (Items.Any(x => x.ItemId == item?.Id))
+                    {
+                        dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                        ErrorSatus.Text = $"The item {item?.DescriptionOrModelNo} already exists!";
+                        return;
+                    }
                 }
 
                 Items.Add(new OfferModel()
@@ -700,13 +707,24 @@ namespace Pos_dk.View.Item
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private async void btnDeleteItemOffer_Click(object sender, RoutedEventArgs e)
         {
-            dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-            Button button = sender as Button;
-            int itemId = int.Parse(button.CommandParameter.ToString());
-            OfferModel item = Items.FirstOrDefault(x => x.ItemId == itemId);
-            await _updateData.ItemOfferAsync(itemId, 0);
-            Items.Remove(item);
-            dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+            try
+            {
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
+                Button button = sender as Button;
+                int itemId = int.Parse(button.CommandParameter.ToString());
+                OfferModel item = Items.FirstOrDefault(x => x.ItemId == itemId);
+                await _updateData.ItemOfferAsync(itemId, 0);
+                Items.Remove(item);
+            }
+            catch (Exception ex)
+            {
+                GlobalInfo.WriteLog("btnDeleteItemOffer_Click", "OfferView", ex.Message);
+                ErrorSatus.Text = ex.Message;
+            }
+            finally
+            {
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+            }
         }
 
         /// <summary>
@@ -714,15 +732,18 @@ namespace Pos_dk.View.Item
         /// </summary>
         private async void ItemSearch()
         {
-            SearchItems.Clear();
             ItemNo = "";
-            if (!string.IsNullOrWhiteSpace(SearchText))
+            string query = SearchText;
+            List<string> list = new List<string>();
+            if (!string.IsNullOrWhiteSpace(query))
             {
-                List<string> list = await _getData.ItemsSearchAsync(SearchText);
-                foreach (string text in list)
-                {
-                    SearchItems.Add(text);
-                }
+                list = await _getData.ItemsSearchAsync(query);
+                if (query != SearchText) return;
+            }
+            SearchItems.Clear();
+            foreach (string text in list)
+            {
+                SearchItems.Add(text);
             }
 
             ListVisibility = (SearchItems.Count > 0) ? Visibility.Visible : Visibility.Collapsed;
@@ -738,7 +759,7 @@ namespace Pos_dk.View.Item
             if (e.Key == Key.Down && SearchItems.Count > 0 && !(e.OriginalSource is ListBoxItem))
             {
                 ResultListbox.Focus();
-                ResultListbox.SelectedIndex = 1;
+                ResultListbox.SelectedIndex = 0;
             }
         }
 

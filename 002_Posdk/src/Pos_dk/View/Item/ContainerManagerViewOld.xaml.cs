@@ -29,7 +29,7 @@ namespace Pos_dk.View.Item
                     {
                         ResultListbox.Focus();
 
-                        ResultListbox.SelectedIndex = 1;
+                        ResultListbox.SelectedIndex = 0;
                     }
                 }
             }

@@ -1828,7 +1828,7 @@ namespace Pos_dk.View.Item
             if (e.Key == Key.Down && Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
             {
                 ResultListbox.Focus();
-                ResultListbox.SelectedIndex = 1;
+                ResultListbox.SelectedIndex = 0;
             }
         }
         private async void BtnAddItem_Click(object sender, RoutedEventArgs e)

@@ -283,7 +283,7 @@ namespace Pos_dk.View.Item
         private void TbInput_PreviewKeyDown(object sender, KeyEventArgs e) {
             if (e.Key == Key.Down && listboxItemAuto.ItemsSource != null && !(e.OriginalSource is ListBoxItem)) {
                 listboxItemAuto.Focus();
-                listboxItemAuto.SelectedIndex = 1;
+                listboxItemAuto.SelectedIndex = 0;
             }
         }
 
