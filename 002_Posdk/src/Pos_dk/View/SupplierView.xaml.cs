@@ -5,7 +5,7 @@
  * Saving adds the supplier when its Id is 0 and otherwise updates it, then clears the form and the
  * search and reloads the list. Deleting sends the row back with IsActive false. Reloads and label
  * loading run on the dispatcher, and the shared isChanging flag stops a second reload from
- * starting while one is pending.
+ * starting while one is pending; a reload asked for meanwhile runs once the current one ends.
  */
 using Pos_dk.Helper;
 using Pos_dk.Models;
@@ -80,7 +80,7 @@ namespace Pos_dk.View
                 OnPropertyChanged(nameof(SearchText));
                 // Every keystroke calls this. GetSuppliers returns early while a reload is already
                 // waiting, so quick typing leads to one fetch that uses the text present when the
-                // wait ends.
+                // wait ends; text typed during the fetch gets one more reload after it.
                 GetSuppliers();
             }
         }
@@ -242,14 +242,21 @@ namespace Pos_dk.View
         }
 
         private bool isChanging;
+        private bool reloadPending;
         private async Task GetSuppliers()
         {
-            // A reload is already waiting, and it will read the latest SearchText when it runs.
-            if (isChanging) return;
+            // A reload is already running; it runs once more when it ends, so the latest
+            // SearchText is read.
+            if (isChanging)
+            {
+                reloadPending = true;
+                return;
+            }
 
             isChanging = true;
             // The pause lets the search text settle before the query is sent.
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
             Thread tr = new Thread(() =>
             {
                 Dispatcher.Invoke(async () =>
@@ -276,6 +283,11 @@ namespace Pos_dk.View
                         isChanging = false;
 
                         dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                    }
+                    if (reloadPending)
+                    {
+                        reloadPending = false;
+                        await GetSuppliers();
                     }
                 });
             });

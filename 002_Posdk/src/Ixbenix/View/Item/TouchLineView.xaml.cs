@@ -35,6 +35,7 @@ namespace Pos_dk.View.Item
         private readonly GlobalFunctions gf;
         Dictionary<string, string> messageName;
         private bool isChanging;
+        private bool reloadPending;
 
         private TrulyObservableCollection<ItemTouchModel> items;
         public TrulyObservableCollection<ItemTouchModel> Items
@@ -182,10 +183,12 @@ namespace Pos_dk.View.Item
         {
             if (isChanging)
             {
+                reloadPending = true;
                 return;
             }
             isChanging = true;
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
             Items.Clear();
             Thread thread = new Thread(() =>
             {
@@ -206,6 +209,11 @@ namespace Pos_dk.View.Item
                         GlobalInfo.WriteLog("GetTouchItems", "TouchLineView", ex.Message);
                         isChanging = false;
                         new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                    }
+                    if (reloadPending)
+                    {
+                        reloadPending = false;
+                        await GetTouchItems();
                     }
                 });
             });
@@ -249,13 +257,21 @@ namespace Pos_dk.View.Item
                 {
                     if (button != null)
                     {
-                        var id = int.Parse(button.CommandParameter.ToString());
-                        var item = Items.FirstOrDefault(x => x.Id == id);
-                        var image = gf.GetByteImageResizeAndCompressImage(openFileDialog.FileName, 500, 100L);
-                        await _updateData.TouchLineAsync(id, null, null, null, item.TouchHeaderId, image);
-                        await GetTouchItems();
-                        Messenger.UnregisterUserControl("SaleView");
-                        GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith("SaleView"));
+                        try
+                        {
+                            var id = int.Parse(button.CommandParameter.ToString());
+                            var item = Items.FirstOrDefault(x => x.Id == id);
+                            var image = gf.GetByteImageResizeAndCompressImage(openFileDialog.FileName, 500, 100L);
+                            await _updateData.TouchLineAsync(id, null, null, null, item.TouchHeaderId, image);
+                            await GetTouchItems();
+                            Messenger.UnregisterUserControl("SaleView");
+                            GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith("SaleView"));
+                        }
+                        catch (Exception ex)
+                        {
+                            GlobalInfo.WriteLog("BtnBrowsDynamicImage_Click", "TouchLineView", ex.Message);
+                            new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                        }
                     }
                 }
             }
@@ -267,12 +283,20 @@ namespace Pos_dk.View.Item
             Button button = (Button)sender;
             if (button != null)
             {
-                var id = int.Parse(button.CommandParameter.ToString());
-                var item = Items.FirstOrDefault(x => x.Id == id);
-                await _updateData.TouchLineAsync(id, null, null, true, item.TouchHeaderId);
-                await GetTouchItems();
-                Messenger.UnregisterUserControl("SaleView");
-                GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith("SaleView"));
+                try
+                {
+                    var id = int.Parse(button.CommandParameter.ToString());
+                    var item = Items.FirstOrDefault(x => x.Id == id);
+                    await _updateData.TouchLineAsync(id, null, null, true, item.TouchHeaderId);
+                    await GetTouchItems();
+                    Messenger.UnregisterUserControl("SaleView");
+                    GlobalInfo.UserControlsCache.RemoveAll(x => x.Uri.EndsWith("SaleView"));
+                }
+                catch (Exception ex)
+                {
+                    GlobalInfo.WriteLog("BtnDeleteImage_Click", "TouchLineView", ex.Message);
+                    new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                }
             }
 
         }
@@ -467,6 +491,7 @@ namespace Pos_dk.View.Item
                     catch (Exception ex)
                     {
                         GlobalInfo.WriteLog("BtnSave_Click", "TouchLineView", ex.Message);
+                        new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
                     }
                 }
             }
@@ -481,6 +506,7 @@ namespace Pos_dk.View.Item
                     catch (Exception ex)
                     {
                         GlobalInfo.WriteLog("BtnSave_Click", "TouchLineView", ex.Message);
+                        new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
                     }
                 }
             }

@@ -45,6 +45,7 @@ namespace Pos_dk.View.Groups
         public GroupModel NewItem { get { return newItem; } set { newItem = value; RaisePropertyChanged(nameof(NewItem)); } }
 
         bool isChanging = false;
+        bool reloadPending = false;
         Button currentButton;
 
         #endregion Properties
@@ -89,10 +90,15 @@ namespace Pos_dk.View.Groups
         }
         private async Task GetData()
         {
-            if (isChanging) return;
+            if (isChanging)
+            {
+                reloadPending = true;
+                return;
+            }
             isChanging = true;
 
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
             try
             {
                 Groups.Clear();
@@ -110,6 +116,11 @@ namespace Pos_dk.View.Groups
             {
                 GlobalInfo.WriteLog("GetData", "GroupView", ex.Message);
                 ErrorSatus.Text = ex.Message;
+            }
+            if (reloadPending)
+            {
+                reloadPending = false;
+                await GetData();
             }
         }
 
