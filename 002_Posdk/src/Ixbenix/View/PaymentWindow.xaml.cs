@@ -20,7 +20,7 @@ namespace Pos_dk.View
         {
             InitializeComponent();
             localPayments = new List<PaymentModel>();
-            AddDynamicGridsForButtons(saleOrCredit, payments);
+            AddDynamicGridsForButtons(saleOrCredit, payments).GetAwaiter().GetResult();
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
