@@ -76,7 +76,7 @@ namespace Pos_dk.View.Sale
             languageThread.Start();
 
             textBoxDateFrom.Text = DateTime.Today.ToString();
-            CreateMoneyTextBoxs();
+            Task moneyTask = CreateMoneyTextBoxs();
             btnPrintOne.Click += Buttun_Print_Click;
             textBoxUdenLandskValutae.TextChanged += Texte_TextChanged;
             textBoxValutaTypee.TextChanged += Texte_TextChanged;
@@ -91,7 +91,7 @@ namespace Pos_dk.View.Sale
 
             textBoxDateFrom.Text = DateTime.Today.ToShortDateString();
             textBoxDateFrom.Focus();
-            SearchFunc(GlobalInfo.ComputerId);
+            LoadMoneyThenSearch(moneyTask);
             try
             {
                 tbCompanyName.Text = GlobalInfo.CompanyInfo.Navn;
@@ -100,6 +100,20 @@ namespace Pos_dk.View.Sale
             catch (Exception)
             {
             }
+        }
+
+        private async void LoadMoneyThenSearch(Task moneyTask)
+        {
+            try
+            {
+                await moneyTask;
+            }
+            catch (Exception ex)
+            {
+                GlobalInfo.WriteLog("CreateMoneyTextBoxs", "DailyReportAllEditView", ex.Message);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+            }
+            SearchFunc(GlobalInfo.ComputerId);
         }
 
         private void TextBoxDifIAlt_Changed(object sender, TextChangedEventArgs e)
@@ -135,6 +149,7 @@ namespace Pos_dk.View.Sale
             {
                 if (coin is TextBox)
                 {
+                    ((TextBox)coin).GotFocus -= TextBox_GotFocus;
                     ((TextBox)coin).GotFocus += TextBox_GotFocus;
                     if (isReset)
                     {
@@ -148,6 +163,7 @@ namespace Pos_dk.View.Sale
             {
                 if (note is TextBox)
                 {
+                    ((TextBox)note).GotFocus -= TextBox_GotFocus;
                     ((TextBox)note).GotFocus += TextBox_GotFocus;
                     if (isReset)
                     {
@@ -164,6 +180,7 @@ namespace Pos_dk.View.Sale
             {
                 if (digital is TextBox)
                 {
+                    ((TextBox)digital).GotFocus -= TextBox_GotFocus;
                     ((TextBox)digital).GotFocus += TextBox_GotFocus;
                     if (isReset)
                     {
@@ -377,6 +394,7 @@ namespace Pos_dk.View.Sale
                 column += 2;
             }
 
+            digitalColumn = 0;
             foreach (PaymentModel payment in GlobalInfo.ActivePayments.Where(x => !x.IsRevenue))
             {
                 TextBox textBox = new TextBox();
@@ -512,7 +530,7 @@ namespace Pos_dk.View.Sale
                     TextBlockComputerIdNavne.Text = ComputerId.ToString();
                     textBoxValutaTypee.Text = data.UdenlandskeValutaType;
                     kasseTotale = TryParse.Return2DecimalFromText(TextBlockKAsseTotale.Text) + TryParse.Return2DecimalFromText(TextBlockStartBelobe.Text);
-                    textBoxDifIAlte.Text = TryParse.NumberFormat(total - salg.TotalDagensSalg - salg.TotalKreditBetaling);
+                    textBoxDifIAlte.Text = TryParse.NumberFormat(total - (salg?.TotalDagensSalg ?? 0) - (salg?.TotalKreditBetaling ?? 0));
 
                     List<PaymentModel> payments = await _getData.KasseAfstemningPaymentAsync(kasseAfstemningId, computerId, null);
                     decimal notRevenueTotal = 0;
@@ -530,10 +548,13 @@ namespace Pos_dk.View.Sale
                 }
 
                 Beregne();
-                tbDegitalToBank.Text = TryParse.NumberFormat(data.DegitalToBank);
-                tbCashTips.Text = TryParse.NumberFormat(data.CashTips);
-                tbDigitalTips.Text = TryParse.NumberFormat(data.DigitalTips);
-                tbSurcharge.Text = TryParse.NumberFormat(data.Surcharge);
+                if (data != null)
+                {
+                    tbDegitalToBank.Text = TryParse.NumberFormat(data.DegitalToBank);
+                    tbCashTips.Text = TryParse.NumberFormat(data.CashTips);
+                    tbDigitalTips.Text = TryParse.NumberFormat(data.DigitalTips);
+                    tbSurcharge.Text = TryParse.NumberFormat(data.Surcharge);
+                }
 
                 Dispatcher.Invoke(new Func<Task>(async () =>
                 {
@@ -957,7 +978,7 @@ namespace Pos_dk.View.Sale
 
         private void BtnPreviews_Click(object sender, RoutedEventArgs e)
         {
-            DateTime date = DateTime.Parse(textBoxDateFrom.Text);
+            DateTime date = TryParse.ReturnDateTimeFromText(textBoxDateFrom.Text);
             date = date.AddDays(-1);
             textBoxDateFrom.Text = date.ToShortDateString();
             SearchFunc(0);
@@ -965,7 +986,7 @@ namespace Pos_dk.View.Sale
 
         private void BtnNext_Click(object sender, RoutedEventArgs e)
         {
-            DateTime date = DateTime.Parse(textBoxDateFrom.Text);
+            DateTime date = TryParse.ReturnDateTimeFromText(textBoxDateFrom.Text);
             date = date.AddDays(1);
             textBoxDateFrom.Text = date.ToShortDateString();
             SearchFunc(0);

@@ -73,7 +73,7 @@ namespace Pos_dk.View.Sale
 
             textBoxDateFrom.Text = DateTime.Today.ToString() ?? "";
 
-            CreateMoneyTextBoxs();
+            Task moneyTask = CreateMoneyTextBoxs();
 
             btnPrintOne.Click += Buttun_Print_Click;
             textBoxUdenLandskValutae.TextChanged += Texte_TextChanged;
@@ -90,7 +90,7 @@ namespace Pos_dk.View.Sale
             textBoxDateFrom.Text = DateTime.Today.ToShortDateString();
             textBoxDateFrom.Focus();
 
-            SearchFunc();
+            LoadMoneyThenSearch(moneyTask);
 
             try
             {
@@ -98,6 +98,20 @@ namespace Pos_dk.View.Sale
                 tbCompanyCvr.Text = GlobalInfo.CompanyInfo.CVR;
             }
             catch (Exception) { }
+        }
+
+        private async void LoadMoneyThenSearch(Task moneyTask)
+        {
+            try
+            {
+                await moneyTask;
+            }
+            catch (Exception exe)
+            {
+                GlobalInfo.WriteLog("CreateMoneyTextBoxs", "DailyReportEditView", exe.Message);
+                new MessageBoxCustom(exe.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+            }
+            SearchFunc();
         }
 
         private void TextBoxDifIAlt_Changed(object sender, TextChangedEventArgs e)
@@ -136,6 +150,7 @@ namespace Pos_dk.View.Sale
             {
                 if (child is TextBox)
                 {
+                    ((TextBox)child).GotFocus -= TextBox_GotFocus;
                     ((TextBox)child).GotFocus += TextBox_GotFocus;
                     if (isReset)
                     {
@@ -148,6 +163,7 @@ namespace Pos_dk.View.Sale
             {
                 if (child is TextBox)
                 {
+                    ((TextBox)child).GotFocus -= TextBox_GotFocus;
                     ((TextBox)child).GotFocus += TextBox_GotFocus;
                     if (isReset)
                     {
@@ -164,6 +180,7 @@ namespace Pos_dk.View.Sale
             {
                 if (child is TextBox)
                 {
+                    ((TextBox)child).GotFocus -= TextBox_GotFocus;
                     ((TextBox)child).GotFocus += TextBox_GotFocus;
                     if (isReset)
                     {
@@ -438,7 +455,7 @@ namespace Pos_dk.View.Sale
                 lineCount += 2;
             }
 
-            lineCount = 0;
+            lineCountPayment = 0;
             foreach (var line in GlobalInfo.ActivePayments.Where(x => x.IsRevenue == false))
             {
                 TextBox tbxMoneyValueRead = new()
@@ -595,7 +612,7 @@ namespace Pos_dk.View.Sale
 
                     kasseTotale = TryParse.Return2DecimalFromText(TextBlockKAsseTotale.Text) + TryParse.Return2DecimalFromText(TextBlockStartBelobe.Text);
 
-                    textBoxDifIAlte.Text = TryParse.NumberFormat(dagens - result.TotalDagensSalg - result.TotalKreditBetaling);
+                    textBoxDifIAlte.Text = TryParse.NumberFormat(dagens - (result?.TotalDagensSalg ?? 0) - (result?.TotalKreditBetaling ?? 0));
                     var readedPaymentList = await _getData.KasseAfstemningPaymentAsync(kasseAfstemningId, computerId);
                     decimal notRevenue = 0;
                     foreach (var payment in GlobalInfo.ActivePayments)
@@ -620,10 +637,13 @@ namespace Pos_dk.View.Sale
 
                 Beregne();
 
-                tbDegitalToBank.Text = TryParse.NumberFormat(data.DegitalToBank)?.ToString();
-                tbCashTips.Text = TryParse.NumberFormat(data.CashTips)?.ToString();
-                tbDigitalTips.Text = TryParse.NumberFormat(data.DigitalTips)?.ToString();
-                tbSurcharge.Text = TryParse.NumberFormat(data.Surcharge)?.ToString();
+                if (data != null)
+                {
+                    tbDegitalToBank.Text = TryParse.NumberFormat(data.DegitalToBank)?.ToString();
+                    tbCashTips.Text = TryParse.NumberFormat(data.CashTips)?.ToString();
+                    tbDigitalTips.Text = TryParse.NumberFormat(data.DigitalTips)?.ToString();
+                    tbSurcharge.Text = TryParse.NumberFormat(data.Surcharge)?.ToString();
+                }
 
                 Dispatcher.Invoke(async () =>
                 {
@@ -1128,14 +1148,14 @@ namespace Pos_dk.View.Sale
 
         private void BtnPreviews_Click(object sender, RoutedEventArgs e)
         {
-            textBoxDateFrom.Text = Convert.ToDateTime(textBoxDateFrom.Text).AddDays(-1).ToShortDateString();
+            textBoxDateFrom.Text = TryParse.ReturnDateTimeFromText(textBoxDateFrom.Text).AddDays(-1).ToShortDateString();
 
             SearchFunc();
         }
 
         private void BtnNext_Click(object sender, RoutedEventArgs e)
         {
-            textBoxDateFrom.Text = Convert.ToDateTime(textBoxDateFrom.Text).AddDays(1).ToShortDateString();
+            textBoxDateFrom.Text = TryParse.ReturnDateTimeFromText(textBoxDateFrom.Text).AddDays(1).ToShortDateString();
 
             SearchFunc();
         }
