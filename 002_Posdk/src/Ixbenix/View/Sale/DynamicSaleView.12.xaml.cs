@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -52,6 +53,7 @@ namespace Pos_dk.View.Sale
             }
 
             _invoiceId = 0;
+            bool receiptStored = false;
 
             try
             {
@@ -88,7 +90,7 @@ namespace Pos_dk.View.Sale
                         if (saleLines.Any(x => x.Kommentar.ToLower().Contains(externalGiftCardPayment.Name.ToLower())))
                         {
                             SaleLineModel gift = saleLines.FirstOrDefault(x => x.Kommentar.ToLower().Contains(externalGiftCardPayment.Name.ToLower()));
-                            string name = gift.Kommentar.Replace(externalGiftCardPayment.Name, "").Trim();
+                            string name = Regex.Replace(gift.Kommentar, Regex.Escape(externalGiftCardPayment.Name), "", RegexOptions.IgnoreCase).Trim();
                             decimal price = decimal.MinusOne * TryParse.Return2DecimalFromText(gift.PriceAsIs);
 
                             if (await CreateGiftCard(name, price))
@@ -132,6 +134,8 @@ namespace Pos_dk.View.Sale
                     return 0;
 
                 }
+
+                receiptStored = true;
 
                 // POS+ Add Invoice
 
@@ -203,6 +207,9 @@ namespace Pos_dk.View.Sale
 
                 #region Set Value to 0 and clear
 
+                decimal paidCash = CashProperty;
+                decimal paidDankort = DankortProperty;
+
                 if (SaleItemsList.Any())
                 {
                     tbKreditTotal.Text = "0";
@@ -220,9 +227,9 @@ namespace Pos_dk.View.Sale
                 else
                     IsItemIncludedVisibility = false;
 
-                if (GlobalInfo.CompanyInfo.AutoOpenCashDrowerForCash && CashProperty != decimal.Zero)
+                if (GlobalInfo.CompanyInfo.AutoOpenCashDrowerForCash && paidCash != decimal.Zero)
                     await RawPrinterHelper.OpenCashDrawer(GlobalInfo.CompanyInfo.PrinterNameSmall, Encoding.ASCII.GetString(new byte[] { 27, 112, 48, 55, 121 }));
-                else if (GlobalInfo.CompanyInfo.AutoOpenCashDrowerForDankort && DankortProperty != decimal.Zero)
+                else if (GlobalInfo.CompanyInfo.AutoOpenCashDrowerForDankort && paidDankort != decimal.Zero)
                     await RawPrinterHelper.OpenCashDrawer(GlobalInfo.CompanyInfo.PrinterNameSmall, Encoding.ASCII.GetString(new byte[] { 27, 112, 48, 55, 121 }));
 
                 if (GlobalInfo.CompanyInfo.AutoPrintPos)
@@ -285,7 +292,8 @@ namespace Pos_dk.View.Sale
                 GlobalInfo.WriteLog("SaveInvoice", "DynamicSaleView", ex.Message);
                 MessageBoxCustom messageBox = new(ex.Message, MessageType.Error, MessageButtons.Ok);
                 messageBox.ShowDialog();
-                _invoiceId = 0;
+                if (!receiptStored)
+                    _invoiceId = 0;
             }
 
 
