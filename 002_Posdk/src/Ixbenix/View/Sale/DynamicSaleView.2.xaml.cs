@@ -351,6 +351,10 @@ namespace Pos_dk.View.Sale
                         }
                         continue;
                     }
+                    else if (line.GroupId == 0 && !line.Description.Trim().StartsWith("+") && !line.Description.Trim().StartsWith("-"))
+                    {
+                        SaleItemsList.Add(line);
+                    }
                     else if (saleLine != null)//for extra kitchen items
                     {
                         SelectedOrderItem = saleLine;
