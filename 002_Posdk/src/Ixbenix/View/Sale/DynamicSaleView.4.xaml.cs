@@ -81,7 +81,7 @@ namespace Pos_dk.View.Sale
             {
                 var child = VisualTreeHelper.GetChild(parent, i);
 
-                if (child is T typedChild && predicate != null && predicate(typedChild))
+                if (child is T typedChild && (predicate == null || predicate(typedChild)))
                     return typedChild;
 
                 var maybeMatch = TryFindChild(child, predicate);
@@ -227,6 +227,8 @@ namespace Pos_dk.View.Sale
         }
         async private void BtPrint_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
             if (!string.IsNullOrWhiteSpace(TableNo))
             {               
                 var id = await TableClick(TableNo, false);
@@ -247,6 +249,12 @@ namespace Pos_dk.View.Sale
             else
             {
                 await _printServices.Print80(0, SupportedPrint.LastSaved);
+            }
+            }
+            catch (Exception ex)
+            {
+                GlobalInfo.WriteLog("BtPrint_Click", "DynamicSaleView", ex.Message);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
         private void BtPrintA4_Click(object sender, RoutedEventArgs e)
