@@ -339,6 +339,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
         catch (Exception ex)
         {
             GlobalInfo.WriteLog("CallDankort", "DynamicSaleView", ex.Message);
+            new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
         }
     }
 
@@ -351,6 +352,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             if (string.IsNullOrEmpty(transactionId))
             {
                 new MessageBoxCustom("Fisklay error: transactionId is empty", MessageType.Error, MessageButtons.Ok).ShowDialog();
+                return false;
             }
             decimal cashTotal = CashProperty - RefaundProperty;
             decimal dankortTotal = DankortProperty + TryParse.Return2DecimalFromText(tbKreditTotal.Text);

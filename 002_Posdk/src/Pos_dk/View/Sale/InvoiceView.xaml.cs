@@ -1826,6 +1826,7 @@ namespace Pos_dk.View.Sale
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog(nameof(CallDankort), nameof(InvoiceView), ex.Message);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
 
