@@ -123,17 +123,6 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
 
                     SaleItemsList.Clear();
 
-                    if (GlobalInfo.CompanyInfo.Computer.PrintAfterOrder && invoiceNo > 0)
-                    {
-                        await _printServices.Print80(invoiceNo, SupportedPrint.Order);
-                    }
-
-                    if (!GlobalInfo.CompanyInfo.Computer.IsKitchenPrinterActive)
-                    {
-                        break;
-                    }
-
-                    await _printServices.Print80Kitchen(invoiceNo, SupportedPrint.Order);
                     break;
                 }
             }
@@ -469,7 +458,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                     {
                         System.Windows.Forms.SendKeys.SendWait("{BACKSPACE}");
                     }
-                    else if ((DankortProperty > 0) && GlobalInfo.CompanyInfo.TerminalId == 1)
+                    if ((DankortProperty > 0) && GlobalInfo.CompanyInfo.TerminalId == 1)
                     {
                         var abortParameters = new AbortParameters.Builder()
                             .EcrId(GlobalInfo.EcrId)
@@ -554,11 +543,12 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             {
                 _cts?.Cancel();
                 _cts = new CancellationTokenSource();
+                var token = _cts.Token;
                 var t = text.Text.Substring(2);
                 try
                 {
                     var result = await _getData.ItemsSearchAsync(t);
-                    if (!_cts.Token.IsCancellationRequested)
+                    if (!token.IsCancellationRequested)
                     {
                         gridListbox.IsOpen = result?.Count > 0;
                         listboxItemAuto.ItemsSource = result;
@@ -585,7 +575,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             if (listboxItemAuto.ItemsSource != null && !(e.OriginalSource is ListBoxItem))
             {
                 listboxItemAuto.Focus();
-                listboxItemAuto.SelectedIndex = 1;
+                listboxItemAuto.SelectedIndex = 0;
             }
         }
     }
@@ -612,6 +602,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             Dispatcher.BeginInvoke(
                     (Action)(() =>
                     {
+                        listViewItems.SelectedItem = selectedLine;
                         gridItemComment.Visibility = Visibility.Visible;
                         tbItemComment.Text = selectedLine.Kommentar ?? "";
                         tbItemComment.Focus();
