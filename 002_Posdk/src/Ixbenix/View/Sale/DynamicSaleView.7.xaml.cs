@@ -42,8 +42,10 @@ namespace Pos_dk.View.Sale
                 var saleLine = SaleItemsList.FirstOrDefault(x => x.Id == id);
                 var result = new MessageBoxCustom("Delete: " + saleLine.Description + " " + saleLine.TotalPriceAsIs.ToString("N2"), MessageType.Warning, MessageButtons.YesNo).ShowDialog().Value;
                 if (result)
+                {
                     DeleteLine(id);
-                GlobalInfo.WriteLog(nameof(DynamicSaleView), nameof(DynamicSaleView), "Delete: " + saleLine.Description + " " + saleLine.TotalPriceAsIs.ToString("N2"));
+                    GlobalInfo.WriteLog(nameof(DynamicSaleView), nameof(DynamicSaleView), "Delete: " + saleLine.Description + " " + saleLine.TotalPriceAsIs.ToString("N2"));
+                }
             }
         }
 
