@@ -226,7 +226,10 @@ namespace Pos_dk.View.Sale
 				if (line == null)
 					return;
                 if (isBtnSaleClicked)
+                {
+                    transform.X = 0;
                     return;
+                }
                 DeleteLine(line.Id);
 				UpdateSummary();
 				SyncLeftQuantitiesWithOrder();
@@ -493,13 +496,28 @@ namespace Pos_dk.View.Sale
 			}
 		}
 
+		private int _customerSearchSeq;
+
 		private async Task CustomerSearch(string input)
 		{
-			CustomerList.Clear();
-			if (!string.IsNullOrWhiteSpace(input))
-				CustomerList = await _getData.CustomersAsync(input);
+			int seq = ++_customerSearchSeq;
+			try
+			{
+				CustomerList.Clear();
+				if (!string.IsNullOrWhiteSpace(input))
+				{
+					var result = await _getData.CustomersAsync(input);
+					if (seq != _customerSearchSeq)
+						return;
+					CustomerList = result;
+				}
 
-			CustomerSearchlistVisibility = CustomerList.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+				CustomerSearchlistVisibility = CustomerList.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+			}
+			catch (Exception ex)
+			{
+				GlobalInfo.WriteLog("CustomerSearch", "DynamicSaleView", ex.Message);
+			}
 		}
 
 		public List<string> CustomerList
@@ -540,7 +558,7 @@ namespace Pos_dk.View.Sale
 				if (CustomerList.Count <= 0) return;
 				if (e.OriginalSource is System.Windows.Controls.ListBoxItem) return;
 				ResultListbox.Focus();
-				ResultListbox.SelectedIndex = 1;
+				ResultListbox.SelectedIndex = 0;
 			};
 		}
 		private void CustomerResultListbox_KeyDown(object sender, KeyEventArgs e)
@@ -644,11 +662,13 @@ namespace Pos_dk.View.Sale
 			{
 				timer.Stop();
 				_openMinAges.Remove(groupMiniAge);
+				AgeNotificationHost.Children.Remove(popup);
 			};
 			popup.MouseLeftButtonUp += (s, e) =>
 			{
 				timer.Stop();
 				_openMinAges.Remove(groupMiniAge);
+				AgeNotificationHost.Children.Remove(popup);
 			};
 
 			AgeNotificationHost.Children.Add(popup);
