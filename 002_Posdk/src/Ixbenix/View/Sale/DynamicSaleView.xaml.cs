@@ -331,6 +331,8 @@ namespace Pos_dk.View.Sale
 
             try
             {
+                await Task.Run(() =>
+                {
                 using (var sc = new ServiceController("Spooler"))
                 {
                     // === STEP 1: Stop the service if it's running ===
@@ -360,6 +362,7 @@ namespace Pos_dk.View.Sale
                     sc.Start();
                     sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(15));
                 }
+                });
 
                 // === STEP 4: Print restart test ===
                 await _printServices.PrintString("The service restarted");
