@@ -65,6 +65,7 @@ namespace Pos_dk.View.Sale
         private int totalItems;
         private decimal discountPercentage;
         private decimal discount;
+        private int customerSearchVersion;
 
         private Pos_dk.Helper.DBConnection dbconnection = new Pos_dk.Helper.DBConnection();
 
@@ -618,6 +619,9 @@ namespace Pos_dk.View.Sale
         private void ResetPaymentDetails()
         {
 
+            Amount = 0;
+            GaveKort = 0;
+            TotalItems = 0;
             Moms = 0;
             Netto = 0;
             Dankort = 0;
@@ -631,10 +635,15 @@ namespace Pos_dk.View.Sale
 
         private async void CustomerSearch()
         {
+            var version = ++customerSearchVersion;
             Items.Clear();
             if (!string.IsNullOrWhiteSpace(SearchText))
             {
                 var cutomersSearchResoult = await _getData.CustomersAsync(SearchText);
+                if (version != customerSearchVersion)
+                {
+                    return;
+                }
                 foreach (var customer in cutomersSearchResoult)
                 {
                     Items.Add(customer);
@@ -667,7 +676,7 @@ namespace Pos_dk.View.Sale
 
         private void calendar1_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
-            SearchText = calendar1.SelectedDate.ToString().Substring(0, 10);
+            SearchText = calendar1.SelectedDate?.ToShortDateString();
             gbDate.Visibility = Visibility.Collapsed;
         }
 
@@ -750,7 +759,7 @@ namespace Pos_dk.View.Sale
             if (e.Key == Key.Down && Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
             {
                 ResultListbox.Focus();
-                ResultListbox.SelectedIndex = 1;
+                ResultListbox.SelectedIndex = 0;
             }
         }
 
@@ -835,7 +844,7 @@ namespace Pos_dk.View.Sale
                     {
                         return;
                     }
-                    StreamReader reader = new StreamReader(File.OpenRead(dlg.FileName));
+                    using StreamReader reader = new StreamReader(File.OpenRead(dlg.FileName));
                     int qty = 0;
                     string barecode = "";
                     bool headerline = true;
@@ -978,7 +987,7 @@ namespace Pos_dk.View.Sale
                 {
                     line.TotalPriceWithTax = line.Quantity * (AddTaxToAmount(line.TaxPercent, priceValue));
                     line.PriceWithTax = AddTaxToAmount(line.TaxPercent, priceValue);
-                    line.TotalTaxValue = line.TotalPriceWithTax - priceValue;
+                    line.TotalTaxValue = line.TotalPriceWithTax - line.TotalPriceAsIs;
                 }
                 else
                 {

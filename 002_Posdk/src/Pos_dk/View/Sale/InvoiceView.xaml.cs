@@ -92,6 +92,7 @@ namespace Pos_dk.View.Sale
         private int totalItems;
         private decimal discountPercentage;
         private decimal discount;
+        private int customerSearchVersion;
         private Visibility listVisibility = Visibility.Collapsed;
         private FileSystemWatcher watchanswer = new FileSystemWatcher();
         private bool isPosOpen;
@@ -959,6 +960,9 @@ namespace Pos_dk.View.Sale
 
         void ResetPaymentDetails()
         {
+            Amount = 0;
+            GaveKort = 0;
+            TotalItems = 0;
             Moms = 0;
             Netto = 0;
             Dankort = 0;
@@ -973,11 +977,17 @@ namespace Pos_dk.View.Sale
 
         private async void CustomerSearch()
         {
+            var version = ++customerSearchVersion;
             Items.Clear();
 
             if (!string.IsNullOrWhiteSpace(SearchText))
             {
-                foreach (string r in await _getData.CustomersAsync(SearchText))
+                var customers = await _getData.CustomersAsync(SearchText);
+                if (version != customerSearchVersion)
+                {
+                    return;
+                }
+                foreach (string r in customers)
                 {
                     Items.Add(r);
                 }
@@ -1011,7 +1021,7 @@ namespace Pos_dk.View.Sale
 
         private void calendar1_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
-            SearchText = calendar1.SelectedDate.ToString().Substring(0, 10);
+            SearchText = calendar1.SelectedDate?.ToShortDateString();
             gbDate.Visibility = Visibility.Collapsed;
         }
 
@@ -1047,7 +1057,7 @@ namespace Pos_dk.View.Sale
             if (e.Key == Key.Down && Items.Count > 0 && e.OriginalSource is not ListBoxItem)
             {
                 ResultListbox.Focus();
-                ResultListbox.SelectedIndex = 1;
+                ResultListbox.SelectedIndex = 0;
             }
         }
 
