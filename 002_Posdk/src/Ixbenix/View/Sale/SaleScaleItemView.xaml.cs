@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -64,6 +66,8 @@ namespace Pos_dk.View.Sale
         private string barcode;
         private string unitName;
         private SerialPort _serialPort;
+        private CancellationTokenSource _kernCts;
+        private Task _kernTask;
         public double Amount
         {
             get { return amount; }
@@ -199,6 +203,8 @@ namespace Pos_dk.View.Sale
                 DrawTouchHeaders();
                 _weight = new ScaleService(Helper.GlobalInfo.CompanyInfo.SerialPortOfWeifgt, Helper.GlobalInfo.CompanyInfo.WeightName);
                 saleItemsList = new ObservableCollection<SaleLineModel>();
+                Unloaded += (s, e) => _kernCts?.Cancel();
+                Loaded += (s, e) => { if (_kernCts != null && _kernCts.IsCancellationRequested) KernTSFBAuto(); };
                 if (Helper.GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab5)
                 {
                     KernTSFBAuto();
@@ -618,7 +624,7 @@ namespace Pos_dk.View.Sale
         {
 
             ReadAcsAWeight();
-            if (ItemQuantity < 1 && Quantity < 0)
+            if (ItemQuantity < 1 && Quantity < 1)
                 return;
             var _barcode = "";
             if (ItemUnitId != 2)
@@ -670,9 +676,14 @@ namespace Pos_dk.View.Sale
                 return;
             if (!Helper.GlobalInfo.CompanyInfo.SerialPortOfWeifgt.StartsWith("COM"))
                 return;
+            var cts = new CancellationTokenSource();
+            _kernCts = cts;
             try
             {
-                await Task.Run(async () =>
+                var previous = _kernTask;
+                if (previous != null)
+                    await Task.WhenAny(previous);
+                await (_kernTask = Task.Run(async () =>
                 {
                     string portName = Helper.GlobalInfo.CompanyInfo.Computer.SerialPortOfWeifgt;
                     int baudRate = 9600;
@@ -689,7 +700,7 @@ namespace Pos_dk.View.Sale
                         // Regex to parse Kern-TSFB format
                         var regex = new Regex(@"^ST,(GS|NT)\s+([+-]?\d+(?:[.,]\d+)?)\s*(\w+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-                        while (true)
+                        while (!cts.IsCancellationRequested)
                         {
                             try
                             {
@@ -706,7 +717,7 @@ namespace Pos_dk.View.Sale
                                 {
                                     string number = match.Groups[1].Value.Replace(',', '.');
                                     this.Weight = number.Replace('.', ',');
-                                    this.ItemQuantity = (int)double.Parse(number) * 10;
+                                    this.ItemQuantity = (int)Math.Round(double.Parse(number, CultureInfo.InvariantCulture) * 1000);
                                   
                                 }
                                 else
@@ -721,7 +732,7 @@ namespace Pos_dk.View.Sale
                             }
                         }
                     }
-                });
+                }));
             }
                    
             catch (Exception)
