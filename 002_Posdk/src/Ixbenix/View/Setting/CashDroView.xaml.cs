@@ -207,6 +207,8 @@ namespace Pos_dk.View.Setting
         #region Extra
         private void UpdateBaseUrl()
         {
+            if (Uri.TryCreate(baseUrl, UriKind.Absolute, out Uri? current) && current.Host == IpAddress) return;
+
             baseUrl = $"https://{IpAddress}/";
             OnPropertyChanged(nameof(BaseUrl));
         }
