@@ -47,6 +47,7 @@ namespace Pos_dk.View.Terminals
         private Visibility cancelButtonVisibility;
         private Visibility stackPanelCancelAndProgressBarVisibility;
         private int _transactionNumber = 1;
+        private bool _autoPayoutDone;
 
         public CashGuardDialogBox()
         {
@@ -342,7 +343,7 @@ namespace Pos_dk.View.Terminals
                         this.ClearLevelWarnings();
                         this.ClearCommandReturnValues();
 
-                        this._cashGuard.AmountDueCG(Int32.Parse(Amount.Replace(",", "")), transactionID, out int amountRest, out short cmdCode, out string cmdMessage);
+                        this._cashGuard.AmountDueCG(Int32.Parse(Amount.Replace(",", "").Replace(".", "")), transactionID, out int amountRest, out short cmdCode, out string cmdMessage);
                         this.SetCommandReturnValues(cmdCode, cmdMessage);
                         SetRestAmount(tbRestAmountAmountDue, amountRest);
 
@@ -461,6 +462,7 @@ namespace Pos_dk.View.Terminals
                 }
                 catch (System.Exception ex)
                 {
+                    this._settings = null;
                     System.Windows.MessageBox.Show("Error registering event listeners: " + ex.Message, "CashGuard Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
@@ -478,8 +480,8 @@ namespace Pos_dk.View.Terminals
                 {
                     short resultCode = -1;
                     string resultMessage = "No communication port selected";
-                    GlobalInfo.CompanyInfo.Computer.SerialPortOfWeifgt = "COM19";
-                    this._cashGuard.InitCG("Type:RS232;Name:" + GlobalInfo.CompanyInfo.Computer.SerialPortOfWeifgt, "", out resultCode, out resultMessage);
+                    string portName = string.IsNullOrEmpty(GlobalInfo.CompanyInfo.Computer.CashGuardSerialPort) ? "COM19" : GlobalInfo.CompanyInfo.Computer.CashGuardSerialPort;
+                    this._cashGuard.InitCG("Type:RS232;Name:" + portName, "", out resultCode, out resultMessage);
 
                     this.SetCommandReturnValues(resultCode, resultMessage);
                 }
@@ -531,7 +533,12 @@ namespace Pos_dk.View.Terminals
 
             int amountDue = TryParse.ReturnIntFromText(Amount?.Replace(",", "")?.Replace(".", ""));
 
-            if (amount >= amountDue)
+            if (amount < amountDue)
+            {
+                this._autoPayoutDone = false;
+            }
+
+            if (amountDue > 0 && amount >= amountDue && !this._autoPayoutDone)
             {
                 if ((short)status == 0 || status == CashGuardAPI.Status.NoCash)
                 {
@@ -540,6 +547,7 @@ namespace Pos_dk.View.Terminals
                         try
                         {
                             this._cashGuard.PayoutCG(0, 0, "auto payout all", out int restAmount, out short cmdCode, out string cmdMessage);
+                            this._autoPayoutDone = true;
                             this.SetCommandReturnValues(cmdCode, cmdMessage);
                         }
                         catch (Exception ex)
