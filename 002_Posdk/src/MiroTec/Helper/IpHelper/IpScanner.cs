@@ -63,7 +63,8 @@ namespace MiroTec.Helper.IpHelper
 
             try
             {
-                Process process = new Process
+                string output;
+                using (Process process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -73,10 +74,12 @@ namespace MiroTec.Helper.IpHelper
                         UseShellExecute = false,
                         CreateNoWindow = true
                     }
-                };
-                process.Start();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
+                })
+                {
+                    process.Start();
+                    output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                }
 
                 Regex regex = new Regex(@"(\d+\.\d+\.\d+\.\d+)\s+([\da-fA-F]{2}(-|:)[\da-fA-F]{2}(-|:)[\da-fA-F]{2}(-|:)[\da-fA-F]{2}(-|:)[\da-fA-F]{2}(-|:)[\da-fA-F]{2})");
                 MatchCollection matches = regex.Matches(output);
@@ -156,7 +159,8 @@ namespace MiroTec.Helper.IpHelper
         {
             try
             {
-                Process process = new Process
+                string output;
+                using (Process process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -166,10 +170,12 @@ namespace MiroTec.Helper.IpHelper
                         UseShellExecute = false,
                         CreateNoWindow = true
                     }
-                };
-                process.Start();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
+                })
+                {
+                    process.Start();
+                    output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                }
                 
                 // Match the IP address and capture surrounding MAC address
                 string pattern = @"\b" + Regex.Escape(ipAddress) + @"\b.*?(([0-9A-Fa-f]{2}[:-]){5}[0-9A-Fa-f]{2})";
