@@ -15,6 +15,7 @@ namespace Pos_dk.Helper
             string[] fileText = File.ReadAllLines(assemblyInfoFilePath);
 
             string line = "";
+            bool found = false;
             for (int i = 0; i < fileText.Length; i++)
             {
                 line = fileText[i];
@@ -22,9 +23,13 @@ namespace Pos_dk.Helper
                 {
                     string updatedLine = UpdateLineVersion(line);
                     fileText[i] = updatedLine;
+                    found = true;
                     break;
                 }
             }
+
+            if (!found)
+                throw new InvalidOperationException($"The file '{assemblyInfoFilePath}' contains no AssemblyFileVersion attribute.");
 
             File.WriteAllLines(assemblyInfoFilePath, fileText);
             return GetIncreasedVersion(line);
