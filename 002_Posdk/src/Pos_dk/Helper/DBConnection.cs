@@ -211,7 +211,7 @@ namespace Pos_dk.Helper
                 GlobalInfo.WriteLog("SaveRecept", "Error", ex.Message);
 
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
-                return 0;
+                return localBilagnrId;
             }
             return localBilagnrId;
         }
@@ -315,6 +315,13 @@ namespace Pos_dk.Helper
                     }
                 }
 
+                if (localBilagnrId < 1)
+                {
+                    var json = JsonConvert.SerializeObject(__dt);
+                    GlobalInfo.WriteLog("SaveCredit", "3 invoice no=0", json);
+                    return 0;
+                }
+
                 await _updateData.SaleHeaderUpdateCreditInvoiceAsync(creditId, localBilagnrId);
             }
             catch (Exception ex)
@@ -378,7 +385,6 @@ namespace Pos_dk.Helper
                 GlobalInfo.WriteLog("SaveCredit", "Error", ex.Message);
 
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
-                return 0;
             }
 
             if (dankort != 0 && paymentId == 2 && GlobalInfo.ActivePayments.Any(x => x.Id == paymentId && x.IsInternalPayment == true))
@@ -536,6 +542,7 @@ namespace Pos_dk.Helper
                     GlobalInfo.WriteLog("SaveTableOrder", "Error", ex.Message);
 
                     new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                    return 0;
                 }
             }
 
