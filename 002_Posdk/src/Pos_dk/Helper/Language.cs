@@ -229,7 +229,7 @@ namespace Pos_dk.Helper
                         cmd.Parameters.Add(new SqlParameter("@Window", ucName));
                         if (string.IsNullOrEmpty(GlobalInfo.Userlanguage))
                         {
-                            cmd.Parameters.Add(new SqlParameter("@UserLanguage", "Arabic"));
+                            cmd.Parameters.Add(new SqlParameter("@UserLanguage", "English"));
                         }
                         else
                         {
