@@ -18,15 +18,22 @@ namespace Pos_dk.Helper
             if (handler == null) throw new ArgumentNullException(nameof(handler));
 
             var key = new SubscriptionKey(typeof(TMessage), channel);
-            var list = _handlers.GetOrAdd(key, _ => new List<WeakAction>());
-
-            lock (list)
+            while (true)
             {
-                list.RemoveAll(x => !x.IsAlive);
+                var list = _handlers.GetOrAdd(key, _ => new List<WeakAction>());
 
-                // Sprječava duple subscribeove samog istog handlera/targeta.
-                if (!list.Any(x => x.IsSame(handler)))
-                    list.Add(new WeakAction(handler));
+                lock (list)
+                {
+                    if (!_handlers.TryGetValue(key, out var current) || !ReferenceEquals(current, list))
+                        continue;
+
+                    list.RemoveAll(x => !x.IsAlive);
+
+                    // Sprječava duple subscribeove samog istog handlera/targeta.
+                    if (!list.Any(x => x.IsSame(handler)))
+                        list.Add(new WeakAction(handler));
+                    return;
+                }
             }
         }
 
@@ -41,10 +48,8 @@ namespace Pos_dk.Helper
                 lock (list)
                 {
                     list.RemoveAll(x => !x.IsAlive || x.IsFor(subscriber));
+                    RemoveIfEmpty(pair.Key, list);
                 }
-
-                if (list.Count == 0)
-                    _handlers.TryRemove(pair.Key, out _);
             }
         }
 
@@ -59,10 +64,8 @@ namespace Pos_dk.Helper
                 lock (list)
                 {
                     list.RemoveAll(x => !x.IsAlive || x.IsFor(subscriber));
+                    RemoveIfEmpty(key, list);
                 }
-
-                if (list.Count == 0)
-                    _handlers.TryRemove(key, out _);
             }
         }
 
@@ -94,16 +97,21 @@ namespace Pos_dk.Helper
                 lock (list)
                 {
                     list.RemoveAll(x => !x.IsAlive);
+                    RemoveIfEmpty(pair.Key, list);
                 }
-
-                if (list.Count == 0)
-                    _handlers.TryRemove(pair.Key, out _);
             }
         }
 
         public static void Reset()
         {
             _handlers.Clear();
+        }
+
+        private static void RemoveIfEmpty(SubscriptionKey key, List<WeakAction> list)
+        {
+            if (list.Count == 0)
+                ((ICollection<KeyValuePair<SubscriptionKey, List<WeakAction>>>)_handlers)
+                    .Remove(new KeyValuePair<SubscriptionKey, List<WeakAction>>(key, list));
         }
 
         public static void UnregisterUserControl(string UserControlName)
