@@ -132,13 +132,14 @@ namespace Pos_dk.Helper
 
         public void ClearDisplay()
         {
+            SerialPort _port = null;
             try
             {
                 var ports = SerialPort.GetPortNames();
                 bool isPort = ports.Any(x => x.Equals(GlobalInfo.CompanyInfo.SerialPortOfLED, System.StringComparison.OrdinalIgnoreCase));
                 if (!isPort) return;
 
-                SerialPort _port = new SerialPort(GlobalInfo.CompanyInfo.SerialPortOfLED, 9600, Parity.None, 8, StopBits.One);
+                _port = new SerialPort(GlobalInfo.CompanyInfo.SerialPortOfLED, 9600, Parity.None, 8, StopBits.One);
                 _port.Handshake = Handshake.None;
                 _port.Encoding = Encoding.ASCII;
                 _port.Open();
@@ -157,10 +158,15 @@ namespace Pos_dk.Helper
             {
                 GlobalInfo.WriteLog("ClearDisplay", "Error", ex.Message);
             }
+            finally
+            {
+                _port?.Close();
+            }
         }
 
         public void writeTextToLedDisplay(string beskrivelse, string linePrice, string total)
         {
+            SerialPort _port = null;
             try
             {
                 // klink engelsk vest europæisk ASCII for at undgå fejl med LED display
@@ -168,7 +174,7 @@ namespace Pos_dk.Helper
                 beskrivelse = beskrivelse?.Replace("ø", "oe");
                 beskrivelse = beskrivelse?.Replace("å", "aa");
                 beskrivelse = beskrivelse?.Replace("æ", "ae");
-                SerialPort _port = new SerialPort(GlobalInfo.CompanyInfo.SerialPortOfLED, 9600, Parity.None, 8, StopBits.One);
+                _port = new SerialPort(GlobalInfo.CompanyInfo.SerialPortOfLED, 9600, Parity.None, 8, StopBits.One);
                 _port.PortName = GlobalInfo.CompanyInfo.SerialPortOfLED;
                 _port.Handshake = Handshake.None;
                 _port.Encoding = Encoding.ASCII;
@@ -238,6 +244,10 @@ namespace Pos_dk.Helper
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("writeTextToLedDisplay", "Error", ex.Message);
+            }
+            finally
+            {
+                _port?.Close();
             }
         }
 
