@@ -108,11 +108,11 @@ namespace Pos_dk.Helper
                 int pagenumberY = 1110;
 
                 
-                StringFormat StFrmt = new StringFormat();
+                using StringFormat StFrmt = new StringFormat();
                 StFrmt.Alignment = StringAlignment.Far;
                 
-                Font f = new Font(FONTNAME, FONTSIZE);
-                Pen blue = new Pen(Brushes.Blue, 2);
+                using Font f = new Font(FONTNAME, FONTSIZE);
+                using Pen blue = new Pen(Brushes.Blue, 2);
 
                 // Header linje
                 e.Graphics.DrawLine(blue, 20, leftMargin, 800, leftMargin);
