@@ -146,9 +146,12 @@ namespace Pos_dk.Helper
                 {
                     pageNumber = 0; totalPages = 0;
                 }
+                format.Dispose(); printFont.Dispose(); blackPen.Dispose();
             }
             catch (Exception ex)
             {
+                linesPerPage = 0; pageAntal = 0; pageNumber = 0; totalPages = 0;
+                e.HasMorePages = false;
                 GlobalInfo.WriteLog("PrintA4Rapportering_PrintPage", "ReportingPrintString", ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
