@@ -30,6 +30,12 @@ namespace Pos_dk.Tests
         }
 
         [Fact]
+        public void AcceptDecimalWithNegativeValue_KeepsTrailingCommaWhileTyping()
+        {
+            Assert.Equal("12,", TryParse.AcceptDecimalWithNigativValue("12", "12,"));
+        }
+
+        [Fact]
         public void TextToNumber_FallsBackToZeroAndRoundsToTwoPlaces()
         {
             Assert.Equal(0, TryParse.ReturnIntFromText("abc"));

@@ -104,7 +104,10 @@ namespace Pos_dk.Helper
             double result = 0;
             if (txt != "")
             {
-                result = Double.Parse(string.Format("{0:0.00}", txt));
+                if (Double.TryParse(txt, out result))
+                {
+                    result = Math.Round(result, 2, MidpointRounding.AwayFromZero);
+                }
             }
             return result;
         }
@@ -158,7 +161,11 @@ namespace Pos_dk.Helper
                 if (regex.IsMatch(newValue))
                 {
                     decimal decimalValue;
-                    if (decimal.TryParse(newValue, out decimalValue))
+                    if (newValue.EndsWith(","))
+                    {
+                        value = newValue;
+                    }
+                    else if (decimal.TryParse(newValue, out decimalValue))
                     {
                         value = decimalValue.ToString().Replace(".", ",");
                     }
