@@ -38,7 +38,7 @@ namespace Pos_dk.Helper
                     }
                     Process.Start(new ProcessStartInfo
                     {
-                        FileName = InstallerExe,
+                        FileName = Path.Combine(TempFolder, newVersion.ToString(), "Pos_dk.exe"),
                     });
                     Environment.Exit(0);
                 }
