@@ -126,8 +126,9 @@ public class UpdateDatabase
 
                     // A single open connection serves every batch in file order, so session
                     // settings made by one batch stay in effect for the batches after it.
-                    SqlCommand cmd = new SqlCommand();
-                    cmd.Connection = new SqlConnection(connectionString);
+                    using SqlCommand cmd = new SqlCommand();
+                    using SqlConnection conn = new SqlConnection(connectionString);
+                    cmd.Connection = conn;
                     cmd.CommandType = System.Data.CommandType.Text;
                     cmd.CommandTimeout = 120;
                     cmd.Connection.Open();
