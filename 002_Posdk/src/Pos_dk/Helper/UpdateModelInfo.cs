@@ -235,6 +235,12 @@ public sealed class TrulyObservableCollection<T> : ObservableCollection<T> where
         foreach (var item in pItems) Add(item);
     }
 
+    protected override void ClearItems()
+    {
+        foreach (INotifyPropertyChanged item in Items) item.PropertyChanged -= ItemPropertyChanged;
+        base.ClearItems();
+    }
+
     private void FullObservableCollectionCollectionChanged(object sender,
         NotifyCollectionChangedEventArgs e)
     {
