@@ -24,7 +24,7 @@ namespace Pos_dk.Helper
             string html = e.NewValue?.ToString() ?? "";
 
             if (string.IsNullOrWhiteSpace(html))
-                return;
+                html = "<html></html>";
 
             await webView.EnsureCoreWebView2Async();
             webView.CoreWebView2.NavigateToString(html);
