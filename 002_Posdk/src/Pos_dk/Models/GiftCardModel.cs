@@ -27,7 +27,7 @@ namespace Pos_dk.Models
                 // passed on as "12,50". A null value stays null through the ?. call and reaches
                 // AcceptDecimal as null.
                 amount = Helper.TryParse.AcceptDecimal(amount, value?.Replace('.', ','));
-                RaisePropertyChanged("amount");
+                RaisePropertyChanged("Amount");
             }
         }
         /// <summary>
