@@ -75,7 +75,8 @@ namespace Pos_dk.Models
                     offerPrice = "";
                 else
                     offerPrice = Pos_dk.Helper.TryParse.AcceptDecimal(offerPrice, value?.Replace('.', ','));
-                RaisePropertyChanged("Price");
+                RaisePropertyChanged("OfferPrice");
+                RaisePropertyChanged("PriceDecimal");
             }
         }
 
