@@ -129,7 +129,7 @@ namespace Pos_dk.Models
                 if (value == null)
                     amount = "";
                 else amount = Helper.TryParse.AcceptDecimal(amount, value);
-                OnPropertyChanged("amount");
+                OnPropertyChanged("Amount");
             }
         }
 
@@ -205,7 +205,7 @@ namespace Pos_dk.Models
         public string InvoiceText
         {
             get { return invoiceText; }
-            set { invoiceText = value; OnPropertyChanged("invoiceText"); }
+            set { invoiceText = value; OnPropertyChanged("InvoiceText"); }
         }
 
         /// <summary>
