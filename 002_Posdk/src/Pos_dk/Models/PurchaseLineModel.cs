@@ -51,7 +51,7 @@ namespace Pos_dk.Models
                 if (id != value)
                 {
                     id = value;
-                    RaisePropertyChanged("Id");
+                    RaisePropertyChanged("ItemId");
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace Pos_dk.Models
                 if (amount != value)
                 {
                     amount = value;
-                    RaisePropertyChanged("amount");
+                    RaisePropertyChanged("Amount");
                 }
             }
         }
