@@ -307,11 +307,12 @@ namespace Pos_dk.Models.Restaurant
         }
         private async Task LoadSelectedContainerItems()
         {
-            if (SelectedContainer?.Id > 0)
+            var container = SelectedContainer;
+            if (container?.Id > 0)
             {
-                SelectedContainer.Items.Clear();
-                var items = await _getData.ContainerItemsAsync(SelectedContainer.Id);
-                SelectedContainer.Items.AddRange(items);
+                container.Items.Clear();
+                var items = await _getData.ContainerItemsAsync(container.Id);
+                container.Items.AddRange(items);
             }
         }
 
@@ -423,11 +424,18 @@ namespace Pos_dk.Models.Restaurant
             {
                 ContainerId = SelectedContainer.Id,
                 ItemId = SelectedAvailableItem.Id,
+                ItemName = SelectedAvailableItem.Name,
                 IsDefault = NewContainerItemIsDefault
             };
             SearchItemId = string.Empty;
             SelectedAvailableItem = null;
             NewContainerItemIsDefault = false;
+            // An unsaved container keeps the item in its list; SaveContainer stores it under the new id.
+            if (newitem.ContainerId == 0)
+            {
+                SelectedContainer.Items.Add(newitem);
+                return;
+            }
             await _addData.ContainerItemAsync(newitem);
             await LoadSelectedContainerItems();
         }
@@ -530,8 +538,9 @@ namespace Pos_dk.Models.Restaurant
 
         private async Task SeedDemoData()
         {
-            AllContainers.Clear();
             var results = await _getData.ContainerAsync(SearchText);
+            AllContainers.Clear();
+            Containers.Clear();
             if (results == null)
                 return;
             foreach (var container in results)
