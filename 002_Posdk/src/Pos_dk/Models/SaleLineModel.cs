@@ -30,7 +30,7 @@ namespace Pos_dk.Models
         /// Line2Visibility is Visible), and empty ParentIds and Modifiers; CloneOld and Clone start
         /// from this and then set fields in initializers.
         /// </summary>
-        public SaleLineModel() { }
+        public SaleLineModel() { Modifiers.CollectionChanged += Modifiers_CollectionChanged; }
 
         /// <summary>
         /// Settable, so callers may swap the list; Clone gives the copy its own list, so later
@@ -47,7 +47,7 @@ namespace Pos_dk.Models
         /// item, neither comment nor offer; Id, PriceWithTax, the stored totals and the modifiers
         /// are not set here.
         /// </summary>
-        public SaleLineModel(ItemModel spVarelager)
+        public SaleLineModel(ItemModel spVarelager) : this()
         {
             Quantity = spVarelager.Quantity;
             IsComment = false;
@@ -95,7 +95,7 @@ namespace Pos_dk.Models
         /// stored totals, Comment, ParentIds and Modifiers keep their defaults; Clone is the method
         /// that carries extras and flags over.
         /// </summary>
-        public SaleLineModel(SaleLineModel item)
+        public SaleLineModel(SaleLineModel item) : this()
         {
             Quantity = item.Quantity;
             IsComment = false;
@@ -396,6 +396,10 @@ namespace Pos_dk.Models
                 {
                     _PriceWithTax = value;
                     RaisePropertyChanged("PriceWithTax");
+                    RaisePropertyChanged(nameof(BaseTotal));
+                    RaisePropertyChanged(nameof(UnitTotal));
+                    RaisePropertyChanged(nameof(Total));
+                    RaisePropertyChanged(nameof(LineSummary));
                 }
             }
         }
