@@ -134,7 +134,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception)
             {
-                return 0;
+                throw;
             }
         }
         public async Task<ItemModel> ItemByPartOfModelNoAsync(string input)
@@ -321,7 +321,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception)
             {
-                return new SupplierModel();
+                throw;
             }
         }
         public async Task<List<DateTime?>> TaxXmlPeriodStartDatesAsync(DateTime from, DateTime to)
