@@ -272,7 +272,7 @@ namespace Pos_dk.Repository
             }
             catch (Exception)
             {
-                return new List<SaleLineModel>();
+                throw;
             }
 
         }
@@ -404,7 +404,8 @@ namespace Pos_dk.Repository
             }
             catch (Exception)
             {
-                return false;
+                // The state is unknown, so the caller must not close the day on it.
+                return true;
             }
         }
         public async Task<GiftCardModel> GiftCardGetForPayAsync(string cardNumber)
