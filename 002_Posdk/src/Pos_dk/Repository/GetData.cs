@@ -146,7 +146,7 @@ namespace Pos_dk.Repository
         {
             if (data == null)
                 return "NULL";
-            return data.ToString().ToLower();
+            return data.Value ? "1" : "0";
         }
         #endregion
 
