@@ -292,7 +292,7 @@ namespace Pos_dk.SAFT
                 else
                 {
                     firstName = names[0];
-                    lastName = item.Name.Replace(names[0], "").Trim();
+                    lastName = item.Name.Trim().Substring(names[0].Length).Trim();
                 }
                 xElements.Add(
                     new XElement(d1 + "employee",
