@@ -122,6 +122,8 @@ namespace Pos_dk.Services.AI
             request.Headers.Add("x-api-key", apiKey);
             request.Headers.Add("anthropic-version", "2023-06-01");
             request.Timeout = 120 * 1000;
+            var abortTimer = new System.Threading.Timer(
+                _ => request.Abort(), null, request.Timeout, System.Threading.Timeout.Infinite);
 
             var bodyBytes = Encoding.UTF8.GetBytes(jsonBody);
             using (var requestStream = await request.GetRequestStreamAsync())
@@ -145,6 +147,10 @@ namespace Pos_dk.Services.AI
                     throw new InvalidOperationException(
                         $"Claude API error ({(int)errorResponse.StatusCode}): {errorText}");
                 }
+            }
+            finally
+            {
+                abortTimer.Dispose();
             }
         }
 
@@ -200,12 +206,20 @@ namespace Pos_dk.Services.AI
             {
                 var worksheet = workbook.Worksheets.First();
                 var rows = new List<string>();
+                var lastColumn = worksheet.LastColumnUsed()?.ColumnNumber() ?? 0;
                 foreach (var row in worksheet.RowsUsed())
                 {
-                    rows.Add(string.Join(",", row.CellsUsed().Select(c => c.GetString())));
+                    rows.Add(string.Join(",", row.Cells(1, lastColumn).Select(c => CsvEscape(c.GetString()))));
                 }
                 return string.Join("\n", rows);
             }
+        }
+
+        private static string CsvEscape(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0)
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         private static JObject BuildSchema()
