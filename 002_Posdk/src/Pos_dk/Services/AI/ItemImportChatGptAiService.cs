@@ -155,8 +155,11 @@ namespace Pos_dk.Services.AI
             request.Method = "POST";
             request.ContentType = "application/json";
             request.Headers.Add("Authorization", "Bearer " + apiKey);
-            // The value is in milliseconds, so 120000 allows two minutes.
+            // The value is in milliseconds, so 120000 allows two minutes. Timeout covers only the
+            // synchronous calls, so the timer aborts the asynchronous request after that time.
             request.Timeout = 120000;
+            System.Threading.Timer abortTimer = new System.Threading.Timer(
+                _ => request.Abort(), null, request.Timeout, System.Threading.Timeout.Infinite);
 
             byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(jsonBody);
             // The whole body is written and the stream is closed before the response is requested,
@@ -183,6 +186,10 @@ namespace Pos_dk.Services.AI
                     // numeric status and the service's explanation.
                     throw new InvalidOperationException($"ChatGPT API error ({(int)errorResponse.StatusCode}): {errorBody}");
                 }
+            }
+            finally
+            {
+                abortTimer.Dispose();
             }
         }
 
@@ -240,13 +247,21 @@ namespace Pos_dk.Services.AI
 
                 foreach (IXLRow row in worksheet.RowsUsed())
                 {
-                    // Only used cells are joined, so a blank cell adds no empty slot between
-                    // commas. Rows with no used cells are skipped entirely by RowsUsed.
-                    lines.Add(string.Join(",", row.CellsUsed().Select(c => c.GetString())));
+                    // Every cell from the first column to the last used one is joined, so a blank
+                    // cell keeps its empty slot between commas, and a value holding a comma or quote
+                    // is quoted. Rows with no used cells are skipped entirely by RowsUsed.
+                    lines.Add(string.Join(",", row.Cells(1, row.LastCellUsed().Address.ColumnNumber).Select(c => CsvEscape(c.GetString()))));
                 }
 
                 return string.Join("\n", lines);
             }
+        }
+
+        private static string CsvEscape(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0)
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         private static JObject BuildSchema()
