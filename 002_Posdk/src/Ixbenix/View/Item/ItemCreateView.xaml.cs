@@ -810,14 +810,13 @@ namespace Pos_dk.View.Item
             Item.Id = itemId;
 
             int itemNo = await gf.GetId("Varelager", "Varenr");
+            while (itemNo > 0 && itemNo < 1000)
+            {
+                itemNo = await gf.GetId("Varelager", "Varenr");
+            }
             if (itemNo == 0)
             {
                 return;
-            }
-
-            if (itemNo < 1000)
-            {
-                itemNo = 1000;
             }
 
             Item.ItemNumber = itemNo;

@@ -43,6 +43,7 @@ namespace Pos_dk.Services.AI
                 state.Done++;
                 progress?.Report(state);
 
+                bool stored = false;
                 try
                 {
                     // Resolve foreign-key dropdowns by name. Missing entities are created first
@@ -84,8 +85,8 @@ namespace Pos_dk.Services.AI
                     // increment Varelager_varenrgenerator.GivetVarenr and returns the ukique TableId(VareId) and ItemNumber for Varelager
                     item.Id = await gf.GetId("Varelager", "VareId");
                     int itemNr = await gf.GetId("Varelager", "varenr");
-                    if (itemNr < 1000)
-                        itemNr = 1000;
+                    while (itemNr > 0 && itemNr < 1000)
+                        itemNr = await gf.GetId("Varelager", "varenr");
                     item.ItemNumber = itemNr;
 
                     if (item.Id == 0)
@@ -109,6 +110,7 @@ namespace Pos_dk.Services.AI
                         imported.IsSaved = true;
                         imported.ValidationMessage = "";
                         state.Created++;
+                        stored = true;
 
                         //add item into touch line
                         if (string.IsNullOrWhiteSpace(item.Stregkode))
@@ -159,8 +161,9 @@ namespace Pos_dk.Services.AI
                 {
                     GlobalInfo.WriteLog("RunAsync", "ItemImportRunner", ex.Message);
                     imported.ValidationMessage = ex.Message;
-                    imported.IsSaved = false;
-                    state.Failed++;
+                    imported.IsSaved = stored;
+                    if (!stored)
+                        state.Failed++;
                 }
 
                 progress?.Report(state);

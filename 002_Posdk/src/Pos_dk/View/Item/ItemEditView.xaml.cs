@@ -1503,10 +1503,10 @@ namespace Pos_dk.View.Item
                 if (Item.ItemNumber < 999)
                 {
                     var id = await gf.GetId("Varelager", "Varenr");
+                    while (id > 0 && id < 1000)
+                        id = await gf.GetId("Varelager", "Varenr");
                     if (id == 0)
                         return false;
-                    if (id < 1000)
-                        id = 1000;
                     Item.ItemNumber = id;
                 }
                 if (Item.Id == 0)
