@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace Pos_dk.Services.Accountant
@@ -37,7 +38,7 @@ namespace Pos_dk.Services.Accountant
             string accountNumberForDifference = "3740"; // Faktura öresavrundning
             string accountNameForDifference = "Öres- och kronutjämning";        // Faktura öresavrundning
 
-            using (var writer = new StreamWriter(filePathAndName))
+            using (var writer = new StreamWriter(filePathAndName, false, Encoding.GetEncoding(437)))
             {
                 // --- File header ---
                 writer.WriteLine("#FLAGGA 1");
@@ -73,7 +74,7 @@ namespace Pos_dk.Services.Accountant
                 }
                 foreach (var line in lines.Where(x => x.TaxId > 0))
                 {
-                    if (vatAccounts.Any(x => x.TaxId == line.TaxId))
+                    if (vatAccounts.Any(x => x.Number == line.Account))
                     {
                         vatAccounts.Where(x => x.Number == line.Account).Update(x => x.Amount += line.Amount);
                         vatAccounts.Where(x => x.Number == line.Account).Update(x => x.TaxValue += decimal.MinusOne * line.TaxValue);
@@ -126,7 +127,7 @@ namespace Pos_dk.Services.Accountant
                 var vatTotal = vatAccounts.Sum(x => x.Amount);
                 var nonVatTotal = generalAccounts.Sum(x => x.Amount);
 
-                writer.WriteLine("#TRANS " + accountNumberForDifference + " {} " + (nonVatTotal + vatTotal).ToString("F2", CultureInfo.InvariantCulture) + ""); // Push total difference to difference account
+                writer.WriteLine("#TRANS " + accountNumberForDifference + " {} " + (decimal.MinusOne * (nonVatTotal + vatTotal)).ToString("F2", CultureInfo.InvariantCulture) + ""); // Push total difference to difference account
                 writer.WriteLine("}");
             }
             return filePathAndName;
@@ -141,7 +142,7 @@ namespace Pos_dk.Services.Accountant
             string accountNumberForDifference = "3740"; // Faktura öresavrundning
             string accountNameForDifference = "Öres- och kronutjämning";        // Faktura öresavrundning
 
-            using (var writer = new StreamWriter(filePathAndName))
+            using (var writer = new StreamWriter(filePathAndName, false, Encoding.GetEncoding(437)))
             {
                 // --- File header ---
                 writer.WriteLine("#FLAGGA 1");
@@ -177,7 +178,7 @@ namespace Pos_dk.Services.Accountant
                 }
                 foreach (var line in lines.Where(x => x.TaxId > 0))
                 {
-                    if (vatAccounts.Any(x => x.TaxId == line.TaxId))
+                    if (vatAccounts.Any(x => x.Number == line.Account))
                     {
                         vatAccounts.Where(x => x.Number == line.Account).Update(x => x.Amount += line.Amount);
                         vatAccounts.Where(x => x.Number == line.Account).Update(x => x.TaxValue += decimal.MinusOne * line.TaxValue);
@@ -237,7 +238,7 @@ namespace Pos_dk.Services.Accountant
 
                     }
 
-                    writer.WriteLine("#TRANS " + accountNumberForDifference + " {} " + (generalAccountTotlAmount + vatAccountTotalAmount).ToString("F2", CultureInfo.InvariantCulture) + ""); // Push total difference to difference account
+                    writer.WriteLine("#TRANS " + accountNumberForDifference + " {} " + (decimal.MinusOne * (generalAccountTotlAmount + vatAccountTotalAmount)).ToString("F2", CultureInfo.InvariantCulture) + ""); // Push total difference to difference account
                     writer.WriteLine("}");
                 }
 
