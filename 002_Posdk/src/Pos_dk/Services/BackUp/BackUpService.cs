@@ -286,10 +286,11 @@ namespace Pos_dk.Services.BackUp
                 if (!putResp.IsSuccessStatusCode && putResp.StatusCode != HttpStatusCode.Accepted)
                 {
                     GlobalInfo.WriteLog("UploadViaUploadSessionAsync", "BackUpService", $"Upload failed at offset {offset}. Status {(int)putResp.StatusCode}: {result}");
+                    throw new HttpRequestException($"Upload failed at offset {offset}. Status {(int)putResp.StatusCode}");
                 }
 
                 // The offset advances by the bytes actually read, so the next range starts right
-                // after this one whatever the reply was.
+                // after this one.
                 offset += read;
             }
         }
