@@ -51,7 +51,7 @@ namespace Pos_dk.Services.Barcode
                 ForceCodesetB = true
             };
             opts.Hints[EncodeHintType.CHARACTER_SET] = "ISO-8859-1";
-            opts.Hints[EncodeHintType.GS1_FORMAT] = true; // keep “(20)” TEXT outside bars
+            opts.Hints[EncodeHintType.GS1_FORMAT] = false; // plain Code 128, no leading FNC1
 
             var writer = new BarcodeWriter
             {
