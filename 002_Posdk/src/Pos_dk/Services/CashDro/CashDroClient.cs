@@ -19,7 +19,7 @@ namespace Pos_dk.Services.CashDro
 
         public string PosUser { get; set; }
 
-        public bool IgnoreServerCertificateErrors { get; set; } = true;
+        public bool IgnoreServerCertificateErrors { get; set; } = false;
 
         public TimeSpan PollInterval { get; set; } = TimeSpan.FromSeconds(1);
 
