@@ -33,17 +33,17 @@ namespace Pos_dk.Services.CashDro
             if (String.IsNullOrWhiteSpace(options.BaseUrl))
             {
                 new View.MessageBoxCustom("BaseUrl is required.",View.MessageType.Error).ShowDialog();
-                return;
+                throw new InvalidOperationException("BaseUrl is required.");
             }
             if (String.IsNullOrWhiteSpace(options.Username))
             {
                 new View.MessageBoxCustom("Username is required.", View.MessageType.Error).ShowDialog();
-                return;
+                throw new InvalidOperationException("Username is required.");
             }
             if (String.IsNullOrWhiteSpace(options.Password))
             {
                 new View.MessageBoxCustom("Password is required.", View.MessageType.Error).ShowDialog();
-                return;
+                throw new InvalidOperationException("Password is required.");
             }
             _options = options;
 
@@ -201,6 +201,10 @@ namespace Pos_dk.Services.CashDro
             EnsureNotDisposed();
 
             var operationId = await StartOperationAsync(type, amount, aliasId, cancellationToken).ConfigureAwait(false);
+            if (operationId < 1)
+            {
+                return new CashDroTransactionResult { OperationId = operationId, TransactionType = type, FinalStatus = null };
+            }
 
             await AcknowledgeOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
 
@@ -252,7 +256,7 @@ namespace Pos_dk.Services.CashDro
                 if (String.IsNullOrWhiteSpace(operationId))
                 {
                     new View.MessageBoxCustom(
-                        $"CashDro did not return operationId.",View.MessageType.Success).ShowDialog();
+                        $"CashDro did not return operationId.",View.MessageType.Error).ShowDialog();
                 }
                 else
                 {
@@ -270,7 +274,7 @@ namespace Pos_dk.Services.CashDro
             EnsureNotDisposed();
             if (operationId < 1)
             {
-                new View.MessageBoxCustom($"operationId is required.", View.MessageType.Success).ShowDialog();
+                new View.MessageBoxCustom($"operationId is required.", View.MessageType.Error).ShowDialog();
                 return null;
             }
 
@@ -299,11 +303,16 @@ namespace Pos_dk.Services.CashDro
 
                 if (DateTime.UtcNow - startedUtc > _options.OperationTimeout)
                 {
-                    new View.MessageBoxCustom("CashDro operation timed out.", View.MessageType.Error).ShowDialog();
+                    Application.Current.Dispatcher.Invoke(() => new View.MessageBoxCustom("CashDro operation timed out.", View.MessageType.Error).ShowDialog());
                     return null;
                 }
 
                 var status = await AskOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
+                if (status == null)
+                {
+                    await Task.Delay(_options.PollInterval, cancellationToken).ConfigureAwait(false);
+                    continue;
+                }
 
                 if (progress != null)
                 {
@@ -373,7 +382,7 @@ namespace Pos_dk.Services.CashDro
                 catch (Exception ex)
                 {
                     Helper.GlobalInfo.WriteLog("SendAndValidateAsync", "Master", "Error: CashDro offline, " + ex.ToString());
-                    return JObject.Parse("-1");
+                    return null;
                 }
             }
         }
@@ -499,7 +508,7 @@ namespace Pos_dk.Services.CashDro
         {
             if (_disposed)
             {
-                new View.MessageBoxCustom(this.GetType().FullName, View.MessageType.Success).ShowDialog();
+                throw new ObjectDisposedException(this.GetType().FullName);
             }
         }
 
@@ -571,6 +580,10 @@ namespace Pos_dk.Services.CashDro
             {
                 operationId = await StartOperationWithoutAmountAsync(type, aliasId, cancellationToken).ConfigureAwait(false);
             }
+            if (operationId < 1)
+            {
+                return new CashDroTransactionResult { OperationId = operationId, TransactionType = type, FinalStatus = null };
+            }
 
             await AcknowledgeOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
 
@@ -584,11 +597,16 @@ namespace Pos_dk.Services.CashDro
 
                 if (DateTime.UtcNow - startedUtc > _options.OperationTimeout)
                 {
-                    new View.MessageBoxCustom("CashDro operation timed out before finalize.",View.MessageType.Error).ShowDialog();
+                    Application.Current.Dispatcher.Invoke(() => new View.MessageBoxCustom("CashDro operation timed out before finalize.",View.MessageType.Error).ShowDialog());
                     break;
                 }
 
                 lastStatus = await AskOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
+                if (lastStatus == null)
+                {
+                    await Task.Delay(_options.PollInterval, cancellationToken).ConfigureAwait(false);
+                    continue;
+                }
                 if (progress != null) progress.Report(lastStatus);
 
                 if (lastStatus.State == CashDroOperationState.Executing || lastStatus.State == CashDroOperationState.Finished)
@@ -598,7 +616,7 @@ namespace Pos_dk.Services.CashDro
             }
 
             // If not finished, send manual finalize (type=1)
-            if (lastStatus.State != CashDroOperationState.Finished)
+            if (lastStatus == null || lastStatus.State != CashDroOperationState.Finished)
             {
                 await FinalizeOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
                 lastStatus = await WaitUntilFinishedAsync(operationId, progress, cancellationToken).ConfigureAwait(false);
@@ -695,16 +713,29 @@ namespace Pos_dk.Services.CashDro
             EnsureNotDisposed();
 
             var operationId = await StartIncomeAsync(aliasId, cancellationToken).ConfigureAwait(false);
+            if (operationId < 1)
+            {
+                return new CashDroTransactionResult { OperationId = operationId, TransactionType = CashDroTransactionType.Income, FinalStatus = null };
+            }
 
             await AcknowledgeOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
 
             // Wait until cashdro reaches Executing (or Finished)
-            CashDroOperationStatus lastStatus;
+            CashDroOperationStatus lastStatus = null;
+            var startedUtc = DateTime.UtcNow;
             while (true)
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
+                if (DateTime.UtcNow - startedUtc > _options.OperationTimeout)
+                    break;
+
                 lastStatus = await AskOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
+                if (lastStatus == null)
+                {
+                    await Task.Delay(_options.PollInterval, cancellationToken).ConfigureAwait(false);
+                    continue;
+                }
                 if (progress != null) progress.Report(lastStatus);
 
                 if (lastStatus.State == CashDroOperationState.Executing || lastStatus.State == CashDroOperationState.Finished)
@@ -714,7 +745,7 @@ namespace Pos_dk.Services.CashDro
             }
 
             // If not finished, send manual finalize (type=1)
-            if (lastStatus.State != CashDroOperationState.Finished)
+            if (lastStatus == null || lastStatus.State != CashDroOperationState.Finished)
             {
                 await FinalizeOperationAsync(operationId, cancellationToken).ConfigureAwait(false);
                 lastStatus = await WaitUntilFinishedAsync(operationId, progress, cancellationToken).ConfigureAwait(false);
