@@ -5,6 +5,7 @@ using Pos_dk.Models.PosCloud;
 using Pos_dk.Models.DALVARIO;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -278,12 +279,12 @@ namespace Pos_dk.Services.DALVARIO
 
                 string endpoint = _url + $"/IxbenixCloudDataSync/getDataByTableName" +
                                   $"?aspNetDALVARIOClientId={aspNetDALVARIOClientId}" +
-                                  $"&lastSyncDate={lastSyncDate:yyyy-MM-ddTHH:mm:ss.fff}" +
+                                  $"&lastSyncDate={lastSyncDate.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}" +
                                   $"&tableName={Uri.EscapeDataString(tableName)}" +
                                   $"&PKColumn={Uri.EscapeDataString(PKColumn)}" +
                                   $"&biggerThanId={biggerThanId}" +
-                                  $"&apiKey={apiKey}" +
-                                  $"&apiSecret={apiSecret}";
+                                  $"&apiKey={Uri.EscapeDataString(apiKey)}" +
+                                  $"&apiSecret={Uri.EscapeDataString(apiSecret)}";
 
                 var response = await client.GetAsync(endpoint);
 
@@ -328,8 +329,8 @@ namespace Pos_dk.Services.DALVARIO
 
                 string endpoint = _url + $"/IxbenixCloudDataSync/getDeletedData" +
                                   $"?aspNetDALVARIOClientId={aspNetDALVARIOClientId}" +
-                                  $"&apiKey={apiKey}" +
-                                  $"&apiSecret={apiSecret}";
+                                  $"&apiKey={Uri.EscapeDataString(apiKey)}" +
+                                  $"&apiSecret={Uri.EscapeDataString(apiSecret)}";
 
                 var response = await client.GetAsync(endpoint);
 
@@ -374,9 +375,9 @@ namespace Pos_dk.Services.DALVARIO
 
                 string endpoint = _url + $"/IxbenixCloudDataSync/deleteDeletedData" +
                                   $"?aspNetDALVARIOClientId={aspNetDALVARIOClientId}" +
-                                  $"&lastDeletedDate={lastDeletedDate:yyyy-MM-ddTHH:mm:ss.fff}" +
-                                  $"&apiKey={apiKey}" +
-                                  $"&apiSecret={apiSecret}";
+                                  $"&lastDeletedDate={lastDeletedDate.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}" +
+                                  $"&apiKey={Uri.EscapeDataString(apiKey)}" +
+                                  $"&apiSecret={Uri.EscapeDataString(apiSecret)}";
 
                 var response = await client.GetAsync(endpoint);
 
