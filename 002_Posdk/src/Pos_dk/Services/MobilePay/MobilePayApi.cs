@@ -250,7 +250,8 @@ namespace Pos_dk.Services.MobilePay
                         //https://developer.vippsmobilepay.com/docs/vipps-developers/order-management/regular-payment/retrieve-payment-details/
                         if (!response.IsSuccessStatusCode)
                         {
-                            new MessageBoxCustom($"Error: {response.StatusCode}, {await response.Content.ReadAsStringAsync()}", MessageType.Error, MessageButtons.Ok).ShowDialog();
+                            var errorContent = await response.Content.ReadAsStringAsync();
+                            System.Windows.Application.Current.Dispatcher.Invoke(() => new MessageBoxCustom($"Error: {response.StatusCode}, {errorContent}", MessageType.Error, MessageButtons.Ok).ShowDialog());
                             return new MP_PaymentModel();
                         }
                         data = JsonConvert.DeserializeObject<MP_PaymentModel>(await response.Content.ReadAsStringAsync());
@@ -265,7 +266,7 @@ namespace Pos_dk.Services.MobilePay
                 {
                     //logging handle
                     GlobalInfo.WriteLog("GetPaymentStatusAsync", "MobilePayApi", ex.Message);
-                    new MessageBoxCustom("Error: " + ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                    System.Windows.Application.Current.Dispatcher.Invoke(() => new MessageBoxCustom("Error: " + ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog());
                     return new MP_PaymentModel();
                 }
             });
@@ -307,10 +308,10 @@ namespace Pos_dk.Services.MobilePay
         {
             try
             {
-                if (GlobalInfo.MobilePayInfo?.MobilePayAuth?.expires_on > 0 && string.IsNullOrWhiteSpace(GlobalInfo.MobilePayInfo.MobilePayAuth.access_token))
+                if (GlobalInfo.MobilePayInfo?.MobilePayAuth?.expires_on > 0 && !string.IsNullOrWhiteSpace(GlobalInfo.MobilePayInfo.MobilePayAuth.access_token))
                 {
                     var expirationUtcDate = DateTimeOffset.FromUnixTimeSeconds(GlobalInfo.MobilePayInfo.MobilePayAuth.expires_on).UtcDateTime;
-                    if (DateTime.UtcNow.AddMinutes(-2) < expirationUtcDate)
+                    if (DateTime.UtcNow.AddMinutes(2) < expirationUtcDate)
                     {
                         return true;
                     }
