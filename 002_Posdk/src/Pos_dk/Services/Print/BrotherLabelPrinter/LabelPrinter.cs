@@ -16,9 +16,10 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
     {
         public void PrintLabelUsingTemplet62x100(string name, string ingredients, string allergyProducts, string templatePath, int qty)
         {
-            Document doc = new Document();
+            Document doc = null;
             try
             {
+                doc = new Document();
                 if (doc.Open(templatePath))
                 {
                     doc.SetPrinter(GlobalInfo.CompanyInfo.LabelPrinter, true);
@@ -41,16 +42,17 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
             }
             finally
             {
-                doc.Close();
+                doc?.Close();
             }
         }
 
         public void PrintTableUsingTemplet62x100(string name, List<NutritionalFactModel> items, string templatePath, int qty)
         {
 
+            Document doc = null;
             try
             {
-                Document doc = new Document();
+                doc = new Document();
                 if (doc.Open(templatePath))
                 {
                     doc.GetObject("ItemName").Text = name;
@@ -74,12 +76,15 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
                 {
                     Console.WriteLine("Failed to open template.");
                 }
-                doc.Close();
             }
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog(nameof(PrintTableUsingTemplet62x100), "LabelPrinter", ex.Message);
                 new MessageBoxCustom("Please install the Brother SDK from this path: C:\\evmebexpos\\Common\\SetupFiles\\bsdkw34013_64us" + Environment.NewLine + ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+            }
+            finally
+            {
+                doc?.Close();
             }
 
         }
@@ -110,13 +115,14 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
                 RectangleF textArea = new RectangleF(5, 5, printableWidth - 10, printableHeight - 10);
 
                 PointF point = new PointF(textArea.X, textArea.Y); //for name 
-                g.DrawString(itemName, boldFont, Brushes.Red, point);
 
                 float fontSize = initialFontSize;
                 SizeF textSize;
 
                 do
                 {
+                    normalFont.Dispose();
+                    boldFont.Dispose();
                     normalFont = new Font(TextFormat, fontSize, FontStyle.Regular);
                     boldFont = new Font(TextFormat, fontSize, FontStyle.Bold);
 
@@ -155,7 +161,12 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
                 }
             };
 
-            printDoc.Print();
+            for (int i = 0; i < labelCount; i++)
+                printDoc.Print();
+            printDoc.Dispose();
+            normalFont.Dispose();
+            boldFont.Dispose();
+            itemNameFont.Dispose();
         }
 
         public void Print62x100(string itemName, string ingredients, List<string> allergyWords, List<string> whitelistWords, int labelCount)
@@ -228,7 +239,7 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
                         word.IndexOf(allergy, StringComparison.OrdinalIgnoreCase) >= 0);
                         }
                         Font wordFont = isBold ? boldFont : normalFont;
-                        textSize = g.MeasureString(word + " ", wordFont);
+                        textSize = g.MeasureString(word, wordFont);
 
                         if (x + textSize.Width > textArea.Right)
                         {
