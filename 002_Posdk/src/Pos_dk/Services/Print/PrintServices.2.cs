@@ -109,6 +109,7 @@ namespace Pos_dk.Services.Print
                                 System.Drawing.Font fontOrderNo = new System.Drawing.Font("Tahoma", 40);
                                 curPoint.X = xOrderNoPosition - 10;
                                 e.Graphics.DrawString(orderNo, fontOrderNo, System.Drawing.Brushes.Black, curPoint);
+                                fontOrderNo.Dispose();
                                 printXPosition += 80;
                             }
                             if (_data.CompanyInfo.Image?.Length > 5)
@@ -183,6 +184,7 @@ namespace Pos_dk.Services.Print
 
                         fontInvoiceOrderNo = FitFontToWidth(e.Graphics, InvoiceOrderNo, fontInvoiceOrderNo, availableWidthInvoiceOrderNo, fontSize);
                         DrawWrapedString(InvoiceOrderNo, fontInvoiceOrderNo, ref e, ref curPoint);
+                        fontInvoiceOrderNo.Dispose();
                         if (_data.Header.CreditId > 0 && _data.Header.Id < _data.Header.CreditId)
                         {
                             curPoint.Y += lineHieght;
@@ -241,6 +243,7 @@ namespace Pos_dk.Services.Print
                                 e.Graphics.DrawString(line.Quantity + " x " + TryParse.NumberFormat(line.PriceAsIs), boldFont, Brushes.Black, curPoint);
                                 curPoint.X = 272;
                                 e.Graphics.DrawString(TryParse.NumberFormat(line.TotalPriceAsIs), boldFont, Brushes.Black, curPoint, format);
+                                boldFont.Dispose();
                                 continue;
                             }
 
@@ -484,6 +487,7 @@ namespace Pos_dk.Services.Print
                                 PrintFlatPay(e, curPoint, font, _data.FlatPay);
                             }
                         }
+                        font.Dispose();
                     }
                     catch (Exception ex)
                     {
@@ -498,6 +502,7 @@ namespace Pos_dk.Services.Print
                 {
                     // Timeout occurred
                     GlobalInfo.WriteLog("Print80Kitchen", "PrintServices", $"Print timed out on '{printDocument80.PrinterSettings.PrinterName}'. Assuming offline/hung driver.");
+                    return;
                 }
 
 
