@@ -185,6 +185,7 @@ namespace Pos_dk.Services.Print
                         e.Graphics.DrawString(isPayedChit, payedFont, Brushes.Black, rect, stringFormat);
                         y += rect.Height;
                         }
+                        stringFormat.Dispose();
 
                         if (deletedLines == null)
                             maxDate = data.Lines.Max(l => (DateTime?)l.Created).GetValueOrDefault();
@@ -263,6 +264,7 @@ namespace Pos_dk.Services.Print
                             }
 
                             e.Graphics.DrawString(new string('-', 62), commentFont, Brushes.Black, x, y);
+                            y += commentFont.GetHeight(e.Graphics) + 1;
 
                             if (!string.IsNullOrWhiteSpace(data.Customer.Comment))
                             {
@@ -286,6 +288,7 @@ namespace Pos_dk.Services.Print
             };
 
             bool printed = await TryPrintAsync(printDoc, TimeSpan.FromSeconds(15));
+            printDoc.Dispose();
             if (!printed)
             {
                 GlobalInfo.WriteLog("Print80Kitchen", "PrintServices",
@@ -297,15 +300,8 @@ namespace Pos_dk.Services.Print
             {
                 try
                 {
-                    if (deletedLines == null)
-                    {
-                        await _updateData.ImmediateBilagLineIsPrintedByHeaderIdAsync(data.Header.Id);
-                    }
-                    else
-                    {
-                        await _updateData.ImmediateBilagLineIsPrintedByIdAsync(
-                            deletedLines.Select(x => x.Id).ToList());
-                    }
+                    await _updateData.ImmediateBilagLineIsPrintedByIdAsync(
+                        basePrinterLines.Select(x => x.Id).ToList());
                 }
                 catch (Exception ex)
                 {
