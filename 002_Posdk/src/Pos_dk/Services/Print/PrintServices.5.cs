@@ -107,7 +107,7 @@ namespace Pos_dk.Services.Print
                         QRCoder.QRCodeGenerator qrGenerator = new QRCoder.QRCodeGenerator();
                         QRCoder.QRCodeData qrCodeData = qrGenerator.CreateQrCode(barcode, QRCoder.QRCodeGenerator.ECCLevel.H);
                         QRCoder.QRCode qrCode = new QRCoder.QRCode(qrCodeData);
-                        Bitmap bitmapBarcode = qrCode.GetGraphic(5, Color.Black, Color.White, true);
+                        using Bitmap bitmapBarcode = qrCode.GetGraphic(5, Color.Black, Color.White, true);
 
                         // Get QR code size
                         int qrSize = 100;
@@ -273,9 +273,9 @@ namespace Pos_dk.Services.Print
                                 int scaledWidth = (int)(barcode128.Width * scaleFactor);
 
                                 e.Graphics.DrawImage(barcode128, new Rectangle(
-                                    (int)textCenterX,
+                                    (int)(textCenterX - scaledWidth / 2f),
                                     (int)currentY,
-                                    scaledWidth + 250,
+                                    scaledWidth,
                                     70));
                             }
                         }
@@ -538,7 +538,7 @@ namespace Pos_dk.Services.Print
 
                     // Determine width = sum of both strings
                     int imgW = (int)(s1.Width + s2.Width);
-                    int imgH = (int)Math.Ceiling(s1.Height);
+                    int imgH = (int)Math.Ceiling(Math.Max(s1.Height, s2.Height));
 
                     float BOLD_TEXT_font_sizeL3 = BOLD_TEXT_font_sizeL / 4f;
 
@@ -644,7 +644,7 @@ namespace Pos_dk.Services.Print
 
                     // --- 1. PRINT TEXT BOLD (UPPERMOST POSITION) ---
                     float BOLD_TEXT_font_sizeL2 = 8.5f;
-                    Font font = new Font(GlobalConstants.LABEL_FONT_NAME, BOLD_TEXT_font_sizeL2, System.Drawing.FontStyle.Bold);
+                    using Font font = new Font(GlobalConstants.LABEL_FONT_NAME, BOLD_TEXT_font_sizeL2, System.Drawing.FontStyle.Bold);
 
                     if (preRenderedBarcode == null)
                     {
@@ -664,9 +664,9 @@ namespace Pos_dk.Services.Print
                     SizeF s1 = e.Graphics.MeasureString(line1, font);
                     SizeF s2 = e.Graphics.MeasureString(line2, font);
 
-                    // Determine width = sum of both strings
-                    int imgW = (int)(s1.Width + s2.Width);
-                    int imgH = (int)Math.Ceiling(s1.Height);
+                    // Determine width = both strings plus the gap between them
+                    int imgW = (int)Math.Ceiling(s1.Width + 15 + s2.Width);
+                    int imgH = (int)Math.Ceiling(Math.Max(s1.Height, s2.Height));
 
                     using (Bitmap bmp = new Bitmap(imgW, imgH, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
                     using (Graphics g = Graphics.FromImage(bmp))
@@ -707,6 +707,9 @@ namespace Pos_dk.Services.Print
 
                     // Draw barcode bitmap scaled to desired size
                     e.Graphics.DrawImage(preRenderedBarcode, new RectangleF(barcodeX, barcodeY, scaledWidth, scaledHeight));
+
+                    preRenderedBarcode.Dispose();
+                    preRenderedBarcode = null;
 
                     e.HasMorePages = false;
                 };
