@@ -110,9 +110,9 @@ public partial class PrintServices
 
         printDoc.PrintPage += (sender, e) =>
         {
-            Font header = new Font("Arial Narrow", 12F, FontStyle.Bold);
-            Font bold = new Font("Arial Narrow", 10F, FontStyle.Bold);
-            Font normal = new Font("Arial Narrow", 9F);
+            using Font header = new Font("Arial Narrow", 12F, FontStyle.Bold);
+            using Font bold = new Font("Arial Narrow", 10F, FontStyle.Bold);
+            using Font normal = new Font("Arial Narrow", 9F);
 
             int left = e.MarginBounds.Left;
             int y = e.MarginBounds.Top;
@@ -270,9 +270,9 @@ public partial class PrintServices
 
         printDoc.PrintPage += (sender, e) =>
         {
-            Font headerFont = new Font("Arial", 10, FontStyle.Bold);
-            Font normalFont = new Font("Arial", 9, FontStyle.Regular);
-            Font itemNumberFont = new Font("Arial", 14, FontStyle.Bold);
+            using Font headerFont = new Font("Arial", 10, FontStyle.Bold);
+            using Font normalFont = new Font("Arial", 9, FontStyle.Regular);
+            using Font itemNumberFont = new Font("Arial", 14, FontStyle.Bold);
 
             int left = 25;
             int top = 25;
@@ -348,7 +348,7 @@ public partial class PrintServices
                 width = 30;
                 DrawCell(e.Graphics, item.Quantity.ToString(), normalFont, left, y, width, height);
 
-                Pen pen = new Pen(Brushes.Gray);
+                using Pen pen = new Pen(Brushes.Gray);
 
                 width = 30;
                 DrawCell(e.Graphics, "", normalFont, left + width, y, width - 2, height);
