@@ -27,6 +27,7 @@ namespace Pos_dk.Services.Print
 
                 decimal giftCard = data.Header.Kommentar2.Return2DecimalFromText();
                 int ItemQuantity = data.Lines.Sum(x => x.UnitQuantity);
+                var invoiceLines = data.Lines.ToList();
                 if (data.Lines != null && data.Lines.Count > 0)
                 {
                     double totalPayment = data.Header.Dankort + data.Header.Kontant;
@@ -41,14 +42,7 @@ namespace Pos_dk.Services.Print
                     var longLineCount = 0;
                     foreach (var item in data.Lines)
                     {
-                        if (item.Description.Length > 36)
-                            longLineCount++;
-                        if (!string.IsNullOrWhiteSpace(item.Comment))
-                        {
-                            longLineCount++;
-                            if (item.Comment.Length > 36)
-                                longLineCount++;
-                        }
+                        longLineCount += Math.Max(0, CountInvoiceTextRows(item.Description, 36) + CountInvoiceTextRows(item.Comment, 36) - 1);
                     }
                     SaleTotalRows = data.Lines.Count() + longLineCount;
                     reciptRows = SaleTotalRows / RowsCountInPage + 1;
@@ -533,7 +527,7 @@ namespace Pos_dk.Services.Print
                         else
                             await _updateData.ImmediateBilagHeaderIsPrintedAsync(data.Header.Id);
 
-                        await SendInoviceToPosPlusAndLog(data.Header, data.Lines);
+                        await SendInoviceToPosPlusAndLog(data.Header, invoiceLines);
 
                     }
                     catch (Exception ex)
@@ -546,6 +540,23 @@ namespace Pos_dk.Services.Print
                 }
             }
             return "";
+        }
+
+        private static int CountInvoiceTextRows(string text, int splitLength)
+        {
+            int rows = 0;
+            while (!string.IsNullOrEmpty(text))
+            {
+                int pos = text.IndexOf(Environment.NewLine);
+                if (pos > 0 && pos < splitLength + 1)
+                    text = text.Substring(pos + Environment.NewLine.Length);
+                else if (text.Length > splitLength)
+                    text = text.Substring(splitLength);
+                else
+                    text = "";
+                rows++;
+            }
+            return rows;
         }
     }
 }

@@ -190,18 +190,7 @@ namespace Pos_dk.Services.Print
                 int biggerDescriotioCount = 0;
                 foreach (var line in data.Lines)
                 {
-                    if (line.Description.Length > 36)
-                    {
-                        biggerDescriotioCount++;
-                    }
-                    if (!string.IsNullOrWhiteSpace(line.Comment))
-                    {
-                        biggerDescriotioCount++;
-                        if (line.Comment.Length > 36)
-                        {
-                            biggerDescriotioCount++;
-                        }
-                    }
+                    biggerDescriotioCount += Math.Max(0, CountInvoiceTextRows(line.Description, 36) + CountInvoiceTextRows(line.Comment, 36) - 1);
                 }
 
 
