@@ -139,6 +139,7 @@ namespace Pos_dk.Services.Print
             {
                 GlobalInfo.WriteLog("GetInvoiceData", "PrintServices", ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                return null;
             }
 
             return printInvoiceModel;
