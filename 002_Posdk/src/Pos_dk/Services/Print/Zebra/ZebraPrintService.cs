@@ -414,7 +414,7 @@ double headerScale = 1.35)
                     if (!uniqueFacts.Contains(f))
                         uniqueFacts.Add(f);
                 // nutrition table: leftWidthMm wide, placed at rightColumnMm from the left
-                string nutritionZpl = BuildNutritionalFactsEmbedded(nutritionHeader, facts, dpi, leftWidthMm, rightColumnMm, 0.4, 2, true, 1.4);
+                string nutritionZpl = BuildNutritionalFactsEmbedded(nutritionHeader, uniqueFacts, dpi, leftWidthMm, rightColumnMm, 0.4, 2, true, 1.4);
 
 
                 // page sizes in dots
@@ -991,8 +991,8 @@ double headerScale = 1.35)
             }
 
             // country and grade at the bottom edge
-            sb.AppendLine($"^FO{30},{labelHeightDots}^A0N,{fracFontH},{fracFontH}^FD{EscapeZplLocal(countryName)}^FS");
-            sb.AppendLine($"^FO{labelWidthDots - 100},{labelHeightDots}^A0N,{fracFontH},{fracFontH}^FD{EscapeZplLocal(gradeName)}^FS");
+            sb.AppendLine($"^FO{30},{labelHeightDots - fracFontH}^A0N,{fracFontH},{fracFontH}^FD{EscapeZplLocal(countryName)}^FS");
+            sb.AppendLine($"^FO{labelWidthDots - 100},{labelHeightDots - fracFontH}^A0N,{fracFontH},{fracFontH}^FD{EscapeZplLocal(gradeName)}^FS");
 
             sb.Append("^XZ");
 
