@@ -89,6 +89,7 @@ namespace Pos_dk.Services.ScannerSerial
                         Encoding = Encoding.ASCII,
                         ReadTimeout = SerialPort.InfiniteTimeout // <-- IMPORTANT for ReadAsync
                     })
+                    using (token.Register(() => sp.Close()))
                     {
                         sp.Open();
                         // Discards bytes that arrived before opening, so a partial old scan is not
@@ -134,7 +135,7 @@ namespace Pos_dk.Services.ScannerSerial
                         }
                     }
                 }
-                catch (OperationCanceledException)
+                catch (Exception) when (token.IsCancellationRequested)
                 {
                     // Cancellation leaves the method, which lets the awaiting StopListeningAsync
                     // finish.
