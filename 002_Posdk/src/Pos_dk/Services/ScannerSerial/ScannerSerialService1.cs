@@ -55,6 +55,7 @@ namespace Pos_dk.Services.ScannerSerial
                         Encoding = Encoding.ASCII,
                         ReadTimeout = SerialPort.InfiniteTimeout
                     })
+                    using (token.Register(() => sp.Close()))
                     {
                         sp.Open();
                         // Drops bytes buffered before opening, so a stale partial scan is not
@@ -106,7 +107,7 @@ namespace Pos_dk.Services.ScannerSerial
                         }
                     }
                 }
-                catch (OperationCanceledException)
+                catch (Exception) when (token.IsCancellationRequested)
                 {
                     // Cancellation ends the method instead of reconnecting.
                     break;
