@@ -114,7 +114,8 @@ namespace Pos_dk.Services.Update
         {
             try
             {
-                WebClient client = new WebClient();
+                using (WebClient client = new WebClient())
+                {
                 client.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
 
                 string updateUrlWithTimestamp = updateUrl + "?cache=" + DateTime.Now.Ticks;
@@ -149,6 +150,7 @@ namespace Pos_dk.Services.Update
                 }
 
 
+                }
             }
             catch (Exception ex)
             {
@@ -471,6 +473,7 @@ namespace Pos_dk.Services.Update
                     "Update",
                     System.Windows.MessageBoxButton.OK,
                     System.Windows.MessageBoxImage.Error);
+                return false;
             }
             catch (Exception ex)
             {
@@ -479,6 +482,7 @@ namespace Pos_dk.Services.Update
                     "Update",
                     System.Windows.MessageBoxButton.OK,
                     System.Windows.MessageBoxImage.Error);
+                return false;
             }
 
             return true;
