@@ -27,6 +27,7 @@ namespace Pos_dk.Services.WordPress_3_0
         private DBConnection dBConnection = new DBConnection();
 
         DispatcherTimer timer;
+        private bool _isTickRunning;
         public WooCommerceApiOrder()
         {
             _client = new HttpClient();
@@ -52,20 +53,29 @@ namespace Pos_dk.Services.WordPress_3_0
                         bool signOK = Pos_dk.SAFT.DigitalSignature.ValidateCertificate();
                         if (!signOK) return;
 
-                        KasseAfstemningTableModel ksm = await _getData.KasseAfstemningStatusAsync();
-
-                        if(!ksm.Status)
-                            return;
-
-                        var orders = await GetOrders();
-                        foreach (WP_OrderModel order in orders)
+                        if (_isTickRunning) return;
+                        _isTickRunning = true;
+                        try
                         {
-                            var wo = await UpdateOrderStatus(order.id, "on-hold");
+                            KasseAfstemningTableModel ksm = await _getData.KasseAfstemningStatusAsync();
 
-                            if (wo?.id > 0)
+                            if(!ksm.Status)
+                                return;
+
+                            var orders = await GetOrders();
+                            foreach (WP_OrderModel order in orders)
                             {
-                                await SaveCustomerAndOrderInDB(order);
+                                var wo = await UpdateOrderStatus(order.id, "on-hold");
+
+                                if (wo?.id > 0)
+                                {
+                                    await SaveCustomerAndOrderInDB(order);
+                                }
                             }
+                        }
+                        finally
+                        {
+                            _isTickRunning = false;
                         }
                     };
 

@@ -21,6 +21,7 @@ namespace Pos_dk.Services.WordPress_3_0
         private readonly HttpClient _client;
         private readonly WooCommerceApiCore _core;
         DispatcherTimer timer;
+        private bool _isSyncRunning;
 
         public WooCommerceApiCategory()
         {
@@ -55,6 +56,11 @@ namespace Pos_dk.Services.WordPress_3_0
         }
         private async void Timer_Tick(object sender, EventArgs e)
         {
+            if (_isSyncRunning)
+            {
+                return;
+            }
+            _isSyncRunning = true;
             try
             {
                 var categories = await _getData.WordPress_GroupAsync();
@@ -82,6 +88,10 @@ namespace Pos_dk.Services.WordPress_3_0
             {
                 GlobalInfo.WriteLog("Timer_Tick", "WooCommerceApiCategory", ex.Message);
                 new View.MessageBoxCustom("Error: " + ex.Message, View.MessageType.Error, View.MessageButtons.Ok).ShowDialog();
+            }
+            finally
+            {
+                _isSyncRunning = false;
             }
         }
 
