@@ -72,7 +72,7 @@ namespace Pos_dk.Services.WordPress_3_0
                 Console.WriteLine("Error occurred while uploading files: " + ex.Message);
             }
 
-            return new WP_ImageModel();
+            return null;
         }
 
         internal async Task DeleteImageFromFtp(List<WP_ImageModel> ftpUris)
