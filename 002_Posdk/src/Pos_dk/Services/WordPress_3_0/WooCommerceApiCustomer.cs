@@ -3,6 +3,7 @@ namespace Pos_dk.Services.WordPress_3_0
     using Helper;
     using Models.WordPress;
     using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
     using Repository;
     using System;
     using System.Collections.Generic;
@@ -60,15 +61,33 @@ namespace Pos_dk.Services.WordPress_3_0
         {
             try
             {
-                var response = await _client.GetAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}customers");
-                if (response.IsSuccessStatusCode)
+                var customers = new List<WP_CustomerModel>();
+                var page = 1;
+                while (true)
                 {
-                    return JsonConvert.DeserializeObject<List<WP_CustomerModel>>(await response.Content.ReadAsStringAsync());
-                }
-                else
-                {
-                    var responseContent = await response.Content.ReadAsStringAsync();
-                    Console.WriteLine($"Failed to create product. Response: {responseContent}");
+                    var response = await _client.GetAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}customers?page={page}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var items = JArray.Parse(await response.Content.ReadAsStringAsync());
+                        if (items.Count == 0)
+                        {
+                            return customers;
+                        }
+                        foreach (var item in items)
+                        {
+                            if ((int?)item["id"] >= minId)
+                            {
+                                customers.Add(item.ToObject<WP_CustomerModel>());
+                            }
+                        }
+                        page++;
+                    }
+                    else
+                    {
+                        var responseContent = await response.Content.ReadAsStringAsync();
+                        Console.WriteLine($"Failed to create product. Response: {responseContent}");
+                        break;
+                    }
                 }
 
             }
