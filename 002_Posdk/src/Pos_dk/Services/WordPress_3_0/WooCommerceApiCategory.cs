@@ -146,7 +146,7 @@ namespace Pos_dk.Services.WordPress_3_0
 
             try
             {
-                var delResponse = await _client.DeleteAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}products/categories/{id}");
+                var delResponse = await _client.DeleteAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}products/categories/{id}?force=true");
                 if (delResponse.IsSuccessStatusCode)
                 {
                     var responseContent = await delResponse.Content.ReadAsStringAsync();

@@ -4,8 +4,8 @@
  * Creating an instance starts a background loop. On each pass it pushes every group as a category,
  * matched through a slug holding the group Id, then deletes every shop category whose slug matches
  * no group. Pictures are first written over FTP under a fresh GUID file name and handed to the API
- * as a public URL. The FTP copy is removed after a create call, and media ids read from a category
- * before an update are deleted afterwards. Most failures are only written to the console or
+ * as a public URL. The FTP copy is removed after a create or update call, and media ids read from a
+ * category before an update are deleted afterwards. Most failures are only written to the console or
  * swallowed, so callers usually get null, an empty list or nothing instead of an exception.
  */
 using Dapper;
@@ -102,6 +102,8 @@ namespace Pos_dk.Services.WordPress_3_0
         {
             while (!backgroundWorkerCategory.CancellationPending)
             {
+                try
+                {
                 List<WP_DB_GroupsModel> categories = await getData.WordPress_GroupAsync();              
                 foreach (var category in categories)
                 {
@@ -126,6 +128,10 @@ namespace Pos_dk.Services.WordPress_3_0
                         // 40 is deleted.
                         List<int> oldimages = await GetCategoryImages(responsCategory.id);
                         await UpdateCategory(category, image);
+                        if (image != null)
+                        {
+                            await DeleteFileFromFtp(new List<WP_ImageModel> { image });
+                        }
                         await DeleteWordPressImages(oldimages);
                     }
                 }
@@ -152,6 +158,11 @@ namespace Pos_dk.Services.WordPress_3_0
                             await DeleteWordPressImages(oldimages);
                         }
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Error occurred while syncing categories: " + ex.Message);
                 }
                 // Blocks the worker thread for 60 seconds between passes; a pending cancellation
                 // is only noticed after this pause.
@@ -238,7 +249,7 @@ namespace Pos_dk.Services.WordPress_3_0
             using (HttpClient client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", base64Credentials);
-                var response = await client.DeleteAsync(baseUrl + "products/categories/" + id);
+                var response = await client.DeleteAsync(baseUrl + "products/categories/" + id + "?force=true");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -304,18 +315,20 @@ namespace Pos_dk.Services.WordPress_3_0
             await DeleteFileFromFtp(imageUrls);
         }
         /// <summary>
-        /// Finds the product by item Id and, when exactly one is found, PUTs the product object
-        /// returned by that lookup to its shop id.
+        /// Finds the product by item Id and, when exactly one is found, PUTs a product body built
+        /// from the item and its uploaded pictures to its shop id.
         /// </summary>
         public async Task UpdateItem(ItemModel item, List<ItemImageModel> itemImages)
         {
             WP_ProductModel product = await GetProductBySku(item.Id);
             if (product != null)
             {
+                WP_ProductModel updatedProduct = ConvertItemToWPProduct(item);
+                updatedProduct.images = await UploadFiles(itemImages, item.Modelnr);
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", base64Credentials);
-                    var content = new StringContent(JsonConvert.SerializeObject(product), Encoding.UTF8, "application/json");
+                    var content = new StringContent(JsonConvert.SerializeObject(updatedProduct), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PutAsync($"{baseUrl}products/{product.id}", content);
 
                     if (response.IsSuccessStatusCode)
@@ -328,6 +341,7 @@ namespace Pos_dk.Services.WordPress_3_0
                         Console.WriteLine("Failed to update product. Response: " + errorResponse);
                     }
                 }
+                await DeleteFileFromFtp(updatedProduct.images);
             }
         }
         /// <summary>
@@ -367,7 +381,7 @@ namespace Pos_dk.Services.WordPress_3_0
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", base64Credentials);
-                    var response = await client.GetAsync($"{baseUrl}products/categories?sku={groupId}");
+                    var response = await client.GetAsync($"{baseUrl}products/categories?slug={groupId}");
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
