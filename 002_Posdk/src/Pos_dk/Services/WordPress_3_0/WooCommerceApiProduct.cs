@@ -23,6 +23,7 @@ namespace Pos_dk.Services.WordPress_3_0
         private readonly HttpClient _client;
         private readonly WooCommerceApiCore _core;
         DispatcherTimer timer;
+        private bool _isTickRunning;
 
         public WooCommerceApiProduct()
         {
@@ -56,44 +57,60 @@ namespace Pos_dk.Services.WordPress_3_0
         }
         private async void Timer_Tick(object sender, EventArgs e)
         {
-            var items = await _getData.WordPress_ItemAsync();
-            foreach (var itemModel in items)
+            if (_isTickRunning)
             {
-                if (itemModel.WordPressCategoryId == 0)
+                return;
+            }
+            _isTickRunning = true;
+            try
+            {
+                var items = await _getData.WordPress_ItemAsync();
+                foreach (var itemModel in items)
                 {
-                    continue;
-                }
-
-                var category = await _category.GetCategoryBySlug(itemModel.GroupId);
-                if (category == null)
-                {
-                    continue;
-                }
-
-                List<WP_ImageModel> ftpImageUrls = new List<WP_ImageModel>();
-                List<ImageModel> images = await _getData.ItemImageByItemIdAsync(itemModel.Id);
-                foreach (ImageModel item in images)
-                {
-                    ftpImageUrls.Add(await _core.UploadImageToFTP(item.Image, itemModel.Name, "item"));
-
-                }
-                List<int> oldImages = new List<int>();
-                if (itemModel.WordPressId > 0)
-                {
-                    oldImages = await GetProductImages(itemModel.WordPressId);
-                }
-
-
-                int wordPressid = await CreateOrUpdateProduct(itemModel, ftpImageUrls);
-                if (wordPressid > 0)
-                {
-                    await _updateData.WP_ItemWordPressIsSentAsync(itemModel.Id, wordPressid, true);
-                    if (oldImages?.Count > 0)
+                    if (itemModel.WordPressCategoryId == 0)
                     {
-                        await _core.DeleteWordPressImages(oldImages);
+                        continue;
+                    }
+
+                    var category = await _category.GetCategoryBySlug(itemModel.GroupId);
+                    if (category == null)
+                    {
+                        continue;
+                    }
+
+                    List<WP_ImageModel> ftpImageUrls = new List<WP_ImageModel>();
+                    List<ImageModel> images = await _getData.ItemImageByItemIdAsync(itemModel.Id);
+                    foreach (ImageModel item in images)
+                    {
+                        ftpImageUrls.Add(await _core.UploadImageToFTP(item.Image, itemModel.Name, "item"));
+
+                    }
+                    List<int> oldImages = new List<int>();
+                    if (itemModel.WordPressId > 0)
+                    {
+                        oldImages = await GetProductImages(itemModel.WordPressId);
+                    }
+
+
+                    int wordPressid = await CreateOrUpdateProduct(itemModel, ftpImageUrls);
+                    if (wordPressid > 0)
+                    {
+                        await _updateData.WP_ItemWordPressIsSentAsync(itemModel.Id, wordPressid, true);
+                        if (oldImages?.Count > 0)
+                        {
+                            await _core.DeleteWordPressImages(oldImages);
+                        }
                     }
                     await _core.DeleteImageFromFtp(ftpImageUrls);
                 }
+            }
+            catch (Exception ex)
+            {
+                GlobalInfo.WriteLog("Timer_Tick", "WooCommerceApiProduct", ex.Message);
+            }
+            finally
+            {
+                _isTickRunning = false;
             }
         }
 
@@ -163,10 +180,20 @@ namespace Pos_dk.Services.WordPress_3_0
 
             try
             {
-                var response = await _client.GetAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}products");
-                if (response.IsSuccessStatusCode)
+                int page = 1;
+                while (true)
                 {
+                    var response = await _client.GetAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}products?page={page}");
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        return false;
+                    }
+
                     var products = JsonConvert.DeserializeObject<List<WP_ProductModel>>(await response.Content.ReadAsStringAsync());
+                    if (products == null || products.Count == 0)
+                    {
+                        return true;
+                    }
 
                     foreach (var product in products)
                     {
@@ -174,11 +201,7 @@ namespace Pos_dk.Services.WordPress_3_0
                         response = await _client.PutAsync($"{GlobalInfo.WordPressInfo.WcApiBaseUrl}products/{product.id}", jsonContent);
                         if (!response.IsSuccessStatusCode) { return false; }
                     }
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    page++;
                 }
 
             }
@@ -197,7 +220,7 @@ namespace Pos_dk.Services.WordPress_3_0
                 id = item.WordPressId,
                 name = item.Name,
                 type = "simple",
-                price = item.Price.ToString() ?? "",
+                regular_price = Convert.ToString(item.Price, System.Globalization.CultureInfo.InvariantCulture) ?? "",
                 description = item.Description ?? item.Name,
                 short_description = item.Description ?? item.Name,
                 sku = item.Id.ToString() ?? "",
