@@ -26,12 +26,8 @@ namespace Pos_dk.SubView
         // Using a DependencyProperty as the backing store for Value. This enables animation, styling, binding, etc...
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(string), typeof(CustomerSearchControl), new PropertyMetadata("", new PropertyChangedCallback(OnSettingsChanged)));
         
-        /// <summary>
-        /// Holds the most recently constructed instance; the static Value callback runs Search on
-        /// this one rather than on the control whose Value changed.
-        /// </summary>
-        private static CustomerSearchControl searchItemControl;
         private Repository.GetData _getData;
+        private int searchVersion;
         
         public CustomerSearchControl()
         {
@@ -39,7 +35,6 @@ namespace Pos_dk.SubView
 
             _getData = new Repository.GetData();
 
-            searchItemControl = this;
             // The list is created before ItemsSource is set, so the ListBox gets a non-null source
             // and the Items.Clear call in Search has a list to clear.
             items = new List<string>();
@@ -70,7 +65,7 @@ namespace Pos_dk.SubView
 
         private static void OnSettingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            searchItemControl.Search(e.NewValue?.ToString());
+            ((CustomerSearchControl)d).Search(e.NewValue?.ToString());
         }
         
         private List<string> items;
@@ -113,11 +108,18 @@ namespace Pos_dk.SubView
         /// </summary>
         private async void Search(string input)
         {        
+            int version = ++searchVersion;
             Items.Clear();
 
             if (!string.IsNullOrWhiteSpace(input))
             {
-                Items = await _getData.CustomersAsync(input);
+                var result = await _getData.CustomersAsync(input);
+                if (version != searchVersion)
+                {
+                    return;
+                }
+                Items = result;
+                ResultListbox.ItemsSource = Items;
             }
             
             ListVisibility = Items.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -131,8 +133,8 @@ namespace Pos_dk.SubView
                 if (Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
                 {
                     ResultListbox.Focus();
-                    // Selects index 1, the second entry, not the first.
-                    ResultListbox.SelectedIndex = 1;
+                    // Selects index 0, the first entry.
+                    ResultListbox.SelectedIndex = 0;
                 }
             }
         }

@@ -24,12 +24,8 @@ namespace Pos_dk.SubView
         // Using a DependencyProperty as the backing store for Value. This enables animation, styling, binding, etc...
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(string), typeof(ItemSearchControl), new PropertyMetadata("", new PropertyChangedCallback(OnSettingsChanged)));
         
-        /// <summary>
-        /// Shared across instances and set to the latest one built; OnSettingsChanged searches
-        /// through it, not through the DependencyObject it is handed.
-        /// </summary>
-        private static ItemSearchControl searchItemControl;
         private Repository.GetData _getData;
+        private int searchVersion;
 
         public ItemSearchControl()
         {
@@ -37,7 +33,6 @@ namespace Pos_dk.SubView
 
             _getData = new Repository.GetData();
 
-            searchItemControl = this;
             // The same ObservableCollection instance is kept for the control's lifetime, so Clear
             // and Add in ItemSearch reach the ListBox without resetting ItemsSource.
             items = new ObservableCollection<string>();
@@ -68,7 +63,7 @@ namespace Pos_dk.SubView
 
         private static void OnSettingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            searchItemControl.ItemSearch(e.NewValue?.ToString());
+            ((ItemSearchControl)d).ItemSearch(e.NewValue?.ToString());
         }
 
         private ObservableCollection<string> items;
@@ -110,11 +105,17 @@ namespace Pos_dk.SubView
         /// </summary>
         private async void ItemSearch(string input)
         {
+            int version = ++searchVersion;
             Items.Clear();
 
             if (!string.IsNullOrWhiteSpace(input))
             {
-                foreach(string s in await _getData.ItemsSearchAsync(input))
+                var result = await _getData.ItemsSearchAsync(input);
+                if (version != searchVersion)
+                {
+                    return;
+                }
+                foreach(string s in result)
                 {
                     Items.Add(s);
                 }
@@ -125,7 +126,7 @@ namespace Pos_dk.SubView
             // code, SetValue sees no change and the chain stops.
             if (Items.Count == 1)
             {
-                searchItemControl.SetValue(ValueProperty, Items[0].Split('|')[0]);
+                SetValue(ValueProperty, Items[0].Split('|')[0]);
                 // Selects the whole text so the next typed character replaces the picked code.
                 tbSearch.SelectAll();
             }
@@ -150,8 +151,8 @@ namespace Pos_dk.SubView
                 if (Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
                 {
                     ResultListbox.Focus();
-                    // Moves focus into the list and selects index 1, the second entry.
-                    ResultListbox.SelectedIndex = 1;
+                    // Moves focus into the list and selects index 0, the first entry.
+                    ResultListbox.SelectedIndex = 0;
                 }
             }
         }

@@ -84,8 +84,8 @@ namespace Pos_dk.SubView
                 if (ResultListbox.Items.Count > 0 && !(e.OriginalSource is ListBoxItem))
                 {
                     ResultListbox.Focus();
-                    // Index 1 selects the second entry.
-                    ResultListbox.SelectedIndex = 1;
+                    // Index 0 selects the first entry.
+                    ResultListbox.SelectedIndex = 0;
                 }
             }
         }

@@ -21,6 +21,7 @@ namespace Pos_dk.View
         private AddData _addData;
         private DeleteData _deleteData;
         Visibility listVisibility = Visibility.Collapsed;
+        int searchVersion;
         Dictionary<string, string> messageName;
         List<PriceLevelModel> PriceLevels;
 
@@ -170,11 +171,17 @@ namespace Pos_dk.View
 
         private async Task Search(string input)
         {
+            int version = ++searchVersion;
             Items.Clear();
 
             if (!string.IsNullOrWhiteSpace(input))
             {
-                Items = await _getData.CustomersAsync(input);
+                var result = await _getData.CustomersAsync(input);
+                if (version != searchVersion)
+                {
+                    return;
+                }
+                Items = result;
             }
 
 
