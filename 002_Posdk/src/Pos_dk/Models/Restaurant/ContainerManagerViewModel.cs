@@ -171,15 +171,18 @@ namespace Pos_dk.Models.Restaurant
 
         private async void ItemSearch()
         {           
-            SearchItems.Clear();
             ItemNo = "";
-            if (!string.IsNullOrWhiteSpace(SearchItemId))
+            string query = SearchItemId;
+            List<string> SearchResults = new List<string>();
+            if (!string.IsNullOrWhiteSpace(query))
             {
-                List<string> SearchResults = await _getData.ItemsSearchAsync(SearchItemId);
-                foreach (string code in SearchResults)
-                {
-                    SearchItems.Add(code);
-                }
+                SearchResults = await _getData.ItemsSearchAsync(query);
+                if (query != SearchItemId) return;
+            }
+            SearchItems.Clear();
+            foreach (string code in SearchResults)
+            {
+                SearchItems.Add(code);
             }
 
             ListVisibility = SearchItems.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
