@@ -30,16 +30,6 @@ namespace Pos_dk.Helper
     public static class ShowKeyboard
     {
         [StructLayout(LayoutKind.Sequential)]
-        private struct LASTINPUTINFO
-        {
-            public uint cbSize;
-            public int dwTime;
-        }
-
-        [DllImport("user32.dll")]
-        private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
-
-        [StructLayout(LayoutKind.Sequential)]
         private struct RAWINPUTDEVICELIST
         {
             public IntPtr hDevice;

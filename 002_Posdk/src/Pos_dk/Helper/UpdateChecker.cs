@@ -16,7 +16,6 @@ namespace Pos_dk.Helper
 
         private static string TempFolder = $@"{GlobalInfo.EvmeBexFolder}\Updates\Temp";
 
-        private static string InstallerExe = $@"{GlobalInfo.EvmeBexFolder}\Updates\Pos_dk.exe";
 
         public static void CheckForUpdate()
         {

@@ -215,7 +215,7 @@ namespace Pos_dk.Services.AI
             }
         }
 
-        private static string CsvEscape(string value)
+        internal static string CsvEscape(string value)
         {
             if (value.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0)
                 return value;

@@ -250,18 +250,11 @@ namespace Pos_dk.Services.AI
                     // Every cell from the first column to the last used one is joined, so a blank
                     // cell keeps its empty slot between commas, and a value holding a comma or quote
                     // is quoted. Rows with no used cells are skipped entirely by RowsUsed.
-                    lines.Add(string.Join(",", row.Cells(1, row.LastCellUsed().Address.ColumnNumber).Select(c => CsvEscape(c.GetString()))));
+                    lines.Add(string.Join(",", row.Cells(1, row.LastCellUsed().Address.ColumnNumber).Select(c => ItemImportAiService.CsvEscape(c.GetString()))));
                 }
 
                 return string.Join("\n", lines);
             }
-        }
-
-        private static string CsvEscape(string value)
-        {
-            if (value.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0)
-                return value;
-            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         private static JObject BuildSchema()
