@@ -291,6 +291,8 @@ namespace Pos_dk.View.CashView
                 // give CashDro 2 seconds to finish if operation is still running
                 await Task.Delay(2000);
 
+                _cts?.Cancel();
+
                 decimal inserted = _lastStatus?.TotalIn ?? 0m;
 
                 PaymentResult.Success = true;
@@ -396,26 +398,38 @@ namespace Pos_dk.View.CashView
                 localOperationId = activeOp?.OperationId ?? 0;
             }
 
-            // Try cancelling up to 20 successive operation ids
+            // Try cancelling the operation up to 20 times
+            bool cancelConfirmed = false;
             try
             {
-                for (int attempt = 0; attempt < 20; attempt++)
+                for (int attempt = 0; attempt < 20 && localOperationId > 0; attempt++)
                 {
-                    using (_client = new CashDroClientService())
+                    using (var client = new CashDroClientService())
                     {
-                        var result = await _client.CancelOperationAsync(localOperationId);
+                        var result = await client.CancelOperationAsync(localOperationId);
                         if (result != null)
+                        {
+                            cancelConfirmed = true;
                             break; // success — exit retry loop
+                        }
 
                     }
-                    localOperationId++;
                 }
 
-
+                if (!cancelConfirmed)
+                    TxtStatus.Text = "Cancel was not confirmed";
             }
             catch (Exception ex)
             {
                 TxtStatus.Text = "Error: " + ex.Message;
+            }
+
+            if (!cancelConfirmed && _operationId > 0)
+            {
+                BtnCancel.IsEnabled = true;
+                BtnCardRest.IsEnabled = true;
+                BtnClose.IsEnabled = true;
+                return;
             }
 
             PaymentResult.Success = false;
