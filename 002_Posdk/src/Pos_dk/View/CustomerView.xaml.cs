@@ -68,12 +68,14 @@ namespace Pos_dk.View
         private string errorSatus;
 
         /// <summary>
-        /// Drives the Save button's IsEnabled; it is recomputed only when the current NewItem's
-        /// Name changes.
+        /// Drives the Save button's IsEnabled; it is recomputed when the current NewItem's Name
+        /// changes and when a row is loaded for editing.
         /// </summary>
         private bool canSave;
 
         private bool isChanging;
+
+        private int loadVersion;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -101,9 +103,6 @@ namespace Pos_dk.View
             // Bindings in the XAML resolve against this control's own properties.
             DataContext = this;
             GetDataAsync();
-
-            // Not awaited, so the constructor finishes while the customer list is still loading.
-            _ = GetItems();
 
             //PriceLevel lav et objekt som indeholder 
             PriceLevels = new List<PriceLevelModel>();
@@ -171,6 +170,9 @@ namespace Pos_dk.View
             // typed.
             NewItem.PriceLevels = PriceLevels;
             NewItem.SelectedPriceLevel = PriceLevels.First();
+
+            // Not awaited, so the constructor finishes while the customer list is still loading.
+            _ = GetItems();
         }
 
         #region Property
@@ -391,10 +393,16 @@ namespace Pos_dk.View
         /// </summary>
         private async Task GetItems()
         {
+            int version = ++loadVersion;
             // Clearing happens before the await, so the grid is empty while the fetch runs.
             Items.Clear();
 
             var list = await _getData.CustomersAsync(SearchText, PriceLevels);
+
+            if (version != loadVersion)
+            {
+                return;
+            }
 
             Items.AddRange(list);
 
@@ -444,7 +452,8 @@ namespace Pos_dk.View
                 // from it through Clone in BtnEdit_Click.
                 var oldData = Items.FirstOrDefault(x => x.Id == customer.Id);
 
-                if (oldData.Name != customer.Name
+                if (oldData == null
+                    || oldData.Name != customer.Name
                     || oldData.Address != customer.Address
                     || oldData.City != customer.City
                     || oldData.PostalCode != customer.PostalCode
@@ -469,6 +478,7 @@ namespace Pos_dk.View
             {
                 GlobalInfo.WriteLog("Update", "CustomerView", ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                throw;
             }
             dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
         }
@@ -576,6 +586,7 @@ namespace Pos_dk.View
                     var suppliers = Items.FirstOrDefault(x => x.Id == id).Clone();
                     NewItem = suppliers;
                     NewItem.PriceLevels = PriceLevels;
+                    CanSave = Validate(NewItem);
                 }
                 customerExpander.IsExpanded = true;
             }
