@@ -275,6 +275,7 @@ namespace Pos_dk.View
             {
                 GlobalInfo.WriteLog(MethodBase.GetCurrentMethod()?.Name!, GetType().Name, ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                return;
             }
             AutoUpdate.CreateZip();
             AutoUpdate.UploadFiles(url);
