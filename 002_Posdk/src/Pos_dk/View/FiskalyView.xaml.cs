@@ -24,10 +24,10 @@ namespace Pos_dk.View
             // Called before any of the reads of Helper.GlobalInfo.FiskalySetting below, which all
             // depend on its current contents.
             globalFunctions.GetFiskalySetting();
-            // While Tss_Id is blank, the customer name box and the create, personalise and
-            // initialise TSS buttons are enabled. Once Tss_Id has a value, all of them are
-            // disabled.
-            tbCustomerName.IsEnabled = String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.Tss_Id);
+            // While Tss_Id is blank, the create, personalise and initialise TSS buttons are
+            // enabled. Once Tss_Id has a value, all of them are disabled. The customer name box
+            // follows ClientId, like the create client button.
+            tbCustomerName.IsEnabled = String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.ClientId);
             // Authentication needs both key and secret; if either is blank or whitespace the
             // button stays disabled.
             btn_Authentication.IsEnabled = !String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_KEY) && !String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_SECRET);
@@ -38,10 +38,10 @@ namespace Pos_dk.View
             btn_ChangeAdminPin.IsEnabled = !String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.AdminPuk);
             btn_CreateClient.IsEnabled = String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.ClientId);
 
-            // Saving is offered only when both key and secret are blank, so stored values are
-            // shown read-only. With just one of them set, the save button is disabled while the
-            // box for the missing one stays editable.
-            btn_ApiInfoSave.IsEnabled = String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_KEY) && String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_SECRET);
+            // Saving is offered while key or secret is blank; stored values are shown read-only.
+            // With just one of them set, the box for the missing one stays editable and can be
+            // saved.
+            btn_ApiInfoSave.IsEnabled = String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_KEY) || String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_SECRET);
             tbApiKey.Text = Helper.GlobalInfo.FiskalySetting.API_KEY;
             tbApiSecret.Text = Helper.GlobalInfo.FiskalySetting.API_SECRET;
             tbApiSecret.IsEnabled = String.IsNullOrWhiteSpace(Helper.GlobalInfo.FiskalySetting.API_SECRET);
