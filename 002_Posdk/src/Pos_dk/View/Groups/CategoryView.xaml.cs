@@ -130,6 +130,7 @@ namespace Pos_dk.View.Groups
                     {
                         isChanging = false;
                         GlobalInfo.WriteLog("GetCategories", "CategoryView", ex.Message);
+                        dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                         ErrorSatus = ex.Message;
                     }
                 }));
@@ -196,6 +197,7 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("BtnDelete_Click", "CategoryView", ex.Message);
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
