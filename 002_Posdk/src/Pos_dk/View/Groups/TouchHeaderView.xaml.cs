@@ -154,6 +154,8 @@ namespace Pos_dk.View.Groups {
                 catch(Exception ex) {
                     GlobalInfo.WriteLog("GetTouchHeaders", this.GetType().Name, ex.Message);
                     ErrorSatus = ex.Message;
+                    isChanging = false;
+                    dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 }
             }))));
             thr.Start();
@@ -235,6 +237,8 @@ namespace Pos_dk.View.Groups {
             }
             catch(Exception ex) {
                 GlobalInfo.WriteLog("dgTouchItmes_Drop", this.GetType().Name, ex.Message);
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
 
@@ -333,6 +337,8 @@ namespace Pos_dk.View.Groups {
             }
             catch(Exception ex) {
                 GlobalInfo.WriteLog("BtnDelete_Click", this.GetType().Name, ex.Message);
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
         #endregion METHODS
