@@ -152,6 +152,10 @@ namespace Pos_dk.View.HelperView
                 case Key.A:
                     tb.SelectAll();
                     break;
+
+                case Key.Z:
+                    tb.Undo();
+                    break;
             }
 
             tb.Focus();
@@ -162,6 +166,7 @@ namespace Pos_dk.View.HelperView
         {
             _ctrl = false;
             UpdateCtrlButtonVisual();
+            UpdateKeys();
         }
 
         /// <summary>
@@ -321,6 +326,23 @@ namespace Pos_dk.View.HelperView
                 var key = new KeyEventArgs(
                     System.Windows.Input.Keyboard.PrimaryDevice,
                     PresentationSource.FromVisual(tb),
+                    0,
+                    Key.Return
+                    )
+                {
+                    RoutedEvent = System.Windows.Input.Keyboard.KeyDownEvent
+                };
+
+                InputManager.Current.ProcessInput(key);
+            }
+            else if (TouchKeyboardService.ActivePasswordBox != null)
+            {
+                var pb = TouchKeyboardService.ActivePasswordBox;
+                pb.Focus();
+
+                var key = new KeyEventArgs(
+                    System.Windows.Input.Keyboard.PrimaryDevice,
+                    PresentationSource.FromVisual(pb),
                     0,
                     Key.Return
                     )
