@@ -188,6 +188,7 @@ namespace Pos_dk.View.HelperView.Restaurant
             BackgroundColor = s.BackgroundColor;
             ButtonBrush = s.ButtonBrush;
             IsComment = s.IsComment;
+            IconKind = s.IconKind;
         }
 
         public MenuNodeVmCopy Clone()
@@ -211,7 +212,8 @@ namespace Pos_dk.View.HelperView.Restaurant
                 TextColor = TextColor,
                 BackgroundColor = BackgroundColor,
                 ButtonBrush = ButtonBrush,
-                IsComment = IsComment
+                IsComment = IsComment,
+                IconKind = IconKind
             };
             return clone;
         }
@@ -379,7 +381,7 @@ namespace Pos_dk.View.HelperView.Restaurant
         {
             get
             {
-                return Modifiers.Where(x => x.IsAdded).Sum(x => x.Price);
+                return Modifiers.Where(x => x.IsAdded).Sum(x => x.LineTotal);
             }
         }
 
