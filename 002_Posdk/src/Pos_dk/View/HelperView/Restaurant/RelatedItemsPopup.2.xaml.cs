@@ -178,8 +178,10 @@ namespace Pos_dk.View.HelperView.Restaurant
                 await NavigateOrAddAsync(node);
                 BackButton.IsEnabled = _navStack.Count > 0;
             }
-            catch
+            catch (Exception ex)
             {
+                BackButton.IsEnabled = _navStack.Count > 0;
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -207,7 +207,11 @@ namespace Pos_dk.View.HelperView.Restaurant
 
                 BackButton.IsEnabled = _navStack.Count > 0;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                BackButton.IsEnabled = _navStack.Count > 0;
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void AddToOrder(MenuNodeVmCopy node, bool isExtra, bool isRemoveExtra)
