@@ -52,6 +52,7 @@ namespace Pos_dk.View.HelperView.Restaurant
         private readonly Stack<MenuLevelCopy> _navStack = new Stack<MenuLevelCopy>();
         private MenuLevelCopy _currentLevel;
         private string _searchText = "";
+        private int _loadVersion;
 
         private readonly GetData _getData = new GetData();
 
@@ -70,7 +71,6 @@ namespace Pos_dk.View.HelperView.Restaurant
             DataContext = this;
 
             OrderItems = new ObservableCollection<OrderLineCopy>();
-            OrderItems.CollectionChanged += OrderItems_CollectionChanged;
             UpdateSummary();
 #pragma warning disable 4014
             LoadExtraItemsAsync();
@@ -88,10 +88,10 @@ namespace Pos_dk.View.HelperView.Restaurant
         {
             var view = (RelatedItemsPopupCopy)d;
 
-            if (e.OldValue is ObservableCollection<OrderItemModel> oldValue)
+            if (e.OldValue is ObservableCollection<OrderLineCopy> oldValue)
                 oldValue.CollectionChanged -= view.OrderItems_CollectionChanged;
 
-            if (e.NewValue is ObservableCollection<OrderItemModel> newValue)
+            if (e.NewValue is ObservableCollection<OrderLineCopy> newValue)
                 newValue.CollectionChanged += view.OrderItems_CollectionChanged;
         }
 
@@ -313,9 +313,11 @@ namespace Pos_dk.View.HelperView.Restaurant
 
         private async Task LoadLevelAsync(int parentId, bool pushToStack, string titleForPath)
         {
+            var version = ++_loadVersion;
             if (parentId == 0)
             {
                 var rows = await _getData.TouchLineSearchAsync(11, "");
+                if (version != _loadVersion) return;
 
                 _currentLevel = new MenuLevelCopy
                 {
@@ -345,6 +347,7 @@ namespace Pos_dk.View.HelperView.Restaurant
             else
             {
                 var rows = await _getData.ItemParentChildAsync(parentId);
+                if (version != _loadVersion) return;
 
                 _currentLevel = new MenuLevelCopy
                 {
