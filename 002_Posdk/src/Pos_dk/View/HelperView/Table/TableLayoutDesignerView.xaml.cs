@@ -259,6 +259,8 @@ namespace Pos_dk.View.HelperView.Table
                 this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 return;
             }
+            try
+            {
             // Check If Table Exists On Customer If Not Add it [After Checkin Tables]
             foreach (var tableName in tableNames)
             {
@@ -283,6 +285,13 @@ namespace Pos_dk.View.HelperView.Table
 
                     await _updateData.RestaurantTableAsync(tabName, json, bg);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                new MessageBoxCustom("Failed to save tables:\n\n" + ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                return;
             }
             // Drop the cached sale view so it is rebuilt with the new layout
             var salePage = GlobalInfo.UserControlsCache.FirstOrDefault(x => x.Uri.EndsWith(nameof(Pos_dk.View.Sale.DynamicSaleView)))?.UserControl as Pos_dk.View.Sale.DynamicSaleView;
@@ -495,6 +504,8 @@ namespace Pos_dk.View.HelperView.Table
 
                 while (!token.IsCancellationRequested)
                 {
+                    try
+                    {
                     var lines = await _getData.RestaurantTableStatusAsync();
                     var tablesWithHistory = await _getData.TablesWithHistoryAsync();
 
@@ -525,6 +536,8 @@ namespace Pos_dk.View.HelperView.Table
                             }
                         }
                     });
+                    }
+                    catch (Exception) { }
 
                     if (!GlobalInfo.CompanyInfo.IsUpdateTableColorInBackground)
                         await Task.Delay(30_000, token);
@@ -533,6 +546,7 @@ namespace Pos_dk.View.HelperView.Table
                 }
             }
             catch (OperationCanceledException) { }
+            catch (Exception) { }
         }
         private void Close_Click(object sender, RoutedEventArgs e)
         {
