@@ -48,6 +48,13 @@ namespace Pos_dk.View.HelperView
             }
             else
             {
+                if (string.IsNullOrEmpty(result.ZipPath))
+                {
+                    DialogResult = false;
+                    Close();
+                    return;
+                }
+
                 string destFile = Path.Combine(
                        GlobalInfo.EvmeBexFolder,
                        "DALVARIO.Updater.exe");
