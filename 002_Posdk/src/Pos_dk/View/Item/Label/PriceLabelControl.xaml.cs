@@ -243,6 +243,8 @@ namespace Pos_dk.View.Item.Label
             }
 
             dlg.PrintVisual(dv, "Label (shifted)");
+            chosenQueue?.Dispose();
+            server.Dispose();
         }
 
         public ImageSource ImageSourceFromString(string text)
@@ -260,8 +262,8 @@ namespace Pos_dk.View.Item.Label
             PixelData pixelData1 = writer1.Write(text);
             var bitmapSource = System.Windows.Media.Imaging.BitmapSource.Create(
             pixelData1.Width, pixelData1.Height,
-            96, 96, System.Windows.Media.PixelFormats.Gray8, null,
-            pixelData1.Pixels, pixelData1.Width);
+            96, 96, System.Windows.Media.PixelFormats.Bgr32, null,
+            pixelData1.Pixels, pixelData1.Width * 4);
             
             bitmapSource.Freeze();
             return bitmapSource;
@@ -269,8 +271,6 @@ namespace Pos_dk.View.Item.Label
 
         public static ImageSource ImageSourceFromString(string text, double targetWidthMm = 100.0, double targetHeightMm = 10.0, int dpi = 300)
         {
-            targetWidthMm = 50;
-            targetHeightMm = 10;
             var writer = new BarcodeWriterGeneric()
             {
                 Format = ZXing.BarcodeFormat.CODE_128,
@@ -289,9 +289,11 @@ namespace Pos_dk.View.Item.Label
 
             int scale = (int)Math.Floor(targetWidthPx / matrix.Width);
             if (scale < 1) scale = 1;
+            int scaleY = (int)Math.Round(targetHeightPx / matrix.Height);
+            if (scaleY < 1) scaleY = 1;
 
             int imgW = matrix.Width * scale;
-            int imgH = matrix.Height * scale;
+            int imgH = matrix.Height * scaleY;
 
             byte[] pix = new byte[imgW * imgH];
             for (int y = 0; y < matrix.Height; y++)
@@ -299,9 +301,9 @@ namespace Pos_dk.View.Item.Label
                 for (int x = 0; x < matrix.Width; x++)
                 {
                     byte v = matrix[x, y] ? (byte)0x00 : (byte)0xFF; // sort/hvid
-                    for (int yy = 0; yy < scale; yy++)
+                    for (int yy = 0; yy < scaleY; yy++)
                     {
-                        int row = (y * scale + yy) * imgW + x * scale;
+                        int row = (y * scaleY + yy) * imgW + x * scale;
                         for (int xx = 0; xx < scale; xx++)
                             pix[row + xx] = v;
                     }
@@ -376,7 +378,7 @@ namespace Pos_dk.View.Item.Label
             if (item.Stregkode.Length > 0)
             {
                 Ean13 = item.Stregkode;
-                EanSpaced = item.Stregkode;
+                EanSpaced = FormatEanWithSpaces(item.Stregkode);
             }
             UpdateBarcode();
             Category = item.GroupName;
@@ -393,6 +395,7 @@ namespace Pos_dk.View.Item.Label
             PriceText = "0";
             UnitPriceText = "";
             Ean13 = "";
+            EanSpaced = "";
             ItemNumber = "";
             OfferPrice = "";
             OfferPriceQty = "";
