@@ -133,7 +133,7 @@ namespace Pos_dk.View.Item.Label
 
             // 2) Select printer
             PrintQueue? queue = null;
-            var server = new LocalPrintServer();
+            using var server = new LocalPrintServer();
             if (!string.IsNullOrWhiteSpace(GlobalInfo.CompanyInfo!.PrinterNameSmall))
                 queue = server.GetPrintQueues().FirstOrDefault(q => string.Equals(q.FullName, GlobalInfo.CompanyInfo!.PrinterNameSmall, StringComparison.OrdinalIgnoreCase))
                     ?? server.GetPrintQueues().FirstOrDefault(q => q.FullName.IndexOf(GlobalInfo.CompanyInfo!.PrinterNameSmall!, StringComparison.OrdinalIgnoreCase) >= 0);
@@ -194,10 +194,10 @@ namespace Pos_dk.View.Item.Label
             var bs = System.Windows.Media.Imaging.BitmapSource.Create(
                 pixelData.Width, pixelData.Height,
                 96, 96,
-                System.Windows.Media.PixelFormats.Gray8,
+                System.Windows.Media.PixelFormats.Bgra32,
                 null,
                 pixelData.Pixels,
-                pixelData.Width
+                pixelData.Width * 4
             );
 
             bs.Freeze();
@@ -216,8 +216,6 @@ namespace Pos_dk.View.Item.Label
             double targetHeightMm = 10.0,
             int dpi = 300)  // 300 DPI for LabelWriter 450
         {
-            targetWidthMm = 50;
-            targetHeightMm = 10;
 
             //DPI
 
@@ -255,9 +253,13 @@ namespace Pos_dk.View.Item.Label
             int scale = (int)Math.Floor(desiredPxWidth / matrixWidth);
             if (scale < 1) scale = 1; // minimum
 
+            double desiredPxHeight = targetHeightInch * dpi;
+            int scaleY = (int)Math.Round(desiredPxHeight / matrixHeight);
+            if (scaleY < 1) scaleY = 1;
+
             // Final bitmap dimension:
             int finalWidth = matrixWidth * scale;
-            int finalHeight = matrixHeight * scale;
+            int finalHeight = matrixHeight * scaleY;
             // => this is “targetWidthMm at chosen DPI” but in whole-scaled increments
 
             byte[] finalPixels = new byte[finalWidth * finalHeight];
@@ -270,9 +272,9 @@ namespace Pos_dk.View.Item.Label
                     bool bitSet = matrix[x, y]; // true => black
                     byte color = bitSet ? (byte)0 : (byte)255; // black : white
 
-                    for (int sy = 0; sy < scale; sy++)
+                    for (int sy = 0; sy < scaleY; sy++)
                     {
-                        int dstRowBase = (y * scale + sy) * finalWidth;
+                        int dstRowBase = (y * scaleY + sy) * finalWidth;
                         int dstXBase = x * scale;
 
                         for (int sx = 0; sx < scale; sx++)
@@ -382,7 +384,7 @@ namespace Pos_dk.View.Item.Label
             if (item.Stregkode.Length > 0)
             {
                 Ean13 = item.Stregkode;
-                EanSpaced = item.Stregkode;
+                EanSpaced = FormatEanWithSpaces(item.Stregkode);
             }
             UpdateBarcode();
 
@@ -405,6 +407,7 @@ namespace Pos_dk.View.Item.Label
             UnitPriceText = "";
 
             Ean13 = "";
+            EanSpaced = "";
             ItemNumber = "";
 
             OfferPrice = "";
