@@ -23,6 +23,7 @@ namespace Pos_dk.View.Item.Label
 
         private bool _dataLoaded = false;
         private bool _isLoading = false;
+        private int _itemsLoadVersion = 0;
 
         Dictionary<string, string> messageName;
 
@@ -238,31 +239,29 @@ namespace Pos_dk.View.Item.Label
 
         private async Task GetItemsAsync()
         {
-            await Task.Run(async () =>
+            int version = ++_itemsLoadVersion;
+            var result = await _getData.ItemPriceLabelAsync(searchText);
+            if (version != _itemsLoadVersion) return;
+
+            Items.Clear();
+            foreach (var item in result)
             {
-                this.Dispatcher.Invoke(async () =>
+                Items.Add(new ItemPriceLabelModel()
                 {
-                    Items.Clear();
-                    foreach (var item in await _getData.ItemPriceLabelAsync(searchText))
-                    {
-                        Items.Add(new ItemPriceLabelModel()
-                        {
-                            Id = item.Id,
-                            SelectedCountry = Countries
-                                  .FirstOrDefault(x => x.Id == item.CountryId),
-                            SelectedUnit = Units
-                                  .FirstOrDefault(x => x.Id == item.UnitId),
-                            SelectedGrade = Grades
-                                  .FirstOrDefault(x => x.Id == item.GradeId),
-                            Name = item.Name,
-                            Price = item.Price,
-                            Quantity = item.Quantity,
-                            OfferPrice = item.OfferPrice,
-                            OfferQuantity = item.OfferQuantity
-                        });
-                    }
+                    Id = item.Id,
+                    SelectedCountry = Countries
+                          .FirstOrDefault(x => x.Id == item.CountryId),
+                    SelectedUnit = Units
+                          .FirstOrDefault(x => x.Id == item.UnitId),
+                    SelectedGrade = Grades
+                          .FirstOrDefault(x => x.Id == item.GradeId),
+                    Name = item.Name,
+                    Price = item.Price,
+                    Quantity = item.Quantity,
+                    OfferPrice = item.OfferPrice,
+                    OfferQuantity = item.OfferQuantity
                 });
-            });
+            }
         }
 
 
