@@ -38,7 +38,7 @@ namespace Pos_dk.View
         private string searchText;
         /// <summary>
         /// Set from the start of a reload until its fetch ends; any reload requested meanwhile
-        /// returns at once and is lost.
+        /// returns at once, and a changed search text is reloaded when the fetch ends.
         /// </summary>
         private bool isChanging;
 
@@ -91,10 +91,11 @@ namespace Pos_dk.View
                 // refill run through the dispatcher.
                 Dispatcher.Invoke(async () =>
                 {
+                    var query = this.SearchText;
                     try
                     {
                         this.LanguageTextList.Clear();
-                        this.LanguageTextList.AddRange(await this._getData.LanguageAsyncOld(this._dbcClassName, GlobalInfo.Userlanguage, this.SearchText));
+                        this.LanguageTextList.AddRange(await this._getData.LanguageAsyncOld(this._dbcClassName, GlobalInfo.Userlanguage, query));
                         // Cleared on both the success and the error path; otherwise every later
                         // search would return early.
                         this.isChanging = false;
@@ -104,6 +105,7 @@ namespace Pos_dk.View
                         GlobalInfo.WriteLog(nameof(GetLanguageText), this.GetType().Name, ex.Message);
                         this.isChanging = false;
                     }
+                    if (query != this.SearchText) this.GetLanguageText();
                 });
             });
             thread.Start();
