@@ -81,11 +81,11 @@ namespace Pos_dk.View
             // Called without awaiting, like LoadLinks below: each runs up to its first await and
             // finishes later on the UI thread, so the constructor returns before the menu is
             // translated and rendered.
-            BuildMenuItems();
+            BuildMenuItems().ContinueWith(t => GlobalInfo.WriteLog("BuildMenuItems", "LeftMenuView", t.Exception?.GetBaseException().Message), CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
             LoadDataAsync();
             // Makes the control's own properties the binding source for its XAML.
             this.DataContext = this; // Ensure binding context
-            LoadLinks();
+            LoadLinks().ContinueWith(t => GlobalInfo.WriteLog("LoadLinks", "LeftMenuView", t.Exception?.GetBaseException().Message), CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
         #region SetTextEvent Update Orders Count
         /// <summary>
@@ -587,7 +587,7 @@ namespace Pos_dk.View
                     // paths open through the shell in the default browser.
                     if (item.Path.StartsWith("http"))
                     {
-                        Process.Start(new ProcessStartInfo(item.Path) { UseShellExecute = true });
+                        Process.Start(new ProcessStartInfo(item.Path) { UseShellExecute = true })?.Dispose();
                         return;
                     }
 
@@ -605,10 +605,11 @@ namespace Pos_dk.View
         /// </summary>
         private void OpenOrFocusApp(string exeName, string fullPath = null)
         {
-            // Process names are looked up without an extension, so ".exe" is stripped by a
-            // case-sensitive replace: "notepad.exe" becomes "notepad"; if several processes share
-            // the name only the first is used.
-            var proc = Process.GetProcessesByName(exeName.Replace(".exe", "")).FirstOrDefault();
+            // Process names are looked up without a directory or extension, so the folder is
+            // dropped and ".exe" is stripped by a case-sensitive replace: "notepad.exe" becomes
+            // "notepad"; if several processes share the name only the first is used.
+            var procs = Process.GetProcessesByName(System.IO.Path.GetFileName(exeName.Trim('"')).Replace(".exe", ""));
+            var proc = procs.FirstOrDefault();
             if (proc != null)
             {
                 // A process with no visible main window has a zero MainWindowHandle, so nothing is
@@ -619,8 +620,10 @@ namespace Pos_dk.View
             {
                 // fullPath is preferred when given; shell execution lets the system resolve the
                 // file to its associated program.
-                Process.Start(new ProcessStartInfo(fullPath ?? exeName) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(fullPath ?? exeName) { UseShellExecute = true })?.Dispose();
             }
+            foreach (var p in procs)
+                p.Dispose();
         }
 
         #endregion
