@@ -225,6 +225,8 @@ namespace Pos_dk.View
                 return;
             isChanging = true;
             Mouse.OverrideCursor = Cursors.Wait; // show wait cursor
+            try
+            {
 
 
             // Clearing before the await leaves the flat list empty while the fetch runs.
@@ -257,8 +259,12 @@ namespace Pos_dk.View
                 .ToList();
             // Updates Groups from the fresh cache using whichever filter is currently selected.
             ApplyStatusFilter();
-            isChanging = false;
-            Mouse.OverrideCursor = null; // restore cursor
+            }
+            finally
+            {
+                isChanging = false;
+                Mouse.OverrideCursor = null; // restore cursor
+            }
         }
         #endregion
 
