@@ -468,7 +468,7 @@ namespace Pos_dk.View.Sale
 
                         BackButton.IsEnabled = _navStack.Count > 0;
                     }
-                    catch { }
+                    catch (Exception ex) { new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog(); }
                 }
                 finally { isTouchIconClickked = false; tbInput.Focus(); }
             }
