@@ -17,6 +17,8 @@ namespace Pos_dk.View.Sale
     /// </summary>
     public partial class DynamicSaleView : UserControl,INotifyPropertyChanged
     {
+        private FileSystemWatcher _yomaniAnswerWatcher;
+
         private async Task LoadDataAsync()
         {
             this.IsEnabled = false; 
@@ -32,6 +34,12 @@ namespace Pos_dk.View.Sale
                     Filter = "svar.txt"
                 };
 
+                if (_yomaniAnswerWatcher != null)
+                {
+                    _yomaniAnswerWatcher.Changed -= OnYomaniAnswerChanged;
+                    _yomaniAnswerWatcher.Dispose();
+                }
+                _yomaniAnswerWatcher = watcherYomaniAnswer;
                 watcherYomaniAnswer.Changed += OnYomaniAnswerChanged;
                 watcherYomaniAnswer.EnableRaisingEvents = true;
 
