@@ -48,7 +48,7 @@ namespace Pos_dk.View.Sale
 				VexelPayTransactionRequestModel vexelPayTransactionRequestModel = new VexelPayTransactionRequestModel();
 				DALVARIOPaxTerminalApi dalvaRioPaxTerminalApi = new DALVARIOPaxTerminalApi();
 				vexelPayTransactionRequestModel.reference = reference;
-				vexelPayTransactionRequestModel.amountTrans = TryParse.ReturnIntFromText(Math.Abs(this.DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+				vexelPayTransactionRequestModel.amountTrans = TryParse.ReturnIntFromText(Math.Abs(this.DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
 				vexelPayTransactionRequestModel.transType = ((this.DankortProperty > 0m) ? "SALE" : "REFUND");
 				ValueTuple<VexelPayTransactionResponsModel, string> valueTuple = new ValueTuple<VexelPayTransactionResponsModel, string>(new VexelPayTransactionResponsModel(), string.Empty);
 				DALVARIOTerminalLogModel dalvaRioTerminalLogModel = await this._getData.TerminalLogByComputerIdAsync();
