@@ -115,7 +115,8 @@ namespace Pos_dk.View.Sale
                                 for (int i = 1; i <= personsQuantity; i++)
                                 {
                                     sale.Description = $"{description} " + $"{i}/{personsQuantity}";
-                                    sale.PriceAsIs = amount.ToString("N2");
+                                    decimal share = Math.Round(amount, 2, MidpointRounding.AwayFromZero);
+                                    sale.PriceAsIs = (i == personsQuantity ? amountNotRounding - share * (personsQuantity - 1) : share).ToString("N2");
                                     await AddItem(sale);
                                 }
 
