@@ -50,7 +50,7 @@ namespace Pos_dk.View.Sale
                 if (tbInput.Text.Contains('*'))
                 {
                     var multibleQty = tbInput.Text.Split('*');
-                    multiplyQty = int.Parse(multibleQty[0]);
+                    multiplyQty = TryParse.ReturnIntFromText(multibleQty[0]);
 
                     if (GlobalInfo.CompanyInfo.Computer.Tax == false && IsExportInvoice == false) multibleQty[1] = (TryParse.Return2DecimalFromText(multibleQty[1]) * (1 + (item.TaxPercent / 100))).ToString();
 
@@ -80,7 +80,7 @@ namespace Pos_dk.View.Sale
                 else
                 {
                     multiplyQty = 1;
-                    if (!GlobalInfo.CompanyInfo.Computer.Tax || IsExportInvoice == true) item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) * (1 + (item.TaxPercent / 100))).ToString();
+                    if (!GlobalInfo.CompanyInfo.Computer.Tax && IsExportInvoice == false) item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) * (1 + (item.TaxPercent / 100)) / unitName).ToString();
                     else
                         item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) / unitName).ToString();
                 }
