@@ -107,6 +107,7 @@ namespace Pos_dk.View.Sale
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("DialogSaveBilag", "DynamicSaleView", ex.Message);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
 
             }
         }

@@ -439,6 +439,7 @@ namespace Pos_dk.View.Sale
       catch (Exception ex)
       {
         GlobalInfo.WriteLog("SaveOrder_Click", "DynamicSaleView", ex.Message);
+        new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
       }
     }
 
