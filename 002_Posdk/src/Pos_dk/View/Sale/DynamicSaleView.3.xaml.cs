@@ -284,7 +284,7 @@ namespace Pos_dk.View.Sale
 
           if (oldPrice <= 0 || newPrice >= oldPrice || newPrice < 1)
           {
-            return;
+            continue;
           }
 
           if (item.UnitId == 2)
