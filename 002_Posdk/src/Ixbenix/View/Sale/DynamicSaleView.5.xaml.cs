@@ -330,7 +330,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                 _dankort *= -1m;
             }
 
-            string money = _dankort.ToString().Replace(".", "").Replace(",", "");
+            string money = _dankort.ToString("0.00").Replace(".", "").Replace(",", "");
             if (DankortProperty != 0m)
             {
                 point.StartTransaction(transactionType, money);

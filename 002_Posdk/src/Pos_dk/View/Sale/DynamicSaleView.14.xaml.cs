@@ -40,7 +40,7 @@ namespace Pos_dk.View.Sale
             int result = 0;
 
             SwitchIoGsaApi switchIo = new SwitchIoGsaApi();
-            int TotalCard = TryParse.ReturnIntFromText(System.Math.Abs(DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+            int TotalCard = TryParse.ReturnIntFromText(System.Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
             string transactionId = GlobalInfo.ComputerDal.ApplicationId + "-" + invoiceDate + "-" + i;
             if (string.IsNullOrWhiteSpace(transactionId))
             {

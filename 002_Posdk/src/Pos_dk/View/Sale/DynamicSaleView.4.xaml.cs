@@ -76,7 +76,7 @@ namespace Pos_dk.View.Sale
                     amount = new
                     {
                         currency = GlobalInfo.CompanyInfo.CountryCurrency ?? "",
-                        value = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""))
+                        value = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""))
                     },
                     paymentMethod = new { type = "WALLET" },
                     reference = reference ?? "",
@@ -90,7 +90,7 @@ namespace Pos_dk.View.Sale
                     modificationAmount = new
                     {
                         currency = GlobalInfo.CompanyInfo.CountryCurrency ?? "",
-                        value = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""))
+                        value = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""))
                     }
                 };
 
@@ -165,7 +165,7 @@ namespace Pos_dk.View.Sale
                     amount = new
                     {
                         currency = GlobalInfo.CompanyInfo.CountryCurrency ?? "",
-                        value = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""))
+                        value = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""))
                     },
                     paymentMethod = new { type = "WALLET" },
                     reference = reference,
@@ -179,7 +179,7 @@ namespace Pos_dk.View.Sale
                     modificationAmount = new
                     {
                         currency = GlobalInfo.CompanyInfo.CountryCurrency ?? "",
-                        value = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""))
+                        value = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""))
                     }
                 };
 
@@ -240,7 +240,7 @@ namespace Pos_dk.View.Sale
                 {
                     flatpayDialogBox.DialogHost.IsOpen = true;
                 });
-                this.flatPayConnectTransactionRequestModel.amount = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""));
+                this.flatPayConnectTransactionRequestModel.amount = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""));
                 this.flatPayConnectTransactionRequestModel.transactionType = "SALE";
                 this.flatPayConnectTransactionRequestModel.reference = $"{Guid.NewGuid()}";
                 var t = await this.flatPayConnectApiClient.PostTransactionAsync(this.flatPayConnectTransactionRequestModel);
@@ -261,6 +261,7 @@ namespace Pos_dk.View.Sale
             catch (Exception exception)
             {
                 GlobalInfo.WriteLog(nameof(PayWithFlatpay), nameof(DynamicSaleView), exception.Message);
+                this.StopSale("");
                 new MessageBoxCustom(exception.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
 
@@ -297,7 +298,7 @@ namespace Pos_dk.View.Sale
         private async Task<int> PayWithDALVARIOGatewayCloud(int i)
         {
             var invoiceId = 0;
-            int amount = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+            int amount = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
             string _transactionId = Pos_dk.Helper.GlobalInfo.ComputerDal.ApplicationId + "-" + invoiceDate + "-" + i;
 
             if (string.IsNullOrWhiteSpace(_transactionId))
@@ -434,19 +435,16 @@ namespace Pos_dk.View.Sale
 
         private async Task<(VexelPayTransactionResponsModel, string)> PostDALVARIOTransaction(VexelPayTransactionRequestModel request)
         {
-            int amount = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString().Replace(",", "").Replace(".", ""));
-            int lenght = request.amountTrans.ToString().Length;
+            int amount = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
             var isCardAndTransactionAmountNotEquels = true;
 
             try
             {
-                var transactionAmountForCheckiong = request.amountTrans.ToString().Substring(0, lenght - 2);
-                var dankortAmountForChecking = amount.ToString().Substring(0, lenght - 2);
-                isCardAndTransactionAmountNotEquels = transactionAmountForCheckiong != dankortAmountForChecking;
+                isCardAndTransactionAmountNotEquels = request.amountTrans != amount;
             }
             catch (Exception exception)
             {
-                GlobalInfo.WriteLog(nameof(IsTransactionApproved), nameof(DynamicSaleView), exception.Message);
+                GlobalInfo.WriteLog(nameof(PostDALVARIOTransaction), nameof(DynamicSaleView), exception.Message);
             }
 
             await _addData.TerminalLogAsync(new DALVARIOTerminalLogModel
@@ -560,7 +558,7 @@ namespace Pos_dk.View.Sale
 
             if (IsPinVerify && IsApproved && hasCardholdeRecipe)
             {
-                var dankortInt = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+                var dankortInt = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
 
                 if (result.AmountTrans.ToString() != dankortInt.ToString())
                 {
