@@ -215,7 +215,7 @@ namespace Pos_dk.View.Sale
             try
             {
                 vexelPayDialogBox.Status = "Second Control...";
-                int amountTrans = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+                int amountTrans = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
                 DALVARIOPaxTerminalApi vexelPayApi = new DALVARIOPaxTerminalApi();
                 var lastHistory = await vexelPayApi.GetLastHistoryAsync(true);
 
@@ -392,7 +392,7 @@ namespace Pos_dk.View.Sale
                 VexelPayTransactionRequestModel request = new VexelPayTransactionRequestModel();
                 DALVARIOPaxTerminalApi vexelPayApi = new DALVARIOPaxTerminalApi();
                 request.reference = reference;
-                request.amountTrans = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString().Replace(",", "").Replace(".", ""));
+                request.amountTrans = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
                 request.transType = DankortProperty > 0 ? "SALE" : "REFUND";
                 VexelPayTransactionResponsModel vexelPayTransactionResponsModel = new VexelPayTransactionResponsModel();
                 vexelPayTransactionResponsModel.uti = terminalLog.Uti ?? "";
@@ -548,6 +548,13 @@ namespace Pos_dk.View.Sale
             try
             {
                 var lastHistory = await vexelPayApi.GetLastHistoryAsync(true);
+
+                if (lastHistory.history is null)
+                {
+                    if (!string.IsNullOrWhiteSpace(lastHistory.errorMessage))
+                        vexelPayDialogBox.Status = lastHistory.errorMessage;
+                    return false;
+                }
 
                 if (lastHistory.history.StatusCode >= 400)
                 {
