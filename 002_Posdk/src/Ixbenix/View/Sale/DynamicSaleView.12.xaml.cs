@@ -290,6 +290,7 @@ namespace Pos_dk.View.Sale
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("SaveInvoice", "DynamicSaleView", ex.Message);
+                sendingEmailDialogBox.DialogHost.IsOpen = false;
                 MessageBoxCustom messageBox = new(ex.Message, MessageType.Error, MessageButtons.Ok);
                 messageBox.ShowDialog();
                 if (!receiptStored)

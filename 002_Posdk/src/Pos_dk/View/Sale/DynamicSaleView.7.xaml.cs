@@ -117,6 +117,7 @@ namespace Pos_dk.View.Sale
             }
             catch (Exception ex)
             {
+                sendingEmailDialogBox.DialogHost.IsOpen = false;
                 GlobalInfo.WriteLog("btnEmail_Click", "DynamicSaleView", ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
@@ -158,6 +159,7 @@ namespace Pos_dk.View.Sale
 
             catch (Exception ex)
             {
+                sendingEmailDialogBox.DialogHost.IsOpen = false;
                 GlobalInfo.WriteLog("btnSendEmail_Click", "DynamicSaleView", ex.Message);
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
@@ -175,8 +177,14 @@ namespace Pos_dk.View.Sale
             eventModel.TransID = newTransLogId;
             await _addData.EventAsync(eventModel);
             dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-            dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
-            await _printServices.Print_Z(0);
+            try
+            {
+                await _printServices.Print_Z(0);
+            }
+            finally
+            {
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+            }
         }
 
         private void TextBoxCustomerName_KeyDown(object sender, KeyEventArgs e)
@@ -558,10 +566,10 @@ namespace Pos_dk.View.Sale
                 {
 
                     var fileStream = new FileStream(GlobalInfo.VeriFoneSvarFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                    fileStream.Read(buffer, 0, 100000);
+                    int bytesRead = fileStream.Read(buffer, 0, 100000);
                     fileStream.Close();
                     Encoding ascii = Encoding.ASCII;
-                    DankortAnswer = ascii.GetString(buffer);
+                    DankortAnswer = ascii.GetString(buffer, 0, bytesRead);
                 }
             }
             catch (System.IO.IOException) { /* Do Nothing */ }
@@ -601,11 +609,14 @@ namespace Pos_dk.View.Sale
             mediaPlayer.Close();
             mediaPlayer.Open(new Uri(p, UriKind.RelativeOrAbsolute));
 
-            mediaPlayer.MediaEnded += (s, args) =>
-            {
-                mediaPlayer.Stop();
-            };
+            mediaPlayer.MediaEnded -= MediaPlayer_MediaEnded;
+            mediaPlayer.MediaEnded += MediaPlayer_MediaEnded;
             mediaPlayer.Play();
+        }
+
+        private void MediaPlayer_MediaEnded(object s, EventArgs args)
+        {
+            mediaPlayer.Stop();
         }
 
         private void scrollLeftButton_Click(object sender, RoutedEventArgs e)
