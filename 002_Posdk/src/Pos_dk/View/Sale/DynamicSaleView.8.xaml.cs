@@ -287,7 +287,8 @@ namespace Pos_dk.View.Sale
                 else if (tbInput.Text.Contains("*"))
                 {
                     string[] split = tbInput.Text.Split('*');
-                    quantityP = int.Parse(split[0]);
+                    if (!int.TryParse(split[0], out quantityP))
+                        return;
                     main.Quantity = quantityP;
                     if (!GlobalInfo.CompanyInfo.Computer.Tax && !IsExportInvoice)
                     {
@@ -543,7 +544,7 @@ namespace Pos_dk.View.Sale
             if (new MessageBoxCustom($"Are your you want to Restore Table: {tableName} ", MessageType.Warning, MessageButtons.YesNo).ShowDialog() == true)
             {
                 await _updateData.RestaurantRestorTableAsync(e.RestaurantTableOccupiedId);
-                CloseOverlay(tableName);
+                CloseOverlay(null);
                 await TableClick(tableName);
             }
 
