@@ -176,7 +176,7 @@ namespace Pos_dk.View.Sale
         {
             var totalPrice = TryParse.ReturnDecimalFromText(saleLineModel.PriceAsIs);
             // ignore service or eventually item type 
-            if (Customer?.SelectedPriceLevel?.Id == 0)
+            if ((Customer?.SelectedPriceLevel?.Id ?? 0) == 0)
             {
                 return totalPrice;
             }
@@ -323,7 +323,7 @@ namespace Pos_dk.View.Sale
                 if (lineId == 0)
                 {
                     line = SaleItemsList.LastOrDefault();
-                    DeleteFunc(line);
+                    await DeleteFunc(line);
                     WriteToHistoryFile(line.DecimalPriceAsIs);
                 }
                 else
@@ -332,7 +332,7 @@ namespace Pos_dk.View.Sale
 
                     if (line != null)
                     {
-                        DeleteFunc(line);
+                        await DeleteFunc(line);
                         WriteToHistoryFile(line.DecimalPriceAsIs);
 
                         EventReportCorrLineModel eventReportCorrLine = new EventReportCorrLineModel();
@@ -380,7 +380,7 @@ namespace Pos_dk.View.Sale
             await UpdateTotalPrice();
         }
 
-        private async void DeleteFunc(SaleLineModel line)
+        private async Task DeleteFunc(SaleLineModel line)
         {
             if (listViewItems.Items.Count == 1)
             {
@@ -422,7 +422,7 @@ namespace Pos_dk.View.Sale
                     {
                         if (!string.IsNullOrEmpty(line.Kommentar))
                         {
-                            var lastLine = SaleItemsList.FirstOrDefault(x => x.IsComment);
+                            var lastLine = SaleItemsList.Where(x => x.IsComment && x.ItemId == line.ItemId && x.Id > line.Id).OrderBy(x => x.Id).FirstOrDefault();
                             if (lastLine?.Id > 0)
                                 SaleItemsList.Remove(lastLine);
 
@@ -702,7 +702,7 @@ namespace Pos_dk.View.Sale
                                              "Click OK to retry or click Cancel to cancel the purchase",
                             MessageType.Error, MessageButtons.OkCancel).ShowDialog().Value)
                     {
-                        await PosPlusAddInvoice(posPlusSaleHeader);
+                        return await PosPlusAddInvoice(posPlusSaleHeader);
                     }
 
                     return false;
