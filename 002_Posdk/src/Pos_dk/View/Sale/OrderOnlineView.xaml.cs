@@ -42,6 +42,7 @@ namespace Pos_dk.View.Sale
 		private const string getOrderAudioFilePath = "Common/Audio/getOrder.wav";
 
 		private DispatcherTimer timer;
+		private bool _isRefreshing;
 
 		private bool _isChecked;
 
@@ -97,7 +98,19 @@ namespace Pos_dk.View.Sale
 			// Call an asynchronous function to update the UI
 			System.Windows.Application.Current.Dispatcher.Invoke(async () =>
 			{
-				await UpdateUI();
+				if (_isRefreshing)
+				{
+					return;
+				}
+				_isRefreshing = true;
+				try
+				{
+					await UpdateUI();
+				}
+				finally
+				{
+					_isRefreshing = false;
+				}
 			});
 		}
 
@@ -185,8 +198,8 @@ namespace Pos_dk.View.Sale
 						});
 					}
 
-					wpOrderComment = dbOrder.Comment.Split('|').Count() > 2 ? dbOrder.Comment.Split('|')[2] : "";
-					startDateText = dbOrder.Comment.Split('|').Count() > 1 ? dbOrder.Comment.Split('|')[0] : "";
+					wpOrderComment = (dbOrder.Comment ?? "").Split('|').Count() > 2 ? (dbOrder.Comment ?? "").Split('|')[2] : "";
+					startDateText = (dbOrder.Comment ?? "").Split('|').Count() > 1 ? (dbOrder.Comment ?? "").Split('|')[0] : "";
 
 					string orderTitle = "";
 					if (!string.IsNullOrWhiteSpace(dbOrder.CustomerName))
@@ -285,6 +298,7 @@ namespace Pos_dk.View.Sale
 		private Task PlaySoundAsync()
 		{
 			EventHandler? mediaEndedHandler = null;
+			EventHandler<System.Windows.Media.ExceptionEventArgs>? mediaFailedHandler = null;
 			TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 
 			try
@@ -303,16 +317,26 @@ namespace Pos_dk.View.Sale
 				{
 					mediaPlayer.Stop();
 					mediaPlayer.MediaEnded -= mediaEndedHandler;
-					tcs.SetResult(true);
+					mediaPlayer.MediaFailed -= mediaFailedHandler;
+					tcs.TrySetResult(true);
+				};
+
+				mediaFailedHandler = (s, args) =>
+				{
+					mediaPlayer.MediaEnded -= mediaEndedHandler;
+					mediaPlayer.MediaFailed -= mediaFailedHandler;
+					tcs.TrySetResult(false);
 				};
 
 				mediaPlayer.MediaEnded += mediaEndedHandler;
+				mediaPlayer.MediaFailed += mediaFailedHandler;
 
 				mediaPlayer.Play();
 			}
 			catch (Exception ex)
 			{
 				GlobalInfo.WriteLog(nameof(PlaySoundAsync), nameof(OrderOnlineView), ex.Message);
+				tcs.TrySetResult(false);
 			}
 
 			return tcs.Task;
@@ -557,6 +581,7 @@ namespace Pos_dk.View.Sale
 				string StockStatus = tbToggleButton.IsChecked == true ? "outofstock" : "instock";
 				string dbStatus = tbToggleButton.IsChecked == true ? "0" : "1"; // WP Service - ID 17 (OrderDisplayStockStatus)
 				bool boolStatus = tbToggleButton.IsChecked != true;
+				e.Handled = true;
 				bool updateResult = await _woocommerceProduct.UpdateStockStatusForAllItems(StockStatus);
 
 				if (updateResult)
@@ -566,7 +591,7 @@ namespace Pos_dk.View.Sale
 				}
 				else
 				{
-					// Revert the checked status because WooCommerce update failed
+					// Keep the checked status because WooCommerce update failed
 					e.Handled = true;
 				}
 			}
