@@ -219,6 +219,7 @@ namespace Pos_dk.View.Sale
                 KasseAfstemningTableModel kasse = await _getData.KasseAfstemningTableAsync();
                 if (kasse.KasseBlevStemet == true)
                 {
+                    dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                     return;
                 }
                 string jsonzReport = "";
@@ -316,7 +317,7 @@ namespace Pos_dk.View.Sale
                                 await _updateData.DailyReport_UpdateZereportAsync(kasse.KasserapportId, jsonzReport, 0);
 
                                 cardPayment = GlobalFunctions.GetDecimalElementFromJason(jsonzReport, "DebitsAmount");
-                                cardPayment += GlobalFunctions.GetDecimalElementFromJason(jsonzReport, "CreditsCount");
+                                cardPayment -= GlobalFunctions.GetDecimalElementFromJason(jsonzReport, "CreditsAmount");
                             }
                             else
                             {
@@ -334,7 +335,11 @@ namespace Pos_dk.View.Sale
 
                 cardPayment = cardPayment / 100;
                 cardPayment = 0;
-                if (!await AutomaticDailyReport(kasse, cardPayment)) return;
+                if (!await AutomaticDailyReport(kasse, cardPayment))
+                {
+                    dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                    return;
+                }
 
                 // Cleans active user current sale reference
                 GlobalInfo.SaleStartEndIcon = "LockOutline";
@@ -482,7 +487,7 @@ namespace Pos_dk.View.Sale
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return && !string.IsNullOrWhiteSpace(UserName) && string.IsNullOrWhiteSpace(tbPassword.Password))
+            if (e.Key == Key.Return && !string.IsNullOrWhiteSpace(UserName))
             {
                 SaleEnd_Click(null, new RoutedEventArgs());
             }
