@@ -96,7 +96,7 @@ namespace Pos_dk.View.Sale
                 counter++;
             }
 
-            if (GlobalInfo.CompanyInfo.Computer.StartAmount > 0)
+            if (GlobalInfo.CompanyInfo?.Computer?.StartAmount > 0)
             {
                 StartAmount = TryParse.NumberFormat(GlobalInfo.CompanyInfo.Computer.StartAmount);
             }
@@ -159,7 +159,7 @@ namespace Pos_dk.View.Sale
                         }
                         catch (Exception)
                         {
-
+                            throw;
                         }     
 
                         EnableInput = false;
@@ -169,19 +169,19 @@ namespace Pos_dk.View.Sale
                         if (insertId > 0)
                         {
                             GlobalInfo.SaleStartEndIcon = "LockOpenVariantOutline";
+
+                            Switcher.Switch("Pos_dk.View.Sale.DynamicSaleView");
+
+                            UserName = string.Empty;
+                            tbPassword.Password = string.Empty;
+                            StartAmount = string.Empty;
+
+                            Messenger.Send(new UpdateStartAmountMessage());
                         }
                         else
                         {
                             EnableInput = true;
                         }
-
-                        Switcher.Switch("Pos_dk.View.Sale.DynamicSaleView");
-
-                        UserName = string.Empty;
-                        tbPassword.Password = string.Empty;
-                        StartAmount = string.Empty;
-
-                        Messenger.Send(new UpdateStartAmountMessage());
                     }
                     catch (Exception ex)
                     {
