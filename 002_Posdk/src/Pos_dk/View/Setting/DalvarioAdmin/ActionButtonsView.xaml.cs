@@ -128,15 +128,28 @@ namespace Pos_dk.View.Setting.DalvarioAdmin
 
         private async void DeleteLineButton_Click(object sender, RoutedEventArgs e)
         {
-            if (sender is Button btn)
+            try
             {
-                int id = int.Parse(btn.Tag.ToString());
-                var pp1 = _payments.FirstOrDefault(x => x.Id == id);
-
-                if (new MessageBoxCustom($"Are you sure you want to delete: {pp1.Name} ?", MessageType.Warning, MessageButtons.YesNo).ShowDialog().Value)
+                if (sender is Button btn)
                 {
-                    await _deleteData.SaleActionButtonsAsync(id);
+                    int id = int.Parse(btn.Tag.ToString());
+                    var pp1 = _payments.FirstOrDefault(x => x.Id == id);
+                    if (pp1 == null)
+                        return;
+
+                    if (new MessageBoxCustom($"Are you sure you want to delete: {pp1.Name} ?", MessageType.Warning, MessageButtons.YesNo).ShowDialog().Value)
+                    {
+                        await _deleteData.SaleActionButtonsAsync(id);
+                        _payments.Remove(pp1);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                new MessageBoxCustom(
+                    $"Error deleting ActionButtons:\n{ex.Message}",
+                    MessageType.Error,
+                    MessageButtons.Ok).ShowDialog();
             }
         }
     }
