@@ -140,7 +140,7 @@ namespace Pos_dk.View.Setting.DalvarioAdmin
 
                 using (SqlConnection conn = new SqlConnection(GlobalInfo.ConnectionString ?? ""))
                 {
-                    conn.Open();
+                    await conn.OpenAsync();
                     using (SqlCommand cmd = new SqlCommand(_selected.Name, conn))
                     {
                         cmd.CommandType = CommandType.StoredProcedure;
@@ -148,7 +148,9 @@ namespace Pos_dk.View.Setting.DalvarioAdmin
                         cmd.CommandTimeout = 300;
                         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                         {
-                            da.Fill(Data);
+                            DataTable table = new DataTable();
+                            await Task.Run(() => da.Fill(table));
+                            Data = table;
                             this.DataContext = null;
                             this.DataContext = this;
                         }
@@ -245,6 +247,7 @@ namespace Pos_dk.View.Setting.DalvarioAdmin
 
                 if (items.Count == 0)
                 {
+                    dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                     new MessageBoxCustom(
                         "No items were found in the file.",
                         MessageType.Warning, MessageButtons.Ok).ShowDialog();
