@@ -1907,7 +1907,7 @@ namespace Pos_dk.View
             {
                 // Each compare-then-assign yields the same row as a plain assignment, and an
                 // unchanged field is simply left alone.
-                if (companyData.WeightUnit != this.comboBoxWightUnit.SelectedValue.ToString())
+                if (this.comboBoxWightUnit.SelectedValue != null && companyData.WeightUnit != this.comboBoxWightUnit.SelectedValue.ToString())
                 {
                     companyData.WeightUnit = this.comboBoxWightUnit.SelectedValue.ToString();
                 }
@@ -2297,8 +2297,11 @@ namespace Pos_dk.View
                         await _updateData.ComputerCashMachine_CashMachineIdAsync(SelectedCashMachine.Id);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    GlobalInfo.WriteLog("SaveCompanyInfo", "SettingView", ex.Message);
+                    MessageBoxCustom messageBox = new MessageBoxCustom(ex.Message, MessageType.Error);
+                    messageBox.ShowDialog();
                 }
                 try
                 {
@@ -2452,8 +2455,8 @@ namespace Pos_dk.View
             RadioButtonIn.IsChecked = false;
             RadioButtonOut.IsChecked = false;
             textBoxAcaountName.Focus();
-            DataContext = null;
-            DataContext = accountList;
+            listViewAcounts.DataContext = null;
+            listViewAcounts.DataContext = accountList;
         }
 
         /// <summary>
@@ -2467,8 +2470,8 @@ namespace Pos_dk.View
                 AccountModel account = listViewAcounts.SelectedItem as AccountModel;
                 await _deleteData.AccountAsync(account.Id);
                 accountList.RemoveAt(listViewAcounts.SelectedIndex);
-                DataContext = null;
-                DataContext = accountList;
+                listViewAcounts.DataContext = null;
+                listViewAcounts.DataContext = accountList;
             }
         }
         /// <summary>
@@ -2678,11 +2681,13 @@ namespace Pos_dk.View
 
         /// <summary>
         /// Deletes every file in the fixed exchange folder except the two command and answer files.
-        /// Directory.GetFiles throws when the folder does not exist, and nothing here catches it.
+        /// When the folder does not exist, nothing is deleted.
         /// </summary>
         private void BtnCleanDirectory_Click(object sender, RoutedEventArgs e)
         {
             string path = "C:\\tmp\\PWEtrayTest\\";
+            if (!Directory.Exists(path))
+                return;
             string[] directoryFiles = Directory.GetFiles(path);
             foreach (string file in directoryFiles)
             {
@@ -2863,7 +2868,7 @@ namespace Pos_dk.View
                             cmd.CommandType = CommandType.StoredProcedure;
                             cmd.CommandTimeout = 120;
                             cmd.ExecuteReader();
-                            MessageBoxCustom messageBox = new MessageBoxCustom("The database copy is complete", MessageType.Error);
+                            MessageBoxCustom messageBox = new MessageBoxCustom("The database copy is complete", MessageType.Success);
                             messageBox.ShowDialog();
                         }
                         conn.Close();
@@ -3292,7 +3297,7 @@ namespace Pos_dk.View
         /// <summary>
         /// Writes the debit account of each sale payment, the credit account of each purchase
         /// payment, and the account, VAT account and VAT code of each turnover row, then the
-        /// integration settings. The first failure stops the remaining writes and is only logged;
+        /// integration settings. The first failure stops the remaining writes and is logged and shown;
         /// the dialog closes either way.
         /// </summary>
         private async void AccountNmuberSave_Click(object sender, RoutedEventArgs e)
@@ -3319,6 +3324,8 @@ namespace Pos_dk.View
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("AccountNmuberSave_Click", "SettingView", ex.Message);
+                MessageBoxCustom messageBox = new MessageBoxCustom(ex.Message, MessageType.Error);
+                messageBox.ShowDialog();
             }
             dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
         }
