@@ -218,7 +218,8 @@ namespace Pos_dk.View
                 var oldMedlem = Suppliers.FirstOrDefault(x => x.Id == supplier.Id);
 
                 // If no field differs from the loaded row, nothing is sent.
-                if (oldMedlem.Name != supplier.Name ||
+                if (oldMedlem == null ||
+                    oldMedlem.Name != supplier.Name ||
                     oldMedlem.Address != supplier.Address ||
                     oldMedlem.City != supplier.City ||
                     oldMedlem.PostalCode != supplier.PostalCode ||
@@ -376,7 +377,7 @@ namespace Pos_dk.View
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private void BtnEdit_Click(object sender, System.Windows.RoutedEventArgs e)
+        private async void BtnEdit_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             try
             {
@@ -392,6 +393,7 @@ namespace Pos_dk.View
                     var supplier = Suppliers.FirstOrDefault(x => x.Id == customerId).Clone();
 
                     NewSupplier = supplier;
+                    CanSave = await Validate(NewSupplier);
                 }
                 supplierExpander.IsExpanded = true;
             }
