@@ -116,11 +116,10 @@ namespace Pos_dk.View.User
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("BtnSave_Click", "EditSalePaymentView", ex.Message);
+                ErrorSatus="Error";
+                return;
             }
-            finally
-            {
-                DialogHost.IsOpen=false;
-            }
+            DialogHost.IsOpen=false;
         }
         private void btngCloseCheckPricePopUp_Click(object sender, RoutedEventArgs e)
         {
