@@ -146,6 +146,8 @@ namespace Pos_dk.View
             {
                 Dispatcher.Invoke(async () =>
                 {
+                    try
+                    {
                     //USER TABS
                     if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab1) { TabItemUsers.IsEnabled = false; }
                     if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab2) { TabItemUserRights.IsEnabled = false; }
@@ -156,6 +158,12 @@ namespace Pos_dk.View
                     NewUser.SelectedLanguage = GetCountryDefaultLanguage();
                     NewUser.Languages = Languages;
                     await GetUsers();
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalInfo.WriteLog("GetDataAsync", "UserView", ex.Message);
+                        ErrorSatus = ex.Message;
+                    }
                 });
             });
             worker.Start();
@@ -180,11 +188,12 @@ namespace Pos_dk.View
 
             isChanging = true;
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            var query = SearchText;
 
             try
             {
                 Users.Clear();
-                var users = await _getData.UsersAsync(SearchText);
+                var users = await _getData.UsersAsync(query);
                 Users.AddRange(users);
                 Users.Update(x => x.Languages = Languages);
                 Users.Update(x => x.SelectedLanguage = Languages.FirstOrDefault(l => l.Name == x.Language));
@@ -201,6 +210,7 @@ namespace Pos_dk.View
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 isChanging = false;
             }
+            if (query != SearchText) await GetUsers();
         }
 
         private async void Save()
@@ -270,11 +280,13 @@ namespace Pos_dk.View
             if (NewUser.SelectedLanguage == null || string.IsNullOrWhiteSpace(NewUser.Name))
             {
                 SaveButtonEnabled = false;
+                return;
             }
             var user = await _getData.UserAsync(NewUser.Name, NewUser.UserName);
-            if (user?.Id > 0)
+            if (user?.Id > 0 && user?.Id != NewUser.Id)
             {
                 SaveButtonEnabled = false;
+                return;
             }
             SaveButtonEnabled = true;
         }
@@ -313,7 +325,7 @@ namespace Pos_dk.View
                     return;
 
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-                var localUser = Users.FirstOrDefault(x => x.Id == user.Id);
+                var localUser = Users.FirstOrDefault(x => x.Id == user.Id) ?? new UserModel();
 
                 if (localUser.Name != user.Name)
                 {
@@ -327,7 +339,7 @@ namespace Pos_dk.View
                 {
                     await _updateData.UserAsync(user.Id, null, null, password: user.PasswordValue, null, null, null);
                 }
-                if (localUser.SelectedLanguage.Name != user.SelectedLanguage.Name)
+                if (localUser.SelectedLanguage?.Name != user.SelectedLanguage.Name)
                 {
                     await _updateData.UserAsync(user.Id, null, null, null, language: user.SelectedLanguage.Name, null, null);
                 }
@@ -350,6 +362,7 @@ namespace Pos_dk.View
                 GlobalInfo.WriteLog("Update", "UserView", ex.Message);
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                throw;
             }
         }
 
@@ -382,6 +395,10 @@ namespace Pos_dk.View
             {
                 GlobalInfo.WriteLog("BtnDelete_Click", "UserView", ex.Message);
                 ErrorSatus = ex.Message;
+            }
+            finally
+            {
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
             }
         }
 
