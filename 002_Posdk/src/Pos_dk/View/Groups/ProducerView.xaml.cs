@@ -139,6 +139,7 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("GetProducents", "ProducerView", ex.Message);
+                this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
             }
             finally
@@ -320,6 +321,7 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("BtnDelete_Click", "ProducerView", ex.Message);
+                this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
             }
         }
