@@ -115,6 +115,8 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("GetData", "GroupView", ex.Message);
+                isChanging = false;
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
             }
             if (reloadPending)
@@ -180,6 +182,8 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("BtnDelete_Click", "GroupView", ex.Message);
+                ErrorSatus.Text = ex.Message;
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
             }
         }
         private async void BtnBrowse_Click(object sender, RoutedEventArgs e)
