@@ -358,6 +358,7 @@ namespace Pos_dk.View.Item
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("dgTouchItmes_Drop", "TouchLineView", ex.Message);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
 
