@@ -501,6 +501,14 @@ namespace Pos_dk.View.Item
                     Item.Id = 0;
                     Item.ItemNumber = 0;
                     Item.Modelnr += " Copy";
+                    dbChildItems.Clear();
+                    dbImages.Clear();
+                    Images.Update(x => x.Id = 0);
+                    dbItemColors.Clear();
+                    ItemColors.Update(x => x.ItemColorId = 0);
+                    NutritionalFacts.Update(x => x.ItemNutritionalFactId = 0);
+                    NutritionalFacts.Update(x => x.IsChanged = true);
+                    Containers.Update(x => x.Id = 0);
                 }
                 IsEnabled = true;
             }
@@ -919,7 +927,7 @@ namespace Pos_dk.View.Item
                     Item.SpecialPrice10 = Math.Round((TryParse.ReturnDecimalFromText(localItem.SpecialPrice10 ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString() ?? "";
                     Item.CostPrice = Math.Round((TryParse.ReturnDecimalFromText(localItem.CostPrice ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString() ?? "";
                     //For price change
-                    ItemForPriceChnage.Price = Math.Round((TryParse.ReturnDecimalFromText(localItem.Price ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString() ?? "";
+                    ItemForPriceChnage.Price = Math.Round((TryParse.ReturnDecimalFromText(localItem.Price ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString("F2");
                     ItemForPriceChnage.SpecialPrice1 = Math.Round((TryParse.ReturnDecimalFromText(localItem.SpecialPrice1 ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString() ?? "";
                     ItemForPriceChnage.SpecialPrice2 = Math.Round((TryParse.ReturnDecimalFromText(localItem.SpecialPrice2 ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString() ?? "";
                     ItemForPriceChnage.SpecialPrice3 = Math.Round((TryParse.ReturnDecimalFromText(localItem.SpecialPrice3 ?? "") * multiplyer), 2, MidpointRounding.AwayFromZero).ToString() ?? "";
@@ -1417,7 +1425,16 @@ namespace Pos_dk.View.Item
             }
             if (this.Item.Stregkode?.Length > 0)
             {
-                var barcodes = GetBarcode(this.Item.Stregkode).Split(',').Distinct();
+                IEnumerable<string> barcodes;
+                try
+                {
+                    barcodes = GetBarcode(this.Item.Stregkode).Split(',').Distinct();
+                }
+                catch (Exception ex)
+                {
+                    ErrorSatus.Text = ex.Message;
+                    return false;
+                }
                 string barcode = "";
                 foreach (var b in barcodes)
                 {
@@ -1744,14 +1761,17 @@ namespace Pos_dk.View.Item
                 GlobalInfo.WriteLog("BtnDeleteChild_Click", this.GetType().Name, ex.Message);
             }
         }
+        int getItemsVersion;
         private async Task GetItems(string itemNo)
         {
+            var version = ++getItemsVersion;
             if (string.IsNullOrWhiteSpace(itemNo))
             {
                 Items.Clear();
             }
 
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            if (version != getItemsVersion) return;
 
             var WorkerThread = new Thread(() =>
             {
@@ -1763,6 +1783,7 @@ namespace Pos_dk.View.Item
                         if (!string.IsNullOrEmpty(itemNo))
                         {
                             var items = await _getData.ItemsSearchAsync(itemNo);
+                            if (version != getItemsVersion) return;
                             Items.AddRange(items);
                         }
                         ListVisibility = Items.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -2004,6 +2025,8 @@ namespace Pos_dk.View.Item
                 return;
 
             IsOpenTouhHeaderPopup = false;
+            if (!(PresentationSource.FromVisual(containersControl)?.RootVisual is UIElement containerRoot && containerRoot.IsMouseOver))
+                IsOpenContainerPopup = false;
         }
 
         private void SelectedTouchHeadersTextBox_GotFocus(object sender, RoutedEventArgs e)
