@@ -714,7 +714,16 @@ namespace Pos_dk.View.Item
 
             if (Item.Stregkode?.Length > 0)
             {
-                var stregkode = GetBarcode(Item.Stregkode).Split(',').Distinct();
+                IEnumerable<string> stregkode;
+                try
+                {
+                    stregkode = GetBarcode(Item.Stregkode).Split(',').Distinct();
+                }
+                catch (Exception ex)
+                {
+                    ErrorSatus.Text = ex.Message;
+                    return false;
+                }
                 string barcode = ""; // FULL barcode with length
                 foreach (var item in stregkode)
                 {
@@ -1608,14 +1617,17 @@ namespace Pos_dk.View.Item
             }
         }
 
+        int getItemsVersion;
         private async Task GetItems(string itemNo)
         {
+            var version = ++getItemsVersion;
             if (string.IsNullOrWhiteSpace(itemNo))
             {
                 Items.Clear();
             }
 
             await Task.Delay(Pos_dk.Helper.GlobalInfo.KeyUpWaitingTime);
+            if (version != getItemsVersion) return;
 
             Thread loaderThread = new Thread(() =>
             {
@@ -1627,6 +1639,7 @@ namespace Pos_dk.View.Item
                         if (!string.IsNullOrEmpty(itemNo))
                         {
                             var result = await _getData.ItemsSearchAsync(itemNo);
+                            if (version != getItemsVersion) return;
                             Items.AddRange(result);
                         }
 
@@ -1833,6 +1846,8 @@ namespace Pos_dk.View.Item
                 return;
 
             IsOpenTouhHeaderPopup = false;
+            if (!(PresentationSource.FromVisual(containersControl)?.RootVisual is UIElement containerRoot && containerRoot.IsMouseOver))
+                IsOpenContainerPopup = false;
 
         }
         #endregion
