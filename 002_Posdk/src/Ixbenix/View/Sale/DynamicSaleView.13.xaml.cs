@@ -169,7 +169,7 @@ namespace Pos_dk.View.Sale
                 if (tbInput.Text.Contains('*'))
                 {
                     var itemQtyAndPrice = tbInput.Text.Split('*');
-                    qty = int.Parse(itemQtyAndPrice[0]);
+                    qty = TryParse.ReturnIntFromText(itemQtyAndPrice[0]);
                     if (!GlobalInfo.CompanyInfo.Computer.Tax && !IsExportInvoice)
                         itemQtyAndPrice[1] = (TryParse.Return2DecimalFromText(itemQtyAndPrice[1]) * (1 + (item.TaxPercent / 100))).ToString();
                     if (GlobalInfo.SpecialPriceLevel == 0) item.Price = (TryParse.Return2DecimalFromText(itemQtyAndPrice[1]) / unit).ToString();
@@ -187,8 +187,8 @@ namespace Pos_dk.View.Sale
                 else
                 {
                     qty = 1;
-                    if (!GlobalInfo.CompanyInfo.Computer.Tax || IsExportInvoice)
-                        item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) * (1 + (item.TaxPercent / 100))).ToString();
+                    if (!GlobalInfo.CompanyInfo.Computer.Tax && !IsExportInvoice)
+                        item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) * (1 + (item.TaxPercent / 100)) / unit).ToString();
                     else
                         item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) / unit).ToString();
                 }
