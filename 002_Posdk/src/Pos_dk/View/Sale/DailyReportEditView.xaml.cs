@@ -348,6 +348,14 @@ namespace Pos_dk.View.Sale
 
             for (int i = 0; i < lineCountPayment; i++)
             {
+                gridDigitalReadedFromDBNotRevenue.ColumnDefinitions.Add(new ColumnDefinition
+                {
+                    Width = new GridLength(1, GridUnitType.Star)
+                });
+                gridDigitalReadedFromDBNotRevenue.ColumnDefinitions.Add(new ColumnDefinition
+                {
+                    Width = new GridLength(5),
+                });
                 gridDigitalReadedFromDB.ColumnDefinitions.Add(new ColumnDefinition
                 {
                     Width = new GridLength(1, GridUnitType.Star)
@@ -1011,7 +1019,7 @@ namespace Pos_dk.View.Sale
             {
                 gridNumberse.Visibility = Visibility.Collapsed;
             }
-            else if (gridNumberse.Visibility == Visibility.Hidden)
+            else
             {
                 gridNumberse.Visibility = Visibility.Visible;
             }
