@@ -331,6 +331,8 @@ namespace Pos_dk.View.Sale
 
             for (int i = 0; i < digitalColumn; i++)
             {
+                gridDigitalReadedFromDBNotRevenue.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                gridDigitalReadedFromDBNotRevenue.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5) });
                 gridDigitalReadedFromDB.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 gridDigitalReadedFromDB.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5) });
             }
