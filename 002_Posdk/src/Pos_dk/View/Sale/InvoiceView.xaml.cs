@@ -1148,30 +1148,40 @@ namespace Pos_dk.View.Sale
 
                             this.Dispatcher.Invoke(async () =>
                             {
-                                mobilePayQRView.Show();
-                                mobilePayDialogBox.Reference = reference;
-                                mobilePayDialogBox.IdempotencyKey = idempotencyKey;
-                                mobilePayDialogBox.amount.Text = textBoxDankort.Text;
-                                mobilePayDialogBox.DialogHost.IsOpen = true;
-
-                                var cancelModel = new MP_CancelModel();
-                                cancelModel.modificationAmount = new MP_AmountModel
+                                try
                                 {
-                                    currency = GlobalInfo.CompanyInfo.CountryCurrency ?? "",
-                                    value = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""))
-                                };
+                                    mobilePayQRView.Show();
+                                    mobilePayDialogBox.Reference = reference;
+                                    mobilePayDialogBox.IdempotencyKey = idempotencyKey;
+                                    mobilePayDialogBox.amount.Text = textBoxDankort.Text;
+                                    mobilePayDialogBox.DialogHost.IsOpen = true;
 
-                                var refundResponse = await mobilePayApi.PostRefundAsync(idempotencyKey, reference, cancelModel);
-
-                                if (!string.IsNullOrWhiteSpace(refundResponse?.state))
-                                {
-                                    var payment = await mobilePayApi.GetPaymentStatusAsync(reference);
-
-                                    if (payment.state == "AUTHORIZED")
+                                    var cancelModel = new MP_CancelModel();
+                                    cancelModel.modificationAmount = new MP_AmountModel
                                     {
-                                        await CreditFunc(reference, idempotencyKey, reference, invoiceDate);
-                                    }
+                                        currency = GlobalInfo.CompanyInfo.CountryCurrency ?? "",
+                                        value = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""))
+                                    };
 
+                                    var refundResponse = await mobilePayApi.PostRefundAsync(idempotencyKey, reference, cancelModel);
+
+                                    if (!string.IsNullOrWhiteSpace(refundResponse?.state))
+                                    {
+                                        var payment = await mobilePayApi.GetPaymentStatusAsync(reference);
+
+                                        if (payment.state == "AUTHORIZED")
+                                        {
+                                            await CreditFunc(reference, idempotencyKey, reference, invoiceDate);
+                                        }
+                                    }
+                                }
+                                catch (Exception ex)
+                                {
+                                    GlobalInfo.WriteLog(nameof(CreditInvoice_Click), nameof(InvoiceView), ex.Message);
+                                    new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                                }
+                                finally
+                                {
                                     mobilePayQRView.Close();
                                     mobilePayDialogBox.Reference = "";
                                     mobilePayDialogBox.IdempotencyKey = "";
@@ -1234,7 +1244,7 @@ namespace Pos_dk.View.Sale
                                     dialogBoxFlatPayProgressBar.DialogHost.IsOpen = true;
                                 });
 
-                                flatPayRequest.amount = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""));
+                                flatPayRequest.amount = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""));
                                 flatPayRequest.transactionType = "REFUND";
 
                                 var flatPayResponse = await flatPayConnectApiClient.PostTransactionAsync(flatPayRequest);
@@ -1277,7 +1287,7 @@ namespace Pos_dk.View.Sale
                                 string reference = Guid.NewGuid().ToString();
 
                                 var vexelPayRequest = new VexelPayTransactionRequestModel();
-                                vexelPayRequest.amountTrans = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""));
+                                vexelPayRequest.amountTrans = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""));
                                 vexelPayRequest.transType = "REFUND";
                                 vexelPayRequest.reference = reference;
 
@@ -1307,6 +1317,7 @@ namespace Pos_dk.View.Sale
                                         catch (Exception ex)
                                         {
                                             GlobalInfo.WriteLog(nameof(CreditInvoice_Click), nameof(InvoiceView), ex.Message);
+                                            await Task.Delay(200);
                                             continue;
                                         }
 
@@ -1318,7 +1329,7 @@ namespace Pos_dk.View.Sale
                                             break;
                                         }
 
-                                        Thread.Sleep(200);
+                                        await Task.Delay(200);
                                     }
 
                                     if (transactionStatus.Item1.GetStatusesList().Any(x => x.statusValue == 2))
@@ -1520,7 +1531,7 @@ namespace Pos_dk.View.Sale
 
                 var _correlationId = Guid.NewGuid().ToString();
 
-                int amount = TryParse.ReturnIntFromText(_dankort.ToString().Replace(",", "").Replace(".", ""));
+                int amount = TryParse.ReturnIntFromText(_dankort.ToString("0.00").Replace(",", "").Replace(".", ""));
 
                 var switchIoGsaPaymentData = new SwitchIoGsaApi.SwitchIoGsaPaymentData
                 {
@@ -1603,7 +1614,7 @@ namespace Pos_dk.View.Sale
         {
             int _transactionNo = 0;
 
-            int safeAmountCents = TryParse.ReturnIntFromText(Math.Abs(_dankort).ToString().Replace(",", "").Replace(".", ""));
+            int safeAmountCents = TryParse.ReturnIntFromText(Math.Abs(_dankort).ToString("0.00").Replace(",", "").Replace(".", ""));
             string _transactionId = GlobalInfo.ComputerDal.ApplicationId + "-" + invoiceDate + "-" + _transactionNo;
             if (string.IsNullOrWhiteSpace(_transactionId))
                 return;
@@ -1826,7 +1837,7 @@ namespace Pos_dk.View.Sale
                     _dankort = _dankort * decimal.MinusOne;
                 }
 
-                string cents = (_dankort).ToString().Replace(".", "").Replace(",", "");
+                string cents = (_dankort).ToString("0.00").Replace(".", "").Replace(",", "");
 
                 if (TryParse.Return2DecimalFromText(textBoxDankort.Text) != 0)
                 {
@@ -1905,24 +1916,35 @@ namespace Pos_dk.View.Sale
         {
             if (!string.IsNullOrEmpty(this.reseiverEmail.Text))
             {
-                reseiverEmailDialog.IsOpen = false;
-                this.Dispatcher.Invoke(() =>
+                try
                 {
-                    sendingEmailDialogBox.DialogHost.IsOpen = true;
-                });
+                    reseiverEmailDialog.IsOpen = false;
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        sendingEmailDialogBox.DialogHost.IsOpen = true;
+                    });
 
-                var file = await _printServices.CreateSaleInvoicePDF(SelectedSaleHeader.Id, SupportedPrint.Invoice);
+                    var file = await _printServices.CreateSaleInvoicePDF(SelectedSaleHeader.Id, SupportedPrint.Invoice);
 
-                if (!string.IsNullOrWhiteSpace(file))
-                {
-                    List<string> path = new List<string>();
-                    path.Add(file);
-                    var emailTexts = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 3);
-                    await _emailService.Email_send(this.reseiverEmail.Text, path, emailTexts.EmailBody, emailTexts.EmailSubject + " " + SelectedSaleHeader.Id.ToString());
+                    if (!string.IsNullOrWhiteSpace(file))
+                    {
+                        List<string> path = new List<string>();
+                        path.Add(file);
+                        var emailTexts = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 3);
+                        await _emailService.Email_send(this.reseiverEmail.Text, path, emailTexts.EmailBody, emailTexts.EmailSubject + " " + SelectedSaleHeader.Id.ToString());
+                    }
+
+                    this.reseiverEmail.Text = "";
                 }
-
-                this.reseiverEmail.Text = "";
-                sendingEmailDialogBox.DialogHost.IsOpen = false;
+                catch (Exception ex)
+                {
+                    GlobalInfo.WriteLog(nameof(btnSendEmail_Click), nameof(InvoiceView), ex.Message);
+                    new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
+                }
+                finally
+                {
+                    sendingEmailDialogBox.DialogHost.IsOpen = false;
+                }
             }
         }
 
@@ -1933,6 +1955,8 @@ namespace Pos_dk.View.Sale
 
         private void StartFileWatcher()
         {
+            StopFileWatcher();
+            watchanswer.Dispose();
             watchanswer = new FileSystemWatcher();
             watchanswer.Path = GlobalInfo.VeriFonePointWareFolder;
             watchanswer.NotifyFilter = NotifyFilters.LastWrite
@@ -1965,18 +1989,19 @@ namespace Pos_dk.View.Sale
 
                     if (System.Text.Encoding.ASCII.GetString(data).ToString().StartsWith("0"))
                     {
+                        StopFileWatcher();
                         this.Dispatcher.Invoke(async () =>
                         {
                             var invoiceDate = await _getData.DataBaseGetDateTimeNowAsync();
 
                             await CreditFunc(string.Empty, string.Empty, "", invoiceDate);
-                            StopFileWatcher();
                         });
                     }
                 }
             }
-            catch (System.IO.IOException)
+            catch (System.IO.IOException ex)
             {
+                GlobalInfo.WriteLog(nameof(OnAnswerChanged), nameof(InvoiceView), ex.Message);
             }
             catch (Exception)
             {
