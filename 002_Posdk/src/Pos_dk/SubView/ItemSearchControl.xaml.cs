@@ -37,7 +37,6 @@ namespace Pos_dk.SubView
             // and Add in ItemSearch reach the ListBox without resetting ItemsSource.
             items = new ObservableCollection<string>();
             ResultListbox.ItemsSource = Items;
-            ResultListbox.Visibility = ListVisibility;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
