@@ -107,8 +107,8 @@ namespace Pos_dk.SubView
 
             else if (e.Key == Key.Escape)
             {
-                // Sets the list's Visibility directly rather than through ListVisibility.
-                ResultListbox.Visibility = Visibility.Collapsed;
+                // Hides the list through ListVisibility, keeping any binding on it.
+                SetCurrentValue(ListVisibilityProperty, "Collapsed");
             }
         }
 
