@@ -22,6 +22,7 @@ namespace Pos_dk.View
         private DeleteData _deleteData;
         Visibility listVisibility = Visibility.Collapsed;
         int searchVersion;
+        int paymentsVersion;
         Dictionary<string, string> messageName;
         List<PriceLevelModel> PriceLevels;
 
@@ -151,7 +152,7 @@ namespace Pos_dk.View
                 {                 
 
                     int id = TryParse.ReturnIntFromText(searchText.Split('|')[0]);
-                    GetCustomerAndPayments();
+                    SelectedCustomer = Customers.FirstOrDefault(x => x.CustomerId == id);
                 }
                 else
                 {
@@ -322,9 +323,12 @@ namespace Pos_dk.View
         }
         private async Task GetCustomerAndPayments()
         {
+            int version = ++paymentsVersion;
             SaleHeaderPayments.Clear();
             if (SelectedCustomer == null) return;
-             SaleHeaderPayments.AddRange(await _getData.PaleHeaderPaymentsAsync(SelectedCustomer.CustomerId));
+            var payments = await _getData.PaleHeaderPaymentsAsync(SelectedCustomer.CustomerId);
+            if (version != paymentsVersion) return;
+             SaleHeaderPayments.AddRange(payments);
            
         }
 
