@@ -4,8 +4,8 @@
  * builds one OfferGroupModel per Id into the cached _allGroups. ApplyStatusFilter then projects
  * that cache into the bound Groups collection, so changing the filter never refetches. Fetches
  * start from the debounced SearchText setter, Enter in the search box, the search button, a
- * delete, or a "RefreshOfferList" message. The isChanging flag drops any request made while a
- * fetch is running.
+ * delete, or a "RefreshOfferList" message. A request made while a fetch is running sets
+ * reloadPending, and the fetch runs once more when it ends.
  */
 using Pos_dk.Helper;
 using Pos_dk.Models;
@@ -216,14 +216,19 @@ namespace Pos_dk.View
             await GetItems();
         }
         private bool isChanging = false;
+        private bool reloadPending;
         private async Task GetItems()
         {
 
-            // Re-entry guard: a call made while a fetch is in progress returns at once and is not
-            // queued, so that request is dropped.
+            // Re-entry guard: a call made while a fetch is in progress returns at once, and the
+            // fetch runs once more when it ends, so the latest SearchText is read.
             if (isChanging)
+            {
+                reloadPending = true;
                 return;
+            }
             isChanging = true;
+            reloadPending = false;
             Mouse.OverrideCursor = Cursors.Wait; // show wait cursor
             try
             {
@@ -264,6 +269,11 @@ namespace Pos_dk.View
             {
                 isChanging = false;
                 Mouse.OverrideCursor = null; // restore cursor
+            }
+            if (reloadPending)
+            {
+                reloadPending = false;
+                await GetItems();
             }
         }
         #endregion
