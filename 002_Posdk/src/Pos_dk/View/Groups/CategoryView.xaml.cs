@@ -32,6 +32,7 @@ namespace Pos_dk.View.Groups
         private CategoryModel newItem;
         private string searchText;
         private bool isChanging;
+        private bool reloadPending;
         private string sucsessedSatus;
         private string errorSatus;
 
@@ -99,10 +100,14 @@ namespace Pos_dk.View.Groups
         private async Task GetCategories()
         {
             if (isChanging)
+            {
+                reloadPending = true;
                 return;
+            }
 
             isChanging = true;
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
             Thread th = new(() =>
             {
                 Dispatcher.Invoke(new Action(async () =>
@@ -132,6 +137,11 @@ namespace Pos_dk.View.Groups
                         GlobalInfo.WriteLog("GetCategories", "CategoryView", ex.Message);
                         dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                         ErrorSatus = ex.Message;
+                    }
+                    if (reloadPending)
+                    {
+                        reloadPending = false;
+                        await GetCategories();
                     }
                 }));
             });
