@@ -39,6 +39,7 @@ namespace Pos_dk.View.Groups {
         private TouchHeaderModel selectedTouchHeader;
         private TrulyObservableCollection<TouchHeaderModel> touchHeaders;
         private Boolean isChanging = false;
+        private bool reloadPending;
         private string sucsessedSatus;
         private string errorSatus;
 
@@ -134,10 +135,12 @@ namespace Pos_dk.View.Groups {
 
         private async Task GetTouchHeaders() {
             if(isChanging) {
+                reloadPending = true;
                 return;
             }
             isChanging = true;
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
             Thread thr = new Thread(new ThreadStart(()
             => this.Dispatcher.Invoke(new Action(async () => {
                 try {
@@ -156,6 +159,10 @@ namespace Pos_dk.View.Groups {
                     ErrorSatus = ex.Message;
                     isChanging = false;
                     dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                }
+                if(reloadPending) {
+                    reloadPending = false;
+                    await GetTouchHeaders();
                 }
             }))));
             thr.Start();
