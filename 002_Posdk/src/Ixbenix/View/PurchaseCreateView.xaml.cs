@@ -77,9 +77,10 @@ namespace Pos_dk.View
         private string selectedItem;
         /// <summary>
         /// Set while a delayed search is pending or running; GetItems returns at once while it is
-        /// true.
+        /// true, keeping its term in pendingItemNo.
         /// </summary>
         private bool isChanging;
+        private string pendingItemNo;
         /// <summary>
         /// Turned off while code writes SearchItemText itself, so that the write does not start a
         /// list search.
@@ -355,14 +356,15 @@ namespace Pos_dk.View
 
         /// <summary>
         /// Delayed lookup that fills Items for the suggestion list. The first call waits
-        /// KeyUpWaitingTime with isChanging set, and calls arriving meanwhile return at once, so
-        /// the term searched is the one passed to that first call. The work is handed to the
+        /// KeyUpWaitingTime with isChanging set, and calls arriving meanwhile return at once; the
+        /// last such term is searched when that first search ends. The work is handed to the
         /// dispatcher because Items is bound to the ListBox and must change on the UI thread.
         /// </summary>
         private async void GetItems(string itemNo)
         {
             if (isChanging)
             {
+                pendingItemNo = itemNo;
                 return;
             }
 
@@ -395,6 +397,12 @@ namespace Pos_dk.View
                     {
                         GlobalInfo.WriteLog("GetItems", "PurchaseCreateView", ex.Message);
                         isChanging = false;
+                    }
+                    if (pendingItemNo != null)
+                    {
+                        var next = pendingItemNo;
+                        pendingItemNo = null;
+                        GetItems(next);
                     }
                 }));
             });
