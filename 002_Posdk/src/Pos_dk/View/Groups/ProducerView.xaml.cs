@@ -30,6 +30,7 @@ namespace Pos_dk.View.Groups
         private string searchText;
 
         private bool isChanging;
+        private bool reloadPending;
 
         public ProducerView()
         {
@@ -119,10 +120,12 @@ namespace Pos_dk.View.Groups
         {
             if (isChanging)
             {
+                reloadPending = true;
                 return;
             }
             isChanging = true;
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
 
             try
             {
@@ -145,6 +148,11 @@ namespace Pos_dk.View.Groups
             finally
             {
                 isChanging = false;
+            }
+            if (reloadPending)
+            {
+                reloadPending = false;
+                await GetProducents();
             }
         }
 
