@@ -50,9 +50,11 @@ namespace Pos_dk.View
         private ObservableCollection<PurchaseHeaderModel> items;
         /// <summary>
         /// True from the start of a refresh until its rows are added or it fails; GetItems calls
-        /// that arrive in between return at once and trigger no refresh of their own.
+        /// that arrive in between return at once and set reloadPending, so the refresh runs once
+        /// more when it ends.
         /// </summary>
         private bool isChanging = false;
+        private bool reloadPending;
 
         public PurchaseListView()
         {
@@ -238,11 +240,15 @@ namespace Pos_dk.View
             // first call waits out the delay, the next two return here, and the query then reads
             // whatever SearchText holds.
             if (isChanging)
+            {
+                reloadPending = true;
                 return;
+            }
 
             isChanging = true;
 
             await Task.Delay(GlobalInfo.KeyUpWaitingTime);
+            reloadPending = false;
 
             System.Threading.Thread t = new System.Threading.Thread(() =>
             {
@@ -286,6 +292,11 @@ namespace Pos_dk.View
                     {
                         GlobalInfo.WriteLog("GetItems", this.GetType().Name, ex.Message);
                         isChanging = false;
+                    }
+                    if (reloadPending)
+                    {
+                        reloadPending = false;
+                        await GetItems();
                     }
                 });
             });
