@@ -48,24 +48,8 @@ namespace Pos_dk.View.HelperView
             }
             else
             {
-                if (string.IsNullOrEmpty(result.ZipPath))
-                {
-                    DialogResult = false;
-                    Close();
-                    return;
-                }
-
-                string destFile = Path.Combine(
-                       GlobalInfo.EvmeBexFolder,
-                       "DALVARIO.Updater.exe");
-
-                ProcessStartInfo psi = new ProcessStartInfo();
-                psi.FileName = destFile;
-                psi.Arguments = $"\"{result.ZipPath}\" \"{GlobalInfo.EvmeBexFolder}\" \"Pos_dk.exe\"";
-                psi.UseShellExecute = true;
-                Process.Start(psi);
-
-                System.Windows.Application.Current.Shutdown();
+                DialogResult = false;
+                Close();
             }
              
         }

@@ -436,16 +436,7 @@ namespace Pos_dk.View.Sale
         private async Task<(VexelPayTransactionResponsModel, string)> PostDALVARIOTransaction(VexelPayTransactionRequestModel request)
         {
             int amount = TryParse.ReturnIntFromText(Math.Abs(DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
-            var isCardAndTransactionAmountNotEquels = true;
-
-            try
-            {
-                isCardAndTransactionAmountNotEquels = request.amountTrans != amount;
-            }
-            catch (Exception exception)
-            {
-                GlobalInfo.WriteLog(nameof(PostDALVARIOTransaction), nameof(DynamicSaleView), exception.Message);
-            }
+            var isCardAndTransactionAmountNotEquels = request.amountTrans != amount;
 
             await _addData.TerminalLogAsync(new DALVARIOTerminalLogModel
             {
