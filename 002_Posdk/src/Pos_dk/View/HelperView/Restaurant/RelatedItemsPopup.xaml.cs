@@ -210,7 +210,7 @@ namespace Pos_dk.View.HelperView.Restaurant
             catch (Exception ex)
             {
                 BackButton.IsEnabled = _navStack.Count > 0;
-                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                new MessageBoxCustom(ex.Message, MessageType.Error, MessageButtons.Ok).ShowDialog();
             }
         }
 
