@@ -388,7 +388,7 @@ namespace Pos_dk.Services.Print
                     // Padding
                     curPoint.Y += lineHeight;
 
-                    if (GlobalInfo.CompanyInfo.CountryId == 2)
+                    if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                     {
                         e.Graphics.DrawString("Kassa ID.: " + GlobalInfo.CompanyInfo.EvmeBexPosId, boldFont, Brushes.Black, curPoint);
                     }

@@ -529,7 +529,7 @@ namespace Pos_dk.Services.Print
             startPoint.Y = startPoint.Y + lineHeight;
 
 
-            if (GlobalInfo.CompanyInfo.CountryId == 2)
+            if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
             {
               e.Graphics.DrawString($"Kassa ID.: {GlobalInfo.CompanyInfo.EvmeBexPosId}", receiptFont, Brushes.Black, startPoint);
             }

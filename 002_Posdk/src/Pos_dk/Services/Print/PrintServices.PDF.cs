@@ -114,7 +114,7 @@ namespace Pos_dk.Services.Print
                         gfx.DrawString(data.CompanyInfo.Banknavn + "  " + data.CompanyInfo.Regnr + "  " + data.CompanyInfo.Kontonr, font, XBrushes.Black, col,
                         rax + raxDistance * 8);
 
-                        if (GlobalInfo.CompanyInfo.CountryId == 2)
+                        if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                         {
                             gfx.DrawString("Kassa ID.: " + GlobalInfo.PosPlusBaseInfo.CashRegisterName, font, XBrushes.Black, col,
                             rax + raxDistance * 9);
@@ -125,7 +125,7 @@ namespace Pos_dk.Services.Print
                             rax + raxDistance * 9);
                         }
 
-                        if (GlobalInfo.CompanyInfo.CountryId == 2)
+                        if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                         {
                             gfx.DrawString(GlobalInfo.CountryLanguage["ReceiptNumber"]?.ToString() + ".: " + data.Header.ReceiptNumber, font, XBrushes.Black, col2,
                             rax + raxDistance * 9);

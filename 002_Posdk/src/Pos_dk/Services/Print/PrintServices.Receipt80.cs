@@ -33,7 +33,7 @@ namespace Pos_dk.Services.Print
                 if (GlobalInfo.CompanyInfo.Computer.MergeInvoiceLinesInPrint)
                 {
                     if (_data.Lines?.Count > 0)
-                        if (GlobalInfo.CompanyInfo.CountryId != 3 && GlobalInfo.CompanyInfo.CountryId != 2)
+                        if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Germany && GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden)
                             _data.Lines = MergeLinesForPrint(_data.Lines);
                 }
 
@@ -197,7 +197,7 @@ namespace Pos_dk.Services.Print
                             DrawWrapedString(GlobalInfo.CountryLanguage["CreditNoteOfinvoice"]?.ToString() + ".: " + _data.Header.CreditId.ToString(), font, ref e, ref curPoint);
                             curPoint.Y -= lineHieght;
                         }
-                        if (GlobalInfo.CompanyInfo.CountryId == 2)
+                        if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                         {
                             curPoint.Y += lineHieght;
                             DrawWrapedString(GlobalInfo.CountryLanguage["ReceiptNumber"]?.ToString() + ".: " + _data.Header.ReceiptNumber.ToString(), font, ref e, ref curPoint);
@@ -205,7 +205,7 @@ namespace Pos_dk.Services.Print
                             curPoint.Y -= lineHieght;
                         }
                         curPoint.Y += lineHieght;
-                        if (GlobalInfo.CompanyInfo.CountryId == 2)
+                        if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                         {
                             DrawWrapedString("Kassa ID.: " + GlobalInfo.PosPlusBaseInfo.CashRegisterName, font, ref e, ref curPoint);
                             
@@ -356,7 +356,7 @@ namespace Pos_dk.Services.Print
                         curPoint.X = 272;
                         e.Graphics.DrawString(TryParse.NumberFormat(subTotal), font, Brushes.Black, curPoint, format);
                         curPoint.X = 8;
-                        if (_data.CompanyInfo.CountryId == 2)
+                        if (_data.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                         {
                             curPoint.Y += lineHieght + 2;
                             curPoint.X = 8;
@@ -531,7 +531,7 @@ namespace Pos_dk.Services.Print
 
         private async Task<bool> SendInoviceToPosPlusAndLog(SaleHeaderModel saleHeader, List<SaleLineModel> lines)
         {
-            if (GlobalInfo.CompanyInfo.CountryId == 2 && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive && saleHeader.IsPrinted)
+            if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive && saleHeader.IsPrinted)
             {
                 var check = await _posPlusApi.IsApiAvailableAsync();
                 if (!check.IsSuccessStatusCode)

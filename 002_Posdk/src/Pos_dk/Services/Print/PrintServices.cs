@@ -43,7 +43,7 @@ namespace Pos_dk.Services.Print
                 if (supportedPrint == SupportedPrint.Invoice)
                 {
                     saleHeader = await _getData.SaleHeaderAsync(BilagId);
-                    if (GlobalInfo.CompanyInfo.CountryId == 2 && saleHeader != null && saleHeader.PrintCount >= 2)
+                    if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden && saleHeader != null && saleHeader.PrintCount >= 2)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
@@ -60,7 +60,7 @@ namespace Pos_dk.Services.Print
                 else if (supportedPrint == SupportedPrint.LastSaved)
                 {
                     saleHeader = await _getData.HeaderLastSavedAsync(GlobalInfo.ComputerId);
-                    if (saleHeader != null && saleHeader.InvoiceOrOrder == "Invoice" && GlobalInfo.CompanyInfo.CountryId == 2 && saleHeader.PrintCount >= 2)
+                    if (saleHeader != null && saleHeader.InvoiceOrOrder == "Invoice" && GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden && saleHeader.PrintCount >= 2)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
