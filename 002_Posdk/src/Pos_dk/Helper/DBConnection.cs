@@ -61,7 +61,7 @@ namespace Pos_dk.Helper
             int localKundeId = 0;
             int localBilagnrId = 0;
 
-            var kilogram = (decimal)dataTable.Where(x => x.UnitId == 2).Sum(x => x.Quantity) / 1000 + (decimal)dataTable.Where(x => x.UnitId != 2).Sum(x => x.Weight * x.Quantity) / 1000;
+            var kilogram = (decimal)dataTable.Where(x => x.UnitId == (int)SupportedUnits.Weight).Sum(x => x.Quantity) / 1000 + (decimal)dataTable.Where(x => x.UnitId != (int)SupportedUnits.Weight).Sum(x => x.Weight * x.Quantity) / 1000;
 
             var totalVeagt = kilogram;
 
@@ -248,7 +248,7 @@ namespace Pos_dk.Helper
             decimal amount = saleLineToDB.Sum(x => x.PriceWithTax * x.Antal);
             decimal vatAmount = saleLineToDB.Sum(x => x.TotalTaxValue);
             decimal _netAmount = saleLineToDB.Sum(x => x.PriceWithTax * x.Antal - x.TotalTaxValue);
-            var kilogram = (decimal)dataTable.Where(x => x.UnitId == 2).Sum(x => x.Quantity) / 1000 + (decimal)dataTable.Where(x => x.UnitId != 2).Sum(x => x.Weight * x.Quantity) / 1000;
+            var kilogram = (decimal)dataTable.Where(x => x.UnitId == (int)SupportedUnits.Weight).Sum(x => x.Quantity) / 1000 + (decimal)dataTable.Where(x => x.UnitId != (int)SupportedUnits.Weight).Sum(x => x.Weight * x.Quantity) / 1000;
             var totalVeagt = kilogram;
 
             // Kunde
@@ -433,7 +433,7 @@ namespace Pos_dk.Helper
             int localKundeId = 0;
             int localBilagnrId = 0;
 
-            var kilogram = (decimal)dataTable.Where(x => x.UnitId == 2).Sum(x => x.Quantity) / 1000 + (decimal)dataTable.Where(x => x.UnitId != 2).Sum(x => x.Weight * x.Quantity) / 1000;
+            var kilogram = (decimal)dataTable.Where(x => x.UnitId == (int)SupportedUnits.Weight).Sum(x => x.Quantity) / 1000 + (decimal)dataTable.Where(x => x.UnitId != (int)SupportedUnits.Weight).Sum(x => x.Weight * x.Quantity) / 1000;
 
             var totalVeagt = kilogram;
             List<SaleLineToDBModel> saleLineToDB = GetDataBaseSaleLineModel(dataTable.ToList());

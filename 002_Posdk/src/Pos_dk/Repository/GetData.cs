@@ -111,14 +111,14 @@ namespace Pos_dk.Repository
         public string GetPrice(int unitId,string price)
         {
             var value = price.ReturnDecimalFromText();
-            int divide = unitId == 2 ? 1000 : 1;
+            int divide = unitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
 
             return (value / divide).ToString().Replace(',', '.');
         }
         public decimal GetDecimalPrice(int unitId, string price)
         {
             var value = price.ReturnDecimalFromText();
-            int divide = unitId == 2 ? 1000 : 1;
+            int divide = unitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
 
             return (value / divide);
         }

@@ -935,7 +935,7 @@ namespace Pos_dk.Repository
         {
             try
             {
-                var enhedDansk = model.SelectedUnit.Id == 2 ? "G" : model.SelectedUnit.DanishName;
+                var enhedDansk = model.SelectedUnit.Id == (int)Enums.SupportedUnits.Weight ? "G" : model.SelectedUnit.DanishName;
 
                 var sql = "Item_Update";
 

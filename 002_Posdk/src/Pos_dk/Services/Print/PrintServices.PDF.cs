@@ -263,7 +263,7 @@ namespace Pos_dk.Services.Print
                             gfx.DrawString((o.VarenrStegkodeModelnrValue ?? ""), font, XBrushes.Black, colArtNr, stringFormatDestion);
                             gfx.DrawString(o.PriceAsIs.NumberFormat(), font, XBrushes.Black, colTotalPrice, stringFormatQuantity);
                             gfx.DrawString(o.UnitName, font, XBrushes.Black, colPrisEkMoms, stringFormatUnit);
-                            var quantity = o.UnitId == 2 ? ((decimal)o.Quantity / 1000).NumberFormat() : o.Quantity + "";
+                            var quantity = o.UnitId == (int)SupportedUnits.Weight ? ((decimal)o.Quantity / 1000).NumberFormat() : o.Quantity + "";
                             gfx.DrawString(quantity, font, XBrushes.Black, colAntal, stringFormatQuantity);
                             gfx.DrawString(o.TotalPriceAsIs.NumberFormat(), font, XBrushes.Black, colTotalPriceVal, stringFormatQuantity);
 

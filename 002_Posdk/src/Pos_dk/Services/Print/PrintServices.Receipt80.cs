@@ -298,7 +298,7 @@ namespace Pos_dk.Services.Print
 
                             curPoint.Y += lineHieght;
                             curPoint.X = 8;
-                            string PrintQuantity = line.UnitId == 2 ? TryParse.NumberFormat((decimal)line.Quantity / 1000) : line.Quantity.ToString();
+                            string PrintQuantity = line.UnitId == (int)SupportedUnits.Weight ? TryParse.NumberFormat((decimal)line.Quantity / 1000) : line.Quantity.ToString();
                             e.Graphics.DrawString(PrintQuantity + " x " + TryParse.NumberFormat(line.PriceAsIs), font, Brushes.Black, curPoint);
                             curPoint.X = 272;
                             e.Graphics.DrawString(TryParse.NumberFormat(line.TotalPriceAsIs), font, Brushes.Black, curPoint, format);
