@@ -145,21 +145,21 @@ namespace Pos_dk.Services.Accountant
 
             List<string> files = new List<string>();
 
-            if (Pos_dk.Helper.GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == 4))
+            if (Pos_dk.Helper.GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.PDF))
             {
                 string pdfFileName = Helper.GlobalInfo.EvmeBexPdfPath + start.ToShortDateString() + " " + end.ToShortDateString() + ".pdf";
                 gf.CreateAccountingPDF(pdfFileName, bugforinger, start, end);
                 files.Add(pdfFileName);
             }
 
-            if (Pos_dk.Helper.GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == 2))
+            if (Pos_dk.Helper.GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.CSV))
             {
                 string csvFileNameAsIs = Pos_dk.Helper.GlobalInfo.EvmeBexPdfPath + start.ToShortDateString() + " " + end.ToShortDateString() + ".csv";
                 await gf.CreateAccountantCsv(csvFileNameAsIs, start, end, false);
                 files.Add(csvFileNameAsIs);
             }
 
-            if (Pos_dk.Helper.GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == 3))
+            if (Pos_dk.Helper.GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.CSVWithBalance))
             {
                 //CsvDumper for: "med kasseafstemning"
                 string csvFileNameAsIs = Pos_dk.Helper.GlobalInfo.EvmeBexPdfPath + "Med-kasseafstemning-" + start.ToShortDateString() + " " + end.ToShortDateString() + ".csv";
