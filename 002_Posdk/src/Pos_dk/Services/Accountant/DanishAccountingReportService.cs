@@ -170,7 +170,7 @@ namespace Pos_dk.Services.Accountant
             if (files.Count == 0)
                 return;
 
-            Pos_dk.Models.EmailTextModel emailText = Pos_dk.Helper.GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 1);
+            Pos_dk.Models.EmailTextModel emailText = Pos_dk.Helper.GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)Enums.SupportedEmailText.AccountingEmail);
             bool result = await _emailService.Email_send(Pos_dk.Helper.GlobalInfo.CompanyInfo.AccountantEmail, files, emailText.EmailBody, emailText.EmailSubject);
 
             if (result)

@@ -316,7 +316,7 @@ namespace Pos_dk.Services.Accountant
             List<string> filePathList = new List<string>();
             filePathList.Add(filePathAndName);
 
-            var EmailText = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 1);
+            var EmailText = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)Enums.SupportedEmailText.AccountingEmail);
 
             if (await _emailService.Email_send(email,
                                                 filePathList,
