@@ -332,11 +332,11 @@ namespace Pos_dk.Helper
                 return 0;
             }
 
-            if (dataTable.Any(x => x.ItemNumber == 105))
+            if (dataTable.Any(x => x.ItemNumber == (int)SupportedSaleItems.GiftCardPayment))
             {
                 await _addData.GiftCardRefundAsync(creditId, localBilagnrId);
             }
-            if (dataTable.Any(x => x.ItemNumber == 104))
+            if (dataTable.Any(x => x.ItemNumber == (int)SupportedSaleItems.GiftCard))
             {
                 await _addData.GiftCardRefundAsync(creditId, localBilagnrId);
             }
@@ -415,7 +415,7 @@ namespace Pos_dk.Helper
                 await _addData.PaymentSaleHeaderAsync(paymentId, localBilagnrId);
             }
 
-            if (dataTable.Any(x => x.ItemNumber == 105) && localBilagnrId > 0)
+            if (dataTable.Any(x => x.ItemNumber == (int)SupportedSaleItems.GiftCardPayment) && localBilagnrId > 0)
             {
                 var payment = GlobalInfo.ActivePayments.FirstOrDefault(x => !x.IsRevenue);
                 if (payment?.Id > 0)

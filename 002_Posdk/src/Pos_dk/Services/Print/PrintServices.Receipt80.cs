@@ -302,7 +302,7 @@ namespace Pos_dk.Services.Print
                             e.Graphics.DrawString(PrintQuantity + " x " + TryParse.NumberFormat(line.PriceAsIs), font, Brushes.Black, curPoint);
                             curPoint.X = 272;
                             e.Graphics.DrawString(TryParse.NumberFormat(line.TotalPriceAsIs), font, Brushes.Black, curPoint, format);
-                            if (line.ItemNumber == 104)
+                            if (line.ItemNumber == (int)SupportedSaleItems.GiftCard)
                             {
                                 curPoint.Y += lineHieght;
                                 curPoint.X = 15;
