@@ -2556,44 +2556,44 @@ namespace Pos_dk.Helper
         {
             if (paymentId < 1 || digitalPayment == 0)
             {
-                return 12001;
+                return (int)Enums.SupportedSAFTPaymentCode.Cash;
             }
             else if (paymentId == 1) // TypeOfPayment is card
             {
                 // Add debit or credit
                 if (paymentInfo.ToLower().Contains("debit"))
                 {
-                    return 12002;
+                    return (int)Enums.SupportedSAFTPaymentCode.DebitCard;
                 }
                 else if (paymentInfo.ToLower().Contains("credit"))
                 {
-                    return 12003;
+                    return (int)Enums.SupportedSAFTPaymentCode.CreditCard;
                 }
                 else
                 {
-                    return 12002;
+                    return (int)Enums.SupportedSAFTPaymentCode.DebitCard;
                 }
             }
             else if (paymentId == 2)
             {
                 // Add ApplePay from VIPPS
-                return 12011;
+                return (int)Enums.SupportedSAFTPaymentCode.MobilePhoneApps;
             }
             else if (paymentId == 3)
             {
-                return 12004;
+                return (int)Enums.SupportedSAFTPaymentCode.BankAccount;
             }
             else if (paymentId == 6)
             {
-                return 12999;
+                return (int)Enums.SupportedSAFTPaymentCode.Other;
             }
             else if (paymentId == 7)
             {
-                return 12005;
+                return (int)Enums.SupportedSAFTPaymentCode.GiftToken;
             }
             else
             {
-                return 12001;
+                return (int)Enums.SupportedSAFTPaymentCode.Cash;
             }
         }
 
