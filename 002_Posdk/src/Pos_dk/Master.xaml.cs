@@ -782,7 +782,7 @@ namespace Pos_dk
 
             var eventModel = new EventModel
             {
-                EventTypeID = 2,
+                EventTypeID = (int)Enums.SupportedSAFTEventTypes.Employee_log_Out,
             };
             var addData = new AddData();
             await addData.EventAsync(eventModel);

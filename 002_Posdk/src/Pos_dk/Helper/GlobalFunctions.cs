@@ -2197,7 +2197,7 @@ namespace Pos_dk.Helper
 
             Pos_dk.Models.SAFT.EventModel eventModel = new Pos_dk.Models.SAFT.EventModel();
 
-            eventModel.EventTypeID = 7; // daily report
+            eventModel.EventTypeID = (int)Pos_dk.Enums.SupportedSAFTEventTypes.Z_report; // daily report
             eventModel.EventText = Pos_dk.Enums.SupportedSAFTEventTypes.Z_report.GetDisplayName();
             eventModel.TransID = kasseAfstemning.KasserapportId;
 

@@ -178,7 +178,7 @@ namespace Pos_dk.Services.Accountant
                 await _addData.AccountantSentEmailAsync(start, end);
                 Pos_dk.Models.SAFT.EventModel @event = new Models.SAFT.EventModel();
                 @event.EventText = "Send bogforing Email";
-                @event.EventTypeID = 16;
+                @event.EventTypeID = (int)Enums.SupportedSAFTEventTypes.Other_Reports_Or_Receipts;
                 await _addData.EventAsync(@event);
             }
         }
