@@ -553,7 +553,7 @@ double headerScale = 1.35)
 
             // heights:
             int normalHeight = (int)(labelHeightDots * 0.4) - 10;
-            int offerHeight = hasOffer ? (int)(labelHeightDots * 0.72) + 10 : (int)(normalHeight + 10);
+            int offerHeight = hasOffer ? (int)(labelHeightDots * 0.72) + 10 : normalHeight + 10;
 
             // small fonts and gaps
             int unitFontH = (int)(labelHeightDots * 0.10);
@@ -750,7 +750,7 @@ double headerScale = 1.35)
             int topPadding = (int)(labelHeightDots * 0.02);
 
             int normalHeight = (int)(labelHeightDots * 0.4) - 10;
-            int offerHeight = hasOffer ? (int)(labelHeightDots * 0.72) + 10 : (int)(normalHeight + 10);
+            int offerHeight = hasOffer ? (int)(labelHeightDots * 0.72) + 10 : normalHeight + 10;
             int unitFontH = (int)(labelHeightDots * 0.10);
             int fracFontH = (int)(labelHeightDots * 0.09);
             int minGap = Math.Max(2, (int)(labelHeightDots * 0.01));
@@ -903,7 +903,7 @@ double headerScale = 1.35)
             int topPadding = (int)(labelHeightDots * 0.02);
 
             int normalHeight = (int)(labelHeightDots * 0.4) - 10;
-            int offerHeight = hasOffer ? (int)(labelHeightDots * 0.72) + 10 : (int)(normalHeight + 10);
+            int offerHeight = hasOffer ? (int)(labelHeightDots * 0.72) + 10 : normalHeight + 10;
             int unitFontH = (int)(labelHeightDots * 0.10);
             int fracFontH = (int)(labelHeightDots * 0.09);
 
