@@ -630,7 +630,7 @@ double headerScale = 1.35)
 
                 // Rendered pixel width of offerQtyText based on font height and char width
                 int renderedOfferQtyTextWidth = (int)Math.Ceiling(offerQtyText.Length * offerCharW * 0.48);
-                int chheightOfferQtyText = (int)Math.Ceiling((double)offerFontH * (double)0.75);
+                int chheightOfferQtyText = (int)Math.Ceiling((double)offerFontH * 0.75);
 
                 int cXofferUnit = offerPosLeft + renderedOfferQtyTextWidth + unitGap;
                 int cYofferUnit = offerPosTop + (int)(chheightOfferQtyText * 0.65);
@@ -663,7 +663,7 @@ double headerScale = 1.35)
             sb.AppendLine($"^FO{X_qty},{Y_qty}^A0N,{chosenNumberFontH},{chosenCharW}^FD{qtyText}^FS");
 
             int renderedTextWidth = (int)Math.Ceiling(qtyText.Length * chosenCharW * 0.48);
-            int chheightQty = (int)Math.Ceiling((double)chosenNumberFontH * (double)0.75);
+            int chheightQty = (int)Math.Ceiling((double)chosenNumberFontH * 0.75);
 
             int cXUnitqty = renderedTextWidth + unitGap;
             int cYUnitqty = Y_qty + (int)(chheightQty * 0.45);
