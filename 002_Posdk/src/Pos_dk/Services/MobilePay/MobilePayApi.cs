@@ -53,8 +53,7 @@ namespace Pos_dk.Services.MobilePay
                 }
                 else
                 {
-                    var data = JsonConvert.DeserializeObject<MP_PaymentResponseModel>(responseContent);
-                    return data;
+                    return JsonConvert.DeserializeObject<MP_PaymentResponseModel>(responseContent);
                 }
             }
             catch (Exception ex)
