@@ -422,8 +422,7 @@ double headerScale = 1.35)
                 int pageHeightDots = (int)Math.Round(labelHeightMm * dpi / 25.4);
 
                 // Combine: ingredients at origin 0,10 on the left, nutrition table on the right
-                string finalZpl = $"^XA^CI28^PW{pageWidthDots}^LL{pageHeightDots}^LH0,0{ingredientsGfa}{nutritionZpl}^XZ";
-                return finalZpl;
+                return $"^XA^CI28^PW{pageWidthDots}^LL{pageHeightDots}^LH0,0{ingredientsGfa}{nutritionZpl}^XZ";
             }
         }
         #region--supporting fuctions
