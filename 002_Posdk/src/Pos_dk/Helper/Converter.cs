@@ -11,7 +11,7 @@ using System.Windows.Media.Imaging;
 
 namespace Pos_dk.Helper
 {
-    public class YourConverter : IValueConverter
+    public class CommaDecimalTextConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
