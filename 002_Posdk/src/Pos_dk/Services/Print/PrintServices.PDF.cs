@@ -473,8 +473,7 @@ namespace Pos_dk.Services.Print
                             sy += 1;
                         }
 
-                        var abc = sx - sy;
-                        int rangeToRemove = Math.Min(data.Lines.Count, abc);
+                        int rangeToRemove = Math.Min(data.Lines.Count, sx - sy);
                         data.Lines.RemoveRange(0, rangeToRemove);
                         if (reciptRows > 0)
                         {
