@@ -232,8 +232,8 @@ namespace Pos_dk.Dankort
                     FileStream inFS = new FileStream(GlobalInfo.VeriFoneSvarFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
                     inFS.Read(Buffer, 0, 100000);
                     inFS.Close();
-                    Encoding u8 = Encoding.ASCII;
-                    pointAnswer = u8.GetString(Buffer);                   
+                    Encoding ascii = Encoding.ASCII;
+                    pointAnswer = ascii.GetString(Buffer);                   
                 }
             }
 
