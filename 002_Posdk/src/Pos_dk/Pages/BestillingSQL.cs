@@ -353,7 +353,7 @@ namespace Pos_dk.Pages
                 int startY = 50;  // Top position
                 // Position of the page label near the bottom right of the page.
                 int pageLabelX = 740;
-                int raa2 = 1110;
+                int pageLabelY = 1110;
 
                 linesPerPage = 0;
 
@@ -453,7 +453,7 @@ namespace Pos_dk.Pages
                     // when the job has only one page.
                     if ((pageNumber == 1 && pageAntal > 1) || (pageNumber > 1))
                     {
-                        e.Graphics.DrawString(pageNumber.ToString() + "(" + totalPages.ToString() + ")", printFont, Brushes.Black, pageLabelX, raa2);
+                        e.Graphics.DrawString(pageNumber.ToString() + "(" + totalPages.ToString() + ")", printFont, Brushes.Black, pageLabelX, pageLabelY);
                     }
                      
                 }
