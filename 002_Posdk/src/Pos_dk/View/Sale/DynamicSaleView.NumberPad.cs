@@ -303,11 +303,11 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
         if (GlobalInfo.CompanyInfo.Computer.IsRestaurant)
         {
             await DrawTouchLinesRestaurant(id);
-            var asda1 = btn.Content as TextBlock;
-            if (asda1 != null)
+            var headerText = btn.Content as TextBlock;
+            if (headerText != null)
             {
                 //Category name
-                PathTitle.Text = asda1.Text;
+                PathTitle.Text = headerText.Text;
             }
             else
             {
