@@ -311,10 +311,10 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             }
             else
             {
-                var asda = btn.Content as StackPanel;
-                if (asda != null)
+                var headerPanel = btn.Content as StackPanel;
+                if (headerPanel != null)
                 {
-                    var sdas = asda.Children.OfType<TextBlock>().FirstOrDefault();
+                    var sdas = headerPanel.Children.OfType<TextBlock>().FirstOrDefault();
                     PathTitle.Text = sdas?.Text;
                 }
                 else
