@@ -314,8 +314,8 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                 var headerPanel = btn.Content as StackPanel;
                 if (headerPanel != null)
                 {
-                    var sdas = headerPanel.Children.OfType<TextBlock>().FirstOrDefault();
-                    PathTitle.Text = sdas?.Text;
+                    var headerTitle = headerPanel.Children.OfType<TextBlock>().FirstOrDefault();
+                    PathTitle.Text = headerTitle?.Text;
                 }
                 else
                 {
