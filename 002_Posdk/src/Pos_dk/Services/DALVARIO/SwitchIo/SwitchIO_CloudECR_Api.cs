@@ -31,16 +31,16 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
         private readonly HttpClient _httpClientZReport = null;
         public SwitchIoGsaApi()
         {
-            HttpClientHandler linuxHandler1 = new HttpClientHandler();
+            HttpClientHandler handler = new HttpClientHandler();
 
-            _httpClient = new HttpClient(linuxHandler1)
+            _httpClient = new HttpClient(handler)
             {
                 Timeout = TimeSpan.FromSeconds(5)
             };
             _httpClient.BaseAddress = new Uri(GlobalInfo.VexelPayInfo.BaseUrl);
 
 
-            _httpClientZReport = new HttpClient(linuxHandler1)
+            _httpClientZReport = new HttpClient(handler)
             {
                 Timeout = TimeSpan.FromSeconds(120)
             };
