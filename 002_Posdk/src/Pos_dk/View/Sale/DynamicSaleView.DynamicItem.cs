@@ -38,7 +38,6 @@ using Pos_dk.Models.User;
 using System.IO.Compression;
 using Newtonsoft.Json;
 using MessageBox = System.Windows.MessageBox;
-using Cwd = System.Diagnostics.Process;
 
 namespace Pos_dk.View.Sale
 {
