@@ -1027,7 +1027,7 @@ namespace Pos_dk.Pages
         {
             try
             {
-                if ((bool)Bestillingsliste.IsSelected)
+                if (Bestillingsliste.IsSelected)
                 {
                     listViewBestillingList.DataContext = null;
                 }

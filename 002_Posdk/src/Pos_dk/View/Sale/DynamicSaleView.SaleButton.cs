@@ -257,7 +257,7 @@ namespace Pos_dk.View.Sale
 		{
 			if (GlobalInfo.CompanyInfo?.Computer?.EnableResizeWindow == true)
 			{
-				List<IdentifiableDataGridColumn> dataGridColumns = Enumerable.ToList<IdentifiableDataGridColumn>(Enumerable.Where<IdentifiableDataGridColumn>(Enumerable.OfType<IdentifiableDataGridColumn>((IEnumerable)this.listViewItems.Columns), (IdentifiableDataGridColumn x) => (x.Header != null) && x.Visibility == Visibility.Visible));
+				List<IdentifiableDataGridColumn> dataGridColumns = Enumerable.ToList<IdentifiableDataGridColumn>(Enumerable.Where<IdentifiableDataGridColumn>(Enumerable.OfType<IdentifiableDataGridColumn>(this.listViewItems.Columns), (IdentifiableDataGridColumn x) => (x.Header != null) && x.Visibility == Visibility.Visible));
 				foreach (IdentifiableDataGridColumn dataGridColumn in dataGridColumns)
 				{
 					DynamicBorderModel dataGridColumnsDefault = new DynamicBorderModel
