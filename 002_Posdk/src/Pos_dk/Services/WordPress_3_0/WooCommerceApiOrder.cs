@@ -100,8 +100,7 @@ namespace Pos_dk.Services.WordPress_3_0
                     };
 
                     var jsonResponseString = await response.Content.ReadAsStringAsync();
-                    var data = JsonConvert.DeserializeObject<List<WP_OrderModel>>(jsonResponseString, settings);
-                    return data;
+                    return JsonConvert.DeserializeObject<List<WP_OrderModel>>(jsonResponseString, settings);
                 }
                 else
                 {
@@ -128,8 +127,7 @@ namespace Pos_dk.Services.WordPress_3_0
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponseString = await response.Content.ReadAsStringAsync();
-                    var data = JsonConvert.DeserializeObject<WP_OrderModel>(jsonResponseString);
-                    return data;
+                    return JsonConvert.DeserializeObject<WP_OrderModel>(jsonResponseString);
                 }
                 else
                 {

@@ -315,7 +315,7 @@ namespace Pos_dk.View.Sale
 
                 await _printServices.PrintString("The service restarted");
 
-                var resizt1 = new MessageBoxCustom("Done.", MessageType.Warning, MessageButtons.Ok).ShowDialog() ?? false;
+                new MessageBoxCustom("Done.", MessageType.Warning, MessageButtons.Ok).ShowDialog();
             }
             catch (Exception ex)
             {

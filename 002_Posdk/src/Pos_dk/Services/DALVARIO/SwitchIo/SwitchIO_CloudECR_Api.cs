@@ -397,8 +397,7 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
                 var responseBody = await response.Content.ReadAsStringAsync();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    var unifiedResponse = JsonConvert.DeserializeObject<SwitchIoGsaConfirmatinResponse>(responseBody);
-                    return unifiedResponse;
+                    return JsonConvert.DeserializeObject<SwitchIoGsaConfirmatinResponse>(responseBody);
                 }
                 else
                 {
@@ -440,8 +439,7 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
                 var response = await _httpClient.PostAsync("cancel", jsonContent);
                 var responseBody = await response.Content.ReadAsStringAsync();
                 int statusCode = (int)response.StatusCode;
-                var unifiedErrorResponse = JsonConvert.DeserializeObject<SwitchIoErrorResponseModel>(responseBody);
-                return unifiedErrorResponse;
+                return JsonConvert.DeserializeObject<SwitchIoErrorResponseModel>(responseBody);
             }
             catch (Exception ex)
             {
