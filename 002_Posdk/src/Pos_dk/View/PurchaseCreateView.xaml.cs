@@ -233,7 +233,7 @@ namespace Pos_dk.View
         {
             // Counts piece lines only: UnitId 2 lines are left out here and summed in
             // TotalWeightItems instead. Lines of 3 and 2 give 5.
-            get { return purchaseLines.Where(x => x.UnitId != 2).Sum(x => x.Quantity); }
+            get { return purchaseLines.Where(x => x.UnitId != (int)Enums.SupportedUnits.Weight).Sum(x => x.Quantity); }
         }
         public string TotalAmount
         {
@@ -241,7 +241,7 @@ namespace Pos_dk.View
             {
                 // Quantity times buy price over non-weight lines; a line of 3 at "12.50" gives
                 // 37.50, shown as "Amount 37.50 ".
-                var totalAmount = purchaseLines.Where(x => x.UnitId != 2).Sum(x => x.Quantity * TryParse.Return2DecimalFromText(x.BuyPrice));
+                var totalAmount = purchaseLines.Where(x => x.UnitId != (int)Enums.SupportedUnits.Weight).Sum(x => x.Quantity * TryParse.Return2DecimalFromText(x.BuyPrice));
                 return "Amount " + totalAmount.ToString("N2") + " ";
             }
         }
@@ -249,14 +249,14 @@ namespace Pos_dk.View
         {
             // UnitId 2 quantities are held in thousandths, so lines of 1500 and 250 give 1.75,
             // shown as "1.75 Kg".
-            get { return purchaseLines.Where(x => x.UnitId == 2).Sum(x => x.Quantity / 1000.0M).ToString("N2") + " Kg"; }
+            get { return purchaseLines.Where(x => x.UnitId == (int)Enums.SupportedUnits.Weight).Sum(x => x.Quantity / 1000.0M).ToString("N2") + " Kg"; }
         }
         public string TotalWeightItemsAmount
         {
             get
             {
                 // Same thousandths scaling: a 1500 line at buy price 40 adds 1.5 × 40 = 60.00.
-                var totalAmount = purchaseLines.Where(x => x.UnitId == 2).Sum(x => (x.Quantity / 1000.0M) * TryParse.Return2DecimalFromText(x.BuyPrice));
+                var totalAmount = purchaseLines.Where(x => x.UnitId == (int)Enums.SupportedUnits.Weight).Sum(x => (x.Quantity / 1000.0M) * TryParse.Return2DecimalFromText(x.BuyPrice));
                 return "Weight items Amount " + totalAmount.ToString("N2");
             }
         }
@@ -542,7 +542,7 @@ namespace Pos_dk.View
             if (PurchaseHeader.SelectedAccount.IsPurchase == 0)
             {
                 PurchaseLines.Where(x => x.Quantity > 0).Update(x => x.Quantity = -1 * x.Quantity);
-                PurchaseLines.Where(x => x.Quantity > 0).Update(x => x.Amount = (x.UnitId == 2) ? ((x.Quantity / 1000.0M) * TryParse.Return2DecimalFromText(x.BuyPrice)) : (x.Quantity * TryParse.Return2DecimalFromText(x.BuyPrice)));
+                PurchaseLines.Where(x => x.Quantity > 0).Update(x => x.Amount = (x.UnitId == (int)Enums.SupportedUnits.Weight) ? ((x.Quantity / 1000.0M) * TryParse.Return2DecimalFromText(x.BuyPrice)) : (x.Quantity * TryParse.Return2DecimalFromText(x.BuyPrice)));
             }
 
             foreach (var item in PurchaseLines.Where(x => x.ItemId > 0))
@@ -552,7 +552,7 @@ namespace Pos_dk.View
                 // Weight items are priced per 1000 units of quantity on screen but stored per
                 // unit, so both prices are divided by 1000: a sale price of 40 is written as 0.04.
                 // Other items use the prices rounded to two decimals.
-                if (item.UnitId == 2)
+                if (item.UnitId == (int)Enums.SupportedUnits.Weight)
                 {
                     price = TryParse.ReturnDecimalFromText(item.NewSalePrice) / 1000;
                     costPrice = TryParse.ReturnDecimalFromText(item.BuyPrice) / 1000;
@@ -752,7 +752,7 @@ namespace Pos_dk.View
                     // and the price now entered. A weight line at 1500 plus 500 with price 40
                     // gives 2000 / 1000 × 40 = 80, rounded to a whole number by decimal.Round.
                     PurchaseLines.Where(x => x.ItemNo == ItemNo).Update(x => x.Quantity += ItemQuentity);
-                    PurchaseLines.Where(x => x.ItemNo == ItemNo).Update(x => x.Amount = item.UnitId == 2 ? decimal.Round((x.Quantity / 1000.0M) * TryParse.Return2DecimalFromText(Price)) : (x.Quantity * TryParse.Return2DecimalFromText(Price)));
+                    PurchaseLines.Where(x => x.ItemNo == ItemNo).Update(x => x.Amount = item.UnitId == (int)Enums.SupportedUnits.Weight ? decimal.Round((x.Quantity / 1000.0M) * TryParse.Return2DecimalFromText(Price)) : (x.Quantity * TryParse.Return2DecimalFromText(Price)));
                 }
                 else
                 {
@@ -768,12 +768,12 @@ namespace Pos_dk.View
                         ItemId = item.Id,
                         Quantity = ItemQuentity,
                         BuyPrice = TryParse.NumberFormat(Price),
-                        SalePrice = item.UnitId == 2 ? TryParse.NumberFormat(1000 * TryParse.Return2DecimalFromText(item.Price)) : TryParse.NumberFormat(item.Price),
+                        SalePrice = item.UnitId == (int)Enums.SupportedUnits.Weight ? TryParse.NumberFormat(1000 * TryParse.Return2DecimalFromText(item.Price)) : TryParse.NumberFormat(item.Price),
                         NewSalePrice = TryParse.NumberFormat(SalePrice),
                         Name = item.Modelnr,
                         ItemNo = barcode,
                         UnitId = item.UnitId,
-                        Amount = item.UnitId == 2 ? decimal.Round((ItemQuentity / 1000.0M) * TryParse.Return2DecimalFromText(Price)) : (ItemQuentity * TryParse.Return2DecimalFromText(Price))
+                        Amount = item.UnitId == (int)Enums.SupportedUnits.Weight ? decimal.Round((ItemQuentity / 1000.0M) * TryParse.Return2DecimalFromText(Price)) : (ItemQuentity * TryParse.Return2DecimalFromText(Price))
                     });
                 }
 
@@ -1039,7 +1039,7 @@ namespace Pos_dk.View
 
                     // Weight items store prices per unit, so they are shown multiplied by 1000: a
                     // stored 0.04 appears as 40. AddLines divides by 1000 again on save.
-                    if (item.UnitId == 2)
+                    if (item.UnitId == (int)Enums.SupportedUnits.Weight)
                     {
                         SalePrice = TryParse.NumberFormat(TryParse.ReturnDecimalFromText(item.Price) * 1000);
                         Price = TryParse.NumberFormat(TryParse.ReturnDecimalFromText(item.CostPrice) * 1000);
@@ -1142,7 +1142,7 @@ namespace Pos_dk.View
                             SalePrice = TryParse.Return2DecimalFromText(item.Price) + "",
                             Name = item.Modelnr,
                             ItemNo = item.ItemNumber.ToString(),
-                            Amount = item.UnitId == 2 ? decimal.Round((TryParse.ReturnDecimalFromText(columns[1].ToString()) / 1000.0M) * TryParse.Return2DecimalFromText(columns[2].ToString())) : (TryParse.ReturnIntFromText(columns[1].ToString()) * TryParse.Return2DecimalFromText(columns[2].ToString()))
+                            Amount = item.UnitId == (int)Enums.SupportedUnits.Weight ? decimal.Round((TryParse.ReturnDecimalFromText(columns[1].ToString()) / 1000.0M) * TryParse.Return2DecimalFromText(columns[2].ToString())) : (TryParse.ReturnIntFromText(columns[1].ToString()) * TryParse.Return2DecimalFromText(columns[2].ToString()))
                         });
                     }
                     else

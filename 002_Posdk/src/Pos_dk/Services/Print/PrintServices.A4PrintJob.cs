@@ -228,7 +228,7 @@ namespace Pos_dk.Services.Print
                     e.Graphics.DrawString(line.VarenrStegkodeModelnrValue, font, Brushes.Black, itemNoX, linesTopY + lineHeight * lineIndex);
                     e.Graphics.DrawString(line.UnitName, font, Brushes.Black, unitPoint, unitFormat);
                     string quantity;
-                    if (line.UnitId != 2)
+                    if (line.UnitId != (int)Enums.SupportedUnits.Weight)
                     {
                         quantity = line.Quantity.ToString();
                     }

@@ -196,11 +196,11 @@ namespace Pos_dk.View.Item
                             try
                             {
                                 InventoryValue = list
-                                    .Where(x => x.Quantity > 0 && x.UnitId != 2)
+                                    .Where(x => x.Quantity > 0 && x.UnitId != (int)Enums.SupportedUnits.Weight)
                                     .Sum(x => (decimal)x.Quantity * decimal.Parse(x.CostPrice?.ToString() ?? "0"));
 
                                 InventoryValue += list
-                                    .Where(x => x.Quantity > 0 && x.UnitId == 2)
+                                    .Where(x => x.Quantity > 0 && x.UnitId == (int)Enums.SupportedUnits.Weight)
                                     .Sum(x => (decimal)x.Quantity * (decimal.Parse(x.CostPrice?.ToString() ?? "0") / 1000));
                             }
                             catch (Exception)
@@ -335,8 +335,8 @@ namespace Pos_dk.View.Item
 
                         try
                         {
-                            this.InventoryValue = list.Where(x => x.Quantity > 0 && x.UnitId != 2).Sum(x => (decimal)x.Quantity * decimal.Parse(x.CostPrice.ToString()));
-                            this.InventoryValue += list.Where(x => x.Quantity > 0 && x.UnitId == 2).Sum(x => (decimal)x.Quantity * (decimal.Parse(x.CostPrice.ToString()) / 1000));
+                            this.InventoryValue = list.Where(x => x.Quantity > 0 && x.UnitId != (int)Enums.SupportedUnits.Weight).Sum(x => (decimal)x.Quantity * decimal.Parse(x.CostPrice.ToString()));
+                            this.InventoryValue += list.Where(x => x.Quantity > 0 && x.UnitId == (int)Enums.SupportedUnits.Weight).Sum(x => (decimal)x.Quantity * (decimal.Parse(x.CostPrice.ToString()) / 1000));
                         }
                         catch (Exception ex)
                         {

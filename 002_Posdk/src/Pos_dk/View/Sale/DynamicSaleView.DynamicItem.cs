@@ -150,7 +150,7 @@ namespace Pos_dk.View.Sale
             int qty = TryParse.ReturnIntFromText(tbInput.Text);
             if (qty == 0) qty = 1;
 
-            decimal unit = item.UnitId == 2 ? 1000 : 1;
+            decimal unit = item.UnitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
 
             if (Customer?.SelectedPriceLevel?.Id == 0 && TryParse.ReturnDecimalFromText(item.Price) == 0 ||
                 Customer?.SelectedPriceLevel?.Id == 1 && TryParse.ReturnDecimalFromText(item.SpecialPrice1) == 0 ||

@@ -974,7 +974,7 @@ namespace Pos_dk.View.Sale
         private SaleLineModel SetItemPrice(SaleLineModel line, string stringPrice)
         {
 
-            decimal factor = line.UnitId == 2 ? 1000 : 1;
+            decimal factor = line.UnitId == (int)SupportedUnits.Weight ? 1000 : 1;
 
             decimal priceValue = TryParse.ReturnDecimalFromText(stringPrice);
 

@@ -482,7 +482,7 @@ namespace Pos_dk.View.Sale
             else
                 item = await _getData.ItemByIdentityAsync(itemNumber);
 
-            if (item.UnitId == 2)
+            if (item.UnitId == (int)Enums.SupportedUnits.Weight)
             {
                 Quantity = 0;
                 if (qty == 0 && ItemQuantity > 0) 
@@ -517,14 +517,14 @@ namespace Pos_dk.View.Sale
             }
 
             Barcode = item.Stregkode;
-            decimal timesValue = item.UnitId == 2 ? 1000 : 1;
+            decimal timesValue = item.UnitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
             SaleLineModel saleLine = new SaleLineModel(item);
             Amount = (double)(Helper.TryParse.ReturnDecimalFromText(item.Price) * qty);
             ItemName = item.DescriptionOrModelNo;
             ItemPrice = (double)(Helper.TryParse.ReturnDecimalFromText(item.Price) * timesValue);
             ItemUnitId = item.UnitId;
             ItemNumber = item.ItemNumber;
-            UnitName = item.UnitId == 2 ? "kg" : item.UnitName;
+            UnitName = item.UnitId == (int)Enums.SupportedUnits.Weight ? "kg" : item.UnitName;
             SaleItemsList.Add(new SaleLineModel
             {
                 Quantity = qty,
@@ -546,7 +546,7 @@ namespace Pos_dk.View.Sale
                     var quantityOffers = 0;
                     var remainQuantity = 0;
                     double newPrice = 0;
-                    if (item.UnitId == 2)
+                    if (item.UnitId == (int)Enums.SupportedUnits.Weight)
                     {
                         quantityOffers = qty;
                         newPrice = quantityOffers * (OfferPrice / offer.Quantity);
@@ -627,7 +627,7 @@ namespace Pos_dk.View.Sale
             if (ItemQuantity < 1 && Quantity < 1)
                 return;
             var _barcode = "";
-            if (ItemUnitId != 2)
+            if (ItemUnitId != (int)Enums.SupportedUnits.Weight)
             {
                 _barcode = Quantity.ToString() + "*" + ItemNumber.ToString();
                 if (Amount > 0 && Quantity > 0 && ItemPrice > 0)

@@ -284,7 +284,7 @@ namespace Pos_dk.View.Item.Label
                     Item.Beskrivelse = item.DescriptionOrModelNo;
                     DrowBarecode();
                     decimal Price = 0;
-                    if (item.UnitId == 2)//KG
+                    if (item.UnitId == (int)Enums.SupportedUnits.Weight)//KG
                     {
                         if (item.BarcodeTypeId > 1 && (item.Weight is int w && w > 0))//price is per 100 gram
                         {
