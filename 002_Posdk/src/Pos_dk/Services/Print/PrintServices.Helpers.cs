@@ -169,7 +169,7 @@ namespace Pos_dk.Services.Print
 
         static List<SaleLineModel> MergeLinesForPrint(List<SaleLineModel> lines)
         {
-            return lines.OrderBy(x => x.Id).GroupBy(x => new { x.ItemNumber, x.DecimalPriceAsIs, x.IsOffer, x.UnitId, modId = x.ItemNumber == 104 ? x.Id :0 }) // modifier lines are not merged, so we need to include the line id in the group key
+            return lines.OrderBy(x => x.Id).GroupBy(x => new { x.ItemNumber, x.DecimalPriceAsIs, x.IsOffer, x.UnitId, modId = x.ItemNumber == (int)Enums.SupportedSaleItems.GiftCard ? x.Id :0 }) // modifier lines are not merged, so we need to include the line id in the group key
                                                         .Select(g =>
                                                         {
                                                             var first = g.First();

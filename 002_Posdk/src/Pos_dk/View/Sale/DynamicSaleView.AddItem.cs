@@ -312,7 +312,7 @@ namespace Pos_dk.View.Sale
         {
             foreach (var itembl1 in SaleItemsList)
             {
-                if (itembl1.ItemNumber != 104)
+                if (itembl1.ItemNumber != (int)Enums.SupportedSaleItems.GiftCard)
                 {
                     decimal _price = new decimal();
                     if (IsExportInvoice == true || itembl1.ItemNumber == 102)
@@ -339,7 +339,7 @@ namespace Pos_dk.View.Sale
             decimal _price = new decimal();
             foreach (var itembl in SaleItemsList)
             {
-                if (itembl.ItemNumber != 104 && itembl.ItemNumber != 102 && itembl.ItemNumber != 103)
+                if (itembl.ItemNumber != (int)Enums.SupportedSaleItems.GiftCard && itembl.ItemNumber != 102 && itembl.ItemNumber != 103)
                 {
                     // Apply special price level if any
                     switch (specialPriceLevl)
@@ -450,7 +450,7 @@ namespace Pos_dk.View.Sale
                         return;
                 }
 
-                if (_copySaleLineModel.ItemNumber == 104)
+                if (_copySaleLineModel.ItemNumber == (int)Enums.SupportedSaleItems.GiftCard)
                     if (SaleItemsList.Any(x => x.Kommentar == item.Kommentar))
                     {
                         new MessageBoxCustom("Gift card already added to basket.", MessageType.Warning,
@@ -674,7 +674,7 @@ namespace Pos_dk.View.Sale
                         return null;
                 }
 
-                if (_copySaleLineModel.ItemNumber == 104)
+                if (_copySaleLineModel.ItemNumber == (int)Enums.SupportedSaleItems.GiftCard)
                     if (SaleItemsList.Any(x => x.Kommentar == item.Kommentar))
                     {
                         new MessageBoxCustom("Gift card already added to basket.", MessageType.Warning,

@@ -143,7 +143,7 @@ namespace Pos_dk.View.Sale
 
                 // PosPlus lines Gavekort Lines (gavekort should not be in posplus database but they put it there)
 
-                foreach (SaleLineModel invoiceLine in saleLines.Where(x => x.ItemNumber == 104))
+                foreach (SaleLineModel invoiceLine in saleLines.Where(x => x.ItemNumber == (int)SupportedSaleItems.GiftCard))
                 {
                     await _addData.GiftCardLineAsync(_invoiceId, invoiceLine.TotalPriceWithTax, invoiceLine.Kommentar);
                 }
