@@ -54,7 +54,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             });
             if (GlobalInfo.ActivePayments.Any((PaymentModel x) => !x.IsRevenue && x.Id == paymentWin.PaymentResult.Id))
             {
-                if (SaleItemsList.Any((SaleLineModel X) => X.ItemNumber == 105))
+                if (SaleItemsList.Any((SaleLineModel X) => X.ItemNumber == (int)Enums.SupportedSaleItems.GiftCardPayment))
                 {
                     MessageBoxCustom infoMessageBoxCustom = new("Only one Gift card can be used in each invoice.", MessageType.Error, MessageButtons.Ok);
                     infoMessageBoxCustom.ShowDialog();
@@ -132,7 +132,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
                 });
                 if (GlobalInfo.ActivePayments.Any((PaymentModel x) => !x.IsRevenue && x.Id == paymentWin.PaymentResult.Id))
                 {
-                    if (SaleItemsList.Any((SaleLineModel X) => X.ItemNumber == 105))
+                    if (SaleItemsList.Any((SaleLineModel X) => X.ItemNumber == (int)Enums.SupportedSaleItems.GiftCardPayment))
                     {
                         MessageBoxCustom infoMessageBoxCustom = new("Only one Gift card can be used in each invoice.", MessageType.Error, MessageButtons.Ok);
                         infoMessageBoxCustom.ShowDialog();
@@ -219,7 +219,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
 
             if (GlobalInfo.ActivePayments.Any((PaymentModel x) => !x.IsRevenue && x.Id == paymentWin.PaymentResult.Id))
             {
-                if (SaleItemsList.Any((SaleLineModel X) => X.ItemNumber == 105))
+                if (SaleItemsList.Any((SaleLineModel X) => X.ItemNumber == (int)Enums.SupportedSaleItems.GiftCardPayment))
                 {
                     MessageBoxCustom infoMessageBoxCustom = new("Only one Gift card can be used in each invoice.", MessageType.Error, MessageButtons.Ok);
                     infoMessageBoxCustom.ShowDialog();

@@ -81,7 +81,7 @@ namespace Pos_dk.View.Sale
                     needToSendToKitchen = true;
                 }
 
-                if (saleLines.Any(x => x.ItemNumber == 105))
+                if (saleLines.Any(x => x.ItemNumber == (int)SupportedSaleItems.GiftCardPayment))
                 {
                     var externalPayments = GlobalInfo.ActivePayments.Where(x => x.IsExternalGiftCard).ToList();
 
@@ -148,7 +148,7 @@ namespace Pos_dk.View.Sale
                     await _addData.GiftCardLineAsync(_invoiceId, invoiceLine.TotalPriceWithTax, invoiceLine.Kommentar);
                 }
 
-                foreach (SaleLineModel invoiceLine in saleLines.Where(x => x.ItemNumber == 105))
+                foreach (SaleLineModel invoiceLine in saleLines.Where(x => x.ItemNumber == (int)SupportedSaleItems.GiftCardPayment))
                 {
                     await _addData.GiftCardLineAsync(_invoiceId, invoiceLine.TotalPriceWithTax, invoiceLine.Kommentar);
                 }
