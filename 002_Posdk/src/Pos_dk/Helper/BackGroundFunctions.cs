@@ -354,7 +354,7 @@ namespace Pos_dk.Helper
                 GlobalInfo.AccountantSentEmaiOptions = await _getData.AccountantSentEmaiOptionsAsync();
                 var swedishAccountentService = new SwedishAccountingReportService();
                 var danishAccountentService = new DanishAccountingReportService();
-                if (GlobalInfo.CompanyInfo.CountryId == 2)
+                if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
                 {
                     if (GlobalInfo.AccountantDataOptions.Any(x => x.IsSelected && x.Id == 1))
                     {

@@ -24,7 +24,7 @@ namespace Pos_dk.Services.PosPlus
         public PosPlusApi()
         {
             //Only used in sweden
-            if (Helper.GlobalInfo.CompanyInfo.CountryId != 2 || !Helper.GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+            if (Helper.GlobalInfo.CompanyInfo.CountryId != (int)Enums.SupportedCountries.Sweden || !Helper.GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
                 return;
 
             _addData = new AddData();

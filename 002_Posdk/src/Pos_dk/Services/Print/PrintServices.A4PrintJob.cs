@@ -89,7 +89,7 @@ namespace Pos_dk.Services.Print
                 e.Graphics.DrawString(data.CompanyInfo.CompanyEmail, font, Brushes.Black, leftColumnX, topY + lineHeight * 7);
                 e.Graphics.DrawString(data.CompanyInfo.Banknavn + "  " + data.CompanyInfo.Regnr + "  " + data.CompanyInfo.Kontonr, font, Brushes.Black, leftColumnX, topY + lineHeight * 8);
 
-                if (GlobalInfo.CompanyInfo.CountryId == 2)
+                if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
                 {
                     e.Graphics.DrawString("Kassa ID.: " + GlobalInfo.PosPlusBaseInfo.CashRegisterName, font, Brushes.Black, leftColumnX, topY + lineHeight * 9);
                 }
@@ -98,7 +98,7 @@ namespace Pos_dk.Services.Print
                     e.Graphics.DrawString("Kasse ID.: " + GlobalInfo.EvmeBexPosLicense, font, Brushes.Black, leftColumnX, topY + lineHeight * 9);
                 }
 
-                if (GlobalInfo.CompanyInfo.CountryId == 2)
+                if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
                 {
                     e.Graphics.DrawString(GlobalInfo.CountryLanguage["ReceiptNumber"]?.ToString() + ".: " + data.Header.ReceiptNumber.ToString(), font, Brushes.Black, rightColumnX, topY + lineHeight * 9);
                     e.Graphics.DrawString("controlUnitSerial: " + GlobalInfo.PosPlusBaseInfo.ControlUnitSerial, font, Brushes.Black, leftColumnX, topY + lineHeight * 10);

@@ -231,7 +231,7 @@ namespace Pos_dk.View.Sale
                     }
                 };
 
-                if (GlobalInfo.CompanyInfo.CountryId == 2 && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+                if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
                 {
                     _posPlusApi = new PosPlusApi();
                 }

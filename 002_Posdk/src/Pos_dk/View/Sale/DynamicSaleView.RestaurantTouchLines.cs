@@ -53,7 +53,7 @@ namespace Pos_dk.View.Sale
         {
             try
             {
-                if (GlobalInfo.CompanyInfo.CountryId != 2)
+                if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden)
                     return;
 
                 var tax12 = GlobalInfo.Taxs.FirstOrDefault(x => x.Percent == 12);
