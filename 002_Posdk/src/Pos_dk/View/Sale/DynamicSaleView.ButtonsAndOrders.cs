@@ -39,7 +39,7 @@ namespace Pos_dk.View.Sale
 
         public async Task StartNewUserAsync()
         {
-            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 5))
+            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)SupportedUserFunctions.XReport))
             {
                 btnPrintX.Visibility = Visibility.Collapsed;
             }

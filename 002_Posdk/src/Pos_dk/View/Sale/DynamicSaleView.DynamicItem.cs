@@ -205,7 +205,7 @@ namespace Pos_dk.View.Sale
                             itemQtyAndPrice[1] = (operSign * (TryParse.Return2DecimalFromText(itemQtyAndPrice[1]) * (1 + (item.TaxPercent / 100)))).ToString();
                         if (TryParse.Return2DecimalFromText(itemQtyAndPrice[1]) != 0)
                         {
-                            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 2))
+                            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)Enums.SupportedUserFunctions.ChangePriceOnSale))
                             {
                                 new MessageBoxCustom("You do not have permission to change price _", MessageType.Warning,
                                     MessageButtons.Ok).ShowDialog();
@@ -219,7 +219,7 @@ namespace Pos_dk.View.Sale
                     {
                         if (TryParse.Return2DecimalFromText(tbInput.Text) > 0)
                         {
-                            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 2))
+                            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)Enums.SupportedUserFunctions.ChangePriceOnSale))
                             {
                                 new MessageBoxCustom("You do not have permission to change price _", MessageType.Warning,
                                     MessageButtons.Ok).ShowDialog();

@@ -1039,7 +1039,7 @@ namespace Pos_dk.View.Sale
         {
             try
             {
-                if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 1))
+                if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)SupportedUserFunctions.DeleteOrder))
                 {
                     new MessageBoxCustom("You do not have permission to delete order", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                     return;
@@ -1153,7 +1153,7 @@ namespace Pos_dk.View.Sale
         {
             try
             {
-                if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 1))
+                if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)SupportedUserFunctions.DeleteOrder))
                 {
                     new MessageBoxCustom("You do not have permission to delete order", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                     return;
