@@ -94,7 +94,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             PayDegital(GlobalInfo.ComputerPayments.FirstOrDefault().PaymentId);
         }
 
-        if (GlobalInfo.CompanyInfo.Computer.IsAutoStartSaleInDigitalPayment && DankortProperty > 0m && ((GlobalInfo.CompanyInfo.TerminalId == 5 && (PaymentId == 1 || PaymentId == 4 || PaymentId == 12 || PaymentId == 23)) || ((PaymentId == 2 || PaymentId == 10 || PaymentId == 13) && DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == PaymentId)?.IsInternalPayment == true)))
+        if (GlobalInfo.CompanyInfo.Computer.IsAutoStartSaleInDigitalPayment && DankortProperty > 0m && ((GlobalInfo.CompanyInfo.TerminalId == 5 && (PaymentId == (int)Common.SupportedPayments.DankortDenmark || PaymentId == (int)Common.SupportedPayments.DankortGermany || PaymentId == (int)Common.SupportedPayments.DankortSweden || PaymentId == (int)Common.SupportedPayments.DankortNetherland)) || ((PaymentId == (int)Common.SupportedPayments.MobilePayDenmark || PaymentId == (int)Common.SupportedPayments.MobilePayWeb || PaymentId == (int)Common.SupportedPayments.MobilePaySweden) && DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == PaymentId)?.IsInternalPayment == true)))
         {
             BtnSale_Click(null, null);
         }
@@ -177,7 +177,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             PayDegital(GlobalInfo.ComputerPayments.FirstOrDefault().PaymentId);
         }
 
-        if (GlobalInfo.CompanyInfo.Computer.IsAutoStartSaleInDigitalPayment && DankortProperty > 0m && ((GlobalInfo.CompanyInfo.TerminalId == 5 && PaymentId is 1 or 4 or 12) || ((PaymentId == 2 || PaymentId == 10 || PaymentId == 13) && DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == PaymentId)?.IsInternalPayment == true)))
+        if (GlobalInfo.CompanyInfo.Computer.IsAutoStartSaleInDigitalPayment && DankortProperty > 0m && ((GlobalInfo.CompanyInfo.TerminalId == 5 && PaymentId is (int)Common.SupportedPayments.DankortDenmark or (int)Common.SupportedPayments.DankortGermany or (int)Common.SupportedPayments.DankortSweden) || ((PaymentId == (int)Common.SupportedPayments.MobilePayDenmark || PaymentId == (int)Common.SupportedPayments.MobilePayWeb || PaymentId == (int)Common.SupportedPayments.MobilePaySweden) && DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == PaymentId)?.IsInternalPayment == true)))
         {
             BtnSale_Click(null, null);
         }
@@ -261,7 +261,7 @@ public partial class DynamicSaleView : UserControl, INotifyPropertyChanged
             PayDegital(filteredPayments.FirstOrDefault().PaymentId);
         }
 
-        if (GlobalInfo.CompanyInfo.Computer.IsAutoStartSaleInDigitalPayment && DankortProperty > 0m && ((GlobalInfo.CompanyInfo.TerminalId == 5 && PaymentId is 1 or 4 or 12) || ((PaymentId == 2 || PaymentId == 10 || PaymentId == 13) && DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == PaymentId)?.IsInternalPayment == true)))
+        if (GlobalInfo.CompanyInfo.Computer.IsAutoStartSaleInDigitalPayment && DankortProperty > 0m && ((GlobalInfo.CompanyInfo.TerminalId == 5 && PaymentId is (int)Common.SupportedPayments.DankortDenmark or (int)Common.SupportedPayments.DankortGermany or (int)Common.SupportedPayments.DankortSweden) || ((PaymentId == (int)Common.SupportedPayments.MobilePayDenmark || PaymentId == (int)Common.SupportedPayments.MobilePayWeb || PaymentId == (int)Common.SupportedPayments.MobilePaySweden) && DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == PaymentId)?.IsInternalPayment == true)))
         {
             BtnSale_Click(null, null);
         }

@@ -86,16 +86,16 @@ namespace Pos_dk.View.Sale
 								cashPaymentFailed = true;
 							}
 						}
-						isCompletedPaymentWithCard = (this.PaymentId == 2 || this.PaymentId == 10 || this.PaymentId == 13);
+						isCompletedPaymentWithCard = (this.PaymentId == (int)Common.SupportedPayments.MobilePayDenmark || this.PaymentId == (int)Common.SupportedPayments.MobilePayWeb || this.PaymentId == (int)Common.SupportedPayments.MobilePaySweden);
 						if (isCompletedPaymentWithCard && this.DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && (GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == this.PaymentId))?.IsInternalPayment == true)
 						{
-							if (this.PaymentId == 2)
+							if (this.PaymentId == (int)Common.SupportedPayments.MobilePayDenmark)
 							{
 								await this.PayWithMobilePayQR(this.DankortProperty);
 							}
 							else
 							{
-								if (this.PaymentId == 10)
+								if (this.PaymentId == (int)Common.SupportedPayments.MobilePayWeb)
 								{
 									await this.PayWithMobilePayWebRedirect(this.DankortProperty);
 								}
@@ -103,7 +103,7 @@ namespace Pos_dk.View.Sale
 						}
 						else
 						{
-							isCompletedPaymentWithCard = (this.PaymentId == 1 || this.PaymentId == 4 || this.PaymentId == 5 || this.PaymentId == 12 || this.PaymentId == 23 || (this.PaymentId == GlobalInfo.PaymentFlatPayId && GlobalInfo.PaymentFlatPayId > 0));
+							isCompletedPaymentWithCard = (this.PaymentId == (int)Common.SupportedPayments.DankortDenmark || this.PaymentId == (int)Common.SupportedPayments.DankortGermany || this.PaymentId == (int)Common.SupportedPayments.DankortFinland || this.PaymentId == (int)Common.SupportedPayments.DankortSweden || this.PaymentId == (int)Common.SupportedPayments.DankortNetherland || (this.PaymentId == GlobalInfo.PaymentFlatPayId && GlobalInfo.PaymentFlatPayId > 0));
 							if (isCompletedPaymentWithCard && this.DankortProperty != 0m && GlobalInfo.CompanyInfo.Computer.TerminalId > 0 && GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == this.PaymentId)?.IsInternalPayment == true)
 							{
 								if (GlobalInfo.CompanyInfo.TerminalId == 2)
