@@ -1046,7 +1046,7 @@ namespace Pos_dk.View.Item
                     };
 
                     dbChildItems = await _getData.ItemParentChildAsync(item.Id);
-                    ItemParentChilds.AddRange(dbChildItems.Select(x => (ItemParentChildModel)x.Clone()));
+                    ItemParentChilds.AddRange(dbChildItems.Select(x => x.Clone()));
                     await _addData.EventAsync(eventModel);
                 }
                 else

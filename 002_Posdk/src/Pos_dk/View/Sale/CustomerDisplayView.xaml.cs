@@ -76,7 +76,7 @@ namespace Pos_dk.View.Sale
         }
         public void CalculateTotalAmount()
         {
-            TotalAmount = globalFunctions.ShowAmount((decimal)SaleItemsList
+            TotalAmount = globalFunctions.ShowAmount(SaleItemsList
                 .Where(x => x.IsItemIncluded == true).Sum(x => x.TotalPriceWithTax), true);
         }
 

@@ -49,7 +49,7 @@ namespace Pos_dk.View.Sale
         }
         else
         {
-          sumSelectedItem = SaleItemsList.Sum(x => (Decimal)x.TotalPriceAsIs);
+          sumSelectedItem = SaleItemsList.Sum(x => x.TotalPriceAsIs);
         }
 
 
@@ -109,7 +109,7 @@ namespace Pos_dk.View.Sale
         }
         else
         {
-          selectedItemPrice = SaleItemsList.Sum(x => (Decimal)x.TotalPriceAsIs);
+          selectedItemPrice = SaleItemsList.Sum(x => x.TotalPriceAsIs);
         }
 
 
@@ -397,7 +397,7 @@ namespace Pos_dk.View.Sale
         decimal tax = 0;
         if (!this.IsExportInvoice)
         {
-          tax = SaleItemsList.Where(x => x.IsItemIncluded).Sum(x => (Decimal)x.TotalTaxValue).Return2DecimalFromDecimal();
+          tax = SaleItemsList.Where(x => x.IsItemIncluded).Sum(x => x.TotalTaxValue).Return2DecimalFromDecimal();
         }
 
         TextBoxMoms.Text = gf.ShowAmount(tax, false);

@@ -47,7 +47,7 @@ namespace Pos_dk.View.Sale
             if (!GlobalInfo.CompanyInfo.Computer.IsEnableEditItemInSaleWindow) return;
 
             var item = parameter as Pos_dk.View.HelperView.Restaurant.MenuNodeVmCopy;
-            await ShowEditItemOverlayAsync("", (int)item.ItemId);
+            await ShowEditItemOverlayAsync("", item.ItemId);
             await DrawTouchLinesRestaurant(touchHeaderId); // Now await
         }
         private async void OnLongPressNotRestaurant(object parameter)
@@ -139,7 +139,7 @@ namespace Pos_dk.View.Sale
                 if (i < source.Count)
                 {
                     FilteredMenuItems[i].UpdateFrom(source[i]);
-                    FilteredMenuItems[i].IsSelected = _selectedEditItemIds.Contains((int)source[i].ItemId);
+                    FilteredMenuItems[i].IsSelected = _selectedEditItemIds.Contains(source[i].ItemId);
                     FilteredMenuItems[i].ItemVisibility = Visibility.Visible;
                 }
                 else
@@ -430,7 +430,7 @@ namespace Pos_dk.View.Sale
                     try
                     {
                         //continue as is
-                        var groupList = await _getData.ItemParentChildAsync((int)node.ItemId);
+                        var groupList = await _getData.ItemParentChildAsync(node.ItemId);
                         if (groupList.Count > 0)
                         {
                             // Push the current state so we can go back
@@ -443,7 +443,7 @@ namespace Pos_dk.View.Sale
                                     Items = _currentLevel.Items.Select(vm => vm.Clone()).ToList()
                                 });
                             // Draw the next level
-                            await DrawTouchLineRestaurantAsync(0, (int)node.ItemId, false, node.Title);
+                            await DrawTouchLineRestaurantAsync(0, node.ItemId, false, node.Title);
                         }
                         else if (node.GroupId < 0)
                         {
@@ -519,7 +519,7 @@ namespace Pos_dk.View.Sale
                 var subtitle = BuildSubtitlePath(node.Title);
                 var parentIds = BuildParentIdsPath();
 
-                var itemModel = await _getData.ItemByIdAsync((int)node.ItemId);
+                var itemModel = await _getData.ItemByIdAsync(node.ItemId);
 
                 itemModel.DescriptionOrModelNo = node.Title;
 
