@@ -382,7 +382,7 @@ namespace Pos_dk.View.Sale
 
                         await dbconnection.SaveTableOrder(TableDictionart[destinationId], SaleItemsList.ToList(), GlobalInfo.CountryLanguage["SavedAttachment"] ?? "Order");
                         SaleItemsList.Clear();
-                        btn.Background = (System.Windows.Media.Brush)System.Windows.Media.Brushes.Red;
+                        btn.Background = System.Windows.Media.Brushes.Red;
 
                     }
                     else if (btn.Name == "bt" + btnSourceId.ToString())

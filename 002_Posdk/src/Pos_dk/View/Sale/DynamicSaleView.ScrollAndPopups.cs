@@ -646,7 +646,7 @@ namespace Pos_dk.View.Sale
             {
                 isDragging = true;
                 clickPosition = e.GetPosition(MainCanvas);
-                ((System.Windows.UIElement)card).CaptureMouse();
+                card.CaptureMouse();
             }
         }
         #endregion
