@@ -1154,8 +1154,7 @@ namespace Pos_dk.View
                                     var displayName = subKey?.GetValue("DisplayName") as string;
                                     if (displayName == productName)
                                     {
-                                        var version = subKey.GetValue("DisplayVersion") as string;
-                                        return version;
+                                        return subKey.GetValue("DisplayVersion") as string;
                                     }
                                 }
                             }

@@ -562,8 +562,7 @@ namespace Pos_dk.View.Sale
             OverlayHost.Children.Add(_itemEditViewOverlay);
             OverlayHost.Visibility = Visibility.Visible;
 
-            var result = await _editOverlayTcs.Task;
-            return result;
+            return await _editOverlayTcs.Task;
         }
         private void CloseEditOverlay(bool saved)
         {

@@ -425,8 +425,7 @@ namespace Pos_dk.View.Sale
 			factory.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("."));
 			factory.SetValue(TextBlock.TextWrappingProperty, TextWrapping.Wrap);
 
-			var template = new DataTemplate { VisualTree = factory };
-			return template;
+			return new DataTemplate { VisualTree = factory };
 		}
 
 		private async void CompleteOrder_Click(object sender, RoutedEventArgs e)
