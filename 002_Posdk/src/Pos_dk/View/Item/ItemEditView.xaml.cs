@@ -909,7 +909,7 @@ namespace Pos_dk.View.Item
                     Item.Kommontar = localItem.Kommontar;
                     int multiplyer = 1;
 
-                    if (localItem.UnitId == 2)
+                    if (localItem.UnitId == (int)SupportedUnits.Weight)
                     {
                         multiplyer = 1000;
                     }

@@ -211,7 +211,7 @@ namespace Pos_dk.View.Sale
 
           var discountLine = new SaleLineModel(discountItem);
 
-          if (item.UnitId != 2)
+          if (item.UnitId != (int)SupportedUnits.Weight)
           {
             quantity = item.Quantity;
           }
@@ -287,7 +287,7 @@ namespace Pos_dk.View.Sale
             continue;
           }
 
-          if (item.UnitId == 2)
+          if (item.UnitId == (int)SupportedUnits.Weight)
           {
             newPrice = newPrice / 1000;
           }
@@ -314,7 +314,7 @@ namespace Pos_dk.View.Sale
           discountItem.DescriptionOrModelNo = discountItem.DescriptionOrModelNo + " (%" + TryParse.NumberFormat(percent) + ")";
           var discountLine = new SaleLineModel(discountItem);
 
-          if (item.UnitId != 2)
+          if (item.UnitId != (int)SupportedUnits.Weight)
           {
             quantity = item.Quantity;
           }
@@ -378,8 +378,8 @@ namespace Pos_dk.View.Sale
     {
       try
       {
-        int quantity = SaleItemsList.Where(x => x.UnitId != 2 && decimal.Parse(x.PriceAsIs) > 0 && x.IsItemIncluded).Sum(x => x.Quantity);
-        quantity += SaleItemsList.Where(x => x.UnitId == 2 && decimal.Parse(x.PriceAsIs) > 0 && x.IsItemIncluded).Count();
+        int quantity = SaleItemsList.Where(x => x.UnitId != (int)SupportedUnits.Weight && decimal.Parse(x.PriceAsIs) > 0 && x.IsItemIncluded).Sum(x => x.Quantity);
+        quantity += SaleItemsList.Where(x => x.UnitId == (int)SupportedUnits.Weight && decimal.Parse(x.PriceAsIs) > 0 && x.IsItemIncluded).Count();
         TextBlockItemsCount.Text = quantity.ToString();
       }
       catch (Exception ex)

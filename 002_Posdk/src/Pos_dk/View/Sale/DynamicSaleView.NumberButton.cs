@@ -32,7 +32,7 @@ namespace Pos_dk.View.Sale
             if (multiplyQty == 0) multiplyQty = 1;
 
             var item = await _getData.ItemByIdAsync(id);
-            decimal unitName = item.UnitId == 2 ? 1000 : 1;
+            decimal unitName = item.UnitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
 
 
             if (Customer?.SelectedPriceLevel?.Id == 0 && TryParse.ReturnDecimalFromText(item.Price) == decimal.Zero

@@ -192,7 +192,7 @@ namespace Pos_dk.View.Sale
             {
                 string priceP = tbInput.Text;
                 SaleLineModel line = SaleItemsList.Last(x => x.IsOffer == false);
-                if (string.IsNullOrWhiteSpace(priceP) && line.UnitId == 2)
+                if (string.IsNullOrWhiteSpace(priceP) && line.UnitId == (int)Enums.SupportedUnits.Weight)
                 {
                     new MessageBoxCustom("Error, cannot copy scle item", MessageType.Error, MessageButtons.Ok).ShowDialog();
                     return;
@@ -206,7 +206,7 @@ namespace Pos_dk.View.Sale
                         new MessageBoxCustom("You do not have permission to change price _", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                         return;
                     }
-                    if (line.UnitId == 2)
+                    if (line.UnitId == (int)Enums.SupportedUnits.Weight)
                     {
                         priceP = (TryParse.Return2DecimalFromText(priceP) / 1000).ToString();
                     }
@@ -223,7 +223,7 @@ namespace Pos_dk.View.Sale
                     {
                         split[1] = (TryParse.Return2DecimalFromText(split[1]) * ((decimal)1 + (line.TaxPercent / 100))).ToString() ?? "";
                     }
-                    if (line.UnitId == 2)
+                    if (line.UnitId == (int)Enums.SupportedUnits.Weight)
                     {
                         split[1] = (TryParse.Return2DecimalFromText(split[1]) / 1000).ToString();
                     }
@@ -233,7 +233,7 @@ namespace Pos_dk.View.Sale
                     }
                     else
                     {
-                        if (line.UnitId == 2)
+                        if (line.UnitId == (int)Enums.SupportedUnits.Weight)
                         {
                             line = SetItemPrice(line, (TryParse.Return2DecimalFromText(line.PriceAsIs) / 1000).ToString());
                         }
@@ -261,7 +261,7 @@ namespace Pos_dk.View.Sale
             {
                 string priceP = tbInput.Text;
                 SaleLineModel line = SaleItemsList.Last(x => x.IsOffer == false);
-                if (string.IsNullOrWhiteSpace(priceP) && line.UnitId == 2)
+                if (string.IsNullOrWhiteSpace(priceP) && line.UnitId == (int)Enums.SupportedUnits.Weight)
                 {
                     new MessageBoxCustom("Error, cannot copy scle item", MessageType.Error, MessageButtons.Ok).ShowDialog();
                     return;
@@ -276,7 +276,7 @@ namespace Pos_dk.View.Sale
                         new MessageBoxCustom("You do not have permission to change price _", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                         return;
                     }
-                    if (main.UnitId == 2)
+                    if (main.UnitId == (int)Enums.SupportedUnits.Weight)
                     {
                         priceP = (TryParse.Return2DecimalFromText(priceP) / 1000).ToString();
                     }
@@ -294,7 +294,7 @@ namespace Pos_dk.View.Sale
                     {
                         split[1] = (TryParse.Return2DecimalFromText(split[1]) * ((decimal)1 + (main.TaxPercent / 100))).ToString() ?? "";
                     }
-                    if (main.UnitId == 2)
+                    if (main.UnitId == (int)Enums.SupportedUnits.Weight)
                     {
                         split[1] = (TryParse.Return2DecimalFromText(split[1]) / 1000).ToString();
                     }
@@ -304,7 +304,7 @@ namespace Pos_dk.View.Sale
                     }
                     else
                     {
-                        if (main.UnitId == 2)
+                        if (main.UnitId == (int)Enums.SupportedUnits.Weight)
                         {
                             main = SetItemPrice(main, (TryParse.Return2DecimalFromText(main.PriceAsIs) / 1000).ToString());
                         }

@@ -453,7 +453,7 @@ namespace Pos_dk.View.Sale
                         else
                         {
                             decimal price = 0;
-                            if (node.UnitId == 2)
+                            if (node.UnitId == (int)Enums.SupportedUnits.Weight)
                                 price = (node.Price / 1000);
                             else
                                 price = node.Price;
@@ -526,7 +526,7 @@ namespace Pos_dk.View.Sale
                 if (node.Price == 0)
                     itemModel.Price = price.ToString() ?? "";
                 else
-                    itemModel.Price = (node.UnitId == 2 ? (node.Price / 1000).ToString() : node.Price.ToString()) ?? "";
+                    itemModel.Price = (node.UnitId == (int)Enums.SupportedUnits.Weight ? (node.Price / 1000).ToString() : node.Price.ToString()) ?? "";
 
                 var quantity = node.Quantity > 1 ? node.Quantity : 1;
                 if (tbInput.Text.Trim().EndsWith("*"))

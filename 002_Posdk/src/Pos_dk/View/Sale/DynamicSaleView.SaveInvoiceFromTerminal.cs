@@ -460,7 +460,7 @@ namespace Pos_dk.View.Sale
                 Quantity = 1,
                 Description = DiversItem.Modelnr,
                 IsItemIncluded = true,
-                UnitId = 1,
+                UnitId = (int)SupportedUnits.Piece,
                 TaxId = GlobalInfo.Taxs.FirstOrDefault(x => x.DefaultTax).Id,
                 ItemNumber = DiversItem.ItemNumber
             };

@@ -387,7 +387,7 @@ namespace Pos_dk.View.Sale
                         string price = GlobalInfo.CompanyInfo.Computer.Tax
                             ? SelectedItem.PriceAsIs
                             : AddTaxToAmount(SelectedItem.TaxPercent, TryParse.ReturnDecimalFromText(SelectedItem.PriceAsIs)).ToString();
-                        if (SelectedItem.UnitId == 2)
+                        if (SelectedItem.UnitId == (int)SupportedUnits.Weight)
                             price = (TryParse.Return2DecimalFromText(price) / 1000m).ToString();
                         _isInternalUpdate = true;
                         try
@@ -410,7 +410,7 @@ namespace Pos_dk.View.Sale
                     string price = GlobalInfo.CompanyInfo.Computer.Tax
                         ? SelectedItem.PriceAsIs
                         : AddTaxToAmount(SelectedItem.TaxPercent, TryParse.ReturnDecimalFromText(SelectedItem.PriceAsIs)).ToString();
-                    if (SelectedItem.UnitId == 2)
+                    if (SelectedItem.UnitId == (int)SupportedUnits.Weight)
                         price = (TryParse.Return2DecimalFromText(price) / 1000m).ToString();
                     _isInternalUpdate = true;
                     try
@@ -489,7 +489,7 @@ namespace Pos_dk.View.Sale
                         string price = GlobalInfo.CompanyInfo.Computer.Tax
                             ? SelectedItem.PriceAsIs
                             : AddTaxToAmount(SelectedItem.TaxPercent, TryParse.ReturnDecimalFromText(SelectedItem.PriceAsIs)).ToString();
-                        if (SelectedItem.UnitId == 2)
+                        if (SelectedItem.UnitId == (int)SupportedUnits.Weight)
                             price = (TryParse.Return2DecimalFromText(price) / 1000m).ToString();
                         SelectedItem = SetItemPrice(SelectedItem, price);
                         _selectedItem.PropertyChanged += ChildObjectValueChanged;
@@ -505,7 +505,7 @@ namespace Pos_dk.View.Sale
                     string price = GlobalInfo.CompanyInfo.Computer.Tax
                         ? SelectedItem.PriceAsIs
                         : AddTaxToAmount(SelectedItem.TaxPercent, TryParse.ReturnDecimalFromText(SelectedItem.PriceAsIs)).ToString();
-                    if (SelectedItem.UnitId == 2)
+                    if (SelectedItem.UnitId == (int)SupportedUnits.Weight)
                         price = (TryParse.Return2DecimalFromText(price) / 1000m).ToString();
                     SelectedItem = SetItemPrice(SelectedItem, price);
                     SelectedItem.PropertyChanged += ChildObjectValueChanged;

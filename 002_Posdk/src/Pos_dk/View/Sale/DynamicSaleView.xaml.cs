@@ -62,7 +62,7 @@ namespace Pos_dk.View.Sale
 
         private async Task<int> GetItemQuantity(int unitId, int qty)
         {
-            if (unitId == 2)
+            if (unitId == (int)SupportedUnits.Weight)
             {
                 if (GlobalInfo.CompanyInfo.SerialPortOfWeifgt.StartsWith("COM") && qty < 2)
                 {
@@ -231,7 +231,7 @@ namespace Pos_dk.View.Sale
 
         private SaleLineModel SetItemPrice(SaleLineModel line, string priceWithTax)
         {
-            var numberMultiplier = line.UnitId == 2 ? 1000 : 1;
+            var numberMultiplier = line.UnitId == (int)SupportedUnits.Weight ? 1000 : 1;
             var price = TryParse.ReturnDecimalFromText(priceWithTax);
 
             if (IsExportInvoice)

@@ -430,12 +430,12 @@ namespace Pos_dk.View.Sale
 
             if (args.PropertyName == "Quantity")
             {
-                SaleLines.Update(x => x.TotalPriceAsIs = x.UnitId == 2 ?
+                SaleLines.Update(x => x.TotalPriceAsIs = x.UnitId == (int)SupportedUnits.Weight ?
                     TryParse.Return2DecimalFromText(x.PriceAsIs) / 1000 * x.Quantity :
                     TryParse.Return2DecimalFromText(x.PriceAsIs) * x.Quantity);
 
                 SaleLines.Update(x => x.TotalPriceWithTax =
-                x.UnitId == 2 ? x.PriceWithTax / 1000 * x.Quantity : x.PriceWithTax * x.Quantity);
+                x.UnitId == (int)SupportedUnits.Weight ? x.PriceWithTax / 1000 * x.Quantity : x.PriceWithTax * x.Quantity);
                 GetPaymentDetails();
             }
         }

@@ -330,7 +330,7 @@ namespace Pos_dk.View.Item.Label
                 OfferText2 = "for";
                 quantity = off.Quantity;
             }
-            if (item.UnitId == 2)
+            if (item.UnitId == (int)Enums.SupportedUnits.Weight)
             {
                 
                 var priceDecimalCast = Helper.TryParse.ReturnDecimalFromText(item.Price) * 1000;

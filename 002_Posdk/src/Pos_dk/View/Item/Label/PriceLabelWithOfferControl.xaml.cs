@@ -332,7 +332,7 @@ namespace Pos_dk.View.Item.Label
                 qty = off.Quantity;
             }
 
-            if (item.UnitId == 2)
+            if (item.UnitId == (int)Enums.SupportedUnits.Weight)
             {
                 var itemweight = TryParse.ReturnDecimalFromText(item.Price) * 1000;
                 var finalweight = TryParse.Return2DecimalFromDecimal(itemweight);
