@@ -283,7 +283,7 @@ namespace Pos_dk.View
             // The certificate section is collapsed by default and shown only when the company's
             // CountryId is 1. The check reads the global company info as it stood when the view
             // was built.
-            if (GlobalInfo.CompanyInfo.CountryId == 1)
+            if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Denmark)
             {
                 Skat_Expander.Visibility = System.Windows.Visibility.Visible;
             }
@@ -2523,7 +2523,7 @@ namespace Pos_dk.View
                 gf.ApplyUserRightsToTabs(tabControl1, SupportedMenus.Setting);
                 // The control unit tab is shown only on one fixed machine name or when the
                 // company's CountryId is 2.
-                if (System.Environment.MachineName.ToLower() == "devuser" || GlobalInfo.CompanyInfo.CountryId == 2)
+                if (System.Environment.MachineName.ToLower() == "devuser" || GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden)
                 {
                     TabItemControlUnit.Visibility = Visibility.Visible;
                 }

@@ -436,11 +436,11 @@ namespace Pos_dk.View
         {
             switch (Pos_dk.Helper.GlobalInfo.CompanyInfo.CountryId)
             {
-                case 1:
+                case (int)SupportedCountries.Denmark:
                     return Languages.FirstOrDefault(x => x.Name == "Danish");
-                case 2:
+                case (int)SupportedCountries.Sweden:
                     return Languages.FirstOrDefault(x => x.Name == "Swedish");
-                case 3:
+                case (int)SupportedCountries.Germany:
                     return Languages.FirstOrDefault(x => x.Name == "German");
                 default:
                     return Languages.FirstOrDefault(x => x.Name == "English");

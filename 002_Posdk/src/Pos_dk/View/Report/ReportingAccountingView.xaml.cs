@@ -1019,7 +1019,7 @@ namespace Pos_dk.View.Report
                     reseiverEmailDialog.IsOpen = true;
 
 
-                    if (GlobalInfo.CompanyInfo.CountryId == 2)
+                    if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
                     {
                         var service = new Services.Accountant.SwedishAccountingReportService();
                         if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == 1))

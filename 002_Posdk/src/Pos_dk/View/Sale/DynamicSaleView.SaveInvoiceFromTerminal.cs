@@ -157,16 +157,16 @@ namespace Pos_dk.View.Sale
                     List<PaymentModel> list = await _getData.KasseAfstemningPaymentAsync(0, GlobalInfo.ComputerId, DateTime.Now);
                     int countryId = GlobalInfo.CompanyInfo.CountryId;
                     decimal totalNets = 0;
-                    if (countryId == 1)
+                    if (countryId == (int)SupportedCountries.Denmark)
                     {
                         totalNets = list.FirstOrDefault((PaymentModel x) => x.Id == 1).Amount;
                     }
-                    else if (countryId == 2)
+                    else if (countryId == (int)SupportedCountries.Sweden)
                     {
                         totalNets = list.FirstOrDefault((PaymentModel x) => x.Id == 12).Amount;
 
                     }
-                    else if (countryId == 3)
+                    else if (countryId == (int)SupportedCountries.Germany)
                     {
                         totalNets = list.FirstOrDefault((PaymentModel x) => x.Id == 4).Amount;
                     }

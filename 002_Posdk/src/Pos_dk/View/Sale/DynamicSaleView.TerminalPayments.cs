@@ -324,19 +324,19 @@ namespace Pos_dk.View.Sale
 
             switch (Pos_dk.Helper.GlobalInfo.CompanyInfo.CountryId)
             {
-                case 1:
+                case (int)Enums.SupportedCountries.Denmark:
                     currencyIsoNumeric = 208;
                     break;
-                case 2:
+                case (int)Enums.SupportedCountries.Sweden:
                     currencyIsoNumeric = 752;
                     break;
-                case 7:
+                case (int)Enums.SupportedCountries.Norway:
                     currencyIsoNumeric = 578;
                     break;
-                case 3:
-                case 5:
-                case 8:
-                case 125:
+                case (int)Enums.SupportedCountries.Germany:
+                case (int)Enums.SupportedCountries.Finland:
+                case (int)Enums.SupportedCountries.France:
+                case (int)Enums.SupportedCountries.Netherlands:
                     currencyIsoNumeric = 978;
                     break;
             }

@@ -48,7 +48,7 @@ namespace Pos_dk.View.Sale
                     }
 
                     // PosPlus
-                    if (GlobalInfo.CompanyInfo.CountryId == 2 && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+                    if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
                     {
                         HttpResponseModel result = await _posPlusApi.IsApiAvailableAsync();
 

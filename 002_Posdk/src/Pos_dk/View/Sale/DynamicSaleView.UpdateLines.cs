@@ -36,7 +36,7 @@ namespace Pos_dk.View.Sale
         #region Class Funcs
         private async Task<bool> PosPlusUpdate(int invoiceNo)
         {
-            if (GlobalInfo.CompanyInfo.CountryId != 2)
+            if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden)
                 return true;
             if (!GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
                 return true;

@@ -672,7 +672,7 @@ namespace Pos_dk.View.Sale
 
         private async Task<bool> PosPlusAddInvoice(PosPlusSaleHeader posPlusSaleHeader = null)
         {
-            if (GlobalInfo.CompanyInfo.CountryId != 2 || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+            if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
             {
                 return true;
             }

@@ -140,7 +140,7 @@ namespace Pos_dk.View.Sale
             gf = new GlobalFunctions();
             _printServices = new PrintServices();
 
-            if (GlobalInfo.CompanyInfo.CountryId == 2 && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+            if (GlobalInfo.CompanyInfo.CountryId == (int)SupportedCountries.Sweden && GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
             {
                 _posPlusApi = new PosPlusApi();
             }
@@ -1412,7 +1412,7 @@ namespace Pos_dk.View.Sale
                 cashAmount = gf.Afrunding(amount);
             }
             
-            if (GlobalInfo.CompanyInfo.CountryId != 2 || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive || (creditInvoiceDate == new DateTime()))
+            if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive || (creditInvoiceDate == new DateTime()))
             {
                 creditInvoiceDate = await _getData.DataBaseGetDateTimeNowAsync();
             }
@@ -1637,24 +1637,24 @@ namespace Pos_dk.View.Sale
             int numericCode = 0; // default
             switch (GlobalInfo.CompanyInfo.CountryId)
             {
-                case 1: // Denmark
+                case (int)SupportedCountries.Denmark:
                     numericCode = 208;
                     break;
-                case 2: // Sweden
+                case (int)SupportedCountries.Sweden:
                     numericCode = 752;
                     break;
-                case 7: // Norway
+                case (int)SupportedCountries.Norway:
                     numericCode = 578;
                     break;
-                case 3:
-                case 5:
-                case 8:
-                case 125: // Euro
+                case (int)SupportedCountries.Germany:
+                case (int)SupportedCountries.Finland:
+                case (int)SupportedCountries.France:
+                case (int)SupportedCountries.Netherlands: // Euro
                     numericCode = 978;
                     break;
-                case 4:
+                case (int)SupportedCountries.Britain:
                     break;
-                case 6:
+                case (int)SupportedCountries.Kuwait:
                     break;
             }
 
@@ -1715,7 +1715,7 @@ namespace Pos_dk.View.Sale
 
         async Task<bool> PosPlusAddInvoice(int headerId, DateTime invoiceDate, List<SaleLineModel> lines)
         {
-            if (GlobalInfo.CompanyInfo.CountryId != 2 || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+            if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
             {
                 return true;
             }
@@ -1765,7 +1765,7 @@ namespace Pos_dk.View.Sale
 
         async Task PosPlusUpdate(int invoiceNo)
         {
-            if (GlobalInfo.CompanyInfo.CountryId != 2 || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
+            if (GlobalInfo.CompanyInfo.CountryId != (int)SupportedCountries.Sweden || !GlobalInfo.CompanyInfo.Computer.IsPosPlusActive)
             {
                 return;
             }

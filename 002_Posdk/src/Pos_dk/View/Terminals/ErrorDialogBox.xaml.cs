@@ -27,11 +27,11 @@ namespace Pos_dk.View.Terminals
             // Country id 1 gives "Fejl" and 2 gives "Fel"; every other id, including zero, falls
             // back to "Error". The title is set only here, so a later change of company does not
             // update it.
-            if(GlobalInfo.CompanyInfo.CountryId == 1)
+            if(GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Denmark)
             {
                 Title = "Fejl";
             }
-            else if(GlobalInfo.CompanyInfo.CountryId == 2)
+            else if(GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
             {
                 Title = "Fel";
             }
