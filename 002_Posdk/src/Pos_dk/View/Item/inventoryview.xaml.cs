@@ -55,7 +55,7 @@ namespace Pos_dk.View.Item
 
         private async Task LoadDataAsync() {
             try {
-                if (GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 6)) {
+                if (GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)Enums.SupportedUserFunctions.Invintory)) {
                     this.btnSave.IsEnabled = true;
                     this.sliderStartEndInventory.IsEnabled = true;
                 }

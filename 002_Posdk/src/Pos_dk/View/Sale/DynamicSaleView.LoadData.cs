@@ -331,7 +331,7 @@ namespace Pos_dk.View.Sale
 
             ChangeButtonIconWithText();
             IsDescriptionReadOnly = GlobalInfo.CompanyInfo.Computer.IsDescriptionReadOnly;
-            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 2))
+            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)Enums.SupportedUserFunctions.ChangePriceOnSale))
             {
                 IsPriceReadOnly = false;
             }
@@ -344,7 +344,7 @@ namespace Pos_dk.View.Sale
                 btnCashDro.Visibility = Visibility.Collapsed;
             }
             ApplyTouchHeaderSwipeMode();
-            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == 5))
+            if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)Enums.SupportedUserFunctions.XReport))
             {
                 btnPrintX.Visibility = Visibility.Collapsed;
             }

@@ -201,7 +201,7 @@ namespace Pos_dk.View.Sale
                 int quantityP = 1;
                 if (TryParse.Return2DecimalFromText(tbInput.Text) > 0)
                 {
-                    if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable == true && x.UserFunctionId == 2))
+                    if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable == true && x.UserFunctionId == (int)Enums.SupportedUserFunctions.ChangePriceOnSale))
                     {
                         new MessageBoxCustom("You do not have permission to change price _", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                         return;
@@ -271,7 +271,7 @@ namespace Pos_dk.View.Sale
                 var (main, related) = await GetMainAndRelatedAsync(line);
                 if (TryParse.Return2DecimalFromText(tbInput.Text) > 0)
                 {
-                    if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable == true && x.UserFunctionId == 2))
+                    if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable == true && x.UserFunctionId == (int)Enums.SupportedUserFunctions.ChangePriceOnSale))
                     {
                         new MessageBoxCustom("You do not have permission to change price _", MessageType.Warning, MessageButtons.Ok).ShowDialog();
                         return;
