@@ -1060,7 +1060,7 @@ namespace Pos_dk.View.Report
                         return;
                     }
 
-                    var emailModel = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 1);
+                    var emailModel = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)Enums.SupportedEmailText.AccountingEmail);
 
                     await _emailService.Email_send(reseiverEmail.Text, files, emailModel.EmailBody, emailModel.EmailSubject);
 

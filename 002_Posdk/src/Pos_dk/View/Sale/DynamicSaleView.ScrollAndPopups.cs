@@ -103,9 +103,9 @@ namespace Pos_dk.View.Sale
                         attachFiles.Add(pdfPath);
                         EmailTextModel text = new EmailTextModel();
                         if (headerType == SupportedPrint.Invoice)
-                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 3);
+                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)SupportedEmailText.CustomerInvoiceEmail);
                         else
-                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 2);
+                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)SupportedEmailText.CustomerOrderEmail);
 
                         await _emailService.Email_send(lastSavedHeader.CustomerEmail, attachFiles, text.EmailBody,
                             text.EmailSubject + " " + lastSavedHeader.Id.ToString());
@@ -145,9 +145,9 @@ namespace Pos_dk.View.Sale
                         attachFiles.Add(pdfPath);
                         EmailTextModel text = new EmailTextModel();
                         if (headerType == SupportedPrint.Invoice)
-                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 3);
+                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)SupportedEmailText.CustomerInvoiceEmail);
                         else
-                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 2);
+                            text = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)SupportedEmailText.CustomerOrderEmail);
 
                         await _emailService.Email_send(reseiverEmail.Text, attachFiles, text.EmailBody,
                             text.EmailSubject + " " + lastSavedHeader.Id.ToString());

@@ -1930,7 +1930,7 @@ namespace Pos_dk.View.Sale
                     {
                         List<string> path = new List<string>();
                         path.Add(file);
-                        var emailTexts = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 3);
+                        var emailTexts = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)SupportedEmailText.CustomerInvoiceEmail);
                         await _emailService.Email_send(this.reseiverEmail.Text, path, emailTexts.EmailBody, emailTexts.EmailSubject + " " + SelectedSaleHeader.Id.ToString());
                     }
 

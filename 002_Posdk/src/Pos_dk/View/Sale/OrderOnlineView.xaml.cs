@@ -469,7 +469,7 @@ namespace Pos_dk.View.Sale
 							List<string> attachmentsOrders = new();
 							attachmentsOrders.Add(pdfOrderPath);
 
-							EmailTextModel email = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == 2);
+							EmailTextModel email = GlobalInfo.EmailTexts.FirstOrDefault(x => x.Id == (int)SupportedEmailText.CustomerOrderEmail);
 							await _emailService.Email_send(orderHeader.CustomerEmail, attachmentsOrders, email.EmailBody, email.EmailSubject + " " + orderId.ToString());
 						}
 
