@@ -1022,7 +1022,7 @@ namespace Pos_dk.View.Report
                     if (GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden)
                     {
                         var service = new Services.Accountant.SwedishAccountingReportService();
-                        if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == 1))
+                        if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.SiFile))
                         {
                             await service.SendEmail(FromDate, toDate, false, reseiverEmail.Text);
                         }
@@ -1033,20 +1033,20 @@ namespace Pos_dk.View.Report
                     printedLines = 0;
                     List<string> files = new List<string>();
 
-                    if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == 4))
+                    if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.PDF))
                     {
                         var filename = GlobalInfo.EvmeBexPdfPath + FromDate.ToShortDateString() + " " + ToDate.ToShortDateString() + ".pdf";
                         gf.CreateAccountingPDF(filename, AccountingList.ToList(), FromDate, toDate);
                         files.Add(filename);
                     }
 
-                    if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == 2))
+                    if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.CSV))
                     {
                         var csvFileNameAsIs = GlobalInfo.EvmeBexPdfPath + FromDate.ToShortDateString() + " " + ToDate.ToShortDateString() + ".csv";
                         await gf.CreateAccountantCsv(csvFileNameAsIs, FromDate, toDate, false);
                         files.Add(csvFileNameAsIs);
                     }
-                    if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == 3))
+                    if (GlobalInfo.AccountantDataOptions.Any((x) => x.IsSelected && x.Id == (int)Enums.SupportedAccountentFiles.CSVWithBalance))
                     {
                         var csvFileNameExtended = GlobalInfo.EvmeBexPdfPath + "Med-kasseafstemning-" + FromDate.ToShortDateString() + " " + ToDate.ToShortDateString() + ".csv";
                         await gf.CreateAccountantCsv(csvFileNameExtended, FromDate, toDate, true);
