@@ -867,7 +867,6 @@ namespace Pos_dk.View
                 GlobalInfo.DALVARIOPhoneNo = GlobalInfo.CompanyInfo.CountryId == (int)Enums.SupportedCountries.Sweden ? "+46 000 00 00 00" : "+45 00 00 00 00";
 
                 // we are initialising it here for now , because putting it anywhere else was causing a problem where it would try to open port 'com1' forever .
-                // refer to mantis task number '816' for more details 
 
                 if (GlobalInfo.CompanyInfo.TerminalId == 1)
                 {
