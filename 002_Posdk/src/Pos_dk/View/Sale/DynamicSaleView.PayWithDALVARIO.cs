@@ -50,16 +50,16 @@ namespace Pos_dk.View.Sale
 				vexelPayTransactionRequestModel.reference = reference;
 				vexelPayTransactionRequestModel.amountTrans = TryParse.ReturnIntFromText(Math.Abs(this.DankortProperty).ToString("0.00").Replace(",", "").Replace(".", ""));
 				vexelPayTransactionRequestModel.transType = ((this.DankortProperty > 0m) ? "SALE" : "REFUND");
-				ValueTuple<VexelPayTransactionResponsModel, string> valueTuple = new ValueTuple<VexelPayTransactionResponsModel, string>(new VexelPayTransactionResponsModel(), string.Empty);
+				ValueTuple<VexelPayTransactionResponsModel, string> postResult = new ValueTuple<VexelPayTransactionResponsModel, string>(new VexelPayTransactionResponsModel(), string.Empty);
 				DALVARIOTerminalLogModel dalvaRioTerminalLogModel = await this._getData.TerminalLogByComputerIdAsync();
 				if (dalvaRioTerminalLogModel == null || (dalvaRioTerminalLogModel.Status?.EndsWith("Done") ?? false) 
 					|| (dalvaRioTerminalLogModel.Status?.EndsWith("Cancel") ?? false) 
 					|| dalvaRioTerminalLogModel.Date < DateTime.Now.AddMinutes(-10.0))
 				{
-					valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
-					if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+					postResult = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+					if (!string.IsNullOrWhiteSpace(postResult.Item2))
 					{
-						this.StopSale(valueTuple.Item2);
+						this.StopSale(postResult.Item2);
 						await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
 						{
 							Reference = reference,
@@ -73,17 +73,17 @@ namespace Pos_dk.View.Sale
 				}
 				else if (dalvaRioTerminalLogModel != null)
 				{
-					valueTuple.Item1.uti = dalvaRioTerminalLogModel.Uti ?? "";
+					postResult.Item1.uti = dalvaRioTerminalLogModel.Uti ?? "";
 					reference = (dalvaRioTerminalLogModel.Reference ?? "");
 				}
-				if (valueTuple.Item1 == null || string.IsNullOrWhiteSpace(valueTuple.Item1.uti))
+				if (postResult.Item1 == null || string.IsNullOrWhiteSpace(postResult.Item1.uti))
 				{
 					if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 					{
-						valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
-						if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+						postResult = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+						if (!string.IsNullOrWhiteSpace(postResult.Item2))
 						{
-							this.StopSale(valueTuple.Item2);
+							this.StopSale(postResult.Item2);
 							await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
 							{
 								Reference = reference,
@@ -108,7 +108,7 @@ namespace Pos_dk.View.Sale
 						return;
 					}
 				}
-				if (valueTuple.Item1 == null || string.IsNullOrWhiteSpace(valueTuple.Item1.uti))
+				if (postResult.Item1 == null || string.IsNullOrWhiteSpace(postResult.Item1.uti))
 				{
 					this.StopSale(string.Empty);
 					await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
@@ -122,7 +122,7 @@ namespace Pos_dk.View.Sale
 				}
 				else
 				{
-					this.vexelPayDialogBox.Uti = valueTuple.Item1.uti;
+					this.vexelPayDialogBox.Uti = postResult.Item1.uti;
 					this.vexelPayDialogBox.Amount = this.DankortProperty.ToString("N2");
 					Dispatcher.Invoke(delegate()
 					{
@@ -131,7 +131,7 @@ namespace Pos_dk.View.Sale
 							this.vexelPayDialogBox.CancelButtonVisibility = Visibility.Visible;
 						}
 					});
-					ValueTuple<DALVARIOResponseModel, bool?> valueTuple2 = await this.GetTransaction(valueTuple.Item1.uti, reference);
+					ValueTuple<DALVARIOResponseModel, bool?> valueTuple2 = await this.GetTransaction(postResult.Item1.uti, reference);
 					DALVARIOResponseModel item = valueTuple2.Item1;
 					bool? item2 = valueTuple2.Item2;
 					if (item2 == null)
@@ -154,10 +154,10 @@ namespace Pos_dk.View.Sale
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 							{
-								valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
-								if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+								postResult = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+								if (!string.IsNullOrWhiteSpace(postResult.Item2))
 								{
-									this.StopSale(valueTuple.Item2);
+									this.StopSale(postResult.Item2);
 									await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
 									{
 										Reference = reference,
@@ -168,7 +168,7 @@ namespace Pos_dk.View.Sale
 									});
 									return;
 								}
-								valueTuple2 = await this.GetTransaction(valueTuple.Item1.uti, reference);
+								valueTuple2 = await this.GetTransaction(postResult.Item1.uti, reference);
 								item = valueTuple2.Item1;
 								item2 = valueTuple2.Item2;
 							}
@@ -181,10 +181,10 @@ namespace Pos_dk.View.Sale
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 							{
-								valueTuple = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
-								if (!string.IsNullOrWhiteSpace(valueTuple.Item2))
+								postResult = await this.PostDALVARIOTransaction(vexelPayTransactionRequestModel);
+								if (!string.IsNullOrWhiteSpace(postResult.Item2))
 								{
-									this.StopSale(valueTuple.Item2);
+									this.StopSale(postResult.Item2);
 									await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
 									{
 										Reference = reference,
@@ -195,7 +195,7 @@ namespace Pos_dk.View.Sale
 									});
 									return;
 								}
-								valueTuple2 = await this.GetTransaction(valueTuple.Item1.uti, reference);
+								valueTuple2 = await this.GetTransaction(postResult.Item1.uti, reference);
 								item = valueTuple2.Item1;
 								item2 = valueTuple2.Item2;
 							}
