@@ -131,9 +131,9 @@ namespace Pos_dk.View.Sale
 							this.vexelPayDialogBox.CancelButtonVisibility = Visibility.Visible;
 						}
 					});
-					ValueTuple<DALVARIOResponseModel, bool?> valueTuple2 = await this.GetTransaction(postResult.Item1.uti, reference);
-					DALVARIOResponseModel item = valueTuple2.Item1;
-					bool? item2 = valueTuple2.Item2;
+					ValueTuple<DALVARIOResponseModel, bool?> transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
+					DALVARIOResponseModel item = transactionResult.Item1;
+					bool? item2 = transactionResult.Item2;
 					if (item2 == null)
 					{
 						this.StopSale(string.Empty);
@@ -168,9 +168,9 @@ namespace Pos_dk.View.Sale
 									});
 									return;
 								}
-								valueTuple2 = await this.GetTransaction(postResult.Item1.uti, reference);
-								item = valueTuple2.Item1;
-								item2 = valueTuple2.Item2;
+								transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
+								item = transactionResult.Item1;
+								item2 = transactionResult.Item2;
 							}
 							else
 							{
@@ -195,9 +195,9 @@ namespace Pos_dk.View.Sale
 									});
 									return;
 								}
-								valueTuple2 = await this.GetTransaction(postResult.Item1.uti, reference);
-								item = valueTuple2.Item1;
-								item2 = valueTuple2.Item2;
+								transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
+								item = transactionResult.Item1;
+								item2 = transactionResult.Item2;
 							}
 							else
 							{
