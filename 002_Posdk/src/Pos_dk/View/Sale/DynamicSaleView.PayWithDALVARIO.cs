@@ -132,7 +132,7 @@ namespace Pos_dk.View.Sale
 						}
 					});
 					ValueTuple<DALVARIOResponseModel, bool?> transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
-					DALVARIOResponseModel item = transactionResult.Item1;
+					DALVARIOResponseModel transaction = transactionResult.Item1;
 					bool? item2 = transactionResult.Item2;
 					if (item2 == null)
 					{
@@ -169,7 +169,7 @@ namespace Pos_dk.View.Sale
 									return;
 								}
 								transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
-								item = transactionResult.Item1;
+								transaction = transactionResult.Item1;
 								item2 = transactionResult.Item2;
 							}
 							else
@@ -177,7 +177,7 @@ namespace Pos_dk.View.Sale
 								return;
 							}
 						}
-						if (item == null && DateTime.Now - dateTime < timeSpan)
+						if (transaction == null && DateTime.Now - dateTime < timeSpan)
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 							{
@@ -196,7 +196,7 @@ namespace Pos_dk.View.Sale
 									return;
 								}
 								transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
-								item = transactionResult.Item1;
+								transaction = transactionResult.Item1;
 								item2 = transactionResult.Item2;
 							}
 							else
@@ -204,7 +204,7 @@ namespace Pos_dk.View.Sale
 								return;
 							}
 						}
-						if (item == null)
+						if (transaction == null)
 						{
 							this.StopSale(string.Empty);
 							await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
@@ -218,14 +218,14 @@ namespace Pos_dk.View.Sale
 						}
 						else
 						{
-							ValueTuple<bool, string> valueTuple3 = await this.IsTransactionApproved(item);
+							ValueTuple<bool, string> valueTuple3 = await this.IsTransactionApproved(transaction);
 							if (valueTuple3.Item1)
 							{
-								await this.SaveInvoice(false, JsonConvert.SerializeObject(item), item.CardScheme, item.Uti, JsonConvert.SerializeObject(vexelPayTransactionRequestModel));
+								await this.SaveInvoice(false, JsonConvert.SerializeObject(transaction), transaction.CardScheme, transaction.Uti, JsonConvert.SerializeObject(vexelPayTransactionRequestModel));
 								await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
 								{
-									Reference = item.MerchantReference,
-									Uti = item.Uti,
+									Reference = transaction.MerchantReference,
+									Uti = transaction.Uti,
 									Amount = (decimal)vexelPayTransactionRequestModel.amountTrans / 100m,
 									Title = "PayWithDALVARIO",
 									Description = JsonConvert.SerializeObject(vexelPayTransactionRequestModel),
@@ -236,9 +236,9 @@ namespace Pos_dk.View.Sale
 							{
 								await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
 								{
-									Reference = item.MerchantReference,
-									Uti = item.Uti,
-									Amount = (decimal)item.AmountTrans / 100m,
+									Reference = transaction.MerchantReference,
+									Uti = transaction.Uti,
+									Amount = (decimal)transaction.AmountTrans / 100m,
 									Title = "PayWithDALVARIO",
 									Description = "StopSale",
 									Status = "Cancel"
