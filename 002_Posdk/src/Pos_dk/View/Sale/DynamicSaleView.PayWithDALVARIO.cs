@@ -133,8 +133,8 @@ namespace Pos_dk.View.Sale
 					});
 					ValueTuple<DALVARIOResponseModel, bool?> transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
 					DALVARIOResponseModel transaction = transactionResult.Item1;
-					bool? item2 = transactionResult.Item2;
-					if (item2 == null)
+					bool? isTransProblem = transactionResult.Item2;
+					if (isTransProblem == null)
 					{
 						this.StopSale(string.Empty);
 						await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
@@ -149,7 +149,7 @@ namespace Pos_dk.View.Sale
 					}
 					else
 					{
-						bool? flag = item2;
+						bool? flag = isTransProblem;
 						if (flag.GetValueOrDefault())
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
@@ -170,7 +170,7 @@ namespace Pos_dk.View.Sale
 								}
 								transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
 								transaction = transactionResult.Item1;
-								item2 = transactionResult.Item2;
+								isTransProblem = transactionResult.Item2;
 							}
 							else
 							{
@@ -197,7 +197,7 @@ namespace Pos_dk.View.Sale
 								}
 								transactionResult = await this.GetTransaction(postResult.Item1.uti, reference);
 								transaction = transactionResult.Item1;
-								item2 = transactionResult.Item2;
+								isTransProblem = transactionResult.Item2;
 							}
 							else
 							{
