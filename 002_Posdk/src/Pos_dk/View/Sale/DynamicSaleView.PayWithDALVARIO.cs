@@ -218,8 +218,8 @@ namespace Pos_dk.View.Sale
 						}
 						else
 						{
-							ValueTuple<bool, string> valueTuple3 = await this.IsTransactionApproved(transaction);
-							if (valueTuple3.Item1)
+							ValueTuple<bool, string> approval = await this.IsTransactionApproved(transaction);
+							if (approval.Item1)
 							{
 								await this.SaveInvoice(false, JsonConvert.SerializeObject(transaction), transaction.CardScheme, transaction.Uti, JsonConvert.SerializeObject(vexelPayTransactionRequestModel));
 								await this._addData.TerminalLogAsync(new DALVARIOTerminalLogModel
@@ -243,7 +243,7 @@ namespace Pos_dk.View.Sale
 									Description = "StopSale",
 									Status = "Cancel"
 								});
-								this.StopSale(valueTuple3.Item2);
+								this.StopSale(approval.Item2);
 							}
 						}
 					}
