@@ -43,7 +43,7 @@ namespace Pos_dk.View.Sale
 					this.vexelPayDialogBox.IsBtnClicked = false;
 					this.vexelPayDialogBox.TransactionType = ((this.DankortProperty > 0m) ? "SALE" : "REFUND");
 				});
-				DateTime dateTime = DateTime.Now;
+				DateTime startTime = DateTime.Now;
 				TimeSpan timeSpan = TimeSpan.FromSeconds(125.0);
 				VexelPayTransactionRequestModel vexelPayTransactionRequestModel = new VexelPayTransactionRequestModel();
 				DALVARIOPaxTerminalApi dalvaRioPaxTerminalApi = new DALVARIOPaxTerminalApi();
@@ -177,7 +177,7 @@ namespace Pos_dk.View.Sale
 								return;
 							}
 						}
-						if (transaction == null && DateTime.Now - dateTime < timeSpan)
+						if (transaction == null && DateTime.Now - startTime < timeSpan)
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 							{
