@@ -44,7 +44,7 @@ namespace Pos_dk.View.Sale
 					this.vexelPayDialogBox.TransactionType = ((this.DankortProperty > 0m) ? "SALE" : "REFUND");
 				});
 				DateTime startTime = DateTime.Now;
-				TimeSpan timeSpan = TimeSpan.FromSeconds(125.0);
+				TimeSpan timeout = TimeSpan.FromSeconds(125.0);
 				VexelPayTransactionRequestModel vexelPayTransactionRequestModel = new VexelPayTransactionRequestModel();
 				DALVARIOPaxTerminalApi dalvaRioPaxTerminalApi = new DALVARIOPaxTerminalApi();
 				vexelPayTransactionRequestModel.reference = reference;
@@ -177,7 +177,7 @@ namespace Pos_dk.View.Sale
 								return;
 							}
 						}
-						if (transaction == null && DateTime.Now - startTime < timeSpan)
+						if (transaction == null && DateTime.Now - startTime < timeout)
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 							{
