@@ -149,8 +149,7 @@ namespace Pos_dk.View.Sale
 					}
 					else
 					{
-						bool? flag = isTransProblem;
-						if (flag.GetValueOrDefault())
+						if (isTransProblem.GetValueOrDefault())
 						{
 							if (await this.BlackBox(vexelPayTransactionRequestModel) == DynamicSaleView.SupportedXReportAndHistoryResult.PostNewTransaction)
 							{
