@@ -32,7 +32,7 @@ namespace Pos_dk.View.Sale
             if (multiplyQty == 0) multiplyQty = 1;
 
             var item = await _getData.ItemByIdAsync(id);
-            decimal unitName = item.UnitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
+            decimal unitDivisor = item.UnitId == (int)Enums.SupportedUnits.Weight ? 1000 : 1;
 
 
             if (Customer?.SelectedPriceLevel?.Id == 0 && TryParse.ReturnDecimalFromText(item.Price) == decimal.Zero
@@ -55,34 +55,34 @@ namespace Pos_dk.View.Sale
                     if (GlobalInfo.CompanyInfo.Computer.Tax == false && IsExportInvoice == false) multibleQty[1] = (TryParse.Return2DecimalFromText(multibleQty[1]) * (1 + (item.TaxPercent / 100))).ToString();
 
                     if (GlobalInfo.SpecialPriceLevel == 0)
-                        item.Price = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.Price = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 1)
-                        item.SpecialPrice1 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice1 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 2)
-                        item.SpecialPrice2 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice2 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 3)
-                        item.SpecialPrice3 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice3 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 4)
-                        item.SpecialPrice4 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice4 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 5)
-                        item.SpecialPrice5 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice5 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 6)
-                        item.SpecialPrice6 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice6 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 7)
-                        item.SpecialPrice7 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice7 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 8)
-                        item.SpecialPrice8 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice8 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 9)
-                        item.SpecialPrice9 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice9 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                     else if (GlobalInfo.SpecialPriceLevel == 10)
-                        item.SpecialPrice10 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitName).ToString();
+                        item.SpecialPrice10 = (TryParse.Return2DecimalFromText(multibleQty[1]) / unitDivisor).ToString();
                 }
                 else
                 {
                     multiplyQty = 1;
-                    if (!GlobalInfo.CompanyInfo.Computer.Tax && IsExportInvoice == false) item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) * (1 + (item.TaxPercent / 100)) / unitName).ToString();
+                    if (!GlobalInfo.CompanyInfo.Computer.Tax && IsExportInvoice == false) item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) * (1 + (item.TaxPercent / 100)) / unitDivisor).ToString();
                     else
-                        item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) / unitName).ToString();
+                        item.Price = (TryParse.Return2DecimalFromText(tbInput.Text) / unitDivisor).ToString();
                 }
             }
             else if (TryParse.Return2DecimalFromText(item.Price) == -1)
