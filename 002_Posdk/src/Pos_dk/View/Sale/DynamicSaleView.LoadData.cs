@@ -115,8 +115,7 @@ namespace Pos_dk.View.Sale
             }
 
             messageName = await Pos_dk.Helper.Language.GetUserLanguage(this, "kasse");
-            Task taskDrawTouchHeaders = DrawTouchHeaders();
-            await taskDrawTouchHeaders.ConfigureAwait(true);
+            await DrawTouchHeaders().ConfigureAwait(true);
 
             TouchHeaderModel touchHeader = ToucheadersList.FirstOrDefault(x => x.Show && !x.IsScaleView);
             int touchHeaderId = touchHeader == null ? 0 : touchHeader.Id;
@@ -126,9 +125,7 @@ namespace Pos_dk.View.Sale
                 GMenu.Visibility = Visibility.Collapsed;
             }
           
-            var statusTask = _getData.KasseAfstemningStatusAsync();
-            await statusTask;
-            var statusResult = statusTask.Result;
+            var statusResult = await _getData.KasseAfstemningStatusAsync();
 
             if (statusResult.Status)
             {
@@ -283,16 +280,14 @@ namespace Pos_dk.View.Sale
             {
                 if (ToucheadersList?.Count > 0 && touchHeaderId > 0)
                 {
-                    Task taskAwaiterTouchLine = DrawTouchLines(touchHeaderId);
-                    await taskAwaiterTouchLine;
+                    await DrawTouchLines(touchHeaderId);
                 }
 
                 RestaurantSaleLineBorder.Visibility = Visibility.Collapsed;
                 RestaurantTouchItemBorder.Visibility = Visibility.Collapsed;
                 OrderItemsListBox.DataContext = null;
 
-                Task drawDataGridColumns = DrawDataGridColumns();
-                await drawDataGridColumns;
+                await DrawDataGridColumns();
                 
 
                 this.SaleLinesScroll = FindVisualChild<System.Windows.Controls.ScrollViewer>(this.listViewItems);
@@ -326,8 +321,7 @@ namespace Pos_dk.View.Sale
                     cd.Show();
                 }
             }
-            Task drawButtonsTask = DrawActionButtons();
-            await drawButtonsTask;
+            await DrawActionButtons();
 
             ChangeButtonIconWithText();
             IsDescriptionReadOnly = GlobalInfo.CompanyInfo.Computer.IsDescriptionReadOnly;
