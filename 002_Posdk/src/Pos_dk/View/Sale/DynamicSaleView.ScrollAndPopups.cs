@@ -354,7 +354,7 @@ namespace Pos_dk.View.Sale
                 }
                 if (args.PropertyName == "Quantity")
                 {
-                    if (SelectedItem.ItemNumber == 104)
+                    if (SelectedItem.ItemNumber == (int)SupportedSaleItems.GiftCard)
                     {
                         _isInternalUpdate = true;
                         try
@@ -471,7 +471,7 @@ namespace Pos_dk.View.Sale
                 }
                 if (args.PropertyName == "Quantity")
                 {
-                    if (SelectedItem.ItemNumber == 104)
+                    if (SelectedItem.ItemNumber == (int)SupportedSaleItems.GiftCard)
                     {
                         SelectedItem.IsChanged = true;
                         CreateJsonData();

@@ -809,7 +809,7 @@ namespace Pos_dk.View.Sale
                     if (ReturnLabelItemNumber == line.ItemNumber && canCredit)
                     {
                         var checkForDiscount = lines.FirstOrDefault(x => x.Id == line.Id + 1);
-                        if (checkForDiscount?.Id > 0 && checkForDiscount.ItemNumber == 101)
+                        if (checkForDiscount?.Id > 0 && checkForDiscount.ItemNumber == (int)SupportedSaleItems.Discount)
                         {
                             enableDiscountItem = true;
                             ReturnLabelItemPrice += Decimal.MinusOne * TryParse.Return2DecimalFromText(checkForDiscount.PriceAsIs);
@@ -835,7 +835,7 @@ namespace Pos_dk.View.Sale
                         TotalTaxValue = (ReturnLabelItemNumber == 0 || !canCredit) ? line.TotalTaxValue : line.TotalTaxValue / line.Quantity,
                         UnitId = line.UnitId,
                         IsComment = false,
-                        IsOffer = line.ItemNumber == 101,
+                        IsOffer = line.ItemNumber == (int)SupportedSaleItems.Discount,
                         IsPrinted = line.IsPrinted,
                         Kommentar = line.Comment,
                         Barcode = line.Barcode
@@ -888,7 +888,7 @@ namespace Pos_dk.View.Sale
                         enableFirstItem = false;
                     }
 
-                    if (line.ItemNumber == 101)
+                    if (line.ItemNumber == (int)SupportedSaleItems.Discount)
                     {
                         enableDiscountItem = false;
                     }
@@ -1790,7 +1790,7 @@ namespace Pos_dk.View.Sale
                 return false;
             }
 
-            if (GlobalInfo.ActivePayments.Any(x => x.Id == paymentWindow.PaymentResult.Id && !x.IsRevenue) && SaleLines.Any(X => X.ItemNumber == 105))
+            if (GlobalInfo.ActivePayments.Any(x => x.Id == paymentWindow.PaymentResult.Id && !x.IsRevenue) && SaleLines.Any(X => X.ItemNumber == (int)SupportedSaleItems.GiftCardPayment))
             {
                 new MessageBoxCustom("Cannot return invoice contains Gift card!", MessageType.Error, MessageButtons.Ok).ShowDialog();
                 return false;
@@ -2091,7 +2091,7 @@ namespace Pos_dk.View.Sale
                 return false;
             }
 
-            if (SaleLines.Any(X => X.ItemNumber == 105))
+            if (SaleLines.Any(X => X.ItemNumber == (int)SupportedSaleItems.GiftCardPayment))
             {
                 if (SaleLines.Any(x => !x.IsItemIncluded))
                 {
@@ -2124,7 +2124,7 @@ namespace Pos_dk.View.Sale
 
             foreach (SaleLineModel item in SaleLines.Where(x => x.IsItemIncluded && !x.IsComment))
             {
-                if (item.ItemNumber == 104)
+                if (item.ItemNumber == (int)SupportedSaleItems.GiftCard)
                 {
                     var giftcardValidation = await _getData.GiftCardRefundValidationAsync(SelectedSaleHeader.Id);
 
