@@ -1332,7 +1332,7 @@ namespace Pos_dk.View.Sale
                                         await Task.Delay(200);
                                     }
 
-                                    if (transactionStatus.Item1.GetStatusesList().Any(x => x.statusValue == 2))
+                                    if (transactionStatus.Item1.GetStatusesList().Any(x => x.statusValue == (long)Models.Vexel.VexelStatusEnums.APPROVED_AUTH))
                                     {
                                         vexelPayDialogBox.Status = "Transaction Approved";
                                         await CreditFunc(JsonConvert.SerializeObject(transactionStatus.Item1), transactionStatus.Item1.CardScheme, transaction.Item1.uti, invoiceDate);
