@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
 using Pos_dk.Helper;
 using Xunit;
 
@@ -31,5 +34,29 @@ namespace Pos_dk.Tests
             Assert.Empty(other.Received);
             Messenger.Unregister(other);
         }
+
+        [Fact]
+        public void Send_ReachesALambdaThatCapturesALocalUntilItsSubscriberUnregisters()
+        {
+            var view = new Subscriber();
+            RegisterCapturingLambda(view, "closure");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Messenger.Send("approved", "closure");
+            Messenger.Unregister(view);
+            Messenger.Send("late", "closure");
+
+            Assert.Equal(new[] { "approved" }, view.Received);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RegisterCapturingLambda(Subscriber view, string channel)
+        {
+            var received = view.Received;
+            Messenger.Register<string>(view, message => received.Add(message), channel);
+        }
+
     }
 }

@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+
 using System.Windows.Controls;
 using Pos_dk.Models;
 
@@ -31,7 +33,8 @@ namespace Pos_dk.Helper
 
                     // Sprječava duple subscribeove samog istog handlera/targeta.
                     if (!list.Any(x => x.IsSame(handler)))
-                        list.Add(new WeakAction(handler));
+                        list.Add(new WeakAction(subscriber, handler));
+
                     return;
                 }
             }
@@ -160,21 +163,29 @@ namespace Pos_dk.Helper
         /// <summary>
         /// Ne drži strong referencu na subscriber.
         /// To sprječava memory leakove.
+        /// A lambda that captures a local has a closure object as its target: the subscriber keeps
+        /// that closure alive, so the handler lives as long as the subscriber does.
         /// </summary>
         private sealed class WeakAction
         {
+            private static readonly ConditionalWeakTable<object, List<object>> _closures = new ConditionalWeakTable<object, List<object>>();
+            private readonly WeakReference _subscriberRef;
             private readonly WeakReference _targetRef;
             private readonly MethodInfo _method;
 
-            public WeakAction(Delegate action)
+            public WeakAction(object subscriber, Delegate action)
             {
                 if (action == null) throw new ArgumentNullException(nameof(action));
 
+                _subscriberRef = new WeakReference(subscriber);
                 if (action.Target != null)
                     _targetRef = new WeakReference(action.Target);
+                if (action.Target != null && !ReferenceEquals(action.Target, subscriber))
+                    lock (_closures) _closures.GetOrCreateValue(subscriber).Add(action.Target);
 
                 _method = action.Method;
             }
+
 
             public bool IsAlive
             {
@@ -189,9 +200,8 @@ namespace Pos_dk.Helper
 
             public bool IsFor(object subscriber)
             {
-                return _targetRef != null
-                       && _targetRef.IsAlive
-                       && ReferenceEquals(_targetRef.Target, subscriber);
+                return ReferenceEquals(_subscriberRef.Target, subscriber);
+
             }
 
             public bool IsSame(Delegate action)
