@@ -701,6 +701,8 @@ namespace Pos_dk
             Navigate("Pos_dk.View.LoginView");
             Messenger.Send("LoginFocus");
             Messenger.Reset();
+            _isRegistered = false;
+            RegisterMessenger();
             GlobalInfo.PreviousUserLanguage = GlobalInfo.Userlanguage;
             _isSignedOut = true;
         }
@@ -751,6 +753,8 @@ namespace Pos_dk
             Navigate("Pos_dk.View.LoginView");
             Messenger.Send("LoginFocus");
             Messenger.Reset();
+            _isRegistered = false;
+            RegisterMessenger();
             GlobalInfo.PreviousUserLanguage = GlobalInfo.Userlanguage;
             _isSignedOut = true;
 
@@ -1286,7 +1290,9 @@ namespace Pos_dk
                 {
                     GlobalInfo.WriteLog("RunBackgroundLoopAsync", "Master", ex.Message);
                     _ = Application.Current.Dispatcher.InvokeAsync(() => SetWifiIconColor(Brushes.Red), DispatcherPriority.ContextIdle);
+                    await Task.Delay(TimeSpan.FromSeconds(KeyboardPadding), ct).ContinueWith(t => { });
                 }
+
             }
         }
         /// <summary>
