@@ -811,6 +811,11 @@ namespace Pos_dk.View.Sale
         {
             try
             {
+                if (!GlobalInfo.UserFunctionRights.Any(x => x.IsEnable && x.UserFunctionId == (int)SupportedUserFunctions.DeleteOrder))
+                {
+                    new MessageBoxCustom("You do not have permission to delete order", MessageType.Warning, MessageButtons.Ok).ShowDialog();
+                    return;
+                }
                 var result = new MessageBoxCustom("Are sure you want to delete " + SelectedSaleHeader.Id + " ?", MessageType.Confirmation, MessageButtons.YesNo).ShowDialog();
                 if (result.Value)
                 {
