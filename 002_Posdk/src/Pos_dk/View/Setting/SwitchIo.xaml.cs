@@ -367,11 +367,15 @@ namespace Pos_dk.View.Setting
 
                 if (Pos_dk.Helper.GlobalInfo.VexelPayInfo.IsTerminalCloudBased)
                 {
-                    SwitchioXReportOutcome result = await SwitchioSaleService.GetXReportAsync(default);
+                    SwitchioZReportOutcome result = await SwitchioSaleService.GetZReportAsync(default);
 
                     if (result.Success)
-                        await _printServices.PrintString(result.ReportText);
+                    {
+                        dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
+                        new MessageBoxCustom("Done", MessageType.Success, MessageButtons.Ok).ShowDialog();
+                    }
                     else
+
                     {
                         var messageBoxCustom = new MessageBoxCustom(result.ErrorMessage, MessageType.Error, MessageButtons.Ok);
                         _ = messageBoxCustom.ShowDialog();
