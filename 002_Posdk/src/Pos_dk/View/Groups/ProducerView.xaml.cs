@@ -185,7 +185,9 @@ namespace Pos_dk.View.Groups
 
                 if (res == 0)
                 {
+                    this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                     ErrorSatus.Text = "_Error";
+
                 }
                 else
                 {
@@ -199,7 +201,9 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("BtnSave_Click", "ProducerView", ex.Message);
+                this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
+
             }
         }
 
