@@ -345,11 +345,12 @@ namespace Pos_dk.View.Groups
             {
                 currentButton.Background = (Brush)new BrushConverter().ConvertFromString(colorType);
             }
-            TryParse.ReturnIntFromText(currentButton.CommandParameter.ToString());
+            int id = TryParse.ReturnIntFromText(currentButton.CommandParameter.ToString());
             if (currentButton.Tag.ToString() == "groupMiniAgeColor")
             {
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
-                await _updateData.GroupAsync(SelectedGroup.Id, groupMiniAgeColor: colorType);
+                await _updateData.GroupAsync(id, groupMiniAgeColor: colorType);
+
                 await GetData();
             }
 
