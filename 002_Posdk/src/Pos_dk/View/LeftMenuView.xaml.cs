@@ -5,7 +5,8 @@
  * section, which highlights itself and switches screens by the section's key. In parallel it
  * queries the sales-day status to choose the lock icon, loads configured links as buttons that
  * open a URL or bring a running program forward, and listens for IconModel messages to refresh the
- * bound badge data. The control is its own DataContext, so its properties raise PropertyChanged.
+ * Sale section's badge. The control is its own DataContext, so its properties raise PropertyChanged.
+
  */
 using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
@@ -96,7 +97,20 @@ namespace Pos_dk.View
             if (model != null)
             {
                 IconModel = model;
+                // The badge is drawn from the model when its button is built, so the Sale button is rebuilt.
+                var sale = _menuItems.FirstOrDefault(x => x.Key == "Sale");
+                var button = MenuContainer.Children.OfType<Button>().FirstOrDefault(x => x.Tag == sale);
+                if (sale != null && button != null)
+                {
+                    sale.BadgeText = model.Count.ToString();
+                    sale.ShowBadge = model.IsVisible == Visibility.Visible;
+                    var rebuilt = CreateMenuButton(sale);
+                    MenuContainer.Children[MenuContainer.Children.IndexOf(button)] = rebuilt;
+                    if (_activeButton == button) SetActiveButton(rebuilt);
+
+                }
             }
+
         }
         #endregion
         #region Properties
