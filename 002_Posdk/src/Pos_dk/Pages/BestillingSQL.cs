@@ -177,22 +177,23 @@ namespace Pos_dk.Pages
             printDocument.PrintPage += new PrintPageEventHandler(PrintDocument1_PrintPage);
 
             // The language lookup is dispatched back to the UI thread; the awaited result replaces
-            // messageName when it completes.
+            // messageName when it completes, and only then are the combo's entries read from it.
             var thread = new Thread(() =>
             {
                 Dispatcher.Invoke(async () =>
                 {
                     messageName = await Pos_dk.Helper.Language.GetUserLanguage(this, this.GetType().Name, "");
+
+                    // The two entries give combo indexes 0 and 1, which the button handlers turn into Valg
+                    // 1 and 2.
+                    cbInvoiceOROrder.Items.Add(messageName["m1"]);
+                    cbInvoiceOROrder.Items.Add(messageName["m2"]);
                 });
             });
             thread.Start();
 
-            // The two entries give combo indexes 0 and 1, which the button handlers turn into Valg
-            // 1 and 2.
-            cbInvoiceOROrder.Items.Add(messageName["m1"]);
-            cbInvoiceOROrder.Items.Add(messageName["m2"]);
-
             tbInput.Focus();
+
 
             ItemsQtyList = new ObservableCollection<ItemModel>();
 
@@ -960,8 +961,10 @@ namespace Pos_dk.Pages
 
         /// <summary>
         /// Sends every entered row to SpUpdateAllItemsInVarelager with Valg 2 on a worker thread,
-        /// so the UI stays responsive, and then clears the list on the UI thread. The button is
-        /// disabled before the thread starts, which blocks a second send of the same list.
+        /// so the UI stays responsive, and then removes the sent rows on the UI thread. The button is
+        /// disabled before the thread starts, which blocks a second send of the same list; a failed
+        /// send is shown and enables it again.
+
         /// </summary>
         private void ButtonUdfore_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -972,41 +975,58 @@ namespace Pos_dk.Pages
                     tbVarenr.Focus();
 
                     ButtonUdfore.IsEnabled = false;
+                    // Read on the UI thread: only these rows are sent, and only they are removed after.
+                    var sent = ItemsQtyList.ToList();
 
                     new Thread(() =>
                     {
-                        // The list is converted to a DataTable so it can be passed as one
-                        // table-valued parameter.
-                        DataTable PriceChangeInput = GlobalInfo.ToDataTable(ItemsQtyList.ToList());
 
-                        #region SqlConstrUpdate
-                        using (SqlConnection sqlConn = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString1"].ConnectionString))
+                        try
                         {
-                            sqlConn.Open();
+                            // The list is converted to a DataTable so it can be passed as one
+                            // table-valued parameter.
+                            DataTable PriceChangeInput = GlobalInfo.ToDataTable(sent);
 
-                            SqlCommand sqlComm = new SqlCommand("dbo.SpUpdateAllItemsInVarelager", sqlConn);
 
-                            sqlComm.CommandType = CommandType.StoredProcedure;
+                            #region SqlConstrUpdate
+                            using (SqlConnection sqlConn = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString1"].ConnectionString))
+                            {
+                                sqlConn.Open();
 
-                            sqlComm.Parameters.AddWithValue("@Valg", 2);
-                            // Structured marks the DataTable as a table-valued parameter, so all
-                            // rows travel in a single call.
-                            sqlComm.Parameters.AddWithValue("@List", PriceChangeInput).SqlDbType = System.Data.SqlDbType.Structured;
+                                SqlCommand sqlComm = new SqlCommand("dbo.SpUpdateAllItemsInVarelager", sqlConn);
 
-                            // Allows up to 1200 seconds for the whole list to be processed.
-                            sqlComm.CommandTimeout = 1200;
-                            sqlComm.ExecuteNonQuery();
+                                sqlComm.CommandType = CommandType.StoredProcedure;
 
-                            sqlConn.Close();
+                                sqlComm.Parameters.AddWithValue("@Valg", 2);
+                                // Structured marks the DataTable as a table-valued parameter, so all
+                                // rows travel in a single call.
+                                sqlComm.Parameters.AddWithValue("@List", PriceChangeInput).SqlDbType = System.Data.SqlDbType.Structured;
+
+                                // Allows up to 1200 seconds for the whole list to be processed.
+                                sqlComm.CommandTimeout = 1200;
+                                sqlComm.ExecuteNonQuery();
+
+                                sqlConn.Close();
+                            }
+                            #endregion
+
+                            // ItemsQtyList is bound to listViewItems, so the sent rows are removed
+                            // through the Dispatcher on the UI thread rather than from the worker.
+                            Dispatcher.Invoke(new ThreadStart(() =>
+                            {                          
+                                foreach (var item in sent) ItemsQtyList.Remove(item);
+                            }));
                         }
-                        #endregion
+                        catch (System.Exception ex)
 
-                        // ItemsQtyList is bound to listViewItems, so it is cleared through the
-                        // Dispatcher on the UI thread rather than from the worker.
-                        Dispatcher.Invoke(new ThreadStart(() =>
-                        {                          
-                            ItemsQtyList.Clear();
-                        }));
+                        {
+                            // Thrown on the worker, so the catch around the thread never sees it.
+                            Dispatcher.Invoke(() =>
+                            {
+                                System.Windows.MessageBox.Show(ex.Message);
+                                ButtonUdfore.IsEnabled = true;
+                            });
+                        }
                     }).Start();
                 }
                 catch (System.Exception ex)
