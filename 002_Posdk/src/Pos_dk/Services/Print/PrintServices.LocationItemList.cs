@@ -276,8 +276,8 @@ public partial class PrintServices
 
             int left = 25;
             int top = 25;
-            int width = 10;
-            int height = 5;
+            int width = 100;
+            int height = 20;
 
             int offset = 20;
             int y = top + offset;
@@ -288,7 +288,7 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Header.Date.ToString("dd-MM-yyyy HH:mm"), normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Customer.Name, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.Name, normalFont, left + 2 * originalW, y, width, height);
             y += height;
 
             width = originalW;
@@ -296,7 +296,7 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Header.Id.ToString(), normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Customer.Address, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.Address, normalFont, left + 2 * originalW, y, width, height);
             y += height;
 
             width = originalW;
@@ -304,7 +304,7 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Customer.CustomerId.ToString(), normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Customer.PostalCode + " " + items.Customer.City, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.PostalCode + " " + items.Customer.City, normalFont, left + 2 * originalW, y, width, height);
             y += height;
 
             width = 100;
@@ -312,64 +312,64 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Header.DeliveryAddressName, normalFont, left + width, y, width, height);
 
             width = 110;
-            DrawCell(e.Graphics, items.Customer.Email, normalFont, left + (width - 10), y, width, height);
+            DrawCell(e.Graphics, items.Customer.Email, normalFont, left + 2 * originalW, y, width, height);
             y += height * 2;
 
             // Table header
             Brush oldBrush = Brushes.Black;
             Font oldFont = headerFont;
 
-            width = 30;
-            DrawCell(e.Graphics, "Quantity", headerFont, left - 4, y, width + 10, height);
+            width = 60;
+            DrawCell(e.Graphics, "Quantity", headerFont, left, y, width, height);
 
-            width = 32;
-            DrawCell(e.Graphics, "Picked", headerFont, left + (width / 2), y, width + 10, height);
+            width = 60;
+            DrawCell(e.Graphics, "Picked", headerFont, left + 60, y, width, height);
 
             width = 220;
-            DrawCell(e.Graphics, "Description", headerFont, left - 5, y, width, height);
+            DrawCell(e.Graphics, "Description", headerFont, left + 120, y, width, height);
 
             width = 120;
-            DrawCell(e.Graphics, "Location", headerFont, left - 7, y, width + 10, height);
+            DrawCell(e.Graphics, "Location", headerFont, left + 340, y, width, height);
 
             width = 120;
-            DrawCell(e.Graphics, "Item number", headerFont, left - 7, y, width + 10, height);
+            DrawCell(e.Graphics, "Item number", headerFont, left + 460, y, width, height);
 
             width = 130;
-            DrawCell(e.Graphics, "Barcode", headerFont, left - 9, y, width + 20, height);
+            DrawCell(e.Graphics, "Barcode", headerFont, left + 580, y, width, height);
 
             width = originalW;
-            y += 5;
+            y += height;
 
             // Table rows
             for (int row = 0; row < 30 && currentIndex < items.Lines.Count; row++)
             {
                 SaleLineModel item = items.Lines[currentIndex];
 
-                width = 30;
+                width = 60;
                 DrawCell(e.Graphics, item.Quantity.ToString(), normalFont, left, y, width, height);
 
                 using Pen pen = new Pen(Brushes.Gray);
 
-                width = 30;
-                DrawCell(e.Graphics, "", normalFont, left + width, y, width - 2, height);
+                width = 60;
+                DrawCell(e.Graphics, "", normalFont, left + width, y, width, height);
 
                 width = 226;
                 e.Graphics.DrawLine(pen, left + (width / 2), y + height, left + (width * 2), y + height);
 
                 width = 220;
-                DrawCell(e.Graphics, GetItemDescription(item), normalFont, left, y, width, height);
+                DrawCell(e.Graphics, GetItemDescription(item), normalFont, left + 120, y, width, height);
 
                 width = 120;
-                DrawCell(e.Graphics, item.Location, normalFont, left, y, width, height);
+                DrawCell(e.Graphics, item.Location, normalFont, left + 340, y, width, height);
 
                 width = 120;
-                DrawCell(e.Graphics, item.ItemNumber.ToString(), normalFont, left, y, width, height);
+                DrawCell(e.Graphics, item.ItemNumber.ToString(), normalFont, left + 460, y, width, height);
 
                 width = 130;
-                DrawCell(e.Graphics, item.Barcode, normalFont, left, y, width, height);
+                DrawCell(e.Graphics, item.Barcode, normalFont, left + 580, y, width, height);
 
                 width = originalW;
-                y += 5;
+                y += height;
 
                 currentIndex++;
             }
@@ -386,7 +386,7 @@ public partial class PrintServices
             DrawCell(e.Graphics, items.Lines.Count.ToString(), headerFont, left, y, width, height);
             DrawCell(e.Graphics, "Lines", headerFont, left + width, y, width, height);
 
-            y += 5;
+            y += height;
 
             DrawCell(e.Graphics, totalQuantity.ToString(), headerFont, left, y, width, height);
             DrawCell(e.Graphics, "Qty.", headerFont, left + width, y, width, height);
@@ -410,7 +410,8 @@ public partial class PrintServices
                 left + 300,
                 y,
                 width * 2,
-                height * 20
+                height * 5
+
             );
 
             currentPage++;
