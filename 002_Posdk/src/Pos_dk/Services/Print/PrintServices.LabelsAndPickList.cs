@@ -380,9 +380,11 @@ namespace Pos_dk.Services.Print
 
       int totalPages = (int)Math.Ceiling((double)invoiceItemsQuntity / pageAntal);
 
-      while (currentPage <= totalPages)
+      // One document pages through every line, so a second one would hold no rows.
+      while (currentIndex < invoiceItemsQuntity)
       {
         PrintDocument pd = new PrintDocument();
+
         pd.PrintPage += (sender, e) =>
         {
           Font titleFont = new Font("Arial", 14, FontStyle.Bold);
