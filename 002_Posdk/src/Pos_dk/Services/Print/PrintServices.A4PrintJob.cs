@@ -217,8 +217,12 @@ namespace Pos_dk.Services.Print
 
                 foreach (SaleLineModel line in data.Lines)
                 {
-                    if (lineIndex >= maxLines)
+                    // A line goes to the next page unless all its wrapped rows fit above maxLines;
+                    // the page's first line is always printed, so a line too long for any page still ends.
+                    if (lineIndex > 0 && lineIndex + Math.Max(1, CountInvoiceTextRows(line.Description, 36) + CountInvoiceTextRows(line.Comment, 36)) > maxLines)
+
                     {
+
                         break;
                     }
                     PointF unitPoint = new PointF(unitX, linesTopY + lineHeight * lineIndex);
@@ -452,8 +456,15 @@ namespace Pos_dk.Services.Print
                     }
                 }
 
+                // Lines that did not fit on the last planned page get one more page, which prints the totals.
+                if (pageAntal == 1 && data.Lines.Count > 0)
+                {
+                    pageAntal++;
+                    totalPages++;
+                }
                 pageAntal--;
                 e.HasMorePages = pageAntal > 0;
+
                 if (pageAntal == 0)
                 {
                     PrintServices.PrintFiskalyQR(data.Header.IsTss, data.Header.FiskalySaleHeaderQR, 1, e, 660, 1032);

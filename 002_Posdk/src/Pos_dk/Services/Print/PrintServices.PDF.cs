@@ -252,8 +252,10 @@ namespace Pos_dk.Services.Print
 
                         foreach (var o in data.Lines)
                         {
-                            if (sx >= RowCount)
+                            // As in the printed A4: a line moves to the next page unless all its wrapped rows fit.
+                            if (sx > 0 && sx + Math.Max(1, CountInvoiceTextRows(o.Description, 36) + CountInvoiceTextRows(o.Comment, 36)) > RowCount)
                                 break;
+
 
                             XPoint colArtNr = new XPoint(colPriceStart, rowStart + (raxDistance * sx));
                             XPoint colPrisEkMoms = new XPoint(colUnitStart, rowStart + (raxDistance * sx));
@@ -489,8 +491,14 @@ namespace Pos_dk.Services.Print
                                 gfx.DrawString(str_Tax, font, XBrushes.Black, col, 1022 + raxDistance + 8);
                             }
                         }
+                        if (reciptRows == 1 && data.Lines.Count > 0)
+                        {
+                            reciptRows += 1;
+                            Sidetal += 1;
+                        }
                         reciptRows -= 1;
                         if (reciptRows == 0)
+
                         {
                             PrintServices.PrintPDFFiskalyQR(data.Header.IsTss, data.Header.FiskalySaleHeaderQR, 1, gfx, 660, 1022 + 10);
 
