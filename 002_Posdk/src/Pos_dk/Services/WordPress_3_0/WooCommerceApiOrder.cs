@@ -69,8 +69,18 @@ namespace Pos_dk.Services.WordPress_3_0
 
                                 if (wo?.id > 0)
                                 {
-                                    await SaveCustomerAndOrderInDB(order);
+                                    try
+                                    {
+                                        await SaveCustomerAndOrderInDB(order);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        GlobalInfo.WriteLog("SaveCustomerAndOrderInDB", "WooCommerceApiOrder", ex.Message);
+                                        // Back to processing, so the next tick fetches the unsaved order again.
+                                        await UpdateOrderStatus(order.id, "processing");
+                                    }
                                 }
+
                             }
                         }
                         finally
@@ -176,8 +186,9 @@ namespace Pos_dk.Services.WordPress_3_0
                     Quantity = item.quantity,
                     PriceAsIs = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')).ToString() ?? "",
                     PriceWithTax = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')),
-                    TotalPriceAsIs = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')),
-                    TotalPriceWithTax = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')),
+                    TotalPriceAsIs = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')) * item.quantity,
+                    TotalPriceWithTax = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')) * item.quantity,
+
                     IsChanged = true,
                     IsItemIncluded = true,
                     TotalTaxValue = TryParse.Return2DecimalFromText(item.total_tax.Replace(',', '.')),
@@ -211,7 +222,9 @@ namespace Pos_dk.Services.WordPress_3_0
             string ordeId = order.id + "|" + order.date_created.ToString("yyyy-MM-ddTHH:mm:ss") + "|" + order.customer_note;
 
             decimal dankort = TryParse.ReturnDecimalFromText(order.total.Replace('.', ','));
-            await dBConnection.SaveOrder(0, dankort, customer, lines, ordeId, "Online order", 0, false, isOrderPayedInWP);
+            if (await dBConnection.SaveOrder(0, dankort, customer, lines, ordeId, "Online order", 0, false, isOrderPayedInWP) == 0)
+                throw new InvalidOperationException("Order " + order.id + " was not saved.");
+
 
             if (isOrderPayedInWP)
             {
