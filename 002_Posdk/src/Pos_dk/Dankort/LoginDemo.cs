@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+
 using Verifone.Vim.Api;
 using Verifone.Vim.Api.Listeners;
 using Verifone.Vim.Api.Common;
@@ -31,8 +33,9 @@ namespace Pos_dk.Dankort
                             .Build();
 
                     var userPassCredentials = new UserPassCredentials.Builder()
-                        .UserId("MyUsername123")
-                        .Password("Pass1234")
+                        .UserId(ConfigurationManager.AppSettings["TerminalGatewayUserId"])
+                        .Password(ConfigurationManager.AppSettings["TerminalGatewayPassword"])
+
                         .Build();
 
                     returnLoginParameters = new LoginParameters.Builder()
