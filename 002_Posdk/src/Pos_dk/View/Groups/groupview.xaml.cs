@@ -160,7 +160,9 @@ namespace Pos_dk.View.Groups
             catch (Exception ex)
             {
                 GlobalInfo.WriteLog("BtnSave_Click", "GroupView", ex.Message);
+                dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
+
             }
         }
         private async void BtnDelete_Click(object sender, RoutedEventArgs e)
