@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-
 using Pos_dk.Helper;
 using Xunit;
 
@@ -57,6 +56,5 @@ namespace Pos_dk.Tests
             var received = view.Received;
             Messenger.Register<string>(view, message => received.Add(message), channel);
         }
-
     }
 }

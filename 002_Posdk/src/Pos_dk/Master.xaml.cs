@@ -1292,7 +1292,6 @@ namespace Pos_dk
                     _ = Application.Current.Dispatcher.InvokeAsync(() => SetWifiIconColor(Brushes.Red), DispatcherPriority.ContextIdle);
                     await Task.Delay(TimeSpan.FromSeconds(KeyboardPadding), ct).ContinueWith(t => { });
                 }
-
             }
         }
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-
 using Verifone.Vim.Api;
 using Verifone.Vim.Api.Listeners;
 using Verifone.Vim.Api.Common;
@@ -35,7 +34,6 @@ namespace Pos_dk.Dankort
                     var userPassCredentials = new UserPassCredentials.Builder()
                         .UserId(ConfigurationManager.AppSettings["TerminalGatewayUserId"])
                         .Password(ConfigurationManager.AppSettings["TerminalGatewayPassword"])
-
                         .Build();
 
                     returnLoginParameters = new LoginParameters.Builder()

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-
 using System.Windows.Controls;
 using Pos_dk.Models;
 
@@ -34,7 +33,6 @@ namespace Pos_dk.Helper
                     // Sprječava duple subscribeove samog istog handlera/targeta.
                     if (!list.Any(x => x.IsSame(handler)))
                         list.Add(new WeakAction(subscriber, handler));
-
                     return;
                 }
             }
@@ -186,7 +184,6 @@ namespace Pos_dk.Helper
                 _method = action.Method;
             }
 
-
             public bool IsAlive
             {
                 get
@@ -201,7 +198,6 @@ namespace Pos_dk.Helper
             public bool IsFor(object subscriber)
             {
                 return ReferenceEquals(_subscriberRef.Target, subscriber);
-
             }
 
             public bool IsSame(Delegate action)

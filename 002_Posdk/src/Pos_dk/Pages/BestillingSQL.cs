@@ -194,7 +194,6 @@ namespace Pos_dk.Pages
 
             tbInput.Focus();
 
-
             ItemsQtyList = new ObservableCollection<ItemModel>();
 
             listViewItems.ItemsSource = ItemsQtyList;
@@ -964,7 +963,6 @@ namespace Pos_dk.Pages
         /// so the UI stays responsive, and then removes the sent rows on the UI thread. The button is
         /// disabled before the thread starts, which blocks a second send of the same list; a failed
         /// send is shown and enables it again.
-
         /// </summary>
         private void ButtonUdfore_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -980,13 +978,11 @@ namespace Pos_dk.Pages
 
                     new Thread(() =>
                     {
-
                         try
                         {
                             // The list is converted to a DataTable so it can be passed as one
                             // table-valued parameter.
                             DataTable PriceChangeInput = GlobalInfo.ToDataTable(sent);
-
 
                             #region SqlConstrUpdate
                             using (SqlConnection sqlConn = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString1"].ConnectionString))
@@ -1018,7 +1014,6 @@ namespace Pos_dk.Pages
                             }));
                         }
                         catch (System.Exception ex)
-
                         {
                             // Thrown on the worker, so the catch around the thread never sees it.
                             Dispatcher.Invoke(() =>

@@ -6,7 +6,6 @@
  * queries the sales-day status to choose the lock icon, loads configured links as buttons that
  * open a URL or bring a running program forward, and listens for IconModel messages to refresh the
  * Sale section's badge. The control is its own DataContext, so its properties raise PropertyChanged.
-
  */
 using Caliburn.Micro;
 using MaterialDesignThemes.Wpf;
@@ -107,10 +106,8 @@ namespace Pos_dk.View
                     var rebuilt = CreateMenuButton(sale);
                     MenuContainer.Children[MenuContainer.Children.IndexOf(button)] = rebuilt;
                     if (_activeButton == button) SetActiveButton(rebuilt);
-
                 }
             }
-
         }
         #endregion
         #region Properties

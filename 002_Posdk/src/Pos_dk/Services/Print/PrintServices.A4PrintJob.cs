@@ -220,9 +220,7 @@ namespace Pos_dk.Services.Print
                     // A line goes to the next page unless all its wrapped rows fit above maxLines;
                     // the page's first line is always printed, so a line too long for any page still ends.
                     if (lineIndex > 0 && lineIndex + Math.Max(1, CountInvoiceTextRows(line.Description, 36) + CountInvoiceTextRows(line.Comment, 36)) > maxLines)
-
                     {
-
                         break;
                     }
                     PointF unitPoint = new PointF(unitX, linesTopY + lineHeight * lineIndex);
@@ -464,7 +462,6 @@ namespace Pos_dk.Services.Print
                 }
                 pageAntal--;
                 e.HasMorePages = pageAntal > 0;
-
                 if (pageAntal == 0)
                 {
                     PrintServices.PrintFiskalyQR(data.Header.IsTss, data.Header.FiskalySaleHeaderQR, 1, e, 660, 1032);

@@ -384,7 +384,6 @@ namespace Pos_dk.Services.Print
       while (currentIndex < invoiceItemsQuntity)
       {
         PrintDocument pd = new PrintDocument();
-
         pd.PrintPage += (sender, e) =>
         {
           Font titleFont = new Font("Arial", 14, FontStyle.Bold);

@@ -411,7 +411,6 @@ public partial class PrintServices
                 y,
                 width * 2,
                 height * 5
-
             );
 
             currentPage++;

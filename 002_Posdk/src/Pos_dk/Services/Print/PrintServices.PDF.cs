@@ -256,7 +256,6 @@ namespace Pos_dk.Services.Print
                             if (sx > 0 && sx + Math.Max(1, CountInvoiceTextRows(o.Description, 36) + CountInvoiceTextRows(o.Comment, 36)) > RowCount)
                                 break;
 
-
                             XPoint colArtNr = new XPoint(colPriceStart, rowStart + (raxDistance * sx));
                             XPoint colPrisEkMoms = new XPoint(colUnitStart, rowStart + (raxDistance * sx));
                             XPoint colAntal = new XPoint(colQuantityStart + 10, rowStart + (raxDistance * sx));
@@ -498,7 +497,6 @@ namespace Pos_dk.Services.Print
                         }
                         reciptRows -= 1;
                         if (reciptRows == 0)
-
                         {
                             PrintServices.PrintPDFFiskalyQR(data.Header.IsTss, data.Header.FiskalySaleHeaderQR, 1, gfx, 660, 1022 + 10);
 

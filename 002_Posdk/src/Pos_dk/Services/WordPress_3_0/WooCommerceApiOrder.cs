@@ -80,7 +80,6 @@ namespace Pos_dk.Services.WordPress_3_0
                                         await UpdateOrderStatus(order.id, "processing");
                                     }
                                 }
-
                             }
                         }
                         finally
@@ -188,7 +187,6 @@ namespace Pos_dk.Services.WordPress_3_0
                     PriceWithTax = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')),
                     TotalPriceAsIs = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')) * item.quantity,
                     TotalPriceWithTax = TryParse.Return2DecimalFromText(item.price.ToString().Replace(',', '.')) * item.quantity,
-
                     IsChanged = true,
                     IsItemIncluded = true,
                     TotalTaxValue = TryParse.Return2DecimalFromText(item.total_tax.Replace(',', '.')),
@@ -224,7 +222,6 @@ namespace Pos_dk.Services.WordPress_3_0
             decimal dankort = TryParse.ReturnDecimalFromText(order.total.Replace('.', ','));
             if (await dBConnection.SaveOrder(0, dankort, customer, lines, ordeId, "Online order", 0, false, isOrderPayedInWP) == 0)
                 throw new InvalidOperationException("Order " + order.id + " was not saved.");
-
 
             if (isOrderPayedInWP)
             {

@@ -187,7 +187,6 @@ namespace Pos_dk.View.Groups
                 {
                     this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                     ErrorSatus.Text = "_Error";
-
                 }
                 else
                 {
@@ -203,7 +202,6 @@ namespace Pos_dk.View.Groups
                 GlobalInfo.WriteLog("BtnSave_Click", "ProducerView", ex.Message);
                 this.dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
-
             }
         }
 

@@ -162,7 +162,6 @@ namespace Pos_dk.View.Groups
                 GlobalInfo.WriteLog("BtnSave_Click", "GroupView", ex.Message);
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = false;
                 ErrorSatus.Text = ex.Message;
-
             }
         }
         private async void BtnDelete_Click(object sender, RoutedEventArgs e)
@@ -352,7 +351,6 @@ namespace Pos_dk.View.Groups
             {
                 dialogBoxSaveProgressBar.DialogHost.IsOpen = true;
                 await _updateData.GroupAsync(id, groupMiniAgeColor: colorType);
-
                 await GetData();
             }
 

@@ -375,7 +375,6 @@ namespace Pos_dk.View.Setting
                         new MessageBoxCustom("Done", MessageType.Success, MessageButtons.Ok).ShowDialog();
                     }
                     else
-
                     {
                         var messageBoxCustom = new MessageBoxCustom(result.ErrorMessage, MessageType.Error, MessageButtons.Ok);
                         _ = messageBoxCustom.ShowDialog();
