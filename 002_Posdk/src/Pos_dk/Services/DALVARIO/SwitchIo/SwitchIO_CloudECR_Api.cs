@@ -702,7 +702,7 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
                    ?? new List<SwitchIoTransactionItem>();
         }
 
-        internal static string BuildXReportString(XReportTotalsModel x)
+        private string BuildXReportString(XReportTotalsModel x)
         {
             string Amt(long minor) => ((decimal)minor / 100m).ToString("0.00", CultureInfo.InvariantCulture);
 

@@ -1,6 +1,6 @@
 /*
- * Runs the cloud (Switch.IO Cloud ECR) card terminal for the sale screens: sale, refund, Z report,
- * X report and terminal status, each in its own authenticated session through SwitchioCloudEcrApi.
+ * Runs the cloud (Switch.IO Cloud ECR) card terminal for the sale screens: sale, refund, Z report
+ * and terminal status, each in its own authenticated session through SwitchioCloudEcrApi.
  * The service address and account come from the terminal settings of this computer
  * (GlobalInfo.VexelPayInfo: CloudBaseUrl, Username, CloudPassword, Network, Tid, Secret); the client
  * certificate for the mutual TLS is the company's certificate file (CertificateFileName under
@@ -76,23 +76,6 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
             {
                 GlobalInfo.WriteLog(nameof(GetZReportAsync), nameof(SwitchioSaleService), ex.Message);
                 return new SwitchioZReportOutcome { Success = false, ErrorMessage = ex.Message };
-            }
-        }
-
-        public static async Task<SwitchioXReportOutcome> GetXReportAsync(CancellationToken ct)
-        {
-            try
-            {
-                using (var api = CreateApi())
-                {
-                    SwitchioCloudEcrXReportTotals totals = await api.RunXReportAsync(ct);
-                    return new SwitchioXReportOutcome { Success = true, Totals = totals, ReportText = BuildXReportText(totals) };
-                }
-            }
-            catch (Exception ex)
-            {
-                GlobalInfo.WriteLog(nameof(GetXReportAsync), nameof(SwitchioSaleService), ex.Message);
-                return new SwitchioXReportOutcome { Success = false, ErrorMessage = ex.Message };
             }
         }
 
@@ -183,18 +166,5 @@ namespace Pos_dk.Services.DALVARIO.SwitchIo
             };
             return new SwitchioCloudEcrApi(settings);
         }
-
-        // The local terminal's X report layout (SwitchIoGsaApi.BuildXReportString), over the cloud API's totals.
-        private static string BuildXReportText(SwitchioCloudEcrXReportTotals x)
-            => SwitchIoGsaApi.BuildXReportString(new SwitchIoGsaApi.XReportTotalsModel
-            {
-                TotalCount = x.TotalCount,
-                SalesCount = x.SalesCount,
-                SalesAmount = x.SalesAmount,
-                RefundCount = x.RefundCount,
-                RefundAmount = x.RefundAmount,
-                AdjustCount = x.AdjustCount,
-                AdjustAmount = x.AdjustAmount
-            });
     }
 }
