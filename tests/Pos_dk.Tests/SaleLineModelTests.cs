@@ -33,5 +33,16 @@ namespace Pos_dk.Tests
             Assert.Equal(80m, line.Total);
             Assert.Contains("Total", changed);
         }
+
+        [Fact]
+        public void Clone_KeepsTheUnitPriceAndTotal()
+        {
+            var line = new SaleLineModel { Quantity = 2, PriceWithTax = 50m };
+
+            SaleLineModel clone = line.Clone();
+
+            Assert.Equal(50m, clone.PriceWithTax);
+            Assert.Equal(100m, clone.Total);
+        }
     }
 }

@@ -1250,8 +1250,8 @@ namespace Pos_dk.Models
         /// <summary>
         /// Copies the stored state through the setters into an object made by the parameterless
         /// constructor, which has no listeners yet, so those setters raise nothing anyone sees.
-        /// Fields not listed, such as PriceWithTax, TotalPriceWithTax, VatValue, Location, Created
-        /// and the age-limit fields, keep their defaults in the copy.
+        /// Fields not listed, such as TotalPriceWithTax, VatValue, Location, Created and the
+        /// age-limit fields, keep their defaults in the copy.
         /// </summary>
         public SaleLineModel Clone()
         {
@@ -1274,6 +1274,7 @@ namespace Pos_dk.Models
 
                 // Prices
                 PriceAsIs = this.PriceAsIs,
+                PriceWithTax = this.PriceWithTax,
                 TotalPriceAsIs = this.TotalPriceAsIs,
                 Udsalgspris = this.Udsalgspris,
                 Indkøbspris = this.Indkøbspris,
