@@ -509,11 +509,6 @@ namespace Pos_dk.Helper
             {
                 return 0;
             }
-            // check if table order exits
-            if (!dataTable.Any(x => x.HeaderId > 0))
-            {
-                await _deleteData.TableByTableNameAsync(customeName);
-            }
 
             int localBilagnrId = 0;
 
@@ -579,6 +574,11 @@ namespace Pos_dk.Helper
                     Console.WriteLine(json);
                     GlobalInfo.WriteLog("SaveRecept", "2 order no=0", json);
                     return 0;
+                }
+                // check if table order exits
+                if (!dataTable.Any(x => x.HeaderId > 0))
+                {
+                    await _deleteData.TableByTableNameAsync(customeName);
                 }
                 localBilagnrId = await _addData.ImmediateBilagAsync(__header, __dt, false);
 
