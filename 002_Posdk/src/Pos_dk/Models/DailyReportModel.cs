@@ -16,7 +16,7 @@ namespace Pos_dk.Models
         public decimal StartAmount { get; set; }
         public string Comment { get; set; }
         public string UdenlandskeValutaType { get; set; }
-        public int UdenlandskeValutaValue { get; set; }
+        public decimal UdenlandskeValutaValue { get; set; }
         public decimal WithdrawCash { get; set; }
         public decimal CashToBank { get; set; }
         public decimal DegitalToBank { get; set; }

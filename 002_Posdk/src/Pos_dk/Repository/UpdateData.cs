@@ -553,7 +553,7 @@ namespace Pos_dk.Repository
                 return 0;
             }
         }
-        public async Task<int> PengOptalingAsync(int id, decimal amount, string udenlandskeValutaType, int udenlandskeValutaValue, decimal dankortOptaling, string comment)
+        public async Task<int> PengOptalingAsync(int id, decimal amount, string udenlandskeValutaType, decimal udenlandskeValutaValue, decimal dankortOptaling, string comment)
         {
 
             try

@@ -599,7 +599,7 @@ namespace Pos_dk.View.Sale
                         }
                     }
 
-                    await _updateData.PengOptalingAsync(pengOptalingId, moneyList.Sum(x => x.Amount), textBoxValutaTypee.Text, TryParse.ReturnIntFromText(textBoxUdenLandskValutae.Text), moneyList.Where(x => x.PaymentId > 0).Sum(x => x.Amount), textBoxKommontare.Text);
+                    await _updateData.PengOptalingAsync(pengOptalingId, moneyList.Sum(x => x.Amount), textBoxValutaTypee.Text, TryParse.Return2DecimalFromText(textBoxUdenLandskValutae.Text), moneyList.Where(x => x.PaymentId > 0).Sum(x => x.Amount), textBoxKommontare.Text);
 
                     List<PengOptalingMoneyModel> moneyLines = await _getData.PengOptalingMoneyAsync(pengOptalingId);
 

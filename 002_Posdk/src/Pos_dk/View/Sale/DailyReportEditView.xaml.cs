@@ -702,7 +702,7 @@ namespace Pos_dk.View.Sale
                     await _updateData.PengOptalingAsync(pengOptalingId,
                                                         moneyList.Sum(x => x.Amount),
                                                         textBoxValutaTypee.Text,
-                                                        TryParse.ReturnIntFromText(textBoxUdenLandskValutae.Text),
+                                                        TryParse.Return2DecimalFromText(textBoxUdenLandskValutae.Text),
                                                         moneyList.Where(x => x.PaymentId > 0).Sum(x => x.Amount),
                                                         textBoxKommontare.Text);
 
