@@ -89,7 +89,7 @@ namespace Pos_dk.View.Sale
 						isCompletedPaymentWithCard = (this.PaymentId == (int)Common.SupportedPayments.MobilePayDenmark || this.PaymentId == (int)Common.SupportedPayments.MobilePayWeb || this.PaymentId == (int)Common.SupportedPayments.MobilePaySweden);
 						if (isCompletedPaymentWithCard && this.DankortProperty != 0m && GlobalInfo.CompanyInfo.IsMobilePayIntegrated && (GlobalInfo.ActivePayments.FirstOrDefault((PaymentModel x) => x.Id == this.PaymentId))?.IsInternalPayment == true)
 						{
-							if (this.PaymentId == (int)Common.SupportedPayments.MobilePayDenmark)
+							if (this.PaymentId == (int)Common.SupportedPayments.MobilePayDenmark || this.PaymentId == (int)Common.SupportedPayments.MobilePaySweden)
 							{
 								await this.PayWithMobilePayQR(this.DankortProperty);
 							}

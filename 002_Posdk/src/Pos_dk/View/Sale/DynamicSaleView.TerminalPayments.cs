@@ -517,7 +517,7 @@ namespace Pos_dk.View.Sale
             {
                 this.Dispatcher.Invoke(async () =>
                 {
-                    await _printServices.PrintCardTerminalResultBackground(result.CardholderReceipt.ToList());
+                    await _printServices.PrintCardTerminalResultBackground(result.CardholderReceipt?.ToList());
                 });
 
                 return (false, statuses.FirstOrDefault(x => x.statusValue == (long)VexelStatusEnums.DECLINED).statusDescription);
@@ -527,7 +527,7 @@ namespace Pos_dk.View.Sale
             {
                 this.Dispatcher.Invoke(async () =>
                 {
-                    await _printServices.PrintCardTerminalResultBackground(result.CardholderReceipt.ToList());
+                    await _printServices.PrintCardTerminalResultBackground(result.CardholderReceipt?.ToList());
                 });
 
                 return (false, "Error, Signature not registered, please check DALVARIO Portal");
