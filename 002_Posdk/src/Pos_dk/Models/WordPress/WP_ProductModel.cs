@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System.Collections.Generic;
 
 namespace Pos_dk.Models.WordPress
@@ -15,5 +16,7 @@ namespace Pos_dk.Models.WordPress
         public string short_description { get; set; }
         public string sku { get; set; }
         public List<WP_ImageModel> images { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public List<object> categories { get; set; }
     }
 }

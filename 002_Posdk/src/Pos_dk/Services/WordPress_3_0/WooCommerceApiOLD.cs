@@ -64,7 +64,7 @@ namespace Pos_dk.Services.WordPress_3_0
         private string consumerSecret = "<WOOCOMMERCE_CONSUMER_SECRET>";
         /// <summary>
         /// Every request path below is appended directly to this value, for example
-        /// products/categories or products?sku=.
+        /// products/categories or products?sku=; media deletes go to the wp/v2 route beside it.
         /// </summary>
         private string baseUrl = "https://shop.example/webshop/wp-json/wc/v3/";
         /// <summary>
@@ -277,7 +277,7 @@ namespace Pos_dk.Services.WordPress_3_0
 
 
 
-            await GetCategoryBySku(item.SelectedGroup.Id);
+            WP_CategoryModel category = await GetCategoryBySku(item.SelectedGroup.Id);
 
             // Beskrivelse fills both the long and the short description; unlike
             // ConvertItemToWPProduct, there is no fallback to Modelnr when it is null.
@@ -290,6 +290,7 @@ namespace Pos_dk.Services.WordPress_3_0
                 short_description = item.Beskrivelse,            
                 sku = item.Id.ToString(),
                 images = imageUrls,
+                categories = category == null ? null : new List<object> { new { id = category.id } },
             };
 
             using (HttpClient client = new HttpClient())
@@ -643,7 +644,7 @@ namespace Pos_dk.Services.WordPress_3_0
                 {                   
                     try
                     {
-                        HttpResponseMessage deleteResponse = await _client.DeleteAsync($"{baseUrl}/media/{imageId}");
+                        HttpResponseMessage deleteResponse = await _client.DeleteAsync($"{baseUrl.Replace("wc/v3/", "wp/v2/")}media/{imageId}?force=true");
                         if (deleteResponse.IsSuccessStatusCode)
                         {
                             Console.WriteLine($"Image {imageId} deleted successfully.");
