@@ -443,9 +443,9 @@ namespace Pos_dk
         /// </summary>
         public void LoadDataAsync()
         {
-            try
+            Task.Run(() =>
             {
-                Task.Run(() =>
+                try
                 {
                     this.Dispatcher.Invoke(() =>
                     {
@@ -457,23 +457,23 @@ namespace Pos_dk
                         Navigate("Pos_dk.View.LoginView");
                         Pos_dk.Helper.Language.GetUserLanguage(this, "Menu");
                     });
-                });
-            }
-            catch (Exception ex)
-            {
-                Dispatcher.InvokeAsync(() =>
+                }
+                catch (Exception ex)
                 {
-                    try
+                    Dispatcher.InvokeAsync(() =>
                     {
-                        var DBox = new MessageBoxCustom("Master load data error, " + ex.Message, MessageType.Error, MessageButtons.Ok);
-                        DBox.ShowDialog();
-                    }
-                    catch (Exception) { }
-                });
+                        try
+                        {
+                            var DBox = new MessageBoxCustom("Master load data error, " + ex.Message, MessageType.Error, MessageButtons.Ok);
+                            DBox.ShowDialog();
+                        }
+                        catch (Exception) { }
+                    });
 
 
-                GlobalInfo.WriteLog("LoadDataAsync", "Master", ex.Message);
-            }
+                    GlobalInfo.WriteLog("LoadDataAsync", "Master", ex.Message);
+                }
+            });
         }
 
         /// <summary>
@@ -1157,9 +1157,10 @@ namespace Pos_dk
             // null forces the first tick to set the icon colour. After that the colour changes
             // only when the online state changes.
             bool? lastStatus = null;
-            // Not reset inside this loop, so the 01:00 upload runs at most once per run of the
-            // loop.
+            // Reset outside the 01:02 to 01:59 window, so the upload and the updater start run
+            // once each night.
             bool zreportIsSendForTodayToEconomic = false;
+            bool updaterIsStartedForToday = false;
             while (!ct.IsCancellationRequested)
             {
                 try
@@ -1178,7 +1179,7 @@ namespace Pos_dk
                     }
 
                     // Covers 01:02 to 01:59. The version check below repeats on each tick in that
-                    // window; the upload above runs once.
+                    // window until the updater is started; the upload runs once.
                     if (now.Hour == 1 && now.Minute > 1)
                     {
                         if (!zreportIsSendForTodayToEconomic)
@@ -1191,7 +1192,7 @@ namespace Pos_dk
                             catch (Exception ex) { GlobalInfo.WriteLog("SendZreportToEconomicSystem", "Master", ex.Message); }
 
                         }
-                        if (Environment.MachineName.ToLower() != "devpc")
+                        if (!updaterIsStartedForToday && Environment.MachineName.ToLower() != "devpc")
                         {
                             var appVersion = new Version(FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
                             string currentVer = appVersion.ToString();
@@ -1207,6 +1208,7 @@ namespace Pos_dk
                             // 2.3.9 starts it.
                             if (new Version(GlobalInfo.CompanyInfo.DALVARIOVersion) > appVersion)
                             {
+                                updaterIsStartedForToday = true;
                                 Process.Start(
                                     new ProcessStartInfo
                                     {
@@ -1216,6 +1218,11 @@ namespace Pos_dk
                                     });
                             }
                         }
+                    }
+                    else
+                    {
+                        zreportIsSendForTodayToEconomic = false;
+                        updaterIsStartedForToday = false;
                     }
                     // The interface scan runs on the thread pool so the loop does not block while
                     // it reads adapter data.
@@ -1497,10 +1504,17 @@ namespace Pos_dk
 
                     while (!stoppingToken.IsCancellationRequested)
                     {
-                        await dataSync.DownloadDeletedDataAsync();
-                        await dataSync.DownloadDataAsync();
-                        await dataSync.UploadDeletedDataAsync();
-                        await dataSync.UploadDataAsync(1000, 2000000);
+                        try
+                        {
+                            await dataSync.DownloadDeletedDataAsync();
+                            await dataSync.DownloadDataAsync();
+                            await dataSync.UploadDeletedDataAsync();
+                            await dataSync.UploadDataAsync(1000, 2000000);
+                        }
+                        catch (Exception ex)
+                        {
+                            Pos_dk.Helper.GlobalInfo.WriteLog("DALVARIOPosCloud ERROR", "", ex.ToString());
+                        }
 
                         await Task.Delay(TimeSpan.FromMinutes(1), stoppingToken);
                     }
