@@ -122,8 +122,9 @@ namespace Pos_dk.Services.Print
             float barcodeH_mm = Math.Max(MmToUnitsDk(16f), Math.Min(availableForBarcodeBlockH, MmToUnitsDk(24f)));
             float barcodeW_mm = barcodeH_mm; // kvadratisk QR
 
-            int qrPxW = (int)(MmToInchesDk(barcodeW_mm) * e.Graphics.DpiX);
-            int qrPxH = (int)(MmToInchesDk(barcodeH_mm) * e.Graphics.DpiY);
+            // barcodeW_mm and barcodeH_mm already hold MmToUnitsDk units (1/96 inch).
+            int qrPxW = (int)(barcodeW_mm / 96f * e.Graphics.DpiX);
+            int qrPxH = (int)(barcodeH_mm / 96f * e.Graphics.DpiY);
 
             using (var bmp = BarcodeService.GenerateQrCodeWithText(barcode, Math.Max(qrPxW, qrPxH), "Arial", 12, 0, false))
             {
@@ -290,8 +291,9 @@ namespace Pos_dk.Services.Print
             float barcodeH_mm = Math.Max(MmToUnitsNo(16f), Math.Min(availableForBarcodeBlockH, MmToUnitsNo(24f)));
             float barcodeW_mm = barcodeH_mm; // kvadratisk QR
 
-            int qrPxW = (int)(MmToInchesNo(barcodeW_mm) * e.Graphics.DpiX);
-            int qrPxH = (int)(MmToInchesNo(barcodeH_mm) * e.Graphics.DpiY);
+            // barcodeW_mm and barcodeH_mm already hold MmToUnitsNo units (1/96 inch).
+            int qrPxW = (int)(barcodeW_mm / 96f * e.Graphics.DpiX);
+            int qrPxH = (int)(barcodeH_mm / 96f * e.Graphics.DpiY);
 
             using (var bmp = BarcodeService.GenerateQrCodeWithText(barcode, Math.Max(qrPxW, qrPxH), "Arial", 12, 0, false))
             {
@@ -384,6 +386,8 @@ namespace Pos_dk.Services.Print
       while (currentIndex < invoiceItemsQuntity)
       {
         PrintDocument pd = new PrintDocument();
+        // A preview renders every page first, so printing from it starts again at the first line.
+        pd.BeginPrint += (sender, e) => { currentIndex = 0; currentPage = 1; };
         pd.PrintPage += (sender, e) =>
         {
           Font titleFont = new Font("Arial", 14, FontStyle.Bold);

@@ -369,8 +369,8 @@ namespace Pos_dk.Services.Print.BrotherLabelPrinter
         public void PrintBrotherTemplateTablePage(string name, List<NutritionalFactModel> items, string templatePath, int labelCount)
         {
 
-            float printableWidthMM = 23f;  // Printable area width
-            float printableHeightMM = 60f; // Printable area height
+            float printableWidthMM = 60f;  // Printable area width
+            float printableHeightMM = 23f; // Printable area height
                                            // Convert mm to pixels at 96 DPI
             float printableWidth = printableWidthMM * 96 / 25.4f;
             float printableHeight = printableHeightMM * 96 / 25.4f;
