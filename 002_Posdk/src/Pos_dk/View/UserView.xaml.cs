@@ -149,9 +149,9 @@ namespace Pos_dk.View
                     try
                     {
                     //USER TABS
-                    if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab1) { TabItemUsers.IsEnabled = false; }
-                    if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab2) { TabItemUserRights.IsEnabled = false; }
-                    if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Sale").Tab3) { TabItemUserFunction.IsEnabled = false; }
+                    if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Employee").Tab1) { TabItemUsers.IsEnabled = false; }
+                    if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Employee").Tab2) { TabItemUserRights.IsEnabled = false; }
+                    if (!GlobalInfo.UserRights.FirstOrDefault(x => x.MenuName == "Employee").Tab3) { TabItemUserFunction.IsEnabled = false; }
 
                     messageName = await Helper.Language.GetUserLanguage(this, "PersonaleOprettelse", "");
                     await GetLanguages();
