@@ -359,16 +359,8 @@ namespace Pos_dk.Services.Print
     private static float MmToUnitsDk(float mm)
     { return mm / 25.4f * 96f; }
 
-    private static float MmToInchesDk(float mm)
-    {
-      return mm / 25.4f;
-    }
-
     private static float MmToUnitsNo(float mm)
     { return mm / 25.4f * 96f; }
-
-    private static float MmToInchesNo(float mm)
-    { return mm / 25.4f; }
 
     public void PrintPickListV2(PrintInvoiceModel items, bool showAsPopUp, bool printFlatPay)
     {
